@@ -63,19 +63,19 @@ public sealed class ChatMessageSerializer : TypeModel
         {
         // The header is (field << 3) | wire type. Field 4 as a varint is (4 << 3) | 0 = 0x20,
         // followed by the value itself.
-        ProtoWriter.WriteFieldHeader(4, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(4, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field4, writer);
         }
         int field5 = (int)value.unitId;
         if (field5 != 0)
         {
-        ProtoWriter.WriteFieldHeader(5, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(5, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field5, writer);
         }
         int field6 = (int)value.equipGrade;
         if (field6 != 0)
         {
-        ProtoWriter.WriteFieldHeader(6, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(6, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field6, writer);
         }
         // equipName skips both null and the empty string, unlike the other strings in this
@@ -92,7 +92,7 @@ public sealed class ChatMessageSerializer : TypeModel
         int field8 = (int)value.itemId;
         if (field8 != 0)
         {
-        ProtoWriter.WriteFieldHeader(8, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(8, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field8, writer);
         }
         // Unknown fields captured by an earlier Read are written back after the known fields. A
@@ -444,7 +444,7 @@ public sealed class ChatMessageSerializer : TypeModel
         {
         // A long is written as a varint without zigzag encoding. A negative createDate therefore
         // takes the full ten bytes.
-        ProtoWriter.WriteFieldHeader(4, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(4, WireType.Variant, writer);
         ProtoWriter.WriteInt64(field4, writer);
         }
         ProtoWriter.AppendExtensionData((IExtensible)value, writer);
@@ -561,7 +561,7 @@ public sealed class ChatMessageSerializer : TypeModel
         // There is no zero check here, so a default inviteType still costs a header and a one-byte
         // value, 0x10 0x00.
         int field2 = (int)value.inviteType;
-        ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field2, writer);
         string field3 = (string)value.uuid;
         if (field3 != null)
@@ -572,11 +572,11 @@ public sealed class ChatMessageSerializer : TypeModel
         // This is always written, like inviteType. The header byte for field 4 as a varint is
         // 0x20.
         int field4 = (int)value.intrusionId;
-        ProtoWriter.WriteFieldHeader(4, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(4, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field4, writer);
         // This is always written. Field 5 as a varint gives header byte 0x28.
         int field5 = (int)value.bossId;
-        ProtoWriter.WriteFieldHeader(5, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(5, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field5, writer);
         string field6 = (string)value.nickname;
         if (field6 != null)
@@ -804,7 +804,7 @@ public sealed class ChatMessageSerializer : TypeModel
         }
         // There is no default check, so even idx 0 produces the two bytes 0x08 0x00.
         int field = (int)value.idx;
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field, writer);
         string field2 = (string)value.message;
         if (field2 != null)
@@ -880,7 +880,7 @@ public sealed class ChatMessageSerializer : TypeModel
     {
         // The header is written before the value is checked. An out-of-range value therefore fails
         // after the header byte is already in the output.
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
         switch (value)
         {
         default:
@@ -1068,18 +1068,18 @@ public sealed class ChatMessageSerializer : TypeModel
         }
         // seq has no zero check. A 0 still produces the bytes 0x08 0x00.
         long field = (long)value.seq;
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
         ProtoWriter.WriteInt64(field, writer);
         // A currentDate of 0 is left off the wire and reads back as 0.
         long field2 = (long)value.currentDate;
         if (field2 != 0L)
         {
-        ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
         ProtoWriter.WriteInt64(field2, writer);
         }
         // result is always sent, so the receiver sees it even when it is 0.
         int field3 = (int)value.result;
-        ProtoWriter.WriteFieldHeader(3, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(3, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field3, writer);
         // The message string is skipped when null or empty. An empty message and a missing one are
         // therefore the same on the wire.
@@ -1095,13 +1095,13 @@ public sealed class ChatMessageSerializer : TypeModel
         int field5 = (int)value.status;
         if (field5 != 0)
         {
-        ProtoWriter.WriteFieldHeader(5, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(5, WireType.Variant, writer);
         ProtoWriter.WriteInt32(field5, writer);
         }
         long field6 = (long)value.transactionId;
         if (field6 != 0L)
         {
-        ProtoWriter.WriteFieldHeader(6, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(6, WireType.Variant, writer);
         ProtoWriter.WriteInt64(field6, writer);
         }
         // Method 0 is omitted here, which differs from SendMessage, where method is always
@@ -1111,7 +1111,7 @@ public sealed class ChatMessageSerializer : TypeModel
         {
         // The header goes out before the range check in the switch. A value outside 0 to 13 throws
         // after the header byte 0x38 is already written.
-        ProtoWriter.WriteFieldHeader(7, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(7, WireType.Variant, writer);
             switch (field7)
             {
             default:
@@ -1668,7 +1668,7 @@ public sealed class ChatMessageSerializer : TypeModel
         }
         // The header and a zero seq together make the two bytes 0x08 0x00.
         long field = (long)value.seq;
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
         ProtoWriter.WriteInt64(field, writer);
         string field2 = (string)value.sNo;
         if (field2 != null)
@@ -1679,7 +1679,7 @@ public sealed class ChatMessageSerializer : TypeModel
         // Unlike ReturnMessage, method 0 is written here. Only values 0 to 13 are accepted, and
         // anything else throws after the header byte 0x18.
         Method field3 = (Method)value.method;
-        ProtoWriter.WriteFieldHeader(3, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(3, WireType.Variant, writer);
         switch (field3)
         {
         default:

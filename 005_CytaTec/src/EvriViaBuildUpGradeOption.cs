@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using FileProtocol;
 
 public class EvriViaBuildUpGradeOption : EvriViaUI 
 {

@@ -1,4 +1,3 @@
-using hive;
 using UnityEngine;
 
 /// <summary>

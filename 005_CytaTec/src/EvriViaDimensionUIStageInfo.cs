@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using GameDataEditor;
-using UserDataEditor;
-using Holoville.HOTween;
 
 /// <summary>
 /// Panel for the selected stage: fills five enemy slots, marks defeated ones, loads their 3D models

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using GameDataEditor;
-using UserDataEditor;
-using Holoville.HOTween;
 
 /// <summary>
 /// One stage marker on the map: look and effects depend on how its number compares to the current

@@ -1,10 +1,4 @@
 using UnityEngine;
-using ProtocolBuff;
-using ProtocolBuff.Enums;
-using ProtocolStruct;
-using ProtocolStruct.Common.Data;
-using ProtocolBuff64;
-using ChatMessage;
 
 /// <summary>
 /// Popup that shows the worn item on the left and a candidate on the right, and asks for

@@ -1,13 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ProtocolBuff;
-using ProtocolBuff.Enums;
-using ProtocolStruct;
-using ProtocolStruct.Common.Data;
-using ProtocolBuff64;
 using System;
 using System.Linq;
-using ChatMessage;
 
 public class EvriViaEquipItem_EquipInfo : EvriViaUI
 {

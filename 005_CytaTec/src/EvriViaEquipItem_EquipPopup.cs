@@ -1,10 +1,4 @@
 using UnityEngine;
-using ProtocolBuff;
-using ProtocolBuff.Enums;
-using ProtocolStruct;
-using ProtocolStruct.Common.Data;
-using ProtocolBuff64;
-using ChatMessage;
 
 public class EvriViaEquipItem_EquipPopup : EvriViaUI
 {

@@ -1,11 +1,5 @@
 using UnityEngine;
-using ProtocolBuff;
-using ProtocolBuff.Enums;
-using ProtocolStruct;
-using ProtocolStruct.Common.Data;
-using ProtocolBuff64;
 using System;
-using ChatMessage;
 
 /// <summary>
 /// Hero stat sheet with four equipment slots; selecting a slot shows that item's details.

@@ -1,11 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ProtocolBuff;
-using ProtocolBuff.Enums;
-using ProtocolStruct;
-using ProtocolStruct.Common.Data;
-using ProtocolBuff64;
-using ChatMessage;
 
 public class EvriViaEventDungeon : EvriViaUI
 {

@@ -1,7 +1,4 @@
 using System;
-using CommandExtensions;
-using CodeStage.AntiCheat.ObscuredTypes;
-using DG.Tweening;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using NSPROTO;
 
 /// <summary>
 /// Builds the hero encyclopedia: one tab per class, each fed every unit and keeping only those of

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using NSPROTO;
 
 /// <summary>
 /// One class tab: holds the units of one job type and a slot per unit in its grid.

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using BravelyDefault.GoogleAnalyze;
-using BestHTTP.JSON;
 
 /// <summary>
 /// Hub menu for the hero-management screens; each button opens one sub-screen and hides the black

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using NSPROTO;
 
 /// <summary>
 /// Preview panel for one hero: model, texts, skills and stats for a chosen level, grade and

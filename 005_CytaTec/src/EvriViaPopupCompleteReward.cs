@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetworkLocalDefine;
 
 
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetworkLocalDefine;
 
 
 public class EvriViaPopup_UnitInven : EvriViaUI

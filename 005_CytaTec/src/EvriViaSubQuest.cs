@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ClientCommon;
 
 /// <summary>
 /// Tracks one stage side objective; success needs both the objective condition and a cleared stage,

@@ -1,4 +1,3 @@
-using brameren.Localization;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using NetworkCommon;
 
 /// <summary>
 /// Screen for the boss dungeon: tab 0 shows the boss list, every later tab shows the ranking panel,

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using NetworkCommon;
 
 /// <summary>
 /// Ranking panel with three difficulty tabs ordered hard, normal, easy; each top-100 list is

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Quest;
 
 /// <summary>
 /// Builds a skill list for a hero or, for a boss, one row per phase; pressing a skill icon shows

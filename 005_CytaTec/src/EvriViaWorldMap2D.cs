@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cav.UI;
 
 /// <summary>
 /// Zoomed-out 2D world map: drag panning limited by maxWidth and maxHeight, zoom tweens, and taps

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ProtocolBuffer;
 using UnityEngine;	
 /// <summary>
 /// Inventory screen; slots holds the shown entries and _unusedItemSlots is a pool of hidden slot
