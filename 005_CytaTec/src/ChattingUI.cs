@@ -78,7 +78,7 @@ public class ChattingUI : EvriViaUI
 	
 	void _SendChatMessage(string msg)
 	{
-		BravelyChronicle.SendMessage request = EvriViaChatManager.NewSendMessage( BravelyChronicle.Method.SEND_CHAT_CHANNEL);
+		BravelyChronicle.SendMessage request = EvriViaChatManager.NewSendMessage( BravelyChronicle.Method.CHAT_CHANNEL);
 		
 		request.chatChannel.content = msg;
 		request.chatChannel.icon = DataManager.instance.UdUserInfo.userDelegateUnit.ToString();

@@ -1,9 +1,10 @@
 public delegate bool DelegateFunction(TriggerFunction function, object[] param);
 /// <summary>
-/// Values start at 1. End is one past the last type, so valid drops are 1 to 6.
+/// None (0) is no drop; the drops start at 1. End is one past the last type, so valid drops are 1 to 6.
 /// </summary>
 public enum DropType
 {
+	None = 0,       // no drop.
 	Item = 1,       // 아이템.
 	Equip = 2,      // 장비.
 	Dia = 3,        // 보석.

@@ -17,26 +17,26 @@ public class DataManager : MonoBehaviour {
 
 	#region User
 
-	public UdUser				UdUserInfo = null;					// 유저 정보			
-	public UdStamina			UdStaminaInfo = null;				// 스테미나 정보
-	public UdBooster			UdBoosterInfo = null;				// 부스터 정보
-	public UdLastPlayed			UdLastPlayedInfo = null;			// 마지막 플레이 정보 
-	public UdMaxPlayed			UdMaxPlayedInfo = null;				// 최대 플레이 정보
-	public UdAttention			UdAttentionInfo = null;				// 세력도 정보
-	public UdDimension			UdDimensionInfo = null;				// 차원 던전 정보
+	public UdUser				UdUserInfo;					// 유저 정보			
+	public UdStamina			UdStaminaInfo;				// 스테미나 정보
+	public UdBooster			UdBoosterInfo;				// 부스터 정보
+	public UdLastPlayed			UdLastPlayedInfo;			// 마지막 플레이 정보 
+	public UdMaxPlayed			UdMaxPlayedInfo;				// 최대 플레이 정보
+	public UdAttention			UdAttentionInfo;				// 세력도 정보
+	public UdDimension			UdDimensionInfo;				// 차원 던전 정보
 	public UdDimensionUnit[]	UdDimensionUnitInfo = null;			// 차원 던전의 유닛 정보
 	public UdDailyDungeonSchedule UdDailyDungeonScheduleInfo = null;// 일일 던전 스캐줄 정보
-	public UdRaid				UdRaid = null;						// 레이드 정보
-	public UdRaidInfo			UdRaidInfo = null;					// 레이드 상세 정보
-	public UdBoss				UdBoss = null;						// 보스 정보
+	public UdRaid				UdRaid;						// 레이드 정보
+	public UdRaidInfo			UdRaidInfo;					// 레이드 상세 정보
+	public UdBoss				UdBoss;						// 보스 정보
 	public UnitStoreList[]		UdUnitStoreListInfo = null;			// 유닛 상점 목록 정보
 	public GdItemStore[]		UdItemStoreListInfo = null;			// 아이템 상점 목록 정보
 	public GdEquipStore[]		UdEquipStoreListInfo = null;		// 장비 상점 목록 정보
 	public UdMissionGeneral[]	UdMissionGeneralInfo = null;		// 일반 미션 목록 정보
 	public UdMissionPeriod[]	UdMissionPeriodInfo = null;			// 기간 미션 목록 정보
-	public UdIntrusion			UdIntrusionInfo = null;				// 침공 정보
+	public UdIntrusion			UdIntrusionInfo;				// 침공 정보
 	public BravelyChronicle.InviteIntrusion inviteIntrusionInfo = null; // 침공 초대 정보
-	public UdArena				UdArenaInfo = null;					// 아레나 정보
+	public UdArena				UdArenaInfo;					// 아레나 정보
 	public int					userArenaScore = 0;					// 아레나의 유저 점수
 	public int					userArenaRanking = 0;				// 아레나의 유저 랭킹
 	public int					userArenaAddScore = 0;				// 아레나의 추가될 유저 점수

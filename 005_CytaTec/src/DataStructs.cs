@@ -275,7 +275,7 @@ public struct GdItemStore : GdBase, GdStoreBase
     {
         get
         {
-            if (_storeCost.costType == CostType.UNDEFINED)
+            if (_storeCost.costType == StoreCostType.None)
                 _storeCost = new StoreCost(this);
             return _storeCost;
         }

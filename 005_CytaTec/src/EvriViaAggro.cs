@@ -211,7 +211,7 @@ public class EvriViaAggro
         }
         if (target.isInvincible)
             return false;
-        if (target.GetParty() == unit.GetParty())
+        if (target.GetParty(false) == unit.GetParty(false))
             return false;
 
         return true;

@@ -84,7 +84,7 @@ public class EvriViaAggroIndicator : MonoBehaviour {
         if (from.party == target.party) {
             color = Color.green;
         }
-        else if (from.party.type == EvriViaParty.Type.Monster) {
+        else if (from.party.type == EvriViaParty.Type.Other) {
             color = new Color(1,.5f,0);
         }
 
@@ -172,7 +172,7 @@ public class EvriViaAggroIndicator : MonoBehaviour {
         }
 
         // Do not show indicator for me that is not party leader and do not own target
-        if (me.party.type == EvriViaParty.Type.Player && (target == null || me.party != target.party || me == target)) {
+        if (me.party.type == EvriViaParty.Type.My && (target == null || me.party != target.party || me == target)) {
             return;
         }
 

@@ -78,7 +78,7 @@ public class EvriViaAggroManager : MonoBehaviour
         {
             to.aggro.GetDamage(@from, damage);
 
-            foreach (EvriViaUnit unit in to.GetParty().members)
+            foreach (EvriViaUnit unit in to.GetParty(false).members)
             {
                 if (unit != to)
                     unit.aggro.AddAggro(from, damage*0.1f);
@@ -90,7 +90,7 @@ public class EvriViaAggroManager : MonoBehaviour
     {
         // Heals only create threat when healer and target are in the same party. "from" must not
         // be null here.
-        if (to != null && @from.GetParty().Equals(to.GetParty()))
+        if (to != null && @from.GetParty(false).Equals(to.GetParty(false)))
         {
             to.aggro.GetHeal(@from, heal);
         }

@@ -271,8 +271,8 @@ public class EvriViaArenaLobby : EvriViaUI
 
                     EvriViaUserPointManager.Init(data.CurrentDate); // update timestamp
 
-                    EvriViaUserSettings.SetPartyMembers((int)PartyKind.Arena, data.UdParty.GetUnitIds());
-                    EvriViaUserSettings.SetPartyFormation((int)PartyKind.Arena, data.UdParty.formationId);
+                    EvriViaUserSettings.SetPartyMembers(EvriViaUserSettings.PARTY_NUMBER_ARENA, data.UdParty.GetUnitIds());
+                    EvriViaUserSettings.SetPartyFormation(EvriViaUserSettings.PARTY_NUMBER_ARENA, data.UdParty.formationId);
 
                     // The tier row is looked up from the score; this throws if the tier id is not
                     // a key in GdArenaScoreInfo.

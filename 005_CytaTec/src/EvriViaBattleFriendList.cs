@@ -221,7 +221,7 @@ public class EvriViaBattleFriendList : EvriViaUI {
         if(_gdQuests != null && _gdQuests.Length > 0)
             ui.SubStageIdx = _gdQuests[0].id.ToString();
   
-        ui.ShowSubPanel(EvriViaSubStageInfo.STATE.STAGEINFO, force: true);
+        ui.ShowSubPanel(EvriViaSubStageInfo.STATE.STAGEINFO, isRefresh: true);
         /** 스테이지 정보 : 종료 */
     }
 }

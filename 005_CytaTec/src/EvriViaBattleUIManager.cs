@@ -240,9 +240,9 @@ public class EvriViaBattleUIManager : EvriViaUI
 	{
 		this.cachedGameObject = base.gameObject;
 		this.isHoldMove = Global.isHoldMove;
-        // The auto-skill toggle appears only in Normal and EventDungeon. Tutorial hides the speed,
+        // The auto-skill toggle appears only in Quest and EventDungeon. Tutorial hides the speed,
         // auto-attack and pause controls.
-        _showsAutoToggle = Global.gameMode == GameMode.Normal || Global.gameMode == GameMode.EventDungeon;
+        _showsAutoToggle = Global.gameMode == GameMode.Quest || Global.gameMode == GameMode.EventDungeon;
         _showsSpeed2xToggle = Global.gameMode != GameMode.Tutorial;
         _showsAutoAttackToggle = Global.gameMode != GameMode.Tutorial;
 		_showsPauseButton = (Global.gameMode != GameMode.Tutorial);
@@ -670,7 +670,7 @@ public class EvriViaBattleUIManager : EvriViaUI
 			{
 				this.stageTitle_S.cachedTransform.parent.gameObject.SetActive(gameMode != GameMode.Tutorial);
 			}
-			// true shows the small title, false the large one. Only Normal and EventDungeon keep
+			// true shows the small title, false the large one. Only Quest and EventDungeon keep
 			// the small title with a stage number.
 			bool flag = true;
 			string str = string.Empty;
@@ -678,7 +678,7 @@ public class EvriViaBattleUIManager : EvriViaUI
 			{
 				this.stageNumber.text = string.Empty;
 			}
-			if (gameMode == GameMode.Normal)
+			if (gameMode == GameMode.Quest)
 			{
 				GdQuest gdQuest = DataManager.instance.GdQuestInfo[Global.GetCurrentModeStageID()];
 				GdStage gdStage = DataManager.instance.GdStageInfo[gdQuest.stageId];

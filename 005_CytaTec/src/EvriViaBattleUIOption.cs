@@ -105,9 +105,9 @@ public class EvriViaBattleUIOption : EvriViaUI {
 		
 		// Restores normal time before the scene load, since a pause may have left timeScale at 0.
 		Time.timeScale = 1f;
-		// StageEvent and Daily both return to the quest sub-stage; unlisted modes return to the
+		// EventDungeon and Daily both return to the quest sub-stage; unlisted modes return to the
 		// default main state.
-		if (Global.gameMode == GameMode.StageEvent) {
+		if (Global.gameMode == GameMode.EventDungeon) {
 			Global.mainUIState = MainUIState.SubStageQuest;
 		}
 		else if (Global.gameMode == GameMode.Daily) {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GameDataEditor;
 using UnityEngine;
-using EnhancedUI;
-using EnhancedUI.EnhancedScroller;
 
 /// <summary>
 /// Results screen for a finished battle. Set(isWin) must run first; every button handler returns

@@ -26,6 +26,20 @@ public class EvriViaBattleUISkillInfo : MonoBehaviour
     this.skillViewPrefab.gameObject.SetActive(false);
   }
 
+  /// <summary>
+  /// Adds an icon at the timeline's start that slides to its end over coolTime, then opens its card and goes.
+  /// </summary>
+  public void NewSkill(string skillIcon, string skillName, string skillText, float coolTime)
+  {
+    EvriViaBattleUISkillIcon icon = NGUITools.AddChild(this.gameObject, this.skillIconPrefab.gameObject).GetComponent<EvriViaBattleUISkillIcon>();
+    icon.battleSkillInfo = this;
+    this._skillIcons.Add(icon);
+    icon.iconSprite.depth += this._skillIconDepthMultiplier++;
+    icon.transform.localPosition = this.timelineStart.localPosition;
+    icon.Show(skillIcon, skillName, skillText, coolTime);
+    TweenPosition.Begin(icon.gameObject, coolTime, this.timelineEnd.localPosition).SetOnFinished((EventDelegate.Callback) (() => { icon.RequestShowSkillView(); icon.Hide(); }));
+  }
+
   public void HideSkillIcon(EvriViaBattleUISkillIcon icon)
   {
     // Ignores icons that are null or already removed, so a repeat call does not fade or destroy

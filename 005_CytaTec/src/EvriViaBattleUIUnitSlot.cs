@@ -192,11 +192,11 @@ public class EvriViaBattleUIUnitSlot : MonoBehaviour
         {
             if (this.gamePlayManager.controlType == EvriViaPlayManager.ControlType.Skill)
             {
-                // Only skills that take no target or area can be confirmed by tapping a portrait;
-                // others cancel.
-                if (this.gamePlayManager.controlSkillTargetArea.target == AttackSkillTargetType.notUse)
+                // Only single-ally skills can be confirmed by tapping a portrait (it picks one
+                // hero); others cancel.
+                if (this.gamePlayManager.controlSkillTargetArea.target == EvriViaUnit.TargetAreaInfo.Target.Ally)
                 {
-                    if (this.gamePlayManager.controlSkillTargetArea.area == AttackSkillTargetArea.notUse)
+                    if (this.gamePlayManager.controlSkillTargetArea.area == EvriViaUnit.TargetAreaInfo.Area.Single)
                     {
                         if (this.gamePlayManager.isResurrection)
                         {

@@ -76,12 +76,12 @@ public class EvriViaBoosterUI : EvriViaUI
             // shows as 2 and 15000 also shows as 1.
             expLabel.text = (udBooster.expBooster > 0) ? string.Format("{0}{1}", LocalizationManager.GT_Etc("booster_item_41"), string.Format(LocalizationManager.GT_Etc("booster_multiplier"), udBooster.expBooster / 10000)) : "-";
             // The expiry timestamp minus the current date gives the seconds left.
-            expTimeLabel.text = GlobalFunc.GetInstance().getTime(-(EvriViaUserPointManager.currentDate - EvriViaUserPointManager.GetTimestamp(udBooster.expBoosterTime)));
+            expTimeLabel.text = GlobalFunc.GetInstance().getTime((float)-(EvriViaUserPointManager.currentDate - EvriViaUserPointManager.GetTimestamp(udBooster.expBoosterTime)));
         }
 
         if (isOnGold) {
             goldLabel.text = (udBooster.goldBooster > 0) ? string.Format("{0}{1}", LocalizationManager.GT_Etc("booster_item_42"), string.Format(LocalizationManager.GT_Etc("booster_multiplier"), udBooster.goldBooster / 10000)) : "-";
-            goldTimeLabel.text = GlobalFunc.GetInstance().getTime(-(EvriViaUserPointManager.currentDate - EvriViaUserPointManager.GetTimestamp(udBooster.goldBoosterTime)));
+            goldTimeLabel.text = GlobalFunc.GetInstance().getTime((float)-(EvriViaUserPointManager.currentDate - EvriViaUserPointManager.GetTimestamp(udBooster.goldBoosterTime)));
         }
     }
 

@@ -175,7 +175,7 @@ public class EvriViaBossKhan : MonoBehaviour
         khan.animator.SetAnimationSpeed(clip, playForward ? 1 : -1);
 
         return khan.animator.PlayAnimation(clip,
-            wrapMode: WrapMode.Once, enqueue: true, playEvents: true);
+            wrapMode: WrapMode.Once, queued: true);
     }
 
     IEnumerator _FinishBrokenAnimation(bool left, float time)

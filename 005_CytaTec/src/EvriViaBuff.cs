@@ -47,6 +47,15 @@ public class EvriViaBuff
 		Overwrite,
 		Overlap,
 	}
+
+	/// <summary>
+	/// Extra bits of the unit's buff flags, after the stat bits: attack and spell power raised by a coefficient.
+	/// </summary>
+	public enum ExtBuffType
+	{
+		Berserk = CytaTec.StatType.Count,
+		Arcane,
+	}
 	#endregion
 	#region Public Fields
 
@@ -741,7 +750,7 @@ public class EvriViaBuff
 				if (_components[i].GetType().Equals(typeof(EvriViaBuffStat)))
 				{
 					var stat = _components[i] as EvriViaBuffStat;
-					for (int j = 0, count = (int)CytaTec.StatType.Max; j < count; ++j)
+					for (int j = 0, count = (int)CytaTec.StatType.Count; j < count; ++j)
 					{
 						var type = (CytaTec.StatType)j;
 						buffer[type] += stat.coefficientBuffer[type] * to.statInfo[type] + stat.constantBuffer[type];

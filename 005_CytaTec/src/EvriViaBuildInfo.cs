@@ -172,7 +172,7 @@ public class EvriViaBuildInfo : EvriViaUI
 
 		for (int i = 0; i < stats.Length; i++)
 		{
-			status = GdTownStructureAbility.GetStatName(stats[i], out icon);
+			status = GdTownStructureAbility.GetStatName(stats[i], ref icon);
 			// Row names use a single digit, so at most nine stats fit the naming.
 			tm = go.transform.FindChild(string.Format("Label_Status0{0}", i + 1));
 			// A stat with no name leaves its row hidden.

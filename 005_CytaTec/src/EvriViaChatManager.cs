@@ -218,7 +218,7 @@ public class EvriViaChatManager : MonoBehaviour
         send.chatChannel = new ChatChannel();
         break;
 
-      case Method.CHAT_CHANGE:
+      case Method.CHANGE_CHAT_CHANNEL:
         send.changeChatChannel = new ChangeChatChannel();
         break;
     }
@@ -334,7 +334,7 @@ public class EvriViaChatManager : MonoBehaviour
         }
         break;
 
-      case Method.CHAT_ENTER:
+      case Method.JOIN_CHAT_CHANNEL:
         if (msg.result == 0 && msg.sNo.Equals(DataManager.instance.UdUserInfo.sNo)) {
           // The logs are cleared only when the channel actually changes, so re-entering the same
           // channel keeps its history.
@@ -349,10 +349,10 @@ public class EvriViaChatManager : MonoBehaviour
         }
         break;
 
-      case Method.CHAT_LEAVE:
+      case Method.LEAVE_CHAT_CHANNEL:
         break;
 
-      case Method.CHAT_CHANGE:
+      case Method.CHANGE_CHAT_CHANNEL:
 
         // 이동 실패
         if (msg.result == (int)ErrorCode.CH_CHAT_CHANNEL_FULL) {
@@ -390,7 +390,7 @@ public class EvriViaChatManager : MonoBehaviour
         }
         break;
 
-      case Method.BROADCAST_CHANNEL:
+      case Method.BROADCAST_CHAT_CHANNEL:
         // 라이브 채팅 메시지
         if (msg.result == 0 && chatChannelId == msg.chatChannelId) {
 
@@ -407,13 +407,13 @@ public class EvriViaChatManager : MonoBehaviour
         }
         break;
 
-      case Method.FILTER_MESSAGE_UPDATE:
+      case Method.UPDATE_MESSAGE_FILTER:
         if (msg.result == 0) {
           _UpdateGdMessageFilter();
         }
         break;
 
-      case Method.MARQUEE_UPDATE:
+      case Method.UPDATE_NOTICE_MESSAGE:
         if (msg.result == 0) {
           _UpdateGdMessage();
         }
@@ -425,7 +425,7 @@ public class EvriViaChatManager : MonoBehaviour
         EvriViaUIManager.Inst.dismissPopup = true;
         break;
 
-      case Method.INFILTRATION_INVITE:
+      case Method.INVITE_INTRUSION:
         if (msg.result == 0) {
           _OnInviteIntrusion(msg);
         }
@@ -725,7 +725,7 @@ public class EvriViaChatManager : MonoBehaviour
       {
         // LOGOUT is queued before _Cleanup, which disconnects the client, so whether it is
         // delivered depends on the client's send queue.
-        var send = NewSendMessage(Method.LOGOUT);
+        var send = NewSendMessage(Method.CLOSE);
         Send(send);
       }
       _Cleanup();

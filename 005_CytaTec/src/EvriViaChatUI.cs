@@ -215,7 +215,7 @@ public class EvriViaChatUI : EvriViaUI {
 
         // The request carries both the current and the target channel id. The label updates only
         // on the next RefreshChannelLogs.
-        var message = EvriViaChatManager.NewSendMessage( Method.ChangeChatChannel );
+        var message = EvriViaChatManager.NewSendMessage( Method.CHANGE_CHAT_CHANNEL );
         message.changeChatChannel.currentChatChannelId = EvriViaChatManager.chatChannelId;
         message.changeChatChannel.changeChatChannelId = text;
 
@@ -234,7 +234,7 @@ public class EvriViaChatUI : EvriViaUI {
 
         UIInput.current.value = string.Empty;
 
-        var message = EvriViaChatManager.NewSendMessage( Method.Chat );
+        var message = EvriViaChatManager.NewSendMessage( Method.CHAT_CHANNEL );
         message.chatChannel.content = text;
         message.chatChannel.nickname = DataManager.instance.UdUserInfo.nickname;
         // The sender's icon is the icon name of the user's delegate unit, sent with each message.

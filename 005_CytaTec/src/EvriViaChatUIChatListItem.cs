@@ -42,7 +42,7 @@ public class EvriViaChatUIChatListItem : UIReuseScrollViewCell {
 
     public void Set( ReturnMessage recv ) {
 
-        if( recv.method == Method.Chat ) {
+        if( recv.method == Method.CHAT_CHANNEL ) {
             ChatChannel chatChannel = recv.chatChannel;
             // createDate is taken as milliseconds since the Unix epoch in UTC and shown in local
             // time. For example, 86,400,000 is 1970-01-02 00:00 UTC.
@@ -82,7 +82,7 @@ public class EvriViaChatUIChatListItem : UIReuseScrollViewCell {
 
             objMessage.SetActive( false );
 
-        } else if( recv.method == Method.OutChatChannel ) {
+        } else if( recv.method == Method.LEAVE_CHAT_CHANNEL ) {
             // The localized template gets the leaving player's nickname as {0}. Any other method
             // leaves the row as it was.
             string msg = string.Format( LocalizationManager.GT_Etc( "chat_out_message" ), recv.nickname );
@@ -91,7 +91,7 @@ public class EvriViaChatUIChatListItem : UIReuseScrollViewCell {
             objChatMessage.SetActive( false );
             objChatMyMessage.SetActive( false );
             msgLabel.text = msg;
-        } else if( recv.method == Method.EnterChatChannel ) {
+        } else if( recv.method == Method.JOIN_CHAT_CHANNEL ) {
             string msg = string.Format( LocalizationManager.GT_Etc( "chat_enter_message" ), recv.nickname );
 
             objMessage.SetActive( true );

@@ -16,12 +16,12 @@ public class EvriViaChatUILiveListItem : UIReuseScrollViewCell {
 
     public void Set( ReturnMessage recv ) {
 
-        if( recv.method == Method.BroadcastChatChannel ) {
+        if( recv.method == Method.BROADCAST_CHAT_CHANNEL ) {
 
             BroadcastChatChannel liveChannel = recv.broadcastChatChannel;
             label.text = GlobalFunc.GetLiveString( liveChannel );
 
-        } else if( recv.method == Method.InviteIntrusion ) {
+        } else if( recv.method == Method.INVITE_INTRUSION ) {
 
             InviteIntrusion intrusion = recv.inviteIntrusion;
             label.text = GlobalFunc.GetLiveString( intrusion );

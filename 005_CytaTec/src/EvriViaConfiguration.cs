@@ -23,6 +23,8 @@ public static class EvriViaConfiguration
         DrametorJP_BetaServer,
         DrametorJP_LiveServer,
         Beltelin_InServer,
+        HangameJP_LiveServer,
+        HangameJP_BetaServer,
     }
 
     /// <summary>

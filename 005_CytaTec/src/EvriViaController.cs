@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI;
 
 public class EvriViaController : MonoBehaviour
 {
@@ -527,7 +526,7 @@ public class EvriViaController : MonoBehaviour
 		
 		if (battleUIManager != null)
 		{
-			if (unit.GetParty().type == PartyData.PartyType.types.myparty)
+			if (unit.GetParty(false).type == EvriViaParty.Type.My)
 			{
 				battleUIManager.AddFriendUnit();
 			}

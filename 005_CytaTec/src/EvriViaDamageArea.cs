@@ -376,7 +376,7 @@ public class EvriViaDamageArea : MonoBehaviour
 		
 		// For a Cross area against the other party, collider checks are turned off when the zone
 		// is parented to the target itself.
-		if(target != null && transform.parent != null && _attackInfo.targetArea.party == EvriViaUnit.TargetAreaInfo.Party.Cross && _owner.party != _target.party)
+		if(target != null && transform.parent != null && _attackInfo.targetArea.party == EvriViaUnit.TargetAreaInfo.Party.Enemy && _owner.party != _target.party)
 		{
 			_checkCollider = !transform.parent.Equals(target.transform);
 		}

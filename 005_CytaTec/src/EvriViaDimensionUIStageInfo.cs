@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using GameDataEditor;
 
 /// <summary>
 /// Panel for the selected stage: fills five enemy slots, marks defeated ones, loads their 3D models
@@ -304,7 +303,7 @@ public class EvriViaDimensionUIStageInfo : EvriViaUI
 			Global.SetGameMode(GameMode.Dimension);
 			Global.SetCurrentModeStageID(stageID, 1);
 			
-			long[] activeUnits = EvriViaUserSettings.GetParty(EvriViaUserSettings.PartyType.Dimension);
+			long[] activeUnits = EvriViaUserSettings.GetParty(EvriViaUserSettings.PARTY_NUMBER_DIMENISON);
             bool unitDeleted = false;
 
 			for(int i = 0; i < activeUnits.Length; ++i)
@@ -325,7 +324,7 @@ public class EvriViaDimensionUIStageInfo : EvriViaUI
 			// The party is saved back only when a unit was actually removed.
 			if (unitDeleted)
 			{
-				EvriViaUserSettings.SetPartyMembers(EvriViaUserSettings.PartyType.Dimension, activeUnits);
+				EvriViaUserSettings.SetPartyMembers(EvriViaUserSettings.PARTY_NUMBER_DIMENISON, activeUnits);
 			}
 			
 			PartyManager puim = (PartyManager)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.PartyManager, false);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using GameDataEditor;
 
 /// <summary>
 /// One stage marker on the map: look and effects depend on how its number compares to the current

@@ -1,11 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DevExt;
 
-using AllyData = DSky.AllyData;
-using DSkyUtil = DSky.DSkyUtil;
-using MatchData = DSky.MatchData;
-using User = DSky.User;
 
 /// <summary>
 /// 게임 전체의 연출을 담당하는 클래스.(카메라 연출 포함)

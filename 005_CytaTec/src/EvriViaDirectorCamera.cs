@@ -308,7 +308,7 @@ public partial class EvriViaDirectorCamera : MonoBehaviour, ICameraAnimTimelineA
 				units.AddRange(aiTest.myUnits);
 				for(int n = 0, count = units.Count; n < count; ++n) {
 					EvriViaUnit unit = units[n];
-					if(unit != null && unit.tracingReason >= NTracingReason.TRACING_BY_ATTACK && unit.tracingTarget != null && units.Contains(unit.tracingTarget) == false) {
+					if(unit != null && unit.tracingReason >= EvriViaUnit.TracingReason.Attack && unit.tracingTarget != null && units.Contains(unit.tracingTarget) == false) {
 						units.Add(unit.tracingTarget);
 					}
 				}

@@ -536,19 +536,19 @@ public class EvriViaEquipItem : EvriViaUI
                 //스탯
                 switch( udEquip.valueType )
                 {
-                    case (int)GlobalFunc.AttributeIndex.PHYSICBASIS:         //공격력 
+                    case (int)ItemEquip.ItemType.Sword:         //공격력 
                         strTemp = LocalizationManager.GT_Etc( "st_atk" );
                         break;
                         
-                    case (int)GlobalFunc.AttributeIndex.MAGICBASIS:          //주문력
+                    case (int)ItemEquip.ItemType.Magic:          //주문력
                         strTemp = LocalizationManager.GT_Etc( "st_magic" );
                         break;
                         
-                    case (int)GlobalFunc.AttributeIndex.PHYSICDEFBASIS:      //방어력
+                    case (int)ItemEquip.ItemType.Armor:      //방어력
                         strTemp = LocalizationManager.GT_Etc( "st_armor" );
                         break;
                         
-                    case (int)GlobalFunc.AttributeIndex.MAGICDEFBASIS:       //마법저항력
+                    case (int)ItemEquip.ItemType.MagicArmor:       //마법저항력
                         strTemp = LocalizationManager.GT_Etc( "st_resist" );
                         break;
                 }

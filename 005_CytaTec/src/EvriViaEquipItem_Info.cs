@@ -131,7 +131,7 @@ public class EvriViaEquipItem_Info : EvriViaUI
 	{
 		CytaTec.StatBuffer outputs = null;
 
-		UdUnitStatInfo status = udUnit.GetStatInfo(true, true);
+		CytaTec.StatInfo status = udUnit.GetStatInfo(true, true);
 		outputs = status.outputs;
 
 		_labelValue[0].text = outputs[CytaTec.StatType.HP].ToString("N0");

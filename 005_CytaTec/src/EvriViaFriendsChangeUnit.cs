@@ -43,7 +43,7 @@ public class EvriViaFriendsChangeUnit : MonoBehaviour
 		{
 			// The server call runs only after the confirmation popup callback, and only if a
 			// candidate slot is showing.
-			EvriViaUIManager.Inst.ShowPopup(msg: LocalizationManager.GT_Etc("friend_warning_change_unit"), callback: (EvriViaUIPopup.Result obj) =>
+			EvriViaUIManager.Inst.ShowPopup(message: LocalizationManager.GT_Etc("friend_warning_change_unit"), okHandler: (EvriViaUIPopup.Result obj) =>
 				{
 					long newUserDelegateUnit = this.newUnitSlot.unitSeq;
 					// Picking the hero that is already the delegate skips the request and shows an
@@ -67,7 +67,7 @@ public class EvriViaFriendsChangeUnit : MonoBehaviour
 									this.newUnitSlot.gameObject.SetActive(false);
 				
 									// changed success
-									EvriViaUIManager.Inst.ShowPopup(msg: LocalizationManager.GT_Etc("friend_change_unit_success"));
+									EvriViaUIManager.Inst.ShowPopup(message: LocalizationManager.GT_Etc("friend_change_unit_success"));
 									EvriViaUserInfoUI userInfoUI = EvriViaUIManager.Inst.GetUI<EvriViaUserInfoUI>(EvriViaUIManager.Kind.Common_UserInfo);
 									if(userInfoUI != null)
 									{
@@ -86,13 +86,13 @@ public class EvriViaFriendsChangeUnit : MonoBehaviour
 					}
 					else
 					{
-						EvriViaUIManager.Inst.ShowPopup(msg: LocalizationManager.GT_Etc("friend_change_unit_error"));
+						EvriViaUIManager.Inst.ShowPopup(message: LocalizationManager.GT_Etc("friend_change_unit_error"));
 					}
 				});
 		}
 		else
 		{
-			EvriViaUIManager.Inst.ShowPopup(msg: LocalizationManager.GT_Etc("friend_change_unit_error2"));
+			EvriViaUIManager.Inst.ShowPopup(message: LocalizationManager.GT_Etc("friend_change_unit_error2"));
 		}
 	}
 	

@@ -226,7 +226,7 @@ public class EvriViaFriendsList : MonoBehaviour
 					// Inviting one's own short code is refused locally without a request.
 					if(validSNo.Equals(DataManager.instance.UdUserInfo.GetShortSNo()))
 					{
-						EvriViaUIManager.Inst.ShowPopup(msg: LocalizationManager.GT_Etc("error_code_1182"));
+						EvriViaUIManager.Inst.ShowPopup(message: LocalizationManager.GT_Etc("error_code_1182"));
 					}
 					else
 					{
@@ -235,7 +235,7 @@ public class EvriViaFriendsList : MonoBehaviour
 				}
 				else
 				{
-					EvriViaUIManager.Inst.ShowPopup(msg: LocalizationManager.GT_Etc("friend_error_sno"));	
+					EvriViaUIManager.Inst.ShowPopup(message: LocalizationManager.GT_Etc("friend_error_sno"));	
 				}
 			}
 		}
@@ -310,7 +310,7 @@ public class EvriViaFriendsList : MonoBehaviour
 			// The waiting list under the add-friend tab is refreshed directly so the new invite
 			// shows at once.
 			EvriViaUIManager.Inst.GetUI<EvriViaFriendsManagement>(EvriViaUIManager.Kind.FriendsManagement).addFriend.waitingFriends.SetData(c.UdFriendDomain);
-			EvriViaUIManager.Inst.ShowPopup(msg: LocalizationManager.GT_Etc("friend_invite_success"));
+			EvriViaUIManager.Inst.ShowPopup(message: LocalizationManager.GT_Etc("friend_invite_success"));
 		}
 		else
 		{

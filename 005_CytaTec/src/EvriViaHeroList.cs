@@ -38,7 +38,7 @@ public class EvriViaHeroList : MonoBehaviour
 		if (tabMage != null) tabMage.Init(heroInfo);
 		if (tabPriest != null) tabPriest.Init(heroInfo);
 
-		for (int i = 0; i < oList.list.Count; i++)
+		for (int i = 0; i < oList.list.Length; i++)
 		{
 			// Ids above 900000 are never listed in any tab.
 			if (oList.list[i].id > 900000)

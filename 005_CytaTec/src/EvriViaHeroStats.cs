@@ -363,8 +363,8 @@ public class EvriViaHeroStats : EvriViaUI
 		{
 			if (labelDamageText != null)
 			{
-				if (_gdUnit.classType == (int)CytaTec.JobType.MAGE ||
-				    _gdUnit.classType == (int)CytaTec.JobType.PRIEST)
+				if (_gdUnit.classType == (int)CytaTec.JobType.Mage ||
+				    _gdUnit.classType == (int)CytaTec.JobType.Priest)
 				{
 					labelDamageText.text = LocalizationManager.GT_Etc("st_magic");
 				}

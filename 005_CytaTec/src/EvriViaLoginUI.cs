@@ -6,8 +6,6 @@ using BravelyChronicle;
 using MiniJSON;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Com.BelmeTix.Resource;
-using Com.BelmeTix;
 
 public class EvriViaLoginUI : EvriViaUI
 {
@@ -592,7 +590,7 @@ public class EvriViaLoginUI : EvriViaUI
 
 		// Keeps the UI manager alive across the scene change to Splash.
 		EvriViaUIManager.Inst.MakeUIPersistent();
-		SceneManager.LoadScene("Splash");
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Splash");
 	}
 	
 	private void _OnCheckAppVersionComplete(int abRev, int abRevision)
@@ -1567,7 +1565,7 @@ public class EvriViaLoginUI : EvriViaUI
 			fireFlake.SetActive(false);
 
 			EvriViaUIManager.Inst.ShowLoadingIndicator();
-			AsyncOperation ar = SceneManager.LoadSceneAsync("TutorialPrologue", LoadSceneMode.Additive);
+			AsyncOperation ar = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("TutorialPrologue", LoadSceneMode.Additive);
 			yield return ar;
 			// The login camera is turned off after the additive prologue scene is in, so the two
 			// scenes do not render at the same time; _PrologueEnd turns it back on.
@@ -1591,7 +1589,7 @@ public class EvriViaLoginUI : EvriViaUI
 			mainCam.gameObject.SetActive(true);
 		// The background fades in only if the prologue scene was unloaded; the resource loading
 		// below runs either way.
-		if (SceneManager.UnloadScene("TutorialPrologue"))
+		if (UnityEngine.SceneManagement.SceneManager.UnloadScene("TutorialPrologue"))
 		{
 			// Unloading takes effect at the end of the frame, so one frame is yielded before
 			// reactivating the background to be sure the prologue scene is gone.
@@ -1883,7 +1881,7 @@ public class EvriViaLoginUI : EvriViaUI
             _chatLoginWait = !EvriViaChatManager.login;
             if (_chatLoginWait)
             {
-                SendMessage sendMsg = EvriViaChatManager.NewSendMessage(Method.DIRECT);
+                SendMessage sendMsg = EvriViaChatManager.NewSendMessage(Method.LOGIN);
                 EvriViaChatManager.Send(sendMsg, delegate (SendMessage sp, ReturnMessage rp) {
                     // A null reply ends the wait at once through WaitChatLoginEnd.
                     if (rp == null)

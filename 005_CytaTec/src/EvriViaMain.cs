@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Cav;
 
 /// <summary>
 /// Startup and routing for the main scene: first launch or a reroll restart sets up services and

@@ -169,8 +169,8 @@ public class EvriViaMake : EvriViaUI
 
 	private void CreateTab()
 	{
-		GdEquipProduction gdEquipProduction = null;
-		GdEquip gdEquip = null;
+		GdEquipProduction gdEquipProduction = default(GdEquipProduction);
+		GdEquip gdEquip = default(GdEquip);
 		int equipType = 0;
 		int pageKind = (int)_nowTab;
 		GameObject goMainTab = null;
@@ -229,8 +229,8 @@ public class EvriViaMake : EvriViaUI
 		// Sub tabs are named after their equipType, so this yields the type the designs are
 		// filtered by.
 		int subTabKind = int.Parse(subTab.name);
-		GdEquipProduction gdEquipProduction = null;
-		GdEquip gdEquip = null;
+		GdEquipProduction gdEquipProduction = default(GdEquipProduction);
+		GdEquip gdEquip = default(GdEquip);
 		GameObject go = null;
 		for (int i = 0; i < DataManager.instance.GdEquipProductionInfo.Count; i++)
 		{
@@ -627,7 +627,7 @@ public class EvriViaMake : EvriViaUI
 			return false;
 		}
 
-		UdItem udItem = null;
+		UdItem udItem = default(UdItem);
 		for (int i = 0; i < materialIdx.Length; i++)
 		{
 			// A material id of 0 marks an empty slot and is skipped.

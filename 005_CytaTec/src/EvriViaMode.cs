@@ -5,9 +5,7 @@ using System.Linq;
 
 using Pathfinding;
 using PathologicalGames;
-using CoroutineBuilder;
 
-using FSMMonsterAI;
 
 using CytaTec;
 
@@ -1622,7 +1620,7 @@ public class EvriViaMode : MonoBehaviour
 
 				if (isInit)
 				{
-					EvriViaObjectMaker.SetUnitLDAttackEffects(unit);
+					EvriViaObjectMaker.SetUnitLDAttackEffects(unit, false);
 				}
 			}
 
@@ -1986,7 +1984,7 @@ public class EvriViaMode : MonoBehaviour
 	#endregion
 
 	#region * util methods
-	public Vector3 PointToPosition(Vector3 pos, Vector3 direction, int objectIdx, bool isStart = true, CytaTec.PartyFormation formationType = CytaTec.PartyFormation.Start)
+	public Vector3 PointToPosition(Vector3 pos, Vector3 direction, int objectIdx, bool isStart = true, PartyFormation formationType = PartyFormation.Start)
 	{
 		// Positions are kept at least 0.03 above zero so units do not sink below the ground.
 		if (pos.y < 0.03f)
@@ -2239,15 +2237,15 @@ public class EvriViaMode : MonoBehaviour
         switch ((Status)type)
         {
             case Status.criticalRate:
-                stat.coefficientBuffer[CytaTec.StatType.CriticalChance] += value;
+                stat.coefficientBuffer[CytaTec.StatType.CriticalRate] += value;
                 break;
 
             case Status.criticalDmg:
-                stat.coefficientBuffer[CytaTec.StatType.CriticalPower] += value;
+                stat.coefficientBuffer[CytaTec.StatType.CriticalDamage] += value;
                 break;
 
             case Status.hitRate:
-                stat.coefficientBuffer[CytaTec.StatType.ToHit] += value;
+                stat.coefficientBuffer[CytaTec.StatType.HitRating] += value;
                 break;
 
             case Status.atk:
@@ -2255,7 +2253,7 @@ public class EvriViaMode : MonoBehaviour
                 break;
 
             case Status.armorPenetration:
-                stat.coefficientBuffer[CytaTec.StatType.FlatArmorDefenseBreak] += value;
+                stat.coefficientBuffer[CytaTec.StatType.ArmorPenetration] += value;
                 break;
 
             case Status.spell:
@@ -2263,11 +2261,11 @@ public class EvriViaMode : MonoBehaviour
                 break;
 
             case Status.spellPenetration:
-                stat.coefficientBuffer[CytaTec.StatType.FlatResistDefenseBreak] += value;
+                stat.coefficientBuffer[CytaTec.StatType.SpellPenetration] += value;
                 break;
 
             case Status.hp:
-                stat.coefficientBuffer[CytaTec.StatType.MaxHP] += value;
+                stat.coefficientBuffer[CytaTec.StatType.HP] += value;
                 break;
 
             case Status.dodge:
@@ -2283,19 +2281,19 @@ public class EvriViaMode : MonoBehaviour
                 break;
 
             case Status.str:
-                stat.coefficientBuffer[CytaTec.StatType.FlatSTR] += value;
+                stat.coefficientBuffer[CytaTec.StatType.Strength] += value;
                 break;
 
             case Status.dex:
-                stat.coefficientBuffer[CytaTec.StatType.FlatDEX] += value;
+                stat.coefficientBuffer[CytaTec.StatType.Dexterity] += value;
                 break;
 
             case Status.integer:
-                stat.coefficientBuffer[CytaTec.StatType.FlatINT] += value;
+                stat.coefficientBuffer[CytaTec.StatType.Intelligence] += value;
                 break;
 
             case Status.con:
-                stat.coefficientBuffer[CytaTec.StatType.FlatCON] += value;
+                stat.coefficientBuffer[CytaTec.StatType.Constitution] += value;
                 break;
 
             default:

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SimpleJSON;
 
 /// <summary>
 /// Daily dungeon mode: up to three rounds, each against a monster group from the dungeon table,

@@ -86,7 +86,7 @@ public class EvriViaModeRaid : EvriViaMode
 			long sNo = party[i];
 			if (sNo != 0L)
 			{
-				UdUnit udUnit = DataManager.instance.GetUdUnit(sNo, false);
+				UdUnit udUnit = DataManager.instance.GetUdUnit(sNo);
 				EvriViaUnit evriViaUnit = EvriViaObjectMaker.MakeHeroUnit(udUnit, null);
 				if (evriViaUnit != null)
 				{

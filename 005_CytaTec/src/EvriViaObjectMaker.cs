@@ -254,7 +254,7 @@ public static class EvriViaObjectMaker
                 hudPoint.localPosition = new Vector3(0, hudPoint.localPosition.y, 0);
 
             if (gdNpc.npcType == (int)CytaTec.NPCType.Boss ||
-                gdNpc.npcType == (int)CytaTec.NPCType.EventBoss)
+                gdNpc.npcType == (int)CytaTec.NPCType.Raid)
             {
                 // 보스일 경우에는 EvriViaBoss 컴포넌트를 사용한다
                 unit = go.GetComponent<EvriViaBoss>();
@@ -975,7 +975,7 @@ public static class EvriViaObjectMaker
                 // A known equipment id overrides the dummy name given by the caller.
                 obj = gdEquip.objName;
 
-                string sceneName = SceneManager.GetActiveScene().name;
+                string sceneName = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
                 // 레벨씬에서만 특정 무기 등급 장착후 effect 표시
                 if (sceneName.Equals("LevelScene") == true)

@@ -234,8 +234,8 @@ public class EvriViaPanelEquipList : EvriViaUI
 	private void OnClickSortButton()
 	{
 		bool isActivity = false;
-		UdUnit udUnit = null;
-		GdUnit gdUnit = null;
+		UdUnit udUnit = default(UdUnit);
+		GdUnit gdUnit = default(GdUnit);
 		EvriViaHeroSlot go = null;
 
 		for (int i = 0; i < _list.Count; ++i)

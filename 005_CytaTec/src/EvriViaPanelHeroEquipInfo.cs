@@ -581,16 +581,16 @@ public class EvriViaPanelHeroEquipInfo : EvriViaUI
 			compareValue = udEquipCompare.itemValue;
 		}
 		switch (udEquip.valueType){
-		case (int)EquipValueType.ATK:
+		case (int)ItemEquip.ItemType.Sword:
 			name = LocalizationManager.GT_Etc("st_atk");
 			break;
-		case (int)EquipValueType.MAGIC:
+		case (int)ItemEquip.ItemType.Magic:
 			name = LocalizationManager.GT_Etc("st_magic");
 			break;
-		case (int)EquipValueType.ARMOR:
+		case (int)ItemEquip.ItemType.Armor:
 			name = LocalizationManager.GT_Etc("st_armor");
 			break;
-		case (int)EquipValueType.RESIST:
+		case (int)ItemEquip.ItemType.MagicArmor:
 			name = LocalizationManager.GT_Etc("st_resist");
 			break;
 		}

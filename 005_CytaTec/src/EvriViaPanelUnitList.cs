@@ -407,8 +407,8 @@ public class EvriViaPanelUnitList : EvriViaUI
 	private void OnClickSortButton()
 	{
 		bool isActivity = false;
-		UdUnit udUnit = null;
-		GdUnit gdUnit = null;
+		UdUnit udUnit = default(UdUnit);
+		GdUnit gdUnit = default(GdUnit);
 		EvriViaHeroSlot go = null;
 		
 		for (int i = 0; i < _list.Count; ++i)

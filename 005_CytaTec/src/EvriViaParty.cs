@@ -205,7 +205,7 @@ public class EvriViaParty : IEnumerable<EvriViaUnit>
         {
             // Membership goes through the unit's party setter, which calls back here; the else
             // branch is that callback, where the list is actually updated. Duplicates are ignored.
-            if (unit.GetParty() != this)
+            if (unit.GetParty(true) != this)
             {
                 // Trigger AddUnit() in unit.party property set.
                 unit.party = this;
@@ -225,7 +225,7 @@ public class EvriViaParty : IEnumerable<EvriViaUnit>
         {
             // Mirror of AddUnit: clearing unit.party calls back into the else branch, which
             // removes it from the list.
-            if (unit.GetParty() == this)
+            if (unit.GetParty(true) == this)
             {
                 // Trigger RemoveUnit() in unit.party property set.
                 unit.party = null;

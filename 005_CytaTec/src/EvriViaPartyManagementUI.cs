@@ -384,7 +384,7 @@ public class EvriViaPartyManagementUI : EvriViaUI {
 				DataManager.instance.UdArenaInfo = data.UdArena;
 
 				SoundManager.PlaySFX("Snd_SE_Battle_Enter");
-				SceneManager.NextScene("LevelScene", "Loading", onFinish: null, onProgress: null, newGameMode: GameMode.Quest);
+				SceneManager.NextScene("LevelScene", "Loading", worldState: GameMode.Quest);
 			} 
 			else if (data.Code == "1032")
 			{

@@ -80,7 +80,7 @@ public class EvriViaPartyManagementUIDetailsEquipInfo : MonoBehaviour {
 
 			equipSlots[i].gameObject.SetActive(udEquip.equipSeq != 0L);
 			if (udEquip.equipSeq != 0L) {
-				equipSlots[i].SetItem(udEquip, setCallback: false, focus: true, penalty: false);
+				equipSlots[i].SetItem(udEquip);
 
 				// Each click opens the equipment info panel for this item.
 				equipSlots[i].onClick = () => {

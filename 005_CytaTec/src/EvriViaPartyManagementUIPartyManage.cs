@@ -600,7 +600,7 @@ public class EvriViaPartyManagementUIPartyManage : EvriViaPartyManagementUI.SubV
 
     public void ChangeLeaderSkill()
     {
-        var heroInfo = (EvriViaUnitInfo)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.HeroInfo, isHide: false);
+        var heroInfo = (EvriViaUnitInfo)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.HeroInfo);
         heroInfo.Set(DataManager.instance.UdUserInfo.userLeaderUnit);
     }
 }

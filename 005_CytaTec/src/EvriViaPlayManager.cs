@@ -1239,7 +1239,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                 if(cutinEffect == _largeCutinEffect) {
                     // The large cut-in is mirrored on X for units not in my party, so enemy
                     // cut-ins face the other way.
-                    if(gameUnit.GetParty() == _myParty)
+                    if(gameUnit.GetParty(false) == _myParty)
                         cutinEffect.transform.parent.localScale = Vector3.one;
                     else
                         cutinEffect.transform.parent.localScale = new Vector3(-1.0f, 1.0f, 1.0f);
@@ -1448,9 +1448,9 @@ public class EvriViaPlayManager : MonoBehaviour {
                 if(_pickUnit != null)
                     _pickUnit.HideHighlight();
                 _pickUnit = pickUnit;
-                if(pickUnit.GetParty().type == EvriViaParty.Type.Other)
+                if(pickUnit.GetParty(false).type == EvriViaParty.Type.Other)
                     pickUnit.ShowHighlight(Color.red);
-                else if(pickUnit.GetParty().type == EvriViaParty.Type.My)
+                else if(pickUnit.GetParty(false).type == EvriViaParty.Type.My)
                     pickUnit.ShowHighlight(Color.cyan);
             }
         }
@@ -1482,7 +1482,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                     continue;
                 }
 
-                if(gameUnit.GetParty().type == EvriViaParty.Type.My) {
+                if(gameUnit.GetParty(false).type == EvriViaParty.Type.My) {
                     if(!isControlling && gameUnit.IsMinion())
                         continue;
                     if(first == null) {
@@ -1494,7 +1494,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                 else if(first == null) {
                     first = gameUnit;
                 }
-                else if(first.GetParty().type == EvriViaParty.Type.My) {
+                else if(first.GetParty(false).type == EvriViaParty.Type.My) {
                     first = gameUnit;
                 }
                 else
@@ -1760,7 +1760,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                 if(onUnitDragStart != null)
                     onUnitDragStart(_dragIndicator.from);
                 if(gameController != null)
-                    gameController.OnDragUnitStart(_dragIndicator.from);
+                    gameController.OnDragUnitStart(_dragIndicator.from, false);
             }
             else {
                 _dragIndicator.isActive = false;
@@ -1866,7 +1866,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                             mask ^= 24576;
                         }
                         // 아군
-                        else if(_skillIndicator.targetInfo.target == EvriViaUnit.TargetAreaInfo.Target.Friend) {
+                        else if(_skillIndicator.targetInfo.target == EvriViaUnit.TargetAreaInfo.Target.Ally) {
                             mask ^= 8192;
                         }
                         else if(_skillIndicator.targetInfo.target == EvriViaUnit.TargetAreaInfo.Target.Enemy) {
@@ -2328,7 +2328,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                     }
                     __pickUnit = pickedUnit;
                     if(__pickUnit != null) {
-                        __pickUnit.ShowHighlight(__pickUnit.GetParty() == _myParty ? Color.cyan : Color.red);
+                        __pickUnit.ShowHighlight(__pickUnit.GetParty(false) == _myParty ? Color.cyan : Color.red);
                     }
                 }
             }

@@ -636,7 +636,7 @@ public class EvriViaProjectile : MonoBehaviour
 		{
 			// Candidates come from the current target's own party, so the chain stays among that
 			// side's units.
-			var candidates = EvriViaUnit.GetList(to.GetParty().type);
+			var candidates = EvriViaUnit.GetList(to.GetParty(false).type);
 			EvriViaUnit nearestNewTo = null;
 			float minDistance = float.MaxValue;
 

@@ -2521,7 +2521,7 @@ public class EvriViaResourceManager : MonoBehaviour
             if (string.IsNullOrEmpty(gdDimension.battleStage1) == false)
                 ret.Add(GetLevelSceneAssetBundlePath(gdDimension.battleStage1));
 
-        } else if ( Global.gameMode == GameMode.Campaign || Global.gameMode == GameMode.EventDungeon) {
+        } else if ( Global.gameMode == GameMode.Quest || Global.gameMode == GameMode.EventDungeon) {
 
             GdQuest gdQuest = DataManager.instance.GdQuestInfo[ Global.GetModeStageID( Global.gameMode ) ];
             if (string.IsNullOrEmpty(gdQuest.battleStage1) == false)
@@ -2656,7 +2656,7 @@ public class EvriViaResourceManager : MonoBehaviour
         }
         else if (Global.gameMode == GameMode.Arena)
         {
-            UdArenaMatchInfo udArenaMatchInfo = DataManager.instance.arenaMatchInfo;
+            DataManager.ArenaMatchInfo udArenaMatchInfo = DataManager.instance.arenaMatchInfo;
 
             foreach (UdUnit udUnit in udArenaMatchInfo.unitList)
             {
@@ -2684,11 +2684,11 @@ public class EvriViaResourceManager : MonoBehaviour
                     ret.Add(abName);
             }                     
         }
-        else if (Global.gameMode == GameMode.Campaign || Global.gameMode == GameMode.Daily || 
+        else if (Global.gameMode == GameMode.Quest || Global.gameMode == GameMode.Daily || 
                  Global.gameMode == GameMode.Suppress || Global.gameMode == GameMode.Raid || Global.gameMode == GameMode.EventDungeon)
         {
             GdQuestBase questBase = null;
-            if (Global.gameMode == GameMode.Campaign || Global.gameMode == GameMode.EventDungeon)
+            if (Global.gameMode == GameMode.Quest || Global.gameMode == GameMode.EventDungeon)
             {
                 // quest
                 GdQuest gdQuest = DataManager.instance.GdQuestInfo[ Global.GetModeStageID( Global.gameMode ) ];

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using ValriVex.Framework.Utils;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ValriVex.Framework.Utils;
 using UnityEngine;
 
 /// <summary>

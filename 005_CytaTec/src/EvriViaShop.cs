@@ -13,6 +13,7 @@ public class EvriViaShop : EvriViaUI
 		StepUp = 6,				// 능력치 강화시 각인 10% 구입시 10캐쉬
 		ChargedDia = 7,			// 유료 캐시 할인
 		ItemCost = 8,           // 아이템으로 판매
+		SixStar = 9,            // six-star offers, left out of the hero tab
 	}
 
 	public delegate void SimpleEventDelegate();

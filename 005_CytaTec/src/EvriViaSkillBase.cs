@@ -485,7 +485,7 @@ public class EvriViaSkillBase : TriggerBase
     {
         if (zoom)
         {
-            EvriViaController.sharedInstance.gameDirector.cameraMove.Zoom();
+            EvriViaController.sharedInstance.gameDirector.cameraMove.Zoom(1f);
             zoom = false;
         }
         // A skill that never started the unit skill only resets when it has no cooldown. Otherwise

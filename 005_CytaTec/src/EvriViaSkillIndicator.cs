@@ -112,7 +112,7 @@ public class EvriViaSkillIndicator : MonoBehaviour {
 			// size-4 one, overriding the passed values.
 			targetInfo.sizeValue1 = 80f;
 		}
-		else if( targetInfo.area == EvriViaUnit.TargetAreaInfo.Area.None && targetInfo.target == EvriViaUnit.TargetAreaInfo.Target.Self ) {
+		else if( targetInfo.area == EvriViaUnit.TargetAreaInfo.Area.Single && targetInfo.target == EvriViaUnit.TargetAreaInfo.Target.Self ) {
 			indicator = _circleIndicator;
 			_circleIndicator.type = EvriViaCircleIndicator.Type.Single;
 			_circleIndicator.showsAxis = true;
@@ -128,7 +128,7 @@ public class EvriViaSkillIndicator : MonoBehaviour {
 			indicator.Set( targetInfo.sizeValue1, targetInfo.sizeValue2 );
 			indicator.transform.position = from.cachedTransform.position;
 			indicator.transform.rotation = from.cachedTransform.rotation;
-			if( from.party.type == EvriViaParty.Type.Ally ) {
+			if( from.party.type == EvriViaParty.Type.My ) {
 				indicator.color = Color.cyan;
 			} else {
 				indicator.color = Color.red;
@@ -219,7 +219,7 @@ public class EvriViaSkillIndicator : MonoBehaviour {
 			// For all-units areas the list is filled once per Show and then only re-highlighted,
 			// so units added later are not picked up.
 			if( _highlightedUnits.Count == 0 ) {
-				var units = EvriViaUnit.GetList( targetInfo.party == EvriViaUnit.TargetAreaInfo.Party.Ally ? EvriViaParty.Type.Ally : EvriViaParty.Type.Enemy );
+				var units = EvriViaUnit.GetList( targetInfo.party == EvriViaUnit.TargetAreaInfo.Party.Ally ? EvriViaParty.Type.My : EvriViaParty.Type.Other );
 				for( int i = 0, max = units.Count; i < max; ++i ) {
 					if( units[ i ] != from ) {
 						units[ i ].ShowHighlight( targetInfo.party == EvriViaUnit.TargetAreaInfo.Party.Ally ? Color.cyan : Color.red );
@@ -233,7 +233,7 @@ public class EvriViaSkillIndicator : MonoBehaviour {
 				}
 			}
 		}
-		else if( targetInfo.area == EvriViaUnit.TargetAreaInfo.Area.None ) {
+		else if( targetInfo.area == EvriViaUnit.TargetAreaInfo.Area.Single ) {
 			// A unit still targeted keeps its highlight instead of being hidden and shown again;
 			// all others are cleared.
 			bool foundEnemy = false;
@@ -268,7 +268,7 @@ public class EvriViaSkillIndicator : MonoBehaviour {
 			var units = from.FindTargets( info, false );
 			foreach( var unit in units ) {
 				if( unit != from ) {
-					unit.ShowHighlight( ( unit.party.type == EvriViaParty.Type.Ally ) ? Color.cyan : Color.red );
+					unit.ShowHighlight( ( unit.party.type == EvriViaParty.Type.My ) ? Color.cyan : Color.red );
 					_highlightedUnits.Add( unit );
 				}
 			}

@@ -45,7 +45,7 @@ public class EvriViaSkillNameEffectHUD : MonoBehaviour
     public void Show(EvriViaUnit unit, string skillName)
     {
         // Only units in the player's own party get a popup; null units are ignored.
-        if (unit == null || unit.GetParty(true).type != EvriViaParty.PartyType.Own)
+        if (unit == null || unit.GetParty(true).type != EvriViaParty.Type.My)
             return;
         // 튜토리얼 모드일 때는 SkillName이 나오지 않도록 수정
         if (Global.gameMode == GameMode.Tutorial || EvriViaUserSettings.cutIn == true) // 스킬연출 옵션 확인

@@ -538,7 +538,7 @@ public class EvriViaStageManager : MonoBehaviour {
 				float.TryParse( mapDatas["BattleCamFov"].ToString(), out battleCam.fov );
 			}
 
-			// Only battleCam is resolved; startCam's pos_v and rot_v stay at zero.
+			// Only battleCam is resolved; CamSettings.Resolve has nothing to do in the struct form.
 			battleCam.Resolve();
 			mapSettings.battleCam = battleCam;
 		}

@@ -240,7 +240,7 @@ public class EvriViaStrength_ItemList : EvriViaUI
 	private void SetMaterialItem(long material, bool isActive)
 	{
         InventoryItemSlot iconTemp = null;
-		GdItem gdItem = null;
+		GdItem gdItem = default(GdItem);
 		UdItem udItem;
 		Transform trnTemp = null;
 		gdItem = DataManager.instance.GdItemInfo[material.ToString()];

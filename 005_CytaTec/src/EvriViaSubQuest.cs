@@ -106,7 +106,7 @@ public class EvriViaSubQuest
 			foreach(EvriViaUnit unit in party)
 			{
 				//이 클래스가 섞여 있으면 실패!!
-				if(unit.job == (CharacterJob)targetValue)
+				if(unit.job == (CytaTec.JobType)targetValue)
 					_success = false;
 			}
 			break;

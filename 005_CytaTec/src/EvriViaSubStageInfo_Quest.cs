@@ -16,7 +16,7 @@ public class EvriViaSubStageInfo_Quest : EvriViaUI
 	public GameObject[] _goCloseCollider = null;
     public GameObject _objQuestslot;
     int _selectedTab = 0;
-    GdStage _gdStage = null;
+    GdStage _gdStage = default(GdStage);
     GdQuest[] _gdQuests = null;
     List<GdQuest> _filteredGdQuests = new List<GdQuest>(8);
     Dictionary<int, int> _questCountOfTypeDict = new Dictionary<int, int>();

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MiniJSON;
-using SimpleJSON;
 using NUnit.Framework;
 using System;
 

@@ -69,7 +69,7 @@ public class EvriViaTornado : MonoBehaviour
         // be hit again on later ticks.
         if (_isTornado == false)
         {
-            if (unit != null && unit.GetParty() == _targetParty && _units.Contains(unit) == false)
+            if (unit != null && unit.GetParty(false) == _targetParty && _units.Contains(unit) == false)
             {
                 unit.SkillDamage(_owner, _attackInfo.damage, _attackInfo.trueDamage, _attackInfo.attackType, _attackInfo.elementType);
                 unit.AddBuff(_buffId, _buffLevel, _owner);
@@ -79,7 +79,7 @@ public class EvriViaTornado : MonoBehaviour
         {
             // Units already lifted by any tornado are skipped so two tornadoes never fight over
             // one unit.
-            if (unit != null && unit.GetParty() == _targetParty && _units.Contains(unit) == false && unit.isTornado == false)
+            if (unit != null && unit.GetParty(false) == _targetParty && _units.Contains(unit) == false && unit.isTornado == false)
             {
                 _units.Add(unit);
 
@@ -425,7 +425,7 @@ public class EvriViaTornado : MonoBehaviour
 
             if (_owner != null)
             {
-                if (_owner.party.type == EvriViaParty.Type.PLAYER)
+                if (_owner.party.type == EvriViaParty.Type.My)
                 {
                     indicator.color = Color.cyan;
                 }

@@ -39,7 +39,7 @@ public class EvriViaTownInfo_Stat : EvriViaUI
 		int index = System.Convert.ToInt32(temp);
 		double[] status = null;
 
-		UdTownStructure.GetStatus(index, out status);
+		UdTownStructure.GetStatus(index, ref status);
 		SetStat(status);
 	}
 }

@@ -260,7 +260,7 @@ public class EvriViaTownMgr : EvriViaUI
                 rm.unitId = gdu.id;
                 rm.NodeParent = goNodeParent;
                 _roamingUnitList.Add(rm);
-            },_autoSetting:true);
+            });
         }
     }
 
@@ -1374,7 +1374,7 @@ public class EvriViaTownMgr : EvriViaUI
                     }
                     else
                     {
-                        ngsi.NowBtnState = uts.nextStructureId == 0 ? EvriViaStructureInfo.BtnState.Info : EvriViaStructureInfo.BtnState.Info_Upgrade;
+                        ngsi.NowBtnState = uts.nextStructureId == 0 ? EvriViaStructureInfo.BtnState.Info_Normal : EvriViaStructureInfo.BtnState.Info_Upgrade;
                     }
                     // 정보 셋팅
                     ngsi.StructureID = structureID;

@@ -321,7 +321,7 @@ public class EvriViaTownUpGradeInfo : EvriViaUI
             // item 생성.
             GameObject goItem = CreateItem();
             GdItem gdItem = DataManager.instance.GdItemInfo[itemIDs[i]];
-            UdItem udItem = null;
+            UdItem udItem = default(UdItem);
             // Items the user does not own count as 0.
             DataManager.instance.UdItemInfo.TryGetValue(itemIDs[i], out udItem);
 
@@ -361,7 +361,7 @@ public class EvriViaTownUpGradeInfo : EvriViaUI
             // 아이템 갯수 하는 중...
             tempTransform = goItem.transform.FindChild("Label_Amount");
             UILabel label = tempTransform.GetComponent<UILabel>();
-            long haveCount = (udItem != null) ? udItem.itemCount : 0;
+            long haveCount = udItem.itemCount;
             label.text = string.Format("{0}/{1}", haveCount, itemCounts[i]);
             if (haveCount < itemCounts[i])
             {

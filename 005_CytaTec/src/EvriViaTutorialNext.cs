@@ -264,7 +264,7 @@ public class EvriViaTutorialNext : MonoBehaviour
         GlobalFunc.ReleaseBGMTutorialResources();
         EvriViaUIManager.Inst.MakeUIPersistent();
 
-        SceneManager.LoadScene("Town");
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
     }
 
     public void OnGachaResult()

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using System;
 
-using NetworkLocalDefine;
 
 using System.Security.Cryptography;
 

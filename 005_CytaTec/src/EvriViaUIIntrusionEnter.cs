@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 using BravelyChronicle;
 
 /// <summary>

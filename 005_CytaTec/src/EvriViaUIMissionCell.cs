@@ -16,7 +16,7 @@ public class EvriViaUIMissionCell : MonoBehaviour {
 	public GameObject	missionGauge;
 	public UIButton		buttonReceive;
 
-	private EvriViaUIMission.MissionData _data = null;
+	private EvriViaUIMission.MissionData _data;
 	private int _index = 0;
 
 	private bool _isPeriod = false;

@@ -10,7 +10,7 @@ public class EvriViaUIMissionTab : MonoBehaviour {
 	public GameObject	missionGauge;
 	public UIButton		buttonReceive;
 
-	private EvriViaUIMission.MissionData _data = null;
+	private EvriViaUIMission.MissionData _data;
 
 	public EvriViaUIMission.MissionData data { get { return _data; } }
 

@@ -382,7 +382,7 @@ public class EvriViaUIPopup : EvriViaUI
 	private void _ToggleColliders(bool on)
 	{
 		Collider[] colliders = GetComponentsInChildren<Collider>();
-		for (var i=0,max=colliders.Length; i<max; ++i)
+		for (int i=0,max=colliders.Length; i<max; ++i)
 		{
 			colliders[i].enabled = on;
 		}

@@ -195,11 +195,11 @@ public class EvriViaUIStageSkillInfo : MonoBehaviour
         }
 
 
-        // In adventure mode the skill panel appears only for boss NPCs, even when valid skills
+        // In quest mode the skill panel appears only for boss NPCs, even when valid skills
         // exist.
-        if(Global.gameMode == GameMode.ADVENTURE)
+        if(Global.gameMode == GameMode.Quest)
         {
-            isValid = isValid && npc.npcType == (int)Defines.DungeonNpcType.BOSS;
+            isValid = isValid && npc.npcType == (int)CytaTec.NPCType.Boss;
         }
         skillInfo.SetActive(isValid);
     }

@@ -51,6 +51,7 @@ public class EvriViaUnit : MonoBehaviour
         Trace,
         Attack,
         Heal,
+        Escape,
     }
 
     public struct TargetAreaInfo {
@@ -1724,7 +1725,7 @@ public class EvriViaUnit : MonoBehaviour
 
                 // Debuffs whose source has died end at once, unless their dispel type lets them
                 // outlive the caster.
-                if (!buff.from.isAlive && buff.isDebuff && (buff.dispelType == EvriViaBuff.DispelType.No || buff.dispelType == EvriViaBuff.DispelType.Disable))
+                if (!buff.from.isAlive && buff.isDebuff && (buff.dispelType == EvriViaBuff.DispelType.Enable || buff.dispelType == EvriViaBuff.DispelType.Disable))
                 {
                     ended = true;
                 }
@@ -3829,7 +3830,7 @@ public class EvriViaUnit : MonoBehaviour
 
                     if (buff2.id == buff.id)
                     {
-                        if (buff.duplicateOption == EvriViaBuff.DuplicateOption.Reject)
+                        if (buff.duplicateOption == EvriViaBuff.DuplicateOption.UseCurrent)
                         {
                             return 0;
                         }
@@ -4167,7 +4168,7 @@ public class EvriViaUnit : MonoBehaviour
             {
                 int random = UnityEngine.Random.Range(0, candidates.Count);
 
-                if (candidates[random].dispelType == EvriViaBuff.DispelType.No)
+                if (candidates[random].dispelType == EvriViaBuff.DispelType.Enable)
                 {
                     RemoveBuff(candidates[random].id);
                 }
@@ -4185,7 +4186,7 @@ public class EvriViaUnit : MonoBehaviour
         {
             EvriViaBuff buff = _buffs[i];
 
-            if (buff.id == id && buff.dispelType == EvriViaBuff.DispelType.No)
+            if (buff.id == id && buff.dispelType == EvriViaBuff.DispelType.Enable)
             {
                 _buffs.RemoveAt(i--);
                 buff.End();

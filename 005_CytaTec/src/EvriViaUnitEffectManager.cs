@@ -195,44 +195,44 @@ public class EvriViaUnitEffectManager : MonoBehaviour
 
         if (ap != 0)
         {
-            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_ap"), (ap > 0) ? "▲" : "▼"), (ap > 0) ? HudColor.Green : HudColor.Red);
+            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_ap"), (ap > 0) ? "▲" : "▼"), (ap > 0) ? HudColor.GREEN : HudColor.RED);
         }
 
         if (sp != 0)
         {
-            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_sp"), (sp > 0) ? "▲" : "▼"), (sp > 0) ? HudColor.Green : HudColor.Red);
+            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_sp"), (sp > 0) ? "▲" : "▼"), (sp > 0) ? HudColor.GREEN : HudColor.RED);
         }
 
         // Attack speed is inverted: a negative change counts as an improvement, so it shows as up
         // and green.
         if (speed != 0)
         {
-            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_as"), (speed < 0) ? "▲" : "▼"), (speed < 0) ? HudColor.Green : HudColor.Red);
+            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_as"), (speed < 0) ? "▲" : "▼"), (speed < 0) ? HudColor.GREEN : HudColor.RED);
         }
 
         if (ms != 0)
         {
-            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_ms"), (ms > 0) ? "▲" : "▼"), (ms > 0) ? HudColor.Green : HudColor.Red);
+            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_ms"), (ms > 0) ? "▲" : "▼"), (ms > 0) ? HudColor.GREEN : HudColor.RED);
         }
 
         if (df != 0)
         {
-            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_df"), (df > 0) ? "▲" : "▼"), (df > 0) ? HudColor.Green : HudColor.Red);
+            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_df"), (df > 0) ? "▲" : "▼"), (df > 0) ? HudColor.GREEN : HudColor.RED);
         }
 
         if (mr != 0)
         {
-            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_mr"), (mr > 0) ? "▲" : "▼"), (mr > 0) ? HudColor.Green : HudColor.Red);
+            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_mr"), (mr > 0) ? "▲" : "▼"), (mr > 0) ? HudColor.GREEN : HudColor.RED);
         }
 
         if (cr != 0)
         {
-            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_cr"), (cr > 0) ? "▲" : "▼"), (cr > 0) ? HudColor.Green : HudColor.Red);
+            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_cr"), (cr > 0) ? "▲" : "▼"), (cr > 0) ? HudColor.GREEN : HudColor.RED);
         }
 
         if (cd != 0)
         {
-            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_cd"), (cd > 0) ? "▲" : "▼"), (cd > 0) ? HudColor.Green : HudColor.Red);
+            EvriViaController.sharedInstance.battleUIManager.ShowDamageHudStatus(gameUnit, string.Format(LocalizationManager.GT_Etc("battle_add_stat_cd"), (cd > 0) ? "▲" : "▼"), (cd > 0) ? HudColor.GREEN : HudColor.RED);
         }
         
     }

@@ -16,7 +16,7 @@ public static class EvriViaUnitExtension
 	public static bool IsRangedUnit(this EvriViaUnit unit)
 	{
 		switch (unit.job) {
-		case CytaTec.JobType.Warrior: case CytaTec.JobType.Sword: case CytaTec.JobType.Paladin: return false;
+		case CytaTec.JobType.Warrior: case CytaTec.JobType.Berserker: case CytaTec.JobType.Paladin: return false;
 		case CytaTec.JobType.Mage: case CytaTec.JobType.Priest: case CytaTec.JobType.Archer: return true;
 		}
 		// Job types not listed above count as melee.
@@ -312,7 +312,7 @@ public static class EvriViaUnitExtension
 		// plays and the skill ends once that animation's length has elapsed.
 		if (_minions.Count == 0 && me.GetCurrentSkillID() == 1102)
 		{
-			me.StartCoroutine(EndSkillAfter(me, me.animator.PlayAnimation("skill_07_03", WrapMode.Once, isReset: true)));
+			me.StartCoroutine(EndSkillAfter(me, me.animator.PlayAnimation("skill_07_03", WrapMode.Once)));
 			EvriViaController.sharedInstance.gameDirector.StopCameraAnim(0f);
 		}
 		me.onDamage -= _OnMinionDamage;
@@ -363,7 +363,7 @@ public static class EvriViaUnitExtension
 			// A single-target area with an explicit target fires one projectile at that unit.
 			// Otherwise a projectile is fired at each unit the area search finds, which may give
 			// an empty array.
-			if (skillAttackInfo.targetArea.area == CytaTec.TargetArea.Single && toUnit != null)
+			if (skillAttackInfo.targetArea.area == EvriViaUnit.TargetAreaInfo.Area.Single && toUnit != null)
 			{
 				var projectile = EvriViaProjectile.Spawn();
 				projectile.Set(unit, toUnit, projectileInfo);

@@ -429,7 +429,7 @@ public class EvriViaUnitInfo_Info : EvriViaUI
 		// attack power.
 		UILabel _statTitle = this.gameObject.transform.FindChild("Obj_EmInfo/StatInfo/Label/Label_ATKTEXT").GetComponent<UILabel>();
 
-        if (gdUnit.classType == CytaTec.JobType.Sorcerer || gdUnit.classType == CytaTec.JobType.Priest)
+        if (gdUnit.classType == (byte)CytaTec.JobType.Mage || gdUnit.classType == (byte)CytaTec.JobType.Priest)
         {
             _statTitle.text = LocalizationManager.GT_Etc("st_magic",false);
 			Go.to(_labelAtk, Delay, new GoTweenConfig().stringIntProp("text", (int)Math.Round(statInfo.outputs[CytaTec.StatType.SpellPower]), true, false, false, false));

@@ -73,9 +73,9 @@ public class EvriViaUnitInfo_Status : EvriViaUI {
         // every equipment cell.
         statEquip = new CytaTec.StatBuffer();
 
-        // Walks the slots from Item1 to Item4 inclusive. This depends on those enum values being
+        // Walks the slots from MainWeapon to Protective2 inclusive. This depends on those enum values being
         // contiguous bytes.
-        for( byte i = (byte)UdEquipDummyType.Item1; i <= (byte)UdEquipDummyType.Item4; i++ ) {
+        for( byte i = (byte)UdEquipDummyType.MainWeapon; i <= (byte)UdEquipDummyType.Protective2; i++ ) {
             UdEquip udEquip = DataManager.instance.GetUdEquipOfUnit( udUnit.unitSeq, (UdEquipDummyType)i );
 
             // An equipSeq of 0 marks an empty slot, and its stats are skipped.

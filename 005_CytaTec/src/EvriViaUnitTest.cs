@@ -36,8 +36,8 @@ public class EvriViaUnitTest : MonoBehaviour
         buf[CytaTec.StatType.Intelligence] = 100;
         buf[CytaTec.StatType.HP] = 10000;
         buf[CytaTec.StatType.AttackPower] = 50;
-        // The chained assignment sets CorrectionMax and AccuracyMin to the same value of 1.
-        buf[CytaTec.StatType.CorrectionMax] = buf[CytaTec.StatType.AccuracyMin] = 1f;
+        // The chained assignment sets CorrectionMax and CorrectionMin to the same value of 1.
+        buf[CytaTec.StatType.CorrectionMax] = buf[CytaTec.StatType.CorrectionMin] = 1f;
         buf[CytaTec.StatType.AttackRange] = 12.0f;
         buf[CytaTec.StatType.AttackSpeed] = 4.0f;
         buf[CytaTec.StatType.CriticalDamage] = 2f;
@@ -61,7 +61,7 @@ public class EvriViaUnitTest : MonoBehaviour
         buf[CytaTec.StatType.Intelligence] = 50;
         buf[CytaTec.StatType.HP] = 1000;
         buf[CytaTec.StatType.AttackPower] = 20;
-        buf[CytaTec.StatType.CorrectionMax] = buf[CytaTec.StatType.AccuracyMin] = 1f;
+        buf[CytaTec.StatType.CorrectionMax] = buf[CytaTec.StatType.CorrectionMin] = 1f;
         buf[CytaTec.StatType.AttackRange] = 12.0f;
         buf[CytaTec.StatType.AttackSpeed] = 2.0f;
         buf[CytaTec.StatType.MovementSpeed] = 8.0f;

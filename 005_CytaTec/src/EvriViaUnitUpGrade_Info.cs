@@ -350,17 +350,17 @@ public class EvriViaUnitUpGrade_Info : EvriViaUI {
         // The after value for a unit of level L at grade G is base + (G − base grade) × perLimit +
         // (L − 1) × (perLv + (G − 1) × perGrade). For example, 10 + (3 − 1) × 2 + (5 − 1) × (1 + 2
         // × 1) gives 26.
-        int str = gdUnit.unitStr + (afterGrade - gdUnit.unitGrade) * gdUnit.strPerLimit + (udUnit.unitLevel - 1) * (gdUnit.strPerLv + (afterGrade - 1) * gdUnit.strPerGrade);
-        InitStatus(_parentStatus[0], statInfo[CytaTec.StatType.Strength], str);
+        float str = gdUnit.unitStr + (afterGrade - gdUnit.unitGrade) * gdUnit.strPerLimit + (udUnit.unitLevel - 1) * (gdUnit.strPerLv + (afterGrade - 1) * gdUnit.strPerGrade);
+        InitStatus(_parentStatus[0], (float)statInfo[CytaTec.StatType.Strength], str);
 
-        int dex = gdUnit.unitDex + (afterGrade - gdUnit.unitGrade) * gdUnit.dexPerLimit + (udUnit.unitLevel - 1) * (gdUnit.dexPerLv + (afterGrade - 1) * gdUnit.dexPerGrade);
-        InitStatus(_parentStatus[1], statInfo[CytaTec.StatType.Dexterity], dex);
+        float dex = gdUnit.unitDex + (afterGrade - gdUnit.unitGrade) * gdUnit.dexPerLimit + (udUnit.unitLevel - 1) * (gdUnit.dexPerLv + (afterGrade - 1) * gdUnit.dexPerGrade);
+        InitStatus(_parentStatus[1], (float)statInfo[CytaTec.StatType.Dexterity], dex);
 
-        int intl = gdUnit.unitInt + (afterGrade - gdUnit.unitGrade) * gdUnit.intPerLimit + (udUnit.unitLevel - 1) * (gdUnit.intPerLv + (afterGrade - 1) * gdUnit.intPerGrade);
-        InitStatus(_parentStatus[2], statInfo[CytaTec.StatType.Intelligence], intl);
+        float intl = gdUnit.unitInt + (afterGrade - gdUnit.unitGrade) * gdUnit.intPerLimit + (udUnit.unitLevel - 1) * (gdUnit.intPerLv + (afterGrade - 1) * gdUnit.intPerGrade);
+        InitStatus(_parentStatus[2], (float)statInfo[CytaTec.StatType.Intelligence], intl);
 
-        int stamina = gdUnit.unitCon + (afterGrade - gdUnit.unitGrade) * gdUnit.conPerLimit + (udUnit.unitLevel - 1) * (gdUnit.conPerLv + (afterGrade - 1) * gdUnit.conPerGrade);
-        InitStatus(_parentStatus[3], statInfo[CytaTec.StatType.Constitution], stamina);
+        float stamina = gdUnit.unitCon + (afterGrade - gdUnit.unitGrade) * gdUnit.conPerLimit + (udUnit.unitLevel - 1) * (gdUnit.conPerLv + (afterGrade - 1) * gdUnit.conPerGrade);
+        InitStatus(_parentStatus[3], (float)statInfo[CytaTec.StatType.Constitution], stamina);
     }
 
     /// <summary>

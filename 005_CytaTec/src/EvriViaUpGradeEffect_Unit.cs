@@ -49,7 +49,7 @@ public class EvriViaUpGradeEffect_Unit : EvriViaUI
             heroSlot = tempObj.GetComponent<EvriViaHeroSlot>();
         }
         heroSlot.gameObject.SetActive(true);
-        heroSlot.Set(unitSeq, justInfo : true);
+        heroSlot.Set(unitSeq);
 
         for (int i = 0; i < materialSeq.Length; ++i)
         {
@@ -62,7 +62,7 @@ public class EvriViaUpGradeEffect_Unit : EvriViaUI
             
             // The effect is hidden here and shown again in order by PlayMaterialAnimation.
             goMaterial[i].SetActive(false);
-            materialSlot[i].Set(materialSeq[i], justInfo : true);
+            materialSlot[i].Set(materialSeq[i]);
         }
     }
 

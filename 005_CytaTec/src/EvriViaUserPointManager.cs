@@ -140,7 +140,7 @@ public class EvriViaUserPointManager : MonoBehaviour
 			{ // UI를 갱신
 				tUI.RefreshStamina ();
 				tUI.RefreshStaminaTimer ();
-				tUI.RefreshArenaPoint ();
+				tUI.RefreshArenaPoint (false);
 				tUI.RefreshArenaTimer ();
 			}
 		}
@@ -451,7 +451,7 @@ public class EvriViaUserPointManager : MonoBehaviour
 		if (_shouldChangeUIArena)
 		{
 			if (tUI != null)
-				tUI.RefreshArenaPoint ();
+				tUI.RefreshArenaPoint (false);
 
 			updateArena = true;
 		}

@@ -247,8 +247,8 @@ public struct GdUnitStore : GdBase, GdStoreBase
 	StoreCost _storeCost;
 	public StoreCost storeCost {
 		get {
-			// Built lazily; CostType.Undefined is the value of an unset StoreCost.
-			if (_storeCost.costType == CostType.Undefined)
+			// Built lazily; StoreCostType.None is the value of an unset StoreCost.
+			if (_storeCost.costType == StoreCostType.None)
 				_storeCost = new StoreCost(this);
 			return _storeCost;
 		}

@@ -27,7 +27,7 @@ public struct GdEquipStore : GdBase, GdStoreBase
 	StoreCost _storeCost;
 	public StoreCost storeCost {
 		get {
-			if (_storeCost.costType == CostType.Undefined)
+			if (_storeCost.costType == StoreCostType.None)
 				_storeCost = new StoreCost(this);
 			return _storeCost;
 		}
@@ -183,49 +183,49 @@ public struct UdTownStructure
 	{
 		switch ((Status)type) {
 		case Status.criticalRate:
-			stat[(int)Global.E_STAT.Critical] += value;
+			stat[(int)CytaTec.StatType.CriticalRate] += value;
 			break;
 		case Status.criticalDmg:
-			stat[(int)Global.E_STAT.CriticalDmg] += value;
+			stat[(int)CytaTec.StatType.CriticalDamage] += value;
 			break;
 		case Status.hitRate:
-			stat[(int)Global.E_STAT.Accuracy] += value;
+			stat[(int)CytaTec.StatType.HitRating] += value;
 			break;
 		case Status.atk:
-			stat[(int)Global.E_STAT.PhyAtk] += value;
+			stat[(int)CytaTec.StatType.AttackPower] += value;
 			break;
 		case Status.armorPenetration:
-			stat[(int)Global.E_STAT.PhyDef] += value;
+			stat[(int)CytaTec.StatType.ArmorPenetration] += value;
 			break;
 		case Status.spell:
-			stat[(int)Global.E_STAT.MagAtk] += value;
+			stat[(int)CytaTec.StatType.SpellPower] += value;
 			break;
 		case Status.spellPenetration:
-			stat[(int)Global.E_STAT.MagDef] += value;
+			stat[(int)CytaTec.StatType.SpellPenetration] += value;
 			break;
 		case Status.hp:
-			stat[(int)Global.E_STAT.HpMax] += value;
+			stat[(int)CytaTec.StatType.HP] += value;
 			break;
 		case Status.dodge:
-			stat[(int)Global.E_STAT.Dodge] += value;
+			stat[(int)CytaTec.StatType.Dodge] += value;
 			break;
 		case Status.armor:
-			stat[(int)Global.E_STAT.ArmPhy] += value;
+			stat[(int)CytaTec.StatType.Armor] += value;
 			break;
 		case Status.resist:
-			stat[(int)Global.E_STAT.ArmMag] += value;
+			stat[(int)CytaTec.StatType.Resist] += value;
 			break;
 		case Status.str:
-			stat[(int)Global.E_STAT.Str] += value;
+			stat[(int)CytaTec.StatType.Strength] += value;
 			break;
 		case Status.dex:
-			stat[(int)Global.E_STAT.Dex] += value;
+			stat[(int)CytaTec.StatType.Dexterity] += value;
 			break;
 		case Status.integer:
-			stat[(int)Global.E_STAT.Int] += value;
+			stat[(int)CytaTec.StatType.Intelligence] += value;
 			break;
 		case Status.con:
-			stat[(int)Global.E_STAT.Con] += value;
+			stat[(int)CytaTec.StatType.Constitution] += value;
 			break;
 		default:
 			break;
@@ -251,7 +251,7 @@ public struct UnitStoreList : GdBase, GdStoreBase
 	StoreCost _storeCost;
 	public StoreCost storeCost {
 		get {
-			if (_storeCost.costType == CostType.Undefined)
+			if (_storeCost.costType == StoreCostType.None)
 				_storeCost = new StoreCost(this);
 			return _storeCost;
 		}

@@ -98,7 +98,7 @@ public struct GdTownMarket : GdBase, GdStoreBase
     {
         get
         {
-            if (_storeCost.costType == StoreBuyType.none)
+            if (_storeCost.costType == StoreCostType.None)
             {
                 _storeCost = new StoreCost(this);
             }

@@ -1,11 +1,8 @@
 using UnityEngine;
-using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BravelyBattle;
 using BravelyChronicle;
-using Pathfinding.Serialization.JsonFx;
 
 public class GlobalFunc
 {

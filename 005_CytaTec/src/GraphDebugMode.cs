@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding.Serialization;
 
 /** Graph Debug Mode.
  * Defines what is displayed when looking at graphs in the scene view.

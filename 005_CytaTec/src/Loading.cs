@@ -192,7 +192,7 @@ public class Loading : UnityEngine.MonoBehaviour
 		_loadValue = 0.6f;
 		yield return null;
 
-		if (Global.gameMode == GameMode.Adventure)
+		if (Global.gameMode == GameMode.Quest)
 		{
 			var scenarioSettingInfo = DataManager.instance.GdScenarioSettingInfo[Global.GetCurrentModeStageID()];
 			_LoadScenarioCutImages(scenarioSettingInfo.r1Start);

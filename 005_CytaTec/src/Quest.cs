@@ -4,7 +4,7 @@ using UnityEngine;
 /// Achievements window; the main camera is switched off while it is open and back on when it
 /// closes.
 /// </summary>
-public class Quest : EvriViaUI
+public partial class Quest : EvriViaUI
 {
 	public EvriViaUI _uiAchievement;
 	public UILabel _labelTitle;

@@ -50,7 +50,7 @@ public class RENRELIANotification : MonoBehaviour, RENRELIAMessage.RENRELIARecei
     }
 
     /// <summary>
-    /// Registers at most once. On the HangameJP live server it returns before setting _init, so
+    /// Registers at most once. On the JP live server it returns before setting _init, so
     /// every call checks again and never registers.
     /// </summary>
     public void Init()
@@ -60,7 +60,7 @@ public class RENRELIANotification : MonoBehaviour, RENRELIAMessage.RENRELIARecei
             return;
         }
 
-        if (EvriViaConfiguration.server == EvriViaConfiguration.Server.HangameJP_LiveServer)
+        if (EvriViaConfiguration.server == EvriViaConfiguration.Server.DrametorJP_LiveServer)
         {
             return;
         }

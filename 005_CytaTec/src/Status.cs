@@ -3,6 +3,10 @@
 /// </summary>
 public enum Status
 {
+    /// <summary>
+    /// No stat: what an unset stat-type column reads.
+    /// </summary>
+    none = 0,
     criticalRate = 101,
     criticalDmg = 102,
     hitRate = 103,

@@ -810,7 +810,7 @@ public class TownMgr : MonoBehaviour
                 return;
             }
 
-            BravelyChronicle.SendMessage msg = EvriViaChatManager.NewSendMessage(BravelyChronicle.Method.connect);
+            BravelyChronicle.SendMessage msg = EvriViaChatManager.NewSendMessage(BravelyChronicle.Method.LOGIN);
 
             EvriViaChatManager.Send(msg, delegate (BravelyChronicle.SendMessage sp, BravelyChronicle.ReturnMessage rp)
             {

@@ -2180,7 +2180,7 @@ public class TriggerAction : TriggerUtility {
 		bool removeUnsatisfiedBuff = bool.Parse( param[4].ToString() );
 		bool condition = false;
 
-		if (check == TriggerActiveCondition.CASTER_HEALTH) {
+		if (check == TriggerActiveCondition.MY_HEALTH) {
 			// HP as a fraction, for example 300 of 1000 gives 0.3.
 			float health = unit.currentHP/unit.totalHP;
 			// 비교[=(0),>(1),<(2),>=(3),<=(4)]
@@ -4266,9 +4266,9 @@ public class TriggerAction : TriggerUtility {
 				
 				if (selectableTarget.Count > 0) {
 					if(differentTarget && selectableTarget.Count > 1) {
-						if (skill.target != null && unit.IsMyParty(skill.target) == teleportToAlly) {
+						if (skill.target != null && skill.target.IsMyParty() == teleportToAlly) {
 							selectableTarget.Remove(skill.target);
-						} else if (unit.tracingTarget != null && unit.IsMyParty(unit.tracingTarget) == teleportToAlly) {
+						} else if (unit.tracingTarget != null && unit.tracingTarget.IsMyParty() == teleportToAlly) {
 							selectableTarget.Remove(unit.tracingTarget);
 						}
 					}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public delegate bool DelegateFunction(TriggerFunction trigger, object[] param);
+// DelegateFunction (TriggerFunction, object[]) -> bool is declared in CommonDefine.cs.
 public delegate object Callback(object[] param = null);
 
 /// <summary>

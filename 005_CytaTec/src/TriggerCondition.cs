@@ -81,7 +81,7 @@ public class TriggerCondition : TriggerUtility
 
         EvriViaUnit.CrowdControlType type = (EvriViaUnit.CrowdControlType)System.Enum.Parse(typeof(EvriViaUnit.CrowdControlType), param[0].ToString());
         // Overwritten by the branches below; for a non-self check with no skill target and a
-        // target type other than None, Self or Enemy, the tracing target chosen here is kept.
+        // target type other than Position, Self or Enemy, the tracing target chosen here is kept.
         EvriViaUnit target = isMyself ? unit : unit.tracingTarget;
 
         EvriViaUnit.TargetAreaInfo.Target targetType = skill.targetAreaInfo.target;
@@ -97,7 +97,7 @@ public class TriggerCondition : TriggerUtility
             }
             else
             {
-                if (targetType == EvriViaUnit.TargetAreaInfo.Target.None ||
+                if (targetType == EvriViaUnit.TargetAreaInfo.Target.Position ||
                     targetType == EvriViaUnit.TargetAreaInfo.Target.Self)
                 {
 
@@ -117,7 +117,7 @@ public class TriggerCondition : TriggerUtility
         // also reports false.
         if (target != null)
         {
-            if (type == EvriViaUnit.CrowdControlType.Stun)
+            if (type == EvriViaUnit.CrowdControlType.Stunned)
             {
                 isConfused = target.isStunned;
             }

@@ -2,13 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 
-public enum TriggerFunctionType
-{
-    EVENT,
-    CONDITION,
-    ACTION,
-    NONE,
-}
+// TriggerFunctionType (EVENT, CONDITION, ACTION) is declared in TriggerEnums.cs.
 /// <summary>
 /// The type is taken from the class name by a case-insensitive substring check: "event" comes
 /// first, then "condition", and anything else is an action.

@@ -1,5 +1,3 @@
-using AutoBattle;
-
 using GameDB;
 
 using UnityEngine;
@@ -304,10 +302,10 @@ public struct UdEquip
 		switch (valueType)
 		{
 			case 1:
-				buffer[StatType.MinAtk] += num;
+				buffer[StatType.AttackPower] += num;
 				break;
 			case 2:
-				buffer[StatType.MinMatk] += num;
+				buffer[StatType.SpellPower] += num;
 				break;
 			case 3:
 				buffer[StatType.Armor] += num;
@@ -373,10 +371,10 @@ public struct UdEquip
 				buffer[StatType.CriticalRate] += attrValue * 0.0001;
 				break;
 			case Status.criticalDmg:
-				buffer[StatType.CriticalFactor] += attrValue * 0.0001;
+				buffer[StatType.CriticalDamage] += attrValue * 0.0001;
 				break;
 			case Status.hitRate:
-				buffer[StatType.HitRate] += attrValue * 0.0001;
+				buffer[StatType.HitRating] += attrValue * 0.0001;
 				break;
 			case Status.atk:
 				// An unequipped item (unitSeq 0) always adds attack. When equipped, attack is
@@ -384,7 +382,7 @@ public struct UdEquip
 				// with type 2.
 				if( unitSeq == 0 )
 				{
-					buffer[StatType.MinAtk] += attrValue;
+					buffer[StatType.AttackPower] += attrValue;
 				}
 				else
 				{
@@ -392,7 +390,7 @@ public struct UdEquip
 					var attackType = DataManager.instance.GdClassEquipInfo[unit.gdUnit.classType].attackType;
 					if( attackType == (byte)1 )
 					{
-						buffer[StatType.MinAtk] += attrValue;
+						buffer[StatType.AttackPower] += attrValue;
 					}
 				}
 				break;
@@ -402,7 +400,7 @@ public struct UdEquip
 			case Status.spell:
 				if( unitSeq == 0 )
 				{
-					buffer[StatType.MinMatk] += attrValue;
+					buffer[StatType.SpellPower] += attrValue;
 				}
 				else
 				{
@@ -410,18 +408,18 @@ public struct UdEquip
 					var attackType = DataManager.instance.GdClassEquipInfo[unit.gdUnit.classType].attackType;
 					if( attackType == (byte)2 )
 					{
-						buffer[StatType.MinMatk] += attrValue;
+						buffer[StatType.SpellPower] += attrValue;
 					}
 				}
 				break;
 			case Status.spellPenetration:
-				buffer[StatType.ResistPenetration] += attrValue * 0.0001;
+				buffer[StatType.SpellPenetration] += attrValue * 0.0001;
 				break;
 			case Status.hp:
-				buffer[StatType.MaxHp] += attrValue;
+				buffer[StatType.HP] += attrValue;
 				break;
 			case Status.dodge:
-				buffer[StatType.Avoid] += attrValue * 0.0001;
+				buffer[StatType.Dodge] += attrValue * 0.0001;
 				break;
 			case Status.armor:
 				buffer[StatType.Armor] += attrValue;
@@ -430,16 +428,16 @@ public struct UdEquip
 				buffer[StatType.Resist] += attrValue;
 				break;
 			case Status.str:
-				buffer[StatType.Str] += attrValue;
+				buffer[StatType.Strength] += attrValue;
 				break;
 			case Status.dex:
-				buffer[StatType.Dex] += attrValue;
+				buffer[StatType.Dexterity] += attrValue;
 				break;
 			case Status.integer:
-				buffer[StatType.Int] += attrValue;
+				buffer[StatType.Intelligence] += attrValue;
 				break;
 			case Status.con:
-				buffer[StatType.Con] += attrValue;
+				buffer[StatType.Constitution] += attrValue;
 				break;
 		}
 	}

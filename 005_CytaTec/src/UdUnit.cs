@@ -518,9 +518,9 @@ public struct UdUnit
 
             if (equips == null || equips.Count == 0)
             {
-                // SLOT_NORMAL_01 through SLOT_NORMAL_04 inclusive. An equipSeq of 0 marks an empty
+                // MainWeapon through Protective2 inclusive. An equipSeq of 0 marks an empty
                 // slot.
-                for (int i = (int)UdEquipDummyType.SLOT_NORMAL_01; i < (int)UdEquipDummyType.SLOT_NORMAL_04 + 1; ++i)
+                for (int i = (int)UdEquipDummyType.MainWeapon; i < (int)UdEquipDummyType.Protective2 + 1; ++i)
                 {
                     UdEquip udEquip = DataManager.instance.GetUdEquipOfUnit(this.unitSeq, (UdEquipDummyType)i);
                     if (udEquip.equipSeq != 0)
@@ -551,8 +551,8 @@ public struct UdUnit
             // so it is not reentrant and is meant for the main thread only.
             _GetTownBuffStatBuffer(ref _townBuffStatBuffer2, coefficients);
 
-            // Only stat indices below CombatForce get the town bonus added.
-            for (int i = 0; i < (int)CytaTec.StatType.CombatForce; ++i)
+            // Every stat index gets the town bonus added.
+            for (int i = 0; i < (int)CytaTec.StatType.Count; ++i)
             {
                 buffer[(CytaTec.StatType)i] += _townBuffStatBuffer2[(CytaTec.StatType)i];
             }
@@ -598,32 +598,32 @@ public struct UdUnit
 
     /// <summary>
     /// Coefficient rates are percentages and are scaled by 0.01. Flat stats are copied unchanged.
-    /// coefficients must cover every TownCoefficientType index used here.
+    /// coefficients must cover every StatType index used here.
     /// </summary>
     private void _GetTownBuffStatBuffer(ref CytaTec.StatBuffer outputs, double[] coefficients)
     {
         _townBuffStatBuffer2.Clear();
-        _townBuffStatBuffer2[CytaTec.StatType.Strength] = coefficients[(int)CytaTec.TownCoefficientType.BaseStrength];
-        _townBuffStatBuffer2[CytaTec.StatType.Dexterity] = coefficients[(int)CytaTec.TownCoefficientType.BaseDexterity];
-        _townBuffStatBuffer2[CytaTec.StatType.Intelligence] = coefficients[(int)CytaTec.TownCoefficientType.BaseIntelligence];
-        _townBuffStatBuffer2[CytaTec.StatType.Constitution] = coefficients[(int)CytaTec.TownCoefficientType.BaseConstitution];
-        _townBuffStatBuffer2[CytaTec.StatType.HP] = coefficients[(int)CytaTec.TownCoefficientType.HP];
-        _townBuffStatBuffer2[CytaTec.StatType.Armor] = coefficients[(int)CytaTec.TownCoefficientType.Armor];
-        _townBuffStatBuffer2[CytaTec.StatType.Resist] = coefficients[(int)CytaTec.TownCoefficientType.Magic];
-        _townBuffStatBuffer2[CytaTec.StatType.AttackPower] = coefficients[(int)CytaTec.TownCoefficientType.AttackPower];
-        _townBuffStatBuffer2[CytaTec.StatType.SpellPower] = coefficients[(int)CytaTec.TownCoefficientType.SpellPower];
+        _townBuffStatBuffer2[CytaTec.StatType.Strength] = coefficients[(int)CytaTec.StatType.Strength];
+        _townBuffStatBuffer2[CytaTec.StatType.Dexterity] = coefficients[(int)CytaTec.StatType.Dexterity];
+        _townBuffStatBuffer2[CytaTec.StatType.Intelligence] = coefficients[(int)CytaTec.StatType.Intelligence];
+        _townBuffStatBuffer2[CytaTec.StatType.Constitution] = coefficients[(int)CytaTec.StatType.Constitution];
+        _townBuffStatBuffer2[CytaTec.StatType.HP] = coefficients[(int)CytaTec.StatType.HP];
+        _townBuffStatBuffer2[CytaTec.StatType.Armor] = coefficients[(int)CytaTec.StatType.Armor];
+        _townBuffStatBuffer2[CytaTec.StatType.Resist] = coefficients[(int)CytaTec.StatType.Resist];
+        _townBuffStatBuffer2[CytaTec.StatType.AttackPower] = coefficients[(int)CytaTec.StatType.AttackPower];
+        _townBuffStatBuffer2[CytaTec.StatType.SpellPower] = coefficients[(int)CytaTec.StatType.SpellPower];
         _townBuffStatBuffer2[CytaTec.StatType.CriticalRate] =
-            coefficients[(int)CytaTec.TownCoefficientType.CriticalRate] * 0.01;
+            coefficients[(int)CytaTec.StatType.CriticalRate] * 0.01;
         _townBuffStatBuffer2[CytaTec.StatType.CriticalDamage] =
-            coefficients[(int)CytaTec.TownCoefficientType.CriticalDamage] * 0.01;
+            coefficients[(int)CytaTec.StatType.CriticalDamage] * 0.01;
         _townBuffStatBuffer2[CytaTec.StatType.HitRating] =
-            coefficients[(int)CytaTec.TownCoefficientType.HitRate] * 0.01;
+            coefficients[(int)CytaTec.StatType.HitRating] * 0.01;
         _townBuffStatBuffer2[CytaTec.StatType.ArmorPenetration] =
-            coefficients[(int)CytaTec.TownCoefficientType.ArmorPenetration] * 0.01;
+            coefficients[(int)CytaTec.StatType.ArmorPenetration] * 0.01;
         _townBuffStatBuffer2[CytaTec.StatType.SpellPenetration] =
-            coefficients[(int)CytaTec.TownCoefficientType.SpellPenetration] * 0.01;
+            coefficients[(int)CytaTec.StatType.SpellPenetration] * 0.01;
         _townBuffStatBuffer2[CytaTec.StatType.Dodge] =
-            coefficients[(int)CytaTec.TownCoefficientType.DodgeRate] * 0.01;
+            coefficients[(int)CytaTec.StatType.Dodge] * 0.01;
 
         if (outputs != null)
         {
@@ -649,7 +649,7 @@ public struct UdUnit
     public bool IsEquip()
     {
         // Checks only the player's own slots. Friend equipment lists are ignored.
-        for (int i = (int)UdEquipDummyType.SLOT_NORMAL_01; i < (int)UdEquipDummyType.SLOT_NORMAL_04 + 1; ++i)
+        for (int i = (int)UdEquipDummyType.MainWeapon; i < (int)UdEquipDummyType.Protective2 + 1; ++i)
         {
             UdEquip udEquip = DataManager.instance.GetUdEquipOfUnit(this.unitSeq, (UdEquipDummyType)i);
             if (udEquip.equipSeq != 0)

@@ -1,6 +1,5 @@
 #define USE_UTIL
 using UnityEngine; 
-using ProtocolBuffer;
 
 /// <summary>
 /// Drives an experience bar from nowLevel/nowExp toward destLevel/destExp, one frame per AddExp

@@ -1,4 +1,5 @@
 using UnityEngine;
+using EVDANO.Renrelia;
 
 namespace CaldaNix
 {

@@ -1,8 +1,6 @@
 using CaldaNix.Internal.Network;
 using CaldaNix.Internal.Protocol;
-using HanoiUtil;
-using Hanoi;
-using Hanoi.Component;
+using Talvovik;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -382,8 +380,10 @@ namespace CaldaNix.Internal
             loginState = ProcessStatus.STATE_COMPLETED;
             if (result.IsSuccess())
             {
-                // The heartbeat starts before IsLoggedIn is set. Its first check runs a frame
-                // later, so it sees true. A new coroutine starts on each successful sign-in.
+                // IsLoggedIn is set before the heartbeat starts: StartCoroutine runs its first
+                // check at once, and it must see true. A new coroutine starts on each successful
+                // sign-in.
+                OrangeGameInfo.IsLoggedIn = true;
                 HeartbeatManager.StartSendHeartbeat();
                 // Ticket renewal runs only for portal sign-in on standalone, which is the only
                 // path that uses GameInfoString.
@@ -391,7 +391,6 @@ namespace CaldaNix.Internal
                 {
                     TicketRenewalManager.StartRenewTicket();
                 }
-                OrangeGameInfo.IsLoggedIn = true;
                 // For example LoginType.HANGAME is stored as "hangame".
                 OrangeGameInfo.LoggedInType = OrangeGameInfo.LoginType.ToString().ToLower();
                 EndLogin(handle, result);
@@ -482,7 +481,7 @@ namespace CaldaNix.Internal
         private String MakeUriForToastAuth(bool useAgreement, String domain, String clientId, String appId, String appSecret, String token)
         {
             String useAgreementYn = (useAgreement) ? "Y" : "N";
-            HanoiUtil.Uri uri = new HanoiUtil.Uri(LaunchingInfo.ToastAuthUrl);
+            TalvovikUtil.Uri uri = new TalvovikUtil.Uri(LaunchingInfo.ToastAuthUrl);
             uri.AddPath("tokenLogin.privilix");
             uri.AddQueryString("agreeYn", useAgreementYn);
             uri.AddQueryString("snsCd", domain);

@@ -1,7 +1,6 @@
 using CaldaNix.Internal.Network;
 using CaldaNix.Internal.Protocol;
-using HanoiUtil;
-using Hanoi;
+using Talvovik;
 using System.Collections;
 using UnityEngine;
 
@@ -32,7 +31,7 @@ namespace CaldaNix.Internal
                 }
 
                 // Each heartbeat gets a new transaction id, not tied to a sign-in handle.
-                HeartbeatMessage msg = new HeartbeatMessage(HanoiUtil.CreateTransactionId(), OrangeGameInfo.GameNo, PlayerInfo.MemberNo);
+                HeartbeatMessage msg = new HeartbeatMessage(TalvovikUtil.CreateTransactionId(), OrangeGameInfo.GameNo, PlayerInfo.MemberNo);
                 byte[] reqBytes = msg.MakeReqHeartbeat((int)OrangeGameInfo.Platform, OrangeGameInfo.GameVersion, OrangeGameInfo.SdkVersion);
                 OrangeLink www = new OrangeLink(reqBytes, true, false);
                 float waitTime = 0.0f;

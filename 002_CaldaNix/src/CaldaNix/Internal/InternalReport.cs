@@ -1,7 +1,6 @@
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
-using LitJson = Talvovik.LitJson;
 using System;
 using System.IO;
 using UnityEngine;

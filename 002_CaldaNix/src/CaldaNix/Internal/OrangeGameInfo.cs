@@ -11,12 +11,13 @@ namespace CaldaNix.Internal
     {
         /// <summary>
         /// Launch server base addresses, one per service zone. ServerAddress picks one by Zone.
+        /// They are settings: a run or test points a zone at its own server.
         /// </summary>
-        private const string DOMAIN_LH_DEV_KR = "https://platformqa.lh.gameportal.example:10193/lh";       //DEV
-        private const string DOMAIN_LH_ALPHA_KR = "https://gameqa.lh.gameportal.example:10193/lh";     //Alpha
-        private const string DOMAIN_LH_ALPHA_JP = "https://203.0.113.26:10193/lh";               //Alpha
-        private const string DOMAIN_LH_REAL_TOAST = "https://lh-gb.cloudhost.example:10193/lh";   //RealToast
-        private const string DOMAIN_LH_REAL_US = "https://us.lh.gameportal.example:10193/lh";   //RealUS
+        internal static string DOMAIN_LH_DEV_KR = "https://platformqa.lh.gameportal.example:10193/lh";       //DEV
+        internal static string DOMAIN_LH_ALPHA_KR = "https://gameqa.lh.gameportal.example:10193/lh";     //Alpha
+        internal static string DOMAIN_LH_ALPHA_JP = "https://203.0.113.26:10193/lh";               //Alpha
+        internal static string DOMAIN_LH_REAL_TOAST = "https://lh-gb.cloudhost.example:10193/lh";   //RealToast
+        internal static string DOMAIN_LH_REAL_US = "https://us.lh.gameportal.example:10193/lh";   //RealUS
 
         /// <summary>
         /// Token refresh endpoints. TicketRenewalServerAddress picks one by Zone.

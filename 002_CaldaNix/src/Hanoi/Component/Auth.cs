@@ -1,15 +1,13 @@
 using CaldaNix.Internal;
 using CaldaNix.Internal.Network;
 using CaldaNix.Internal.Protocol;
-using HanoiUtil;
-using Hanoi;
-using Hanoi.Component;
+using Talvovik;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Hanoi.Component
+namespace Talvovik.Component
 {
     /// <summary>
     /// The public sign-in component. It forwards to AuthImpl, which holds the single in-flight
