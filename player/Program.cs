@@ -1,7 +1,9 @@
 // The start: does the engine's part of starting the built game. Sets the data and Resources folders, registers the
 // scene table (which root objects and components each scene holds, with the inspector fields their code
 // dereferences set to blank objects), loads "Splash" and runs frames until Application.Quit or the frame count.
-//   mono Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR]
+//   mono Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--login [--nickname NAME]]
+// --login taps for the player through the login: the start button once the login view shows it, the nickname popup
+// (NAME, default "Player01") and the download confirmation, each once.
 // Game components are looked up by name in the Game assembly, so a scene whose script is still out of the build is
 // reported ("cannot build scene ...") instead of failing the player's own build.
 using System;
@@ -21,7 +23,8 @@ static class Program
         const float dt = 1f / 30f;
         int frames = 600;
         bool fast = false;
-        string data = null, resources = null;
+        string data = null, resources = null, nickname = null;
+        bool login = false;
         for (int i = 0; i < args.Length; i++)
         {
             switch (args[i])
@@ -31,7 +34,9 @@ static class Program
                 case "--fast": fast = true; break;
                 case "--data": data = args[++i]; break;
                 case "--resources": resources = args[++i]; break;
-                default: Console.Error.WriteLine("usage: Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR]"); return 2;
+                case "--login": login = true; break;
+                case "--nickname": nickname = args[++i]; break;
+                default: Console.Error.WriteLine("usage: Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--login [--nickname NAME]]"); return 2;
             }
         }
         var exeDir = Path.GetDirectoryName(Path.GetFullPath(Assembly.GetEntryAssembly().Location));
@@ -54,6 +59,32 @@ static class Program
             if (cam != null) cam.gameObject.tag = "MainCamera";
             Make("EvriViaMain", "EvriViaMain");
         });
+        EngineLoop.RegisterScene("Loading", () =>
+        {
+            Make("UI Root", "UIRoot");
+            var cam = Make("Main Camera", "UnityEngine.Camera");
+            if (cam != null) cam.gameObject.tag = "MainCamera";
+            var loading = Make("Loading", "Loading");
+            if (loading == null) return;
+            Blank(loading, "uiProgressBar");
+            Blank(loading, "lblTip");
+            Blank(loading, "background");
+            Empty(loading, "shaderCollections");
+        });
+        EngineLoop.RegisterScene("TutorialBattle", () =>
+        {
+            Make("UI Root", "UIRoot");
+            var cam = Make("Main Camera", "UnityEngine.Camera");
+            if (cam != null) cam.gameObject.tag = "MainCamera";
+            Make("EvriViaController", "EvriViaController");
+        });
+        EngineLoop.RegisterScene("Town", () =>
+        {
+            Make("UI Root", "UIRoot");
+            var cam = Make("Main Camera", "UnityEngine.Camera");
+            if (cam != null) cam.gameObject.tag = "MainCamera";
+            Make("TownMgr", "TownMgr");
+        });
 
         UnityEngine.SceneManagement.SceneManager.LoadScene("Splash");
         var clock = Stopwatch.StartNew();
@@ -61,6 +92,7 @@ static class Program
         for (; run < frames && !EngineLoop.QuitRequested; run++)
         {
             EngineLoop.Step(dt);
+            if (login) LoginTaps(nickname ?? "Player01");
             if (!fast)
             {
                 var ahead = (run + 1) * dt * 1000 - clock.ElapsedMilliseconds;
@@ -68,8 +100,60 @@ static class Program
             }
         }
         Console.WriteLine("player: " + run + " frames, scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + (EngineLoop.QuitRequested ? ", quit" : ""));
-        return _failed ? 1 : 0;
+        // the app ends here, with the game's own threads (chat connection, loaders) still running
+        Environment.Exit(_failed ? 1 : 0);
+        return 0;
     }
+
+    static readonly System.Collections.Generic.HashSet<string> _tapped = new System.Collections.Generic.HashSet<string>();
+
+    /// <summary>The taps of a player logging in, each done once: start button, nickname, download confirmation.</summary>
+    static void LoginTaps(string nickname)
+    {
+        var login = Shown("EvriViaLoginUI");
+        if (login != null && !_tapped.Contains("login") && Shown("EvriViaUIPopup") == null
+            && ((GameObject)Get(login, "objGameStart")).GetComponentsInChildren<Collider>().Any(c => c.enabled))
+        {
+            Tap("login", "start button");
+            Call(login, "OnBtnLogin");
+        }
+        var nick = Shown("EvriViaUINicknamePopup");
+        if (nick != null && !_tapped.Contains("nickname"))
+        {
+            Tap("nickname", "nickname " + nickname);
+            ((UIInput)Get(nick, "input")).value = nickname;
+            Call(nick, "Submit");
+        }
+        var popup = Shown("EvriViaUIPopup");
+        if (popup != null && !_tapped.Contains("download")
+            && (string)Get(Get(popup, "info"), "okTitle") == (string)Game.GetType("LocalizationManager").GetMethod("GT_Etc", new[] { typeof(string), typeof(bool) }).Invoke(null, new object[] { "download", false }))
+        {
+            Tap("download", "download");
+            Call(popup, "OK");
+        }
+    }
+
+    static void Tap(string key, string what)
+    {
+        _tapped.Add(key);
+        Console.WriteLine("player: taps " + what);
+    }
+
+    /// <summary>An active object of the named game component, or null.</summary>
+    static Component Shown(string typeName)
+    {
+        var type = Game.GetType(typeName);
+        return type == null ? null : UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+    }
+
+    static object Get(object o, string member)
+    {
+        var t = o.GetType();
+        var f = t.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        return f != null ? f.GetValue(o) : t.GetProperty(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o, null);
+    }
+
+    static void Call(object o, string method) { o.GetType().GetMethod(method, Type.EmptyTypes).Invoke(o, null); }
 
     static string FindResources(string dir)
     {
@@ -93,6 +177,13 @@ static class Program
             return null;
         }
         return new GameObject(objectName).AddComponent(type);
+    }
+
+    /// <summary>Sets an array inspector field of a component to an empty array.</summary>
+    static void Empty(Component owner, string field)
+    {
+        var f = owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        f.SetValue(owner, Array.CreateInstance(f.FieldType.GetElementType(), 0));
     }
 
     /// <summary>Sets an inspector field of a component to a blank child object carrying a component of the field's type.</summary>

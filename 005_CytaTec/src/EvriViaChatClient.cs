@@ -249,7 +249,7 @@ public class EvriViaChatClient
 
 	private void _Disconnect()
 	{
-		if (_connectorThread != null)
+		if (_connectorThread != null && _connectorThread != Thread.CurrentThread)
 		{
 			_connectorThread.Abort();
 			_connectorThread = null;

@@ -29,13 +29,13 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 		{
 			// Only the JP live and beta servers use the REAL_TOAST zone. Other servers keep the
 			// plugin default.
-			if ( EvriViaConfiguration.server == EvriViaConfiguration.Server.DrametorJP_LiveServer || EvriViaConfiguration.server == EvriViaConfiguration.Server.DrametorJP_BetaServer )
+			if ( EvriViaConfiguration.server == EvriViaConfiguration.Server.HangameJP_LiveServer || EvriViaConfiguration.server == EvriViaConfiguration.Server.HangameJP_BetaServer )
 				RENRELIAUnityPlugin.ServiceZone = RENRELIALaunchingZoneType.REAL_TOAST;
 
 			RENRELIAUnityPlugin.GameVersion = EvriViaConfiguration.version;
 			
 			// Debug logging is on for every server except live.
-			if( EvriViaConfiguration.server != EvriViaConfiguration.Server.DrametorJP_LiveServer )
+			if( EvriViaConfiguration.server != EvriViaConfiguration.Server.HangameJP_LiveServer )
 				RENRELIAUnityPlugin.LogLevel = LogLevelType.DEBUG;
 
 			result = RENRELIACore.CreateInstance();

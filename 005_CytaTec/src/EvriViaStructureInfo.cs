@@ -1,4 +1,3 @@
-using brameren.Localization;
 using System;
 using UnityEngine;
 

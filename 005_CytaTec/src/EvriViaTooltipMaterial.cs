@@ -37,15 +37,15 @@ public class EvriViaTooltipMaterial : EvriViaUI
 
 		// Each local name is tied to a rank table entry that differs from it. The lock indices
 		// below follow those variables, so check them against the buttons before reordering.
-		int rankSuppress = GdDungeonLimitedRank.GetData(GdDungeonLimitedRank.Type.Raid_Level_4).limitedRank;
+		int rankSuppress = GdDungeonLimitedRank.GetData(GdDungeonLimitedRank.DungeonType.Raid).limitedRank;
 
-		int rankRaid = GdDungeonLimitedRank.GetData(GdDungeonLimitedRank.Type.Enhance).limitedRank;
+		int rankRaid = GdDungeonLimitedRank.GetData(GdDungeonLimitedRank.DungeonType.Boss).limitedRank;
 		
-		int rankDimension = GdDungeonLimitedRank.GetData(GdDungeonLimitedRank.Type.Dimension).limitedRank;
+		int rankDimension = GdDungeonLimitedRank.GetData(GdDungeonLimitedRank.DungeonType.Dimension).limitedRank;
 
 		int rankSpecial = GdSpecialDungeonSchedule.GetMinLv(); // 스페셜미션 최소렙
 
-		int rankIntrusion = GdDungeonLimitedRank.GetData(GdDungeonLimitedRank.Type.Intrusion).limitedRank;
+		int rankIntrusion = GdDungeonLimitedRank.GetData(GdDungeonLimitedRank.DungeonType.Intrusion).limitedRank;
 
 		int userRank = DataManager.instance.UdUserInfo.userRank;
 

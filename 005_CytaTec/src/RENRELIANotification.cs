@@ -60,7 +60,7 @@ public class RENRELIANotification : MonoBehaviour, RENRELIAMessage.RENRELIARecei
             return;
         }
 
-        if (EvriViaConfiguration.server == EvriViaConfiguration.Server.DrametorJP_LiveServer)
+        if (EvriViaConfiguration.server == EvriViaConfiguration.Server.HangameJP_LiveServer)
         {
             return;
         }

@@ -1,0 +1,178 @@
+// Stands in for the game's chat server (the peer of 005's EvriViaChatClient): plain TCP on 127.0.0.1,
+// no TLS; each frame a base-128 varint length then one protobuf message, 003's SendMessage in and
+// ReturnMessage out, read and written by 004's ChatMessageSerializer. Every answer echoes the
+// request's seq; pushes carry seq 0.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BravelyChronicle;
+using ProtoBuf;
+
+namespace Servers.Chat
+{
+    public class ChatServer : IDisposable
+    {
+        /// <summary>The channel a LOGIN that names none joins.</summary>
+        public const string FIRST_CHANNEL = "1";
+
+        class Session
+        {
+            public TcpClient client;
+            public Stream stream;
+            public string sNo;       // set by LOGIN, cleared by LOGOUT (CLOSE)
+            public string channel;
+        }
+
+        static readonly ChatMessageSerializer serializer = new ChatMessageSerializer();
+        readonly object sync = new object();
+        readonly List<Session> sessions = new List<Session>();
+        TcpListener listener;
+
+        public int Port { get; private set; }
+
+        /// <summary>When cleared, PING is read and left unanswered, as by a server that has hung.</summary>
+        public bool AnswerPing { get; set; }
+
+        public static ChatServer Start(int port)
+        {
+            ChatServer server = new ChatServer { AnswerPing = true };
+            server.listener = new TcpListener(IPAddress.Loopback, port);
+            server.listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            server.listener.Start();
+            server.Port = ((IPEndPoint)server.listener.LocalEndpoint).Port;
+            new Thread(server.Accept) { IsBackground = true, Name = "chat" }.Start();
+            return server;
+        }
+
+        /// <summary>The sNos logged in now, in the order they logged in.</summary>
+        public List<string> LoggedIn
+        {
+            get { lock (sync) { return sessions.FindAll(s => s.sNo != null).ConvertAll(s => s.sNo); } }
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            lock (sync)
+            {
+                sessions.ForEach(s => s.client.Close());
+                sessions.Clear();
+            }
+        }
+
+        void Accept()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = listener.AcceptTcpClient();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                Session session = new Session { client = client, stream = client.GetStream() };
+                lock (sync) { sessions.Add(session); }
+                new Thread(() => Serve(session)) { IsBackground = true, Name = "chat session" }.Start();
+            }
+        }
+
+        void Serve(Session session)
+        {
+            try
+            {
+                while (true)
+                {
+                    SendMessage msg = (SendMessage)serializer.DeserializeWithLengthPrefix(session.stream, null, typeof(SendMessage), PrefixStyle.Base128, 0);
+                    if (msg == null)
+                    {
+                        break;
+                    }
+                    lock (sync) { Answer(session, msg); }
+                }
+            }
+            catch (Exception)
+            {
+                // the connection closed, or sent something that is not a frame: it ends
+            }
+            lock (sync) { sessions.Remove(session); }
+            session.client.Close();
+        }
+
+        void Answer(Session session, SendMessage msg)
+        {
+            if (msg.method != Method.LOGIN && session.sNo == null)
+            {
+                Write(session, Reply(msg, (int)ErrorCode.CH_SESSION_ERROR));
+                return;
+            }
+            switch (msg.method)
+            {
+                case Method.LOGIN:
+                    if (sessions.Exists(s => s != session && s.sNo == msg.sNo))
+                    {
+                        Write(session, Reply(msg, (int)ErrorCode.CH_DUPLICATE_LOGIN));
+                        break;
+                    }
+                    session.sNo = msg.sNo;
+                    session.channel = string.IsNullOrEmpty(msg.chatChannelId) ? FIRST_CHANNEL : msg.chatChannelId;
+                    Write(session, Reply(msg, 0));
+                    Write(session, new ReturnMessage { seq = 0, result = 0, method = Method.JOIN_CHAT_CHANNEL, sNo = session.sNo, chatChannelId = session.channel });
+                    break;
+
+                case Method.PING:
+                    if (AnswerPing)
+                    {
+                        Write(session, Reply(msg, 0));
+                    }
+                    break;
+
+                case Method.CHAT_CHANNEL:
+                    // Every member of the channel gets the line; the sender's copy is its answer.
+                    foreach (Session member in sessions.FindAll(s => s.sNo != null && s.channel == session.channel))
+                    {
+                        ReturnMessage line = Reply(msg, 0);
+                        line.seq = member == session ? msg.seq : 0;
+                        line.sNo = session.sNo;
+                        line.nickname = msg.chatChannel.nickname;
+                        line.chatChannelId = session.channel;
+                        line.chatChannel = new ChatChannel { icon = msg.chatChannel.icon, nickname = msg.chatChannel.nickname,
+                                                             content = msg.chatChannel.content, createDate = line.currentDate };
+                        Write(member, line);
+                    }
+                    break;
+
+                case Method.CLOSE:
+                    Write(session, Reply(msg, 0));
+                    session.sNo = null;
+                    session.channel = null;
+                    break;
+            }
+        }
+
+        static ReturnMessage Reply(SendMessage msg, int result)
+        {
+            return new ReturnMessage { seq = msg.seq, result = result, method = msg.method,
+                                       currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds };
+        }
+
+        static void Write(Session session, ReturnMessage msg)
+        {
+            MemoryStream frame = new MemoryStream();
+            serializer.SerializeWithLengthPrefix(frame, msg, typeof(ReturnMessage), PrefixStyle.Base128, 0);
+            try
+            {
+                session.stream.Write(frame.GetBuffer(), 0, (int)frame.Length);
+            }
+            catch (Exception)
+            {
+                // a member that has gone: its own session thread ends it
+            }
+        }
+    }
+}

@@ -1,0 +1,333 @@
+// Stands in for the game server (the peer of 005's NetworkManager): HTTP GET /{Area}/{Call}?k=v on
+// 127.0.0.1:PORT, answered with JSON {"Code":"0","nonce":...,...} carrying the fields of the result class
+// the client reads (NetworkManager.<Call>Result). Users live in memory, created at User/Login2 from
+// Data/NewUser.json; the game tables are the Data/Gd*.json files (one array of rows each), served by
+// GameData/ListGameData. Calls that change the user are applied (GameCalls.cs) so the next list shows them.
+// Signatures are not checked; a signed call whose nonce is not the one handed out last gets code 6001.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Servers.Game
+{
+    public partial class GameServer : IDisposable
+    {
+        /// <summary>A user: its rows by the client's type name ("UdUser" and "UdStamina" objects, "UdUnit", "UdItem", ... arrays).</summary>
+        public class User
+        {
+            public string SNo;
+            public string Nonce;
+            public long LastSeq = 1000;
+            public JObject Data;
+
+            public JObject Info { get { return (JObject)Data["UdUser"]; } }
+
+            public JArray List(string type)
+            {
+                JArray list = Data[type] as JArray;
+                if (list == null)
+                    Data[type] = list = new JArray();
+                return list;
+            }
+        }
+
+        private readonly HttpListener listener = new HttpListener();
+        private readonly object sync = new object();
+        private readonly Dictionary<string, User> users = new Dictionary<string, User>();
+        private readonly List<string> calls = new List<string>();
+        private readonly Random random = new Random();
+
+        public int Port { get; private set; }
+        public string DataDir { get; private set; }
+
+        /// <summary>While set, GameData/GetVersion answers "maintenance" with this message.</summary>
+        public string Maintenance { get; set; }
+
+        /// <summary>While set, every call is answered 503, as by a server that is down for the moment.</summary>
+        public bool Unavailable { get; set; }
+
+        public static GameServer Start(int port, string dataDir = null)
+        {
+            GameServer server = new GameServer();
+            server.Port = port;
+            server.DataDir = dataDir ?? FindDataDir();
+            server.listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+            server.listener.Start();
+            new Thread(server.Serve) { IsBackground = true, Name = "game" }.Start();
+            return server;
+        }
+
+        /// <summary>Data/ beside this source file, or stubs/Servers/Game/Data above the running exe.</summary>
+        static string FindDataDir([CallerFilePath] string self = "")
+        {
+            string beside = Path.Combine(Path.GetDirectoryName(self) ?? "", "Data");
+            if (Directory.Exists(beside))
+                return beside;
+            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+            {
+                string p = Path.Combine(d.FullName, "stubs", "Servers", "Game", "Data");
+                if (Directory.Exists(p))
+                    return p;
+            }
+            throw new DirectoryNotFoundException("stubs/Servers/Game/Data");
+        }
+
+        /// <summary>The API paths received, in order.</summary>
+        public List<string> Calls
+        {
+            get { lock (sync) { return new List<string>(calls); } }
+        }
+
+        public User Find(string sNo)
+        {
+            User user;
+            lock (sync) { users.TryGetValue(sNo ?? "", out user); }
+            return user;
+        }
+
+        /// <summary>Hands every user a new nonce without telling the client, as a session ended on the server would.</summary>
+        public void ExpireNonces()
+        {
+            lock (sync) { foreach (User user in users.Values) user.Nonce = NewNonce(); }
+        }
+
+        public void Dispose()
+        {
+            try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
+        }
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); }
+                catch (Exception) { return; }
+                try
+                {
+                    if (Unavailable)
+                    {
+                        context.Response.StatusCode = 503;
+                        context.Response.Close();
+                        continue;
+                    }
+                    string raw = context.Request.RawUrl;
+                    int q = raw.IndexOf('?');
+                    string api = (q < 0 ? raw : raw.Substring(0, q)).Trim('/');
+                    JObject reply;
+                    lock (sync)
+                    {
+                        calls.Add(api);
+                        reply = Answer(api, ParseQuery(q < 0 ? "" : raw.Substring(q + 1)));
+                    }
+                    byte[] body = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
+                    context.Response.ContentType = "application/json; charset=utf-8";
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("game: " + e);
+                    try { context.Response.StatusCode = 500; context.Response.Close(); } catch (Exception) { }
+                }
+            }
+        }
+
+        /// <summary>k=v pairs as NetworkManager joins them; values the client escaped are unescaped.</summary>
+        static Dictionary<string, string> ParseQuery(string query)
+        {
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            foreach (string pair in query.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = pair.IndexOf('=');
+                string key = eq < 0 ? pair : pair.Substring(0, eq);
+                if (!args.ContainsKey(key))
+                    args[key] = eq < 0 ? "" : Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
+            }
+            return args;
+        }
+
+        private JObject Answer(string api, Dictionary<string, string> args)
+        {
+            switch (api)
+            {
+                case "GameData/GetVersion":
+                    return Ok(new JObject { ["Version"] = new JArray(new JObject {
+                        ["id"] = 1, ["col1"] = Maintenance == null ? "0" : "1:" + Maintenance, ["col2"] = "1:1", ["col3"] = "1:1" }) });
+                case "GameData/ListGameData":
+                    return ListGameData(Arg(args, "tableName"));
+                case "User/Login2":
+                    return Login(Arg(args, "sNo"));
+            }
+
+            User user = Find(Arg(args, "sNo"));
+            if (user == null)
+                return Code("8001");
+            string nonce;
+            if (api != "User/ResetNonce" && args.ContainsKey("signature") && args.TryGetValue("nonce", out nonce) && nonce != user.Nonce)
+                return Code("6001");
+
+            JObject fields = Apply(api, user, args) ?? new JObject();
+            JToken code;
+            if (fields.TryGetValue("Code", out code))
+                return Code((string)code);
+            JObject reply = Fill(ResultType(api), user, fields, IsListing(api));
+            user.Nonce = NewNonce();
+            reply["nonce"] = user.Nonce;
+            return reply;
+        }
+
+        private JObject Login(string sNo)
+        {
+            if (string.IsNullOrEmpty(sNo))
+                return Code("8001");
+            User user = Find(sNo);
+            if (user == null)
+            {
+                user = new User { SNo = sNo, Data = JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "NewUser.json"))) };
+                user.Data.Remove("created");
+                user.Info["sNo"] = sNo;
+                user.Info["shortSNo"] = Convert.ToBase64String(Encoding.ASCII.GetBytes(sNo.Length > 8 ? sNo.Substring(0, 8) : sNo));
+                JObject stamina = (JObject)user.Data["UdStamina"];
+                stamina["staminaTime"] = stamina["arenaTime"] = Now();
+                users[sNo] = user;
+            }
+            user.Nonce = NewNonce();
+            JObject reply = Fill(ResultType("User/Login2"), user, new JObject(), true);
+            reply["nonce"] = user.Nonce;
+            return reply;
+        }
+
+        /// <summary>RevGameData lists the tables (Data/Gd*.json, dated by their files); any other name gives that table's rows.</summary>
+        private JObject ListGameData(string tableName)
+        {
+            if (tableName == "RevGameData")
+            {
+                JArray list = new JArray();
+                foreach (string file in Directory.GetFiles(DataDir, "Gd*.json").OrderBy(f => f, StringComparer.Ordinal))
+                    list.Add(new JObject {
+                        ["tableName"] = Path.GetFileNameWithoutExtension(file),
+                        ["lastUpdateTime"] = File.GetLastWriteTimeUtc(file).ToString("yyyy-MM-dd'T'HH:mm:ss"),
+                        ["hash"] = "" });
+                return Ok(new JObject { ["list"] = list });
+            }
+            string table = Table(tableName);
+            return table == null ? Code("1101") : Ok(new JObject { ["list"] = JArray.Parse(File.ReadAllText(table)) });
+        }
+
+        private string Table(string tableName)
+        {
+            return Directory.GetFiles(DataDir, "Gd*.json").FirstOrDefault(f =>
+                string.Equals(Path.GetFileNameWithoutExtension(f), tableName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The rows of a game table (Data/&lt;name&gt;.json).</summary>
+        public JArray Rows(string tableName)
+        {
+            string table = Table(tableName);
+            return table == null ? new JArray() : JArray.Parse(File.ReadAllText(table));
+        }
+
+        /// <summary>NetworkManager.&lt;Call&gt;Result, or the class the client reads for the calls named otherwise.</summary>
+        static Type ResultType(string api)
+        {
+            string name;
+            if (!OtherResultNames.TryGetValue(api, out name))
+                name = api.Substring(api.IndexOf('/') + 1) + "Result";
+            return typeof(NetworkManager).GetNestedType(name, BindingFlags.Public);
+        }
+
+        static readonly Dictionary<string, string> OtherResultNames = new Dictionary<string, string>
+        {
+            { "Party/ListParty", "UserPartyListResult" },
+            { "Party/ModifyParty", "ModifyUserPartyResult" },
+            { "Town/StorageTownStructure", "BuildUpTownStructureResult" },
+            { "DailyDungeon/ContentDailyDungeon2", "ContentDailyDungeonResult" },
+            { "DailyDungeon/StartDailyDungeon2", "StartDailyDungeonResult" },
+            { "DailyDungeon/ClearedDailyDungeon2", "ClearDailyDungeonResult" },
+            { "DailyDungeon/FailedDailyDungeon2", "FailedDailyDungeonnResult" },
+            { "Dimension/FailedDimension", "ClearedDimensionResult" },
+        };
+
+        /// <summary>Calls that list what the user has: their arrays carry the user's whole lists.</summary>
+        static bool IsListing(string api)
+        {
+            string call = api.Substring(api.IndexOf('/') + 1);
+            return new[] { "List", "Info", "Content", "Count", "Check", "User" }.Any(call.StartsWith);
+        }
+
+        /// <summary>
+        /// The answer: each field of the result class from the given fields, else from the user: CurrentDate is now,
+        /// an array of Ud rows is the user's list of that type (on listing calls; otherwise empty), an object is the
+        /// user's object of that type, a plain value is the UdUser value of that name (remainUserX: userX).
+        /// </summary>
+        private JObject Fill(Type result, User user, JObject fields, bool listing)
+        {
+            JObject reply = new JObject { ["Code"] = "0" };
+            if (result == null)
+                return reply;
+            foreach (FieldInfo f in result.GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (f.DeclaringType == typeof(NetworkManager.APIResultData))
+                    continue;
+                JToken value;
+                if (!fields.TryGetValue(f.Name, out value))
+                    value = Value(f.Name, f.FieldType, user, listing);
+                if (value != null)
+                    reply[f.Name] = value;
+            }
+            return reply;
+        }
+
+        static JToken Value(string name, Type type, User user, bool listing)
+        {
+            if (name == "CurrentDate")
+                return Now();
+            Type row = type.IsArray ? type.GetElementType()
+                : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+            if (row != null)
+                return listing && user.Data[row.Name] is JArray ? user.Data[row.Name].DeepClone() : new JArray();
+            if (user.Data[type.Name] is JObject)
+                return user.Data[type.Name].DeepClone();
+            if (type.IsPrimitive || type == typeof(string))
+                return user.Info[name.StartsWith("remainUser") ? "user" + name.Substring(10) : name];
+            return null;
+        }
+
+        static JObject Ok(JObject fields)
+        {
+            fields.AddFirst(new JProperty("Code", "0"));
+            return fields;
+        }
+
+        static JObject Code(string code)
+        {
+            return new JObject { ["Code"] = code, ["message"] = "" };
+        }
+
+        static string Arg(Dictionary<string, string> args, string key)
+        {
+            string value;
+            return args.TryGetValue(key, out value) ? value : null;
+        }
+
+        static string Now()
+        {
+            return DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss");
+        }
+
+        private string NewNonce()
+        {
+            return random.Next().ToString("x8") + random.Next().ToString("x8");
+        }
+    }
+}
