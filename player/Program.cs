@@ -80,10 +80,22 @@ static class Program
         });
         EngineLoop.RegisterScene("Town", () =>
         {
-            Make("UI Root", "UIRoot");
-            var cam = Make("Main Camera", "UnityEngine.Camera");
-            if (cam != null) cam.gameObject.tag = "MainCamera";
-            Make("TownMgr", "TownMgr");
+            var root = Make("UI Root", "UIRoot");
+            if (root != null) new GameObject("Camera").AddComponent<Camera>().transform.SetParent(root.transform, false);
+            var dummy = new GameObject("Camera Dummy");
+            var holder = new GameObject("GameObject");
+            holder.transform.SetParent(dummy.transform, false);
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.AddComponent<Camera>();
+            cam.transform.SetParent(holder.transform, false);
+            new GameObject("TownIsland");
+            var town = Make("TownMgr", "TownMgr");
+            if (town == null) return;
+            Blank(town, "_goBuildParent");
+            Blank(town, "_goParent");
+            var view = new GameObject("View");
+            new GameObject("Target").transform.SetParent(view.transform, false);
+            town.GetType().GetField("viewTf").SetValue(town, view.transform);
         });
 
         UnityEngine.SceneManagement.SceneManager.LoadScene("Splash");

@@ -17,7 +17,6 @@ public struct UdEquip
 
 	public string friendSNo;
 
-	[JsonProperty("equipSeq")]
 	private SecureValue _equipSeq;
 	
 	public long equipSeq
@@ -27,7 +26,6 @@ public struct UdEquip
 		set { _equipSeq = new SecureValue(value); }
 	}
 
-	[JsonProperty("unitSeq")]
 	private SecureValue _unitSeq;
 
 	public long unitSeq
@@ -37,7 +35,6 @@ public struct UdEquip
 		set { _unitSeq = new SecureValue(value); }
 	}
 
-	[JsonProperty("equipId")]
 	private SecureValue _equipId;
 
 	public int equipId
@@ -47,7 +44,6 @@ public struct UdEquip
 		set { _equipId = new SecureValue(value); }
 	}
 
-	[JsonProperty("equipLevel")]
 	private SecureValue _equipLevel;
 
 	public int equipLevel
@@ -57,7 +53,6 @@ public struct UdEquip
 		set { _equipLevel = new SecureValue(value); }
 	}
 
-	[JsonProperty("equipForce")]
 	private SecureValue _equipForce;
 
 	public int equipForce
@@ -67,7 +62,6 @@ public struct UdEquip
 		set { _equipForce = new SecureValue(value); }
 	}
 
-	[JsonProperty("exp")]
 	private SecureValue _exp;
 
 	public int exp
@@ -84,7 +78,6 @@ public struct UdEquip
 		set { _equipName = value; }
 	}
 
-	[JsonProperty("grade")]
 	private SecureValue _grade;
 
 	public int grade
@@ -94,7 +87,6 @@ public struct UdEquip
 		set { _grade = new SecureValue(value); }
 	}
 
-	[JsonProperty("limitedLevel")]
 	private SecureValue _limitedLevel;
 
 	public int limitedLevel
@@ -104,7 +96,6 @@ public struct UdEquip
 		set { _limitedLevel = new SecureValue(value); }
 	}
 
-	[JsonProperty("equipType")]
 	private SecureValue _equipType;
 
 	public short equipType
@@ -119,7 +110,6 @@ public struct UdEquip
 	/// One stored int carries two bytes: bits 8 to 15 hold valueType and bits 0 to 7 hold
 	/// dummyType.
 	/// </summary>
-	[JsonProperty("byteBuffer1")]
 	private SecureValue _byteBuffer1;
 	#endregion
 
@@ -153,7 +143,6 @@ public struct UdEquip
 		}
 	}
 
-	[JsonProperty("itemValue")]
 	private SecureValue _itemValue;
 
 	public int itemValue
@@ -163,7 +152,6 @@ public struct UdEquip
 		set { _itemValue = new SecureValue(value); }
 	}
 
-	[JsonProperty("itemValueForce")]
 	private SecureValue _itemValueForce;
 
 	public int itemValueForce
@@ -173,7 +161,6 @@ public struct UdEquip
 		set { _itemValueForce = new SecureValue(value); }
 	}
 
-	[JsonProperty("attr01Id")]
 	private SecureValue _attr01Id;
 
 	public int attr01Id
@@ -183,7 +170,6 @@ public struct UdEquip
 		set { _attr01Id = new SecureValue(value); }
 	}
 
-	[JsonProperty("attr01Value")]
 	private SecureValue _attr01Value;
 
 	public int attr01Value
@@ -193,7 +179,6 @@ public struct UdEquip
 		set { _attr01Value = new SecureValue(value); }
 	}
 
-	[JsonProperty("attr02Id")]
 	private SecureValue _attr02Id;
 
 	public int attr02Id
@@ -203,7 +188,6 @@ public struct UdEquip
 		set { _attr02Id = new SecureValue(value); }
 	}
 
-	[JsonProperty("attr02Value")]
 	private SecureValue _attr02Value;
 
 	public int attr02Value
@@ -213,7 +197,6 @@ public struct UdEquip
 		set { _attr02Value = new SecureValue(value); }
 	}
 
-	[JsonProperty("attr03Id")]
 	private SecureValue _attr03Id;
 
 	public int attr03Id
@@ -223,7 +206,6 @@ public struct UdEquip
 		set { _attr03Id = new SecureValue(value); }
 	}
 
-	[JsonProperty("attr03Value")]
 	private SecureValue _attr03Value;
 
 	public int attr03Value
@@ -233,7 +215,6 @@ public struct UdEquip
 		set { _attr03Value = new SecureValue(value); }
 	}
 
-	[JsonProperty("attr04Id")]
 	private SecureValue _attr04Id;
 
 	public int attr04Id
@@ -243,7 +224,6 @@ public struct UdEquip
 		set { _attr04Id = new SecureValue(value); }
 	}
 
-	[JsonProperty("attr04Value")]
 	private SecureValue _attr04Value;
 
 	public int attr04Value
@@ -253,7 +233,6 @@ public struct UdEquip
 		set { _attr04Value = new SecureValue(value); }
 	}
 
-	[JsonProperty("special01Id")]
 	private SecureValue _special01Id;
 
 	public int special01Id
@@ -263,7 +242,6 @@ public struct UdEquip
 		set { _special01Id = new SecureValue(value); }
 	}
 
-	[JsonProperty("special02Id")]
 	private SecureValue _special02Id;
 
 	public int special02Id

@@ -15,7 +15,6 @@ public struct UdEvent
 	public int storeId;
 
 	#region buyCount
-	[JsonProperty("buyCount")]
 	private int _buyCount;
 
 	/// <summary>

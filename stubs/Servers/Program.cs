@@ -15,7 +15,7 @@ namespace Servers
         {
             { "--launching", port => Launching.LaunchingServer.Start(port) },
             { "--chat", port => Chat.ChatServer.Start(port) },
-            { "--game", port => Game.GameServer.Start(port) },
+            { "--game", port => { Game.GameServer server = Game.GameServer.Start(port); server.Log = Console.Out; return server; } },
             { "--cdn", port => Cdn.CdnServer.Start(port) },
         };
 

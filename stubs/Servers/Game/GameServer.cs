@@ -51,6 +51,9 @@ namespace Servers.Game
         /// <summary>While set, GameData/GetVersion answers "maintenance" with this message.</summary>
         public string Maintenance { get; set; }
 
+        /// <summary>Where each call and its answer's code are written, if set.</summary>
+        public TextWriter Log { get; set; }
+
         /// <summary>While set, every call is answered 503, as by a server that is down for the moment.</summary>
         public bool Unavailable { get; set; }
 
@@ -128,6 +131,8 @@ namespace Servers.Game
                         calls.Add(api);
                         reply = Answer(api, ParseQuery(q < 0 ? "" : raw.Substring(q + 1)));
                     }
+                    if (Log != null)
+                        Log.WriteLine("game: {0} -> {1}", api, reply["Code"]);
                     byte[] body = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
                     context.Response.ContentType = "application/json; charset=utf-8";
                     context.Response.ContentLength64 = body.Length;
@@ -190,21 +195,24 @@ namespace Servers.Game
         {
             if (string.IsNullOrEmpty(sNo))
                 return Code("8001");
-            User user = Find(sNo);
-            if (user == null)
-            {
-                user = new User { SNo = sNo, Data = JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "NewUser.json"))) };
-                user.Data.Remove("created");
-                user.Info["sNo"] = sNo;
-                user.Info["shortSNo"] = Convert.ToBase64String(Encoding.ASCII.GetBytes(sNo.Length > 8 ? sNo.Substring(0, 8) : sNo));
-                JObject stamina = (JObject)user.Data["UdStamina"];
-                stamina["staminaTime"] = stamina["arenaTime"] = Now();
-                users[sNo] = user;
-            }
+            User user = Find(sNo) ?? SignUp(sNo);
             user.Nonce = NewNonce();
             JObject reply = Fill(ResultType("User/Login2"), user, new JObject(), true);
             reply["nonce"] = user.Nonce;
             return reply;
+        }
+
+        /// <summary>A new user (Data/NewUser.json), as the first User/Login2 of that sNo makes.</summary>
+        public User SignUp(string sNo)
+        {
+            User user = new User { SNo = sNo, Data = JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "NewUser.json"))) };
+            user.Data.Remove("created");
+            user.Info["sNo"] = sNo;
+            user.Info["shortSNo"] = Convert.ToBase64String(Encoding.ASCII.GetBytes(sNo.Length > 8 ? sNo.Substring(0, 8) : sNo));
+            JObject stamina = (JObject)user.Data["UdStamina"];
+            stamina["staminaTime"] = stamina["arenaTime"] = Now();
+            lock (sync) { users[sNo] = user; }
+            return user;
         }
 
         /// <summary>RevGameData lists the tables (Data/Gd*.json, dated by their files); any other name gives that table's rows.</summary>
