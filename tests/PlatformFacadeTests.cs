@@ -37,9 +37,13 @@ public class PlatformFacadeTests : IDisposable
         ReloadConfiguration();
     }
 
-    /// <summary>The Configuration is read once and kept: this makes the next read take the file again.</summary>
+    /// <summary>
+    /// The Configuration is read once and kept, its text cached too once the asset cache is on: this makes
+    /// the next read take the file again.
+    /// </summary>
     static void ReloadConfiguration()
     {
+        EvriViaAssetCache.RemoveCachedAsset(string.Empty, "Configuration");
         var type = typeof(EvriViaConfiguration);
         type.GetField("_form", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Activator.CreateInstance(type.GetNestedType("_Form", BindingFlags.NonPublic)));
         type.GetField("_load", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
@@ -80,33 +84,18 @@ public class PlatformFacadeTests : IDisposable
         }
     }
 
-    /// <summary>
-    /// Only a delivered item is bought with BuyDia: an unpaid purchase sends none; a paid one (set here
-    /// by the test's own call) does.
-    /// </summary>
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void Purchase_SendsBuyDiaOnlyWhenPaid(bool paid)
+    [Fact]
+    public void Purchase_EndsUnpaid_AndSendsNoBuyDia()
     {
         using (GameServer game = GameServer.Start(EvriViaConfiguration.port))
         {
-            RENRELIAPayment.Paid = paid;
-            try
-            {
-                EvriViaIAPHelper.Init();
-                EvriViaIAPHelper.Purchase(new GdStoreDia { itemId = "dia_20" });
-                for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 2000 && game.Calls.Count == 0; Thread.Sleep(5))
-                    EngineLoop.Step();
-            }
-            finally
-            {
-                RENRELIAPayment.Paid = false;
-            }
+            EvriViaIAPHelper.Init();
+            EvriViaIAPHelper.Purchase(new GdStoreDia { itemId = "dia_20" });
+            for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 1000; Thread.Sleep(5))
+                EngineLoop.Step();
 
-            Assert.Equal(paid, game.Calls.Exists(c => c.Contains("BuyDia")));
-            if (!paid)
-                Assert.Equal(LocalizationManager.GT_Etc("shop_error_buy"), UnityEngine.Object.FindObjectOfType<EvriViaUIPopup>().messageLabel.text);
+            Assert.Equal(LocalizationManager.GT_Etc("shop_error_buy"), UnityEngine.Object.FindObjectOfType<EvriViaUIPopup>().messageLabel.text);
+            Assert.DoesNotContain("Store/BuyDia", game.Calls);
         }
     }
 

@@ -124,6 +124,8 @@ public class ScreensTests
     [Fact]
     public void UnitEnhance_ConfirmShowsTheGold_AndOkSendsTheEnchant()
     {
+        // a deferred call another test left unanswered would hold NetworkManager's one in-flight slot and queue ours
+        typeof(NetworkManager).GetField("_nowAPICall", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         var dm = DataManager.instance;
         dm.UdUserInfo.sNo = "S-1";
         foreach (var u in new[] { Unit(21, 3, 1), Unit(22, 2), Unit(23, 2) }) dm.UdUnitInfo[u.unitSeq] = u;

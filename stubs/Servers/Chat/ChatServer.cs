@@ -40,7 +40,6 @@ namespace Servers.Chat
         {
             ChatServer server = new ChatServer { AnswerPing = true };
             server.listener = new TcpListener(IPAddress.Loopback, port);
-            server.listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             server.listener.Start();
             server.Port = ((IPEndPoint)server.listener.LocalEndpoint).Port;
             new Thread(server.Accept) { IsBackground = true, Name = "chat" }.Start();

@@ -1,0 +1,209 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Servers.Cdn;
+using Servers.Chat;
+using Servers.Game;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// 005's login and its NetworkManager jobs through the game's own code on the engine stand-in, against the stand-in
+/// game, chat and CDN servers started here on the loopback ports the Configuration names.
+/// </summary>
+public class LoginTests : IDisposable
+{
+    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+
+    readonly GameServer game;
+    readonly ChatServer chat;
+    readonly CdnServer cdn;
+
+    public LoginTests()
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "login-tests-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            game = GameServer.Start(EvriViaConfiguration.port);
+            chat = ChatServer.Start(EvriViaConfiguration.chatPort);
+            cdn = CdnServer.Start(int.Parse(EvriViaConfiguration.cdn.Split(':')[1]));
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
+        Global.LoginCheck = Global.RisemaraCheck = false;
+        // NetworkManager's call queue is static: a call another test left in flight would hold every later one
+        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
+        {
+            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
+        }
+        foreach (var scene in new[] { "Main", "Loading", "Town" })
+            EngineLoop.RegisterScene(scene, () =>
+            {
+                new GameObject("UI Root").AddComponent<UIRoot>();
+                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+                if (scene == "Main") new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
+            });
+    }
+
+    public void Dispose()
+    {
+        EvriViaChatManager.Cleanup(true);
+        EngineLoop.Reset();
+        game?.Dispose();
+        chat?.Dispose();
+        cdn?.Dispose();
+    }
+
+    static void Until(Func<bool> done, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
+            EngineLoop.Step(1f / 30f);
+            Thread.Sleep(2);
+        }
+    }
+
+    static T Shown<T>() where T : Component
+    {
+        return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+    }
+
+    static EvriViaUIPopup Popup() { return Shown<EvriViaUIPopup>(); }
+
+    /// <summary>Main loaded and the start button shown, then tapped.</summary>
+    static EvriViaLoginUI TapStart()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        EvriViaLoginUI login = null;
+        Until(() => (login = Shown<EvriViaLoginUI>()) != null && login.objGameStart.GetComponentsInChildren<Collider>().All(c => c.enabled), "the start button");
+        login.OnBtnLogin();
+        return login;
+    }
+
+    /// <summary>Taps through the download confirmation (every fresh data folder downloads the bundles) up to LoadingEnd's scene change.</summary>
+    static void DownloadAndEnter(string scene)
+    {
+        Until(() => Popup() != null, "the download popup");
+        Assert.Equal(LocalizationManager.GT_Etc("download"), Popup().info.okTitle);
+        Popup().OK();
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, "scene " + scene);
+        Assert.True(Global.LoginCheck);
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "GameAssets", "UI", "A_AtlasCH.bin")));
+    }
+
+    [Fact]
+    public void NewUser_LogsInNamesItselfAndGoesToTheTutorialBattle()
+    {
+        TapStart();
+        EvriViaUINicknamePopup nick = null;
+        Until(() => (nick = Shown<EvriViaUINicknamePopup>()) != null, "the nickname popup");
+        nick.input.value = "Hero01";
+        nick.Submit();
+        DownloadAndEnter("Loading");
+
+        Assert.Equal("TutorialBattle", Loading.nextSceneName);
+        Assert.Equal(new[] { "GameData/GetVersion", "User/Login2", "GameData/ListGameData" }, game.Calls.Take(3));
+        Assert.Equal("User/CreateNickname", game.Calls.Last());
+        var user = game.Find(EvriViaLoginManager.sNo);
+        Assert.Equal(("Hero01", 1), ((string)user.Info["nickname"], (int)user.Info["statusTutorial"]));
+        Assert.Equal("Hero01", DataManager.instance.UdUserInfo.nickname);
+        Assert.True(DataManager.instance.GdUnitInfo[900001].id != 0);
+    }
+
+    [Fact]
+    public void ReturningUser_LoadsTheUserDataAndGoesToTown()
+    {
+        var sNo = SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", "");
+        var known = game.SignUp(sNo);
+        known.Info["nickname"] = "Back01";
+        known.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
+        known.List("UdUnit").Add(new Newtonsoft.Json.Linq.JObject { ["unitSeq"] = 7, ["unitId"] = 101001, ["unitLevel"] = 3 });
+
+        TapStart();
+        DownloadAndEnter("Town");
+
+        Assert.Equal(new[] { "User/CheckAttention", "Mail/CountMail", "Unit/ListUnit", "Equip/ListEquip", "Item/ListItem", "Item/ListScroll",
+            "Item/ListBoosterItem", "Quest/InfoQuest", "Town/ListTownStructure", "Town/ListTown", "Formation/ListFormation",
+            "Mission/ListMissionGeneral", "Mission/ListMissionPeriod" }, game.Calls.Skip(2).Take(13));
+        Assert.DoesNotContain("User/CreateNickname", game.Calls);
+        Assert.Equal(("Back01", 3), (DataManager.instance.UdUserInfo.nickname, DataManager.instance.UdUnitInfo[7].unitLevel));
+        Assert.True(Global.NewMail);
+    }
+
+    [Fact]
+    public void Maintenance_StopsTheLoginWithItsPopup()
+    {
+        game.Maintenance = "Back at noon";
+        var login = TapStart();
+        Until(() => Popup() != null, "the maintenance popup");
+
+        Assert.Equal("Back at noon", Popup().info.message);
+        Assert.Equal(new[] { "GameData/GetVersion" }, game.Calls);
+        Popup().OK();
+        Until(() => login.objGameStart.GetComponentsInChildren<Collider>().All(c => c.enabled), "the start button again");
+        Assert.Equal(new[] { "GameData/GetVersion" }, game.Calls);
+    }
+
+    /// <summary>Signed in as the login module does, with the nonce Login2 hands out.</summary>
+    void SignIn()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Loading");
+        EngineLoop.Step();
+        EvriViaLoginManager.Init();
+        NetworkManager.Init();
+        EvriViaLoginManager.RENRELIALogin("GUEST", (ok, code, message) => { });
+        bool done = false;
+        NetworkManager.Login2(EvriViaLoginManager.sNo, EvriViaLoginManager.authTicket, DataManager.instance.deviceUuid, "N", 2, (q, r) => done = true);
+        Until(() => done, "Login2");
+        Assert.False(string.IsNullOrEmpty(NetworkManager.nonce));
+    }
+
+    string CountMail()
+    {
+        string code = null;
+        NetworkManager.CountMail(EvriViaLoginManager.sNo, (q, r) => code = r.GetData<NetworkManager.CountMailResult>().Code);
+        Until(() => code != null, "CountMail");
+        return code;
+    }
+
+    [Fact]
+    public void SignedRequest_IsAnsweredAndAStaleNonceIsResetAndReplayed()
+    {
+        SignIn();
+        var first = NetworkManager.nonce;
+        Assert.Equal("0", CountMail());
+        Assert.NotEqual(first, NetworkManager.nonce);       // each answer hands out the next one
+        game.ExpireNonces();
+        Assert.Equal("0", CountMail());
+        Assert.Equal(new[] { "User/Login2", "Mail/CountMail", "Mail/CountMail", "User/ResetNonce", "Mail/CountMail" }, game.Calls);
+    }
+
+    [Fact]
+    public void FailedRequest_ShowsTheRetryPopup_AndRetrySendsItAgain()
+    {
+        SignIn();
+        game.Unavailable = true;
+        string code = null;
+        NetworkManager.CountMail(EvriViaLoginManager.sNo, (q, r) => code = r.GetData<NetworkManager.CountMailResult>().Code);
+        Until(() => Popup() != null, "the retry popup");
+        Assert.Equal(LocalizationManager.GT_Etc("net_200"), Popup().info.message);
+
+        game.Unavailable = false;
+        Popup().OK();
+        Until(() => code != null, "the call sent again");
+        Assert.Equal("0", code);
+        Assert.Equal(new[] { "User/Login2", "Mail/CountMail" }, game.Calls);
+    }
+}
