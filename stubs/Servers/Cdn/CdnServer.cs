@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -25,25 +24,11 @@ namespace Servers.Cdn
         {
             CdnServer server = new CdnServer();
             server.Port = port;
-            server.versions = File.ReadAllText(FindVersions());
+            server.versions = File.ReadAllText(ServerFiles.Find("Cdn/versions.txt"));
             server.listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
             server.listener.Start();
             new Thread(server.Serve) { IsBackground = true, Name = "cdn" }.Start();
             return server;
-        }
-
-        static string FindVersions([CallerFilePath] string self = "")
-        {
-            string beside = Path.Combine(Path.GetDirectoryName(self) ?? "", "versions.txt");
-            if (File.Exists(beside))
-                return beside;
-            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
-            {
-                string p = Path.Combine(d.FullName, "stubs", "Servers", "Cdn", "versions.txt");
-                if (File.Exists(p))
-                    return p;
-            }
-            throw new FileNotFoundException("stubs/Servers/Cdn/versions.txt");
         }
 
         public void Dispose()

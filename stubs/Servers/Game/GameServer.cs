@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -61,26 +60,11 @@ namespace Servers.Game
         {
             GameServer server = new GameServer();
             server.Port = port;
-            server.DataDir = dataDir ?? FindDataDir();
+            server.DataDir = dataDir ?? ServerFiles.Find("Game/Data");
             server.listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
             server.listener.Start();
             new Thread(server.Serve) { IsBackground = true, Name = "game" }.Start();
             return server;
-        }
-
-        /// <summary>Data/ beside this source file, or stubs/Servers/Game/Data above the running exe.</summary>
-        static string FindDataDir([CallerFilePath] string self = "")
-        {
-            string beside = Path.Combine(Path.GetDirectoryName(self) ?? "", "Data");
-            if (Directory.Exists(beside))
-                return beside;
-            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
-            {
-                string p = Path.Combine(d.FullName, "stubs", "Servers", "Game", "Data");
-                if (Directory.Exists(p))
-                    return p;
-            }
-            throw new DirectoryNotFoundException("stubs/Servers/Game/Data");
         }
 
         /// <summary>The API paths received, in order.</summary>
