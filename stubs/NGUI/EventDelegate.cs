@@ -1,5 +1,5 @@
 // Stand-in for NGUI's EventDelegate: a callback either as a delegate or as a script + method name (called by
-// reflection with its `parameters`), and the static helpers that keep lists of them (Add/Set/Execute).
+// reflection with its `parameters`; a view sets the latter form, see Resources.cs), and the static helpers that keep lists of them (Add/Set/Execute).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,7 +13,11 @@ public class EventDelegate
 	[Serializable]
 	public class Parameter
 	{
-		public object value;
+		/// <summary>An object argument as a view sets it (kept through Instantiate); other values are set by code.</summary>
+		public UnityEngine.Object obj;
+		[NonSerialized] object mValue;
+
+		public object value { get { return mValue ?? obj; } set { mValue = value; } }
 
 		public Parameter() { }
 		public Parameter(object val) { value = val; }

@@ -13,8 +13,19 @@ namespace Servers.Game
     {
         private const long SellUnitGold = 100, SellEquipGold = 100;
 
+        /// <summary>Each area's calls (Game/&lt;Area&gt;Calls.cs): a method "Apply&lt;Area&gt;Calls(api, user, args)" that answers
+        /// null for a call that is not its own, else the answer fields (an empty object when there are none).</summary>
+        static readonly System.Reflection.MethodInfo[] AreaCalls = typeof(GameServer).GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Where(m => m.Name.StartsWith("Apply") && m.Name.EndsWith("Calls")).ToArray();
+
         private JObject Apply(string api, User u, Dictionary<string, string> a)
         {
+            foreach (System.Reflection.MethodInfo area in AreaCalls)
+            {
+                JObject answer = (JObject)area.Invoke(this, new object[] { api, u, a });
+                if (answer != null)
+                    return answer;
+            }
             JObject user = u.Info;
             switch (api)
             {
