@@ -1,9 +1,11 @@
 // The start: does the engine's part of starting the built game. Sets the data and Resources folders, registers the
 // scene table (which root objects and components each scene holds, with the inspector fields their code
-// dereferences set to blank objects), loads "Splash" and runs frames until Application.Quit or the frame count.
-//   mono Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--login [--nickname NAME]]
-// --login taps for the player through the login: the start button once the login view shows it, the nickname popup
-// (NAME, default "Player01") and the download confirmation, each once.
+// dereferences set to blank objects), loads "Splash" (or --scene NAME, as the editor plays one scene) and runs frames
+// until Application.Quit, the frame count, or the end of a failed taps file.
+//   mono Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--scene NAME]
+//                   [--taps FILE | --login [--nickname NAME]]
+// --taps FILE: the touches of a player, one a line (Taps.cs). --login: the taps of a new user logging in: the start
+// button, the nickname popup (NAME, default "Player01") and the download confirmation; a returning user gets the first.
 // Game components are looked up by name in the Game assembly, so a scene whose script is still out of the build is
 // reported ("cannot build scene ...") instead of failing the player's own build.
 using System;
@@ -23,7 +25,7 @@ static class Program
         const float dt = 1f / 30f;
         int frames = 600;
         bool fast = false;
-        string data = null, resources = null, nickname = null;
+        string data = null, resources = null, nickname = null, scene = "Splash", tapsFile = null;
         bool login = false;
         for (int i = 0; i < args.Length; i++)
         {
@@ -36,7 +38,9 @@ static class Program
                 case "--resources": resources = args[++i]; break;
                 case "--login": login = true; break;
                 case "--nickname": nickname = args[++i]; break;
-                default: Console.Error.WriteLine("usage: Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--login [--nickname NAME]]"); return 2;
+                case "--scene": scene = args[++i]; break;
+                case "--taps": tapsFile = args[++i]; break;
+                default: Console.Error.WriteLine("usage: Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--scene NAME] [--taps FILE | --login [--nickname NAME]]"); return 2;
             }
         }
         var exeDir = Path.GetDirectoryName(Path.GetFullPath(Assembly.GetEntryAssembly().Location));
@@ -71,12 +75,47 @@ static class Program
             Blank(loading, "background");
             Empty(loading, "shaderCollections");
         });
-        EngineLoop.RegisterScene("TutorialBattle", () =>
+        Action battle = () =>
         {
             Make("UI Root", "UIRoot");
             var cam = Make("Main Camera", "UnityEngine.Camera");
             if (cam != null) cam.gameObject.tag = "MainCamera";
             Make("EvriViaController", "EvriViaController");
+        };
+        EngineLoop.RegisterScene("TutorialBattle", battle);
+        // every stage: SceneManager.NextScene sends each to LevelScene through Loading
+        EngineLoop.RegisterScene("LevelScene", battle);
+        // the prologue, loaded additively during a new user's first download (EvriViaLoginUI._PrologueStart)
+        EngineLoop.RegisterScene("TutorialPrologue", () =>
+        {
+            var prologue = Make("TutorialPrologue", "EvriViaTutorialPrologue");
+            if (prologue == null) return;
+            foreach (var field in new[] { "SM1", "SM2", "SM3", "S5", "SM2_Effect", "SM1_Black2", "SM2_Black2", "SM3_Black2", "cam" }) Blank(prologue, field);
+        });
+        // the town shown inside the tutorial battle, loaded additively (EvriViaModeTutorial._S2)
+        EngineLoop.RegisterScene("TownTutorial", () =>
+        {
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        });
+        // the world map's roots; the game itself never loads "World": Loading turns it into Main, whose EvriViaMain
+        // instantiates the map (WorldObj/WorldMap) and calls its controller's Init
+        EngineLoop.RegisterScene("World", () =>
+        {
+            Make("UI Root", "UIRoot");
+            var cam = Make("Main Camera", "UnityEngine.Camera");
+            if (cam != null) cam.gameObject.tag = "MainCamera";
+            var world = new GameObject("WorldObj");
+            var map = Make("WorldMap", "EvriViaWorldMapController");
+            if (map == null) return;
+            map.transform.SetParent(world.transform, false);
+            foreach (var field in new[] { "worldMap2D", "worldMap3D" })
+            {
+                Blank(map, field);
+                var view = (Component)map.GetType().GetField(field).GetValue(map);
+                foreach (var part in new[] { "mainCamera", "camRoot", "normalStageParent" }) Blank(view, part);
+            }
+            // the map opens in 3D (EvriViaWorldMapController.ChangeView)
+            ((Component)map.GetType().GetField("worldMap2D").GetValue(map)).gameObject.SetActive(false);
         });
         EngineLoop.RegisterScene("Town", () =>
         {
@@ -98,13 +137,14 @@ static class Program
             town.GetType().GetField("viewTf").SetValue(town, view.transform);
         });
 
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Splash");
+        Taps taps = tapsFile != null ? new Taps(File.ReadAllLines(tapsFile)) : login ? Taps.Login(nickname ?? "Player01") : null;
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
         var clock = Stopwatch.StartNew();
         int run = 0;
-        for (; run < frames && !EngineLoop.QuitRequested; run++)
+        for (; run < frames && !EngineLoop.QuitRequested && (taps == null || !taps.Failed); run++)
         {
             EngineLoop.Step(dt);
-            if (login) LoginTaps(nickname ?? "Player01");
+            if (taps != null) taps.Frame(dt);
             if (!fast)
             {
                 var ahead = (run + 1) * dt * 1000 - clock.ElapsedMilliseconds;
@@ -113,59 +153,11 @@ static class Program
         }
         Console.WriteLine("player: " + run + " frames, scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + (EngineLoop.QuitRequested ? ", quit" : ""));
         // the app ends here, with the game's own threads (chat connection, loaders) still running
-        Environment.Exit(_failed ? 1 : 0);
+        bool tapsLeft = taps != null && !taps.Done && !taps.Failed;
+        if (tapsLeft) Console.WriteLine("taps: not done when the run ended: " + taps.Pending);
+        Environment.Exit(_failed || (taps != null && !taps.Done) ? 1 : 0);
         return 0;
     }
-
-    static readonly System.Collections.Generic.HashSet<string> _tapped = new System.Collections.Generic.HashSet<string>();
-
-    /// <summary>The taps of a player logging in, each done once: start button, nickname, download confirmation.</summary>
-    static void LoginTaps(string nickname)
-    {
-        var login = Shown("EvriViaLoginUI");
-        if (login != null && !_tapped.Contains("login") && Shown("EvriViaUIPopup") == null
-            && ((GameObject)Get(login, "objGameStart")).GetComponentsInChildren<Collider>().Any(c => c.enabled))
-        {
-            Tap("login", "start button");
-            Call(login, "OnBtnLogin");
-        }
-        var nick = Shown("EvriViaUINicknamePopup");
-        if (nick != null && !_tapped.Contains("nickname"))
-        {
-            Tap("nickname", "nickname " + nickname);
-            ((UIInput)Get(nick, "input")).value = nickname;
-            Call(nick, "Submit");
-        }
-        var popup = Shown("EvriViaUIPopup");
-        if (popup != null && !_tapped.Contains("download")
-            && (string)Get(Get(popup, "info"), "okTitle") == (string)Game.GetType("LocalizationManager").GetMethod("GT_Etc", new[] { typeof(string), typeof(bool) }).Invoke(null, new object[] { "download", false }))
-        {
-            Tap("download", "download");
-            Call(popup, "OK");
-        }
-    }
-
-    static void Tap(string key, string what)
-    {
-        _tapped.Add(key);
-        Console.WriteLine("player: taps " + what);
-    }
-
-    /// <summary>An active object of the named game component, or null.</summary>
-    static Component Shown(string typeName)
-    {
-        var type = Game.GetType(typeName);
-        return type == null ? null : UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
-    }
-
-    static object Get(object o, string member)
-    {
-        var t = o.GetType();
-        var f = t.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        return f != null ? f.GetValue(o) : t.GetProperty(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o, null);
-    }
-
-    static void Call(object o, string method) { o.GetType().GetMethod(method, Type.EmptyTypes).Invoke(o, null); }
 
     static string FindResources(string dir)
     {

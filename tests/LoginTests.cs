@@ -82,13 +82,21 @@ public class LoginTests : IDisposable
 
     static EvriViaUIPopup Popup() { return Shown<EvriViaUIPopup>(); }
 
+    /// <summary>A finger's tap on a view's object, as NGUI's camera delivers it: the editor-wired handlers run.</summary>
+    static void Tap(Component on)
+    {
+        UICamera.Notify(on.gameObject, "OnPress", true);
+        UICamera.Notify(on.gameObject, "OnPress", false);
+        UICamera.Notify(on.gameObject, "OnClick", null);
+    }
+
     /// <summary>Main loaded and the start button shown, then tapped.</summary>
     static EvriViaLoginUI TapStart()
     {
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
         EvriViaLoginUI login = null;
         Until(() => (login = Shown<EvriViaLoginUI>()) != null && login.objGameStart.GetComponentsInChildren<Collider>().All(c => c.enabled), "the start button");
-        login.OnBtnLogin();
+        Tap(login.objGameStart.transform);
         return login;
     }
 
@@ -97,7 +105,7 @@ public class LoginTests : IDisposable
     {
         Until(() => Popup() != null, "the download popup");
         Assert.Equal(LocalizationManager.GT_Etc("download"), Popup().info.okTitle);
-        Popup().OK();
+        Tap(Popup().okButton);
         Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, "scene " + scene);
         Assert.True(Global.LoginCheck);
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "GameAssets", "UI", "A_AtlasCH.bin")));
@@ -110,7 +118,7 @@ public class LoginTests : IDisposable
         EvriViaUINicknamePopup nick = null;
         Until(() => (nick = Shown<EvriViaUINicknamePopup>()) != null, "the nickname popup");
         nick.input.value = "Hero01";
-        nick.Submit();
+        Tap(nick.okButton);
         DownloadAndEnter("Loading");
 
         Assert.Equal("TutorialBattle", Loading.nextSceneName);
@@ -151,7 +159,7 @@ public class LoginTests : IDisposable
 
         Assert.Equal("Back at noon", Popup().info.message);
         Assert.Equal(new[] { "GameData/GetVersion" }, game.Calls);
-        Popup().OK();
+        Tap(Popup().okButton);
         Until(() => login.objGameStart.GetComponentsInChildren<Collider>().All(c => c.enabled), "the start button again");
         Assert.Equal(new[] { "GameData/GetVersion" }, game.Calls);
     }
@@ -201,7 +209,7 @@ public class LoginTests : IDisposable
         Assert.Equal(LocalizationManager.GT_Etc("net_200"), Popup().info.message);
 
         game.Unavailable = false;
-        Popup().OK();
+        Tap(Popup().okButton);
         Until(() => code != null, "the call sent again");
         Assert.Equal("0", code);
         Assert.Equal(new[] { "User/Login2", "Mail/CountMail" }, game.Calls);

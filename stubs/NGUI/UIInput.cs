@@ -1,5 +1,5 @@
-// Stand-in for NGUI's UIInput (a text field: value shown on its label, typed text checked by onValidate, Submit runs
-// onSubmit with UIInput.current set), UIPopupList (a chosen item with onChange) and UITextList (paragraphs shown
+// Stand-in for NGUI's UIInput (a text field: value shown on its label, typed text checked by onValidate, a changed
+// value runs onChange and Submit runs onSubmit, each with UIInput.current set), UIPopupList (a chosen item with onChange) and UITextList (paragraphs shown
 // on a label). No keyboard: typed text arrives through Insert, Enter through Submit.
 using System.Collections.Generic;
 using UnityEngine;
@@ -15,6 +15,7 @@ public class UIInput : MonoBehaviour
 	public bool selectAllTextOnFocus = true;
 	[System.NonSerialized] public OnValidate onValidate;
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
+	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] protected string mValue = "";
 	[SerializeField] protected string mDefaultText = "";
@@ -30,8 +31,13 @@ public class UIInput : MonoBehaviour
 
 	public void Set(string value)
 	{
+		bool changed = mValue != (value ?? "");
 		mValue = value ?? "";
 		UpdateLabel();
+		if (!changed || current != null) return;
+		current = this;
+		try { EventDelegate.Execute(onChange); }
+		finally { current = null; }
 	}
 
 	void UpdateLabel()

@@ -85,6 +85,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The app sent to the background (true) or brought back (false): OnApplicationPause to every script.</summary>
+        public static void Pause(bool paused) { SendToAll("OnApplicationPause", paused); }
+
         /// <summary>Destroys everything (no script callbacks), clears scenes, the scene table, Time, queues and caches.</summary>
         public static void Reset()
         {

@@ -1,0 +1,198 @@
+// The touch screen's stand-in: the player's `--taps FILE`. One touch a line, done in order, each once its object is
+// shown (active, and its collider enabled where it has one), each logged as "taps: LINE":
+//   tap PATH          a UI object by its path (or name) among the shown objects, the newest first: OnPress true,
+//                     OnPress false, OnClick, delivered through UICamera.Notify as NGUI's camera delivers a tap
+//   touch NAME        a scene object by its path (or name): EasyTouch's On_TouchStart, On_SimpleTap, On_TouchUp with it picked
+//   drag FROM TO      NGUI drag and drop of FROM onto TO: OnPress, OnDragStart, OnDrag, OnDrop (on TO), OnDragEnd, OnPress false
+//   type PATH TEXT    a UIInput's value as the keyboard gives it (onChange), then submitted (onSubmit)
+//   key NAME          a key (KeyCode name) down for one frame; Escape is the back button
+//   pause SECONDS     the app paused (OnApplicationPause true), the time passing, then resumed
+//   look [PATH]       prints the text of every active UILabel and UIInput under PATH, or under every shown view
+//   wait SECONDS      game time passes
+// A line whose object does not show within 30 seconds (game time and wall-clock time both) ends the run: the line is printed and the exit is non-zero.
+// Blank lines and lines starting with # are skipped.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+
+class Taps
+{
+    const float Timeout = 30f;
+
+    class Line
+    {
+        public string Text, Verb;
+        public string[] Args;
+        /// <summary>Skipped when the scene it waits in is left first (the --login taps a returning user doesn't get).</summary>
+        public bool Optional;
+    }
+
+    readonly List<Line> _lines = new List<Line>();
+    int _next;
+    float _waited, _until = -1f;
+    readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
+    string _scene;
+    KeyCode? _keyUp;
+
+    public bool Failed { get; private set; }
+    public bool Done { get { return _next >= _lines.Count; } }
+    /// <summary>The line being waited for, or null when all are done.</summary>
+    public string Pending { get { return Done ? null : _lines[_next].Text; } }
+
+    public Taps(IEnumerable<string> lines, bool optionalAfterFirst = false)
+    {
+        foreach (var raw in lines)
+        {
+            var text = raw.Trim();
+            if (text.Length == 0 || text.StartsWith("#")) continue;
+            var parts = text.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            _lines.Add(new Line { Text = text, Verb = parts[0], Args = parts.Skip(1).ToArray(), Optional = optionalAfterFirst && _lines.Count > 0 });
+        }
+    }
+
+    /// <summary>The taps of a new user logging in; a returning user gets only the first.</summary>
+    public static Taps Login(string nickname)
+    {
+        return new Taps(new[] { "tap Login/GameStart", "type Popup_NickName/Input " + nickname, "tap Popup_NickName/OK", "tap Popup/OK" }, true);
+    }
+
+    /// <summary>Called after each frame: does the next line once its object shows.</summary>
+    public void Frame(float dt)
+    {
+        if (_keyUp != null) { Input.SetKey(_keyUp.Value, false); _keyUp = null; }
+        if (Done || Failed) return;
+        var line = _lines[_next];
+        var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        if (_scene == null) _scene = scene;
+        if (line.Optional && scene != _scene) { Console.WriteLine("taps: skipped " + line.Text); Next(); return; }
+        if (Try(line, dt)) { Next(); return; }
+        _waited += dt;
+        if (_waited > Timeout && _clock.Elapsed.TotalSeconds > Timeout)
+        {
+            Failed = true;
+            Console.WriteLine("taps: not shown within " + Timeout + " s: " + line.Text);
+        }
+    }
+
+    void Next() { _next++; _waited = 0f; _until = -1f; _scene = null; _clock.Restart(); }
+
+    bool Try(Line line, float dt)
+    {
+        var a = line.Args;
+        switch (line.Verb)
+        {
+            case "wait":
+            case "pause":
+                if (_until < 0f)
+                {
+                    _until = Seconds(a[0]);
+                    Console.WriteLine("taps: " + line.Text);
+                    if (line.Verb == "pause") EngineLoop.Pause(true);
+                }
+                _until -= dt;
+                if (_until > 0f) return false;
+                if (line.Verb == "pause") EngineLoop.Pause(false);
+                _waited = -dt;
+                return true;
+            case "key":
+                Log(line);
+                _keyUp = (KeyCode)Enum.Parse(typeof(KeyCode), a[0], true);
+                Input.SetKey(_keyUp.Value, true);
+                return true;
+            case "look":
+                if (a.Length > 0 && Shown(a[0]) == null) return false;
+                Log(line);
+                Look(a.Length > 0 ? a[0] : null);
+                return true;
+            case "tap":
+            {
+                var go = Shown(a[0]);
+                if (go == null) return false;
+                Log(line);
+                UICamera.Notify(go, "OnPress", true);
+                UICamera.Notify(go, "OnPress", false);
+                UICamera.Notify(go, "OnClick", null);
+                return true;
+            }
+            case "type":
+            {
+                var go = Shown(a[0]);
+                var input = go != null ? go.GetComponent<UIInput>() : null;
+                if (input == null) return false;
+                Log(line);
+                input.value = string.Join(" ", a.Skip(1).ToArray());
+                input.Submit();
+                return true;
+            }
+            case "touch":
+            {
+                var go = Shown(a[0]);
+                if (go == null) return false;
+                Log(line);
+                var cam = Camera.main;
+                var gesture = new Gesture { fingerIndex = 0, pickedObject = go, position = cam != null ? (Vector2)cam.WorldToScreenPoint(go.transform.position) : Vector2.zero };
+                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchStart, gesture);
+                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_SimpleTap, gesture);
+                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchUp, gesture);
+                return true;
+            }
+            case "drag":
+            {
+                var from = Shown(a[0]);
+                var to = Shown(a[1]);
+                if (from == null || to == null) return false;
+                Log(line);
+                UICamera.Notify(from, "OnPress", true);
+                UICamera.Notify(from, "OnDragStart", null);
+                var delta = (Vector2)(to.transform.position - from.transform.position);
+                UICamera.Notify(from, "OnDrag", delta);
+                UICamera.hoveredObject = to;
+                UICamera.Notify(to, "OnDrop", from);
+                UICamera.Notify(from, "OnDragEnd", null);
+                UICamera.Notify(from, "OnPress", false);
+                UICamera.hoveredObject = null;
+                return true;
+            }
+        }
+        Console.WriteLine("taps: unknown line: " + line.Text);
+        Failed = true;
+        return false;
+    }
+
+    static void Log(Line line) { Console.WriteLine("taps: " + line.Text); }
+
+    static float Seconds(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+    static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    }
+
+    /// <summary>The newest active object whose path ends with PATH, with its collider enabled where it has one.</summary>
+    static GameObject Shown(string path)
+    {
+        return UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>().Reverse().FirstOrDefault(go =>
+        {
+            var p = PathOf(go.transform);
+            if (p != path && !p.EndsWith("/" + path)) return false;
+            var colliders = go.GetComponents<Collider>();
+            return colliders.Length == 0 || colliders.Any(c => c.enabled);
+        });
+    }
+
+    /// <summary>The text of each active label and input under PATH (or every root), one line each.</summary>
+    static void Look(string path)
+    {
+        var roots = path != null ? new[] { Shown(path) }.Where(g => g != null)
+            : UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null);
+        foreach (var root in roots)
+        {
+            foreach (var label in root.GetComponentsInChildren<UILabel>())
+                if (!string.IsNullOrEmpty(label.text)) Console.WriteLine("look: " + PathOf(label.transform) + ": " + label.text);
+            foreach (var input in root.GetComponentsInChildren<UIInput>())
+                Console.WriteLine("look: " + PathOf(input.transform) + ": [" + input.value + "]");
+        }
+    }
+}
