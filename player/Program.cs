@@ -3,9 +3,10 @@
 // dereferences set to blank objects), loads "Splash" (or --scene NAME, as the editor plays one scene) and runs frames
 // until Application.Quit, the frame count, or the end of a failed taps file.
 //   mono Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--scene NAME]
-//                   [--taps FILE | --login [--nickname NAME]]
+//                   [--taps FILE | --login [--nickname NAME]] [--launching URL]
 // --taps FILE: the touches of a player, one a line (Taps.cs). --login: the taps of a new user logging in: the start
 // button, the nickname popup (NAME, default "Player01") and the download confirmation; a returning user gets the first.
+// --launching URL: the launching stand-in (default http://127.0.0.1:18083/lh), where 002's zone addresses point.
 // Game components are looked up by name in the Game assembly, so a scene whose script is still out of the build is
 // reported ("cannot build scene ...") instead of failing the player's own build.
 using System;
@@ -27,6 +28,7 @@ static class Program
         bool fast = false;
         string data = null, resources = null, nickname = null, scene = "Splash", tapsFile = null;
         bool login = false;
+        string launching = "http://127.0.0.1:18083/lh";
         for (int i = 0; i < args.Length; i++)
         {
             switch (args[i])
@@ -40,7 +42,8 @@ static class Program
                 case "--nickname": nickname = args[++i]; break;
                 case "--scene": scene = args[++i]; break;
                 case "--taps": tapsFile = args[++i]; break;
-                default: Console.Error.WriteLine("usage: Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--scene NAME] [--taps FILE | --login [--nickname NAME]]"); return 2;
+                case "--launching": launching = args[++i]; break;
+                default: Console.Error.WriteLine("usage: Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--scene NAME] [--taps FILE | --login [--nickname NAME]] [--launching URL]"); return 2;
             }
         }
         var exeDir = Path.GetDirectoryName(Path.GetFullPath(Assembly.GetEntryAssembly().Location));
@@ -51,6 +54,7 @@ static class Program
 
         EngineLoop.RegisterScene("Splash", () =>
         {
+            Make("ResolutionManager", "ResolutionManager");
             var splash = Make("Splash", "Splash");
             if (splash == null) return;
             Blank(splash, "drametorLogo");
@@ -61,6 +65,12 @@ static class Program
             Make("UI Root", "UIRoot");
             var cam = Make("Main Camera", "UnityEngine.Camera");
             if (cam != null) cam.gameObject.tag = "MainCamera";
+            // the platform plug-in's object: its inspector settings, and the SDK's zone addresses (launch servers and
+            // token refresh) pointed at the launching stand-in
+            EVDANO.Renrelia.RENRELIAUnityPlugin.GameNo = 10427;
+            EVDANO.Renrelia.RENRELIAUnityPlugin.GameId = "game";
+            foreach (var f in Game.GetType("CaldaNix.Internal.OrangeGameInfo").GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => f.Name.StartsWith("DOMAIN_")))
+                f.SetValue(null, launching + (f.Name.StartsWith("DOMAIN_KIWI_") ? "/identifier/token/refresh" : ""));
             Make("EvriViaMain", "EvriViaMain");
         });
         EngineLoop.RegisterScene("Loading", () =>

@@ -1,5 +1,5 @@
 // Stands in for the platform plugin's device utilities (RENRELIAUtil): the country code comes from
-// the system's region; the terms web view shows nothing and keeps its callback until answered.
+// the system's region; the terms web view is an object with an "Agree" button and keeps its callback until answered.
 using System.Globalization;
 
 public class RENRELIAUtil
@@ -44,8 +44,21 @@ public class RENRELIAUtil
 		return RegionInfo.CurrentRegion.TwoLetterISORegionName;
 	}
 
+	/// <summary>
+	/// Shows the terms as an object "JogaWebView" whose button "Agree" (a tap) answers RENRELIA_JOGA_AGREED and
+	/// closes it.
+	/// </summary>
 	public static void JogaWebView(RENRELIAJogaWebViewCB callback)
 	{
 		PendingJogaWebView = callback;
+		var view = new UnityEngine.GameObject("JogaWebView");
+		var agree = new UnityEngine.GameObject("Agree");
+		agree.transform.parent = view.transform;
+		agree.AddComponent<UnityEngine.BoxCollider>();
+		UIEventListener.Get(agree).onClick = go => {
+			UnityEngine.Object.Destroy(view);
+			PendingJogaWebView = null;
+			callback.onResult(RENRELIAJogaResult.RENRELIA_JOGA_AGREED);
+		};
 	}
 }

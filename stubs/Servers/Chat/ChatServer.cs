@@ -24,6 +24,7 @@ namespace Servers.Chat
             public Stream stream;
             public string sNo;       // set by LOGIN, cleared by LOGOUT (CLOSE)
             public string channel;
+            public string deviceUuid; // the device of that LOGIN
         }
 
         static readonly ChatMessageSerializer serializer = new ChatMessageSerializer();
@@ -113,12 +114,14 @@ namespace Servers.Chat
             switch (msg.method)
             {
                 case Method.LOGIN:
-                    if (sessions.Exists(s => s != session && s.sNo == msg.sNo))
+                    if (sessions.Exists(s => s != session && s.sNo == msg.sNo && s.deviceUuid == msg.login.deviceUuid))
                     {
                         Write(session, Reply(msg, (int)ErrorCode.CH_DUPLICATE_LOGIN));
                         break;
                     }
+                    KickOut(session, msg);
                     session.sNo = msg.sNo;
+                    session.deviceUuid = msg.login.deviceUuid;
                     session.channel = string.IsNullOrEmpty(msg.chatChannelId) ? FIRST_CHANNEL : msg.chatChannelId;
                     Write(session, Reply(msg, 0));
                     Write(session, new ReturnMessage { seq = 0, result = 0, method = Method.JOIN_CHAT_CHANNEL, sNo = session.sNo, chatChannelId = session.channel });
@@ -151,6 +154,21 @@ namespace Servers.Chat
                     session.sNo = null;
                     session.channel = null;
                     break;
+            }
+        }
+
+        /// <summary>
+        /// The user signed in on another device: its session there is closed (KICK_OUT, then logged out), as the
+        /// client's kick-out popup tells ("chat_session_closed"). The same device logging in twice is refused instead.
+        /// </summary>
+        void KickOut(Session session, SendMessage msg)
+        {
+            foreach (Session old in sessions.FindAll(s => s != session && s.sNo == msg.sNo))
+            {
+                Write(old, new ReturnMessage { seq = 0, result = 0, method = Method.KICK_OUT, sNo = old.sNo,
+                                               currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds });
+                old.sNo = null;
+                old.channel = null;
             }
         }
 

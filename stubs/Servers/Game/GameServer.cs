@@ -2,7 +2,8 @@
 // 127.0.0.1:PORT, answered with JSON {"Code":"0","nonce":...,...} carrying the fields of the result class
 // the client reads (NetworkManager.<Call>Result). Users live in memory, created at User/Login2 from
 // Data/NewUser.json; the game tables are the Data/Gd*.json files (one array of rows each), served by
-// GameData/ListGameData. Calls that change the user are applied (GameCalls.cs) so the next list shows them.
+// GameData/ListGameData; GameData/GetVersion answers from Data/Version.json. Calls that change the user are
+// applied (GameCalls.cs) so the next list shows them.
 // Signatures are not checked; a signed call whose nonce is not the one handed out last gets code 6001.
 using System;
 using System.Collections.Generic;
@@ -47,7 +48,7 @@ namespace Servers.Game
         public int Port { get; private set; }
         public string DataDir { get; private set; }
 
-        /// <summary>While set, GameData/GetVersion answers "maintenance" with this message.</summary>
+        /// <summary>While set, GameData/GetVersion answers "maintenance" with this message, whatever Data/Version.json says.</summary>
         public string Maintenance { get; set; }
 
         /// <summary>Where each call and its answer's code are written, if set.</summary>
@@ -150,8 +151,7 @@ namespace Servers.Game
             switch (api)
             {
                 case "GameData/GetVersion":
-                    return Ok(new JObject { ["Version"] = new JArray(new JObject {
-                        ["id"] = 1, ["col1"] = Maintenance == null ? "0" : "1:" + Maintenance, ["col2"] = "1:1", ["col3"] = "1:1" }) });
+                    return Ok(new JObject { ["Version"] = new JArray(Version()) });
                 case "GameData/ListGameData":
                     return ListGameData(Arg(args, "tableName"));
                 case "User/Login2":
@@ -197,6 +197,18 @@ namespace Servers.Game
             stamina["staminaTime"] = stamina["arenaTime"] = Now();
             lock (sync) { users[sNo] = user; }
             return user;
+        }
+
+        /// <summary>
+        /// The version row from Data/Version.json: "state" 0 open, 1 maintenance (the "message" shown), 2 update (the store
+        /// page is opened); "revision" the asset bundles' "cdnRevision:dataRevision". Read at each call, so an edit of the
+        /// file takes at once; Maintenance, while set, overrides it.
+        /// </summary>
+        private JObject Version()
+        {
+            JObject v = JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "Version.json")));
+            return new JObject { ["id"] = 1, ["col1"] = Maintenance == null ? v["state"] + ":" + v["message"] : "1:" + Maintenance,
+                ["col2"] = v["revision"], ["col3"] = v["revision"] };
         }
 
         /// <summary>RevGameData lists the tables (Data/Gd*.json, dated by their files); any other name gives that table's rows.</summary>

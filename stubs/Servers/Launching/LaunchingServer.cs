@@ -1,6 +1,7 @@
 // Stands in for the platform SDK's launch and sign-in server (the peer of 002's OrangeLink): it
 // answers the SDK's XDR messages, posted over HTTP to http://127.0.0.1:PORT/lh, from members it
-// keeps in memory, and collects the SDK's JSON login reports posted to /lh/collector.
+// keeps in memory, collects the SDK's JSON login reports posted to /lh/collector and answers its ticket renewal
+// (a form posted to .../token/refresh under /lh/).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,6 +109,10 @@ namespace Servers.Launching
                         {
                             reports.Add(JObject.Parse(Encoding.UTF8.GetString(body.ToArray())));
                             answer = new byte[0];
+                        }
+                        else if (context.Request.Url.AbsolutePath.EndsWith("/token/refresh"))
+                        {
+                            answer = Refresh(Encoding.UTF8.GetString(body.ToArray()));
                         }
                         else
                         {
@@ -222,6 +227,25 @@ namespace Servers.Launching
             ans.header.transactionId = AnswerId(header.transactionId);
             ans.header.status = sessions.Remove(token ?? "") ? 0 : STATUS_UNKNOWN_SESSION;
             return ans;
+        }
+
+        /// <summary>
+        /// The SDK's ticket renewal (a form: memberno, gameid, accesstoken, webidentifier): a new access token and web
+        /// ticket as JSON; a form without member or token gets null (400).
+        /// </summary>
+        private byte[] Refresh(string form)
+        {
+            Dictionary<string, string> fields = new Dictionary<string, string>();
+            foreach (string pair in form.Split('&'))
+            {
+                string[] kv = pair.Split(new[] { '=' }, 2);
+                fields[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : "";
+            }
+            string member, token;
+            if (!fields.TryGetValue("memberno", out member) || !fields.TryGetValue("accesstoken", out token) || member == "" || token == "")
+                return null;
+            return Encoding.UTF8.GetBytes(new JObject(new JProperty("accessToken", Guid.NewGuid().ToString("N")),
+                                                      new JProperty("webTicket", Guid.NewGuid().ToString("N"))).ToString());
         }
 
         private long AnswerId(long requestId)

@@ -3,9 +3,6 @@
 // SetMousePosition, SetTouches, SetAxis); Screen is 1280x720 unless set.
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -60,14 +57,19 @@ namespace UnityEngine
     public static class SystemInfo
     {
         static string m_Id;
-        // A stable identifier for this machine and user (hash of their names), as a device's would be.
+        // The device's own identifier: made once in the data folder (EngineLoop.DataPath) and read back, so each data
+        // folder is one device; kept for the process, as a running device's does not change.
         public static string deviceUniqueIdentifier
         {
             get
             {
                 if (m_Id == null)
-                    using (var sha = SHA1.Create())
-                        m_Id = string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName)).Select(b => b.ToString("x2")).ToArray());
+                {
+                    var file = System.IO.Path.Combine(EngineLoop.DataPath, "deviceUniqueIdentifier.txt");
+                    if (!System.IO.File.Exists(file))
+                        System.IO.File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+                    m_Id = System.IO.File.ReadAllText(file);
+                }
                 return m_Id;
             }
         }

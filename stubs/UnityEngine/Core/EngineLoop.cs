@@ -82,6 +82,8 @@ namespace UnityEngine
                 _quitSent = true;
                 PlayerPrefs.Save();
                 foreach (var mb in LiveBehaviours()) Lifecycle(mb, "OnApplicationQuit");
+                // then, as Unity ends, every object goes (OnDisable, OnDestroy), the DontDestroyOnLoad ones too
+                foreach (var go in _objects.ToArray()) if (!go._destroyed && !go._isAsset && go.transform.parent == null) go.DestroyNow();
             }
         }
 

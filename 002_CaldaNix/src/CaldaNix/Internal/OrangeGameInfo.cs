@@ -20,10 +20,10 @@ namespace CaldaNix.Internal
         internal static string DOMAIN_LH_REAL_US = "https://us.lh.gameportal.example:10193/lh";   //RealUS
 
         /// <summary>
-        /// Token refresh endpoints. TicketRenewalServerAddress picks one by Zone.
+        /// Token refresh endpoints. TicketRenewalServerAddress picks one by Zone. Settings too, as the launch servers'.
         /// </summary>
-        private const string DOMAIN_KIWI_ALPHA_KR = "https://alpha-kiwi.gameportal.example/identifier/token/refresh";       //Alpha
-        private const string DOMAIN_KIWI_REAL_TOAST = "https://kiwi.gameportal.example/identifier/token/refresh";           //RealToast
+        internal static string DOMAIN_KIWI_ALPHA_KR = "https://alpha-kiwi.gameportal.example/identifier/token/refresh";       //Alpha
+        internal static string DOMAIN_KIWI_REAL_TOAST = "https://kiwi.gameportal.example/identifier/token/refresh";           //RealToast
 
         //Constant values
         public const int POLICY_SERVER_PORT = 10843;
