@@ -34,6 +34,9 @@ namespace Servers.Chat
 
         public int Port { get; private set; }
 
+        /// <summary>Where each message received (its method and sNo) and each kick-out are written, if set.</summary>
+        public TextWriter Log { get; set; }
+
         /// <summary>When cleared, PING is read and left unanswered, as by a server that has hung.</summary>
         public bool AnswerPing { get; set; }
 
@@ -93,6 +96,8 @@ namespace Servers.Chat
                     {
                         break;
                     }
+                    if (Log != null)
+                        Log.WriteLine("chat: {0} {1}", msg.method, msg.sNo);
                     lock (sync) { Answer(session, msg); }
                 }
             }
@@ -167,6 +172,8 @@ namespace Servers.Chat
             {
                 Write(old, new ReturnMessage { seq = 0, result = 0, method = Method.KICK_OUT, sNo = old.sNo,
                                                currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds });
+                if (Log != null)
+                    Log.WriteLine("chat: KICK_OUT {0} (logged in from another device)", old.sNo);
                 old.sNo = null;
                 old.channel = null;
             }
