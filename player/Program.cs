@@ -161,6 +161,9 @@ static class Program
                 if (ahead > 0) System.Threading.Thread.Sleep((int)ahead);
             }
         }
+        // a quit asked between frames (by a tap) ends with the next frame, as Unity ends the frame it came in
+        // (OnApplicationQuit, then every object destroyed)
+        if (EngineLoop.QuitRequested) EngineLoop.Step(dt);
         Console.WriteLine("player: " + run + " frames, scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + (EngineLoop.QuitRequested ? ", quit" : ""));
         // the app ends here, with the game's own threads (chat connection, loaders) still running
         bool tapsLeft = taps != null && !taps.Done && !taps.Failed;

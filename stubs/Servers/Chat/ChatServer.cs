@@ -24,7 +24,6 @@ namespace Servers.Chat
             public Stream stream;
             public string sNo;       // set by LOGIN, cleared by LOGOUT (CLOSE)
             public string channel;
-            public string deviceUuid; // the device of that LOGIN
         }
 
         static readonly ChatMessageSerializer serializer = new ChatMessageSerializer();
@@ -119,14 +118,12 @@ namespace Servers.Chat
             switch (msg.method)
             {
                 case Method.LOGIN:
-                    if (sessions.Exists(s => s != session && s.sNo == msg.sNo && s.deviceUuid == msg.login.deviceUuid))
+                    if (sessions.Exists(s => s != session && s.sNo == msg.sNo))
                     {
                         Write(session, Reply(msg, (int)ErrorCode.CH_DUPLICATE_LOGIN));
                         break;
                     }
-                    KickOut(session, msg);
                     session.sNo = msg.sNo;
-                    session.deviceUuid = msg.login.deviceUuid;
                     session.channel = string.IsNullOrEmpty(msg.chatChannelId) ? FIRST_CHANNEL : msg.chatChannelId;
                     Write(session, Reply(msg, 0));
                     Write(session, new ReturnMessage { seq = 0, result = 0, method = Method.JOIN_CHAT_CHANNEL, sNo = session.sNo, chatChannelId = session.channel });
@@ -162,21 +159,40 @@ namespace Servers.Chat
             }
         }
 
+        FileSystemWatcher versionWatcher;
+
         /// <summary>
-        /// The user signed in on another device: its session there is closed (KICK_OUT, then logged out), as the
-        /// client's kick-out popup tells ("chat_session_closed"). The same device logging in twice is refused instead.
+        /// When the game server goes into maintenance (its Data/Version.json edited to "state" 1), every chat session is
+        /// closed: KICK_OUT, then logged out, as the client's kick-out popup tells ("chat_session_closed", then quit).
         /// </summary>
-        void KickOut(Session session, SendMessage msg)
+        public void KickOutOnMaintenance(string gameDataDir)
         {
-            foreach (Session old in sessions.FindAll(s => s != session && s.sNo == msg.sNo))
+            versionWatcher = new FileSystemWatcher(gameDataDir, "Version.json") { NotifyFilter = NotifyFilters.LastWrite };
+            versionWatcher.Changed += (s, e) =>
             {
-                Write(old, new ReturnMessage { seq = 0, result = 0, method = Method.KICK_OUT, sNo = old.sNo,
-                                               currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds });
-                if (Log != null)
-                    Log.WriteLine("chat: KICK_OUT {0} (logged in from another device)", old.sNo);
-                old.sNo = null;
-                old.channel = null;
-            }
+                try
+                {
+                    if ((int)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(e.FullPath))["state"] != 1)
+                        return;
+                }
+                catch (Exception)
+                {
+                    return; // still being written: the next change event reads it
+                }
+                lock (sync)
+                {
+                    foreach (Session member in sessions.FindAll(m => m.sNo != null))
+                    {
+                        if (Log != null)
+                            Log.WriteLine("chat: KICK_OUT {0} (maintenance)", member.sNo);
+                        Write(member, new ReturnMessage { seq = 0, result = 0, method = Method.KICK_OUT, sNo = member.sNo,
+                                                          currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds });
+                        member.sNo = null;
+                        member.channel = null;
+                    }
+                }
+            };
+            versionWatcher.EnableRaisingEvents = true;
         }
 
         static ReturnMessage Reply(SendMessage msg, int result)
