@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -8,6 +9,7 @@ using CytaTec;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Servers.Chat;
+using Servers.Game;
 using UnityEngine;
 using Xunit;
 
@@ -45,16 +47,22 @@ public class FaultsTests : IDisposable
     }
 
     [Fact]
-    public void ServedStatusRows_GiveEveryServedUnitAttackPowerAndHP()
+    public void ServedUnitsAndStatusRows_GiveEveryServedUnitAttackPowerAndHP()
     {
         Served("GdUnit", DataManager.instance.GdUnitInfo);
         Served("GdUnitStatusValue", DataManager.instance.GdUnitStatusValueInfo);
-        foreach (GdUnit unit in DataManager.instance.GdUnitInfo.list)
+        using (GameServer game = GameServer.Start(EvriViaConfiguration.port))
+        using (var web = new System.Net.WebClient())
         {
-            var owned = new UdUnit { unitId = unit.id, unitLevel = 1, unitGrade = unit.unitGrade, unitStr = (int)unit.unitStr,
-                                     unitDex = (int)unit.unitDex, unitInt = (int)unit.unitInt, unitCon = (int)unit.unitCon };
-            StatInfo stats = owned.GetStatInfo(false, false);
-            Assert.True(stats[StatType.AttackPower] > 0 && stats[StatType.HP] > 0, unit.unitName);
+            GameServer.User user = game.SignUp("S-1");
+            foreach (JObject row in DataManager.instance.GdUnitInfo.list.Select((unit, i) => new JObject { ["unitSeq"] = i + 1, ["unitId"] = unit.id, ["unitLevel"] = 1 }))
+                user.List("UdUnit").Add(row);
+            string answer = web.DownloadString("http://127.0.0.1:" + EvriViaConfiguration.port + "/Unit/ListUnit?sNo=S-1");
+            foreach (UdUnit unit in JsonConvert.DeserializeObject<NetworkManager.ListUnitResult>(answer).UdUnit)
+            {
+                StatInfo stats = unit.GetStatInfo(false, false);
+                Assert.True(stats[StatType.AttackPower] > 0 && stats[StatType.HP] > 0, unit.gdUnit.unitName);
+            }
         }
     }
 

@@ -286,10 +286,34 @@ namespace Servers.Game
                 JToken value;
                 if (!fields.TryGetValue(f.Name, out value))
                     value = Value(f.Name, f.FieldType, user, listing);
+                Type row = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
                 if (value != null)
-                    reply[f.Name] = value;
+                    reply[f.Name] = row == typeof(UdUnit) ? Attributes(value.DeepClone()) : value;
             }
             return reply;
+        }
+
+        /// <summary>
+        /// Units as the server sends them: with their attributes (unitStr, unitDex, unitInt, unitCon) from their GdUnit
+        /// row, its base plus the growth for their grade and level (the sum UdUnit.DefaultValue makes), unless a call set them.
+        /// </summary>
+        private JToken Attributes(JToken units)
+        {
+            JArray table = Rows("GdUnit");
+            foreach (JObject unit in units is JArray ? units.Children<JObject>().ToArray() : new[] { units as JObject })
+            {
+                JObject gd = unit == null ? null : (JObject)table.FirstOrDefault(r => (int)r["id"] == ((int?)unit["unitId"] ?? 0));
+                if (gd == null || unit["unitStr"] != null)
+                    continue;
+                int level = (int?)unit["unitLevel"] ?? 1, grade = (int?)unit["unitGrade"] ?? (int)gd["unitGrade"];
+                foreach (string a in new[] { "Str", "Dex", "Int", "Con" })
+                {
+                    Func<string, double> per = name => (double?)gd[a.ToLower() + name] ?? 0;
+                    unit["unit" + a] = (int)Math.Round((double)gd["unit" + a] + (grade - (int)gd["unitGrade"]) * per("PerLimit")
+                                                       + (level - 1) * (per("PerLv") + (grade - 1) * per("PerGrade")));
+                }
+            }
+            return units;
         }
 
         static JToken Value(string name, Type type, User user, bool listing)
