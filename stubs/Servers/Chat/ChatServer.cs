@@ -167,8 +167,8 @@ namespace Servers.Chat
         /// </summary>
         public void KickOutOnMaintenance(string gameDataDir)
         {
-            versionWatcher = new FileSystemWatcher(gameDataDir, "Version.json") { NotifyFilter = NotifyFilters.LastWrite };
-            versionWatcher.Changed += (s, e) =>
+            versionWatcher = new FileSystemWatcher(gameDataDir, "Version.json") { NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName };
+            FileSystemEventHandler edited = (s, e) =>
             {
                 try
                 {
@@ -192,6 +192,9 @@ namespace Servers.Chat
                     }
                 }
             };
+            versionWatcher.Changed += edited;
+            versionWatcher.Created += edited;                       // editors that save by replacing the file
+            versionWatcher.Renamed += (s, e) => edited(s, e);
             versionWatcher.EnableRaisingEvents = true;
         }
 
