@@ -36,13 +36,15 @@ namespace Servers.Chat
         /// <summary>When cleared, PING is read and left unanswered, as by a server that has hung.</summary>
         public bool AnswerPing { get; set; }
 
-        public static ChatServer Start(int port)
+        public static ChatServer Start(int port, string dataDir = null)
         {
             ChatServer server = new ChatServer { AnswerPing = true };
             server.listener = new TcpListener(IPAddress.Loopback, port);
             server.listener.Start();
             server.Port = ((IPEndPoint)server.listener.LocalEndpoint).Port;
             new Thread(server.Accept) { IsBackground = true, Name = "chat" }.Start();
+            Current = server;
+            server.WatchTables(dataDir ?? ServerFiles.Find("Game/Data"));
             return server;
         }
 
@@ -55,6 +57,7 @@ namespace Servers.Chat
         public void Dispose()
         {
             listener.Stop();
+            tableWatcher.Dispose();
             lock (sync)
             {
                 sessions.ForEach(s => s.client.Close());
@@ -146,12 +149,92 @@ namespace Servers.Chat
                     }
                     break;
 
+                case Method.CHANGE_CHAT_CHANNEL:
+                    ChangeChannel(session, msg);
+                    break;
+
                 case Method.CLOSE:
                     Write(session, Reply(msg, 0));
                     session.sNo = null;
                     session.channel = null;
                     break;
             }
+        }
+
+        /// <summary>The chat server started last: the game server tells it what the pushes tell of.</summary>
+        public static ChatServer Current { get; private set; }
+
+        /// <summary>A channel is a number from 1 to MAX_CHANNEL; the move is answered, then the new channel is joined.</summary>
+        public const int MAX_CHANNEL = 999;
+
+        void ChangeChannel(Session session, SendMessage msg)
+        {
+            string target = msg.changeChatChannel == null ? null : msg.changeChatChannel.changeChatChannelId;
+            int number;
+            if (!int.TryParse(target, out number) || number < 1 || number > MAX_CHANNEL)
+            {
+                Write(session, Reply(msg, (int)ErrorCode.CH_CHAT_CHANNEL_NOT_FOUND));
+                return;
+            }
+            session.channel = number.ToString();
+            Write(session, Reply(msg, 0));
+            Write(session, new ReturnMessage { seq = 0, result = 0, method = Method.JOIN_CHAT_CHANNEL, sNo = session.sNo, chatChannelId = session.channel });
+        }
+
+        /// <summary>Tells the members of a user's channel (the user too) what it got: BROADCAST_CHAT_CHANNEL.</summary>
+        public void Broadcast(string sNo, BroadcastChatChannel live)
+        {
+            lock (sync)
+            {
+                Session from = sessions.Find(s => s.sNo == sNo);
+                if (from == null)
+                    return;
+                live.sNo = sNo;
+                foreach (Session member in sessions.FindAll(s => s.sNo != null && s.channel == from.channel))
+                    Write(member, Push(Method.BROADCAST_CHAT_CHANNEL, member, m => m.broadcastChatChannel = live));
+            }
+        }
+
+        /// <summary>An intrusion invite (INVITE_INTRUSION) from one user to the given users, or with none given to the
+        /// other members of its channel.</summary>
+        public void Invite(InviteIntrusion invite, ICollection<string> to)
+        {
+            lock (sync)
+            {
+                Session from = sessions.Find(s => s.sNo == invite.sNo);
+                foreach (Session member in sessions.FindAll(s => s.sNo != null && s != from && (to != null ? to.Contains(s.sNo) : from != null && s.channel == from.channel)))
+                    Write(member, Push(Method.INVITE_INTRUSION, member, m => m.inviteIntrusion = invite));
+            }
+        }
+
+        /// <summary>When the game server's GdMessageFilter or GdMessage table changes, every logged-in user is told to
+        /// fetch it again (UPDATE_MESSAGE_FILTER, UPDATE_NOTICE_MESSAGE).</summary>
+        void WatchTables(string dataDir)
+        {
+            FileSystemWatcher watcher = new FileSystemWatcher(dataDir, "GdMessage*.json") { NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName };
+            FileSystemEventHandler changed = (s, e) =>
+            {
+                Method method = Path.GetFileNameWithoutExtension(e.Name) == "GdMessageFilter" ? Method.UPDATE_MESSAGE_FILTER : Method.UPDATE_NOTICE_MESSAGE;
+                lock (sync)
+                {
+                    foreach (Session member in sessions.FindAll(m => m.sNo != null))
+                        Write(member, Push(method, member, m => { }));
+                }
+            };
+            watcher.Changed += changed;
+            watcher.Created += changed;
+            watcher.EnableRaisingEvents = true;
+            tableWatcher = watcher;
+        }
+
+        FileSystemWatcher tableWatcher;
+
+        static ReturnMessage Push(Method method, Session to, Action<ReturnMessage> fill)
+        {
+            ReturnMessage push = new ReturnMessage { seq = 0, result = 0, method = method, sNo = to.sNo, chatChannelId = to.channel,
+                                                     currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds };
+            fill(push);
+            return push;
         }
 
         static ReturnMessage Reply(SendMessage msg, int result)

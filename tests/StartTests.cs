@@ -1,0 +1,173 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using BravelyChronicle;
+using ProtoBuf;
+using Servers.Chat;
+using Servers.Game;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The chat window and the chat server's pushes through the game's own views and chat manager, against the stand-in
+/// game and chat servers started here (on a copy of the game server's data) on the Configuration's ports.
+/// </summary>
+public class StartTests : IDisposable
+{
+    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+
+    readonly string data = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
+    readonly GameServer game;
+    readonly ChatServer chat;
+
+    public StartTests()
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(data, "device");
+        Directory.CreateDirectory(data);
+        foreach (var file in Directory.GetFiles(Path.Combine(Root(), "stubs", "Servers", "Game", "Data")))
+            File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+        EngineLoop.RegisterScene("Town", () => new GameObject("UI Root").AddComponent<UIRoot>());
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
+        EngineLoop.Step();
+        Loom.Initialize();
+        LocalizationManager.Init();
+        EvriViaLoginManager.Init();
+        EvriViaLoginManager.RENRELIALogin("GUEST", null);
+        DataManager.instance.UdUserInfo = new UdUser { sNo = EvriViaChatManager.sNo, nickname = "Me", userRank = 5, userDelegateUnit = 7 };
+        DataManager.instance.UdUnitInfo[7] = new UdUnit { unitSeq = 7, unitId = 101001 };
+        DataManager.instance.GdUnitInfo.list = new[] { new GdUnit { id = 101001, iconName = "ch_Kn_Knight01" } };
+        DataManager.instance.inviteIntrusionInfo = null;
+        game = GameServer.Start(EvriViaConfiguration.port, data);
+        chat = ChatServer.Start(EvriViaConfiguration.chatPort, data);
+        game.SignUp(EvriViaChatManager.sNo);
+        bool? connected = null;
+        EvriViaChatManager.Init(ok => connected = ok);
+        Until(() => connected != null);
+        EvriViaChatManager.Send(EvriViaChatManager.NewSendMessage(Method.LOGIN));
+        Until(() => EvriViaChatManager.chatChannelId != null);
+    }
+
+    public void Dispose()
+    {
+        EvriViaChatManager.Cleanup(true);
+        EngineLoop.Reset();
+        game.Dispose();
+        chat.Dispose();
+    }
+
+    static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 1500 && !done(); i++)
+        {
+            Thread.Sleep(10);
+            EngineLoop.Step(1f / 30f);
+        }
+        Assert.True(done());
+    }
+
+    /// <summary>Another user's chat client: raw frames through 004's serializer.</summary>
+    sealed class Peer : IDisposable
+    {
+        static readonly ChatMessageSerializer serializer = new ChatMessageSerializer();
+        readonly TcpClient tcp = new TcpClient();
+
+        public Peer(int port, string sNo)
+        {
+            tcp.Connect("127.0.0.1", port);
+            tcp.GetStream().ReadTimeout = 5000;
+            Send(new SendMessage { seq = 1, sNo = sNo, method = Method.LOGIN, login = new Login { authTicket = sNo, deviceUuid = sNo } });
+            Read();
+            Read();
+        }
+
+        public void Send(SendMessage msg) { serializer.SerializeWithLengthPrefix(tcp.GetStream(), msg, typeof(SendMessage), PrefixStyle.Base128, 0); }
+        public ReturnMessage Read() { return (ReturnMessage)serializer.DeserializeWithLengthPrefix(tcp.GetStream(), null, typeof(ReturnMessage), PrefixStyle.Base128, 0); }
+        public void Dispose() { tcp.Close(); }
+    }
+
+    static EvriViaChatUI ShowChat()
+    {
+        var ui = EvriViaUIManager.Inst.Show<EvriViaChatUI>(EvriViaUIManager.Kind.Chat);
+        EngineLoop.Step();
+        return ui;
+    }
+
+    static void Submit(Component view, string input, string text)
+    {
+        var field = view.transform.Find(input).GetComponent<UIInput>();
+        field.value = text;
+        field.Submit();
+    }
+
+    static string[] Shown(Component view, string list)
+    {
+        return view.transform.Find(list).GetComponentsInChildren<UILabel>().Where(l => l.gameObject.activeInHierarchy && !string.IsNullOrEmpty(l.text)).Select(l => l.text).ToArray();
+    }
+
+    [Fact]
+    public void ChatWindow_SendsTheTypedLine_AndShowsTheOtherUsersLine()
+    {
+        using (var peer = new Peer(chat.Port, "peer"))
+        {
+            var ui = ShowChat();
+            Assert.Equal("CHANNEL:" + ChatServer.FIRST_CHANNEL, ui.channelIdLabel.text);
+            Submit(ui, "Input_Chat", "hello all");
+            var heard = peer.Read();
+            Assert.Equal((EvriViaChatManager.sNo, "Me", "hello all", "ch_Kn_Knight01"), (heard.sNo, heard.chatChannel.nickname, heard.chatChannel.content, heard.chatChannel.icon));
+
+            peer.Send(new SendMessage { seq = 2, sNo = "peer", method = Method.CHAT_CHANNEL, chatChannel = new ChatChannel { icon = "i", nickname = "Peer", content = "hi Me" } });
+            Until(() => Shown(ui, "ChatList/Grid").Contains("hi Me"));
+            Assert.Contains("hello all", Shown(ui, "ChatList/Grid"));
+        }
+    }
+
+    [Fact]
+    public void ChatWindow_ChangesChannel_AndAnUnknownOneIsRefusedWithItsPopup()
+    {
+        var ui = ShowChat();
+        Submit(ui, "Input_Channel", "7");
+        Until(() => ui.channelIdLabel.text == "CHANNEL:7");
+        Assert.Equal("7", EvriViaChatManager.chatChannelId);
+
+        Submit(ui, "Input_Channel", "lobby");
+        EvriViaUIPopup popup = null;
+        Until(() => (popup = UnityEngine.Object.FindObjectsOfType<EvriViaUIPopup>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
+        Assert.Equal(LocalizationManager.GT_Etc("chat_no_channel"), popup.info.message);
+        Assert.Equal("7", EvriViaChatManager.chatChannelId);
+    }
+
+    [Fact]
+    public void IntrusionInvite_ToTheChannel_ReachesTheOtherUser_AndShowsInTheLiveList()
+    {
+        var host = game.SignUp("host");
+        host.Info["nickname"] = "Host";
+        host.Data["UdIntrusion"] = new Newtonsoft.Json.Linq.JObject { ["uuid"] = "boss-1", ["intrusionId"] = 3, ["bossId"] = 40001 };
+        using (new Peer(chat.Port, "host"))
+        {
+            var ui = ShowChat();
+            using (var web = new WebClient())
+                web.DownloadString(string.Format("http://127.0.0.1:{0}/Intrusion/InviteIntrusion?sNo=host&uuid=boss-1&inviteType=2", game.Port));
+            Until(() => DataManager.instance.inviteIntrusionInfo != null);
+            var invite = DataManager.instance.inviteIntrusionInfo;
+            Assert.Equal(("host", "Host", "boss-1", 3, 40001), (invite.sNo, invite.nickname, invite.uuid, invite.intrusionId, invite.bossId));
+            Assert.Contains(GlobalFunc.GetLiveString(invite), Shown(ui, "LiveList/Grid"));
+        }
+    }
+
+    [Fact]
+    public void ChangedFilterTable_IsFetchedAgain_AndItsWordsAreMasked()
+    {
+        Assert.Equal("spam", EvriViaChatManager.FilterChatMessage("spam"));
+        File.WriteAllText(Path.Combine(data, "GdMessageFilter.json"), "[ {\"idx\": 1, \"message\": \"badword\"}, {\"idx\": 2, \"message\": \"spam\"} ]");
+        File.SetLastWriteTimeUtc(Path.Combine(data, "GdMessageFilter.json"), DateTime.UtcNow.AddMinutes(1));
+        Until(() => EvriViaChatManager.FilterChatMessage("spam") != "spam");
+        Assert.Contains("GameData/ListGameData", game.Calls);
+    }
+}
