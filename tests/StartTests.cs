@@ -170,4 +170,16 @@ public class StartTests : IDisposable
         Until(() => EvriViaChatManager.FilterChatMessage("spam") != "spam");
         Assert.Contains("GameData/ListGameData", game.Calls);
     }
+
+    [Fact]
+    public void PushNotification_AfterThePushServiceIsRegistered_ShowsItsBanner()
+    {
+        RENRELIANotification.Inst.Init();
+        Directory.CreateDirectory(RENRELIAMessage.PushFolder);
+        File.WriteAllText(Path.Combine(RENRELIAMessage.PushFolder, "1.json"), "{\"body\": \"Stamina is full!\"}");
+        EvriViaUIPushNotification banner = null;
+        Until(() => (banner = EvriViaUIManager.Inst.GetUI<EvriViaUIPushNotification>(EvriViaUIManager.Kind.Common_Push)) != null && banner.isShowing);
+        Assert.Equal("Stamina is full!", banner.messageLabel.text);
+        Assert.Empty(Directory.GetFiles(RENRELIAMessage.PushFolder));
+    }
 }
