@@ -137,6 +137,8 @@ static class Program
             town.GetType().GetField("viewTf").SetValue(town, view.transform);
         });
 
+        DeveloperScenes();
+
         Taps taps = tapsFile != null ? new Taps(File.ReadAllLines(tapsFile)) : login ? Taps.Login(nickname ?? "Player01") : null;
         UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
         var clock = Stopwatch.StartNew();
@@ -199,5 +201,79 @@ static class Program
         var child = new GameObject(field);
         child.transform.SetParent(owner.transform, false);
         f.SetValue(owner, type == typeof(GameObject) ? (object)child : child.AddComponent(type));
+    }
+
+    /// <summary>
+    /// The developer scenes (the editor's test scenes), each under its component's name, started with --scene NAME: the
+    /// component's object with the inspector fields its code dereferences, and the camera or UI root it looks up.
+    /// </summary>
+    static void DeveloperScenes()
+    {
+        EngineLoop.RegisterScene("CameraAnimTest", () => { Make("UI Root", "UIRoot"); MainCamera(); Make("CameraAnimTest", "CameraAnimTest"); });
+        EngineLoop.RegisterScene("CameraHoleTest", () =>
+        {
+            MainCamera();
+            var test = Make("CameraHoleTest", "CameraHoleTest");
+            Set(test, "circleTex", new Texture2D(64, 64));
+            Set(test, "shader", Shader.Find("Unlit/Texture"));
+            Blank(test, "r");
+            Blank(test, "holeEffect");
+        });
+        EngineLoop.RegisterScene("DecryptTest", () => Set(Make("DecryptTest", "DecryptTest"), "text", Resources.Load<TextAsset>("DecryptTest")));
+        EngineLoop.RegisterScene("EvriViaDirectorTest", () =>
+        {
+            var cam = MainCamera();
+            Make(cam.gameObject, "EvriViaDirectorCamera");
+            var test = Make("EvriViaDirectorTest", "EvriViaDirector");
+            Make(test.gameObject, "EvriViaDirectorTest");
+        });
+        foreach (var name in new[] { "GameDataLoadTest", "MapNameTest", "SecureValueTest", "LowFPSTest" })
+            EngineLoop.RegisterScene(name, () => Make(name, name));
+        EngineLoop.RegisterScene("TestSpwanObj", () =>
+        {
+            var heal = new GameObject("Heal");
+            heal.SetActive(false);
+            Set(Make("TestSpwanObj", "TestSpwanObj"), "Heal", heal);
+        });
+        EngineLoop.RegisterScene("TutorialCameraTest", () =>
+        {
+            var cam = MainCamera();
+            Set(Make(cam.gameObject, "TutorialCameraTest"), "target", new GameObject("Target") { transform = { position = new Vector3(10, 0, 10) } }.transform);
+        });
+        EngineLoop.RegisterScene("testtrail", () =>
+        {
+            var go = new GameObject("testtrail");
+            Make(go, "AnimationController");
+            Blank(Make(go, "testtrail"), "trail");
+        });
+        EngineLoop.RegisterScene("MapGenerator", () =>
+        {
+            MainCamera();
+            var display = Make("MapDisplay", "MapDisplay");
+            Blank(display, "textureRender");
+            ((Renderer)display.GetType().GetField("textureRender").GetValue(display)).sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+            var map = Make("MapGenerator", "MapGenerator");
+            Set(map, "mapWith", 16);
+            Set(map, "mapHight", 16);
+            Set(map, "noiseScale", 4f);
+        });
+    }
+
+    static Camera MainCamera()
+    {
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        return cam;
+    }
+
+    /// <summary>The named game component added to an object of the scene.</summary>
+    static Component Make(GameObject go, string typeName)
+    {
+        return go.AddComponent(Game.GetType(typeName));
+    }
+
+    /// <summary>Sets an inspector field of a component to an asset or value.</summary>
+    static void Set(Component owner, string field, object value)
+    {
+        owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
     }
 }
