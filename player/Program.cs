@@ -218,6 +218,9 @@ static class Program
             Set(test, "shader", Shader.Find("Unlit/Texture"));
             Blank(test, "r");
             Blank(test, "holeEffect");
+            var hole = (Component)test.GetType().GetField("holeEffect").GetValue(test);
+            Set(hole, "circleTex", new Texture2D(64, 64));
+            Set(hole, "rectTex", new Texture2D(64, 64));
         });
         EngineLoop.RegisterScene("DecryptTest", () => Set(Make("DecryptTest", "DecryptTest"), "text", Resources.Load<TextAsset>("DecryptTest")));
         EngineLoop.RegisterScene("EvriViaDirectorTest", () =>
