@@ -24,6 +24,7 @@ namespace Servers.Chat
             public Stream stream;
             public string sNo;       // set by LOGIN, cleared by LOGOUT (CLOSE)
             public string channel;
+            public string deviceUuid; // the device of that LOGIN
         }
 
         static readonly ChatMessageSerializer serializer = new ChatMessageSerializer();
@@ -32,6 +33,9 @@ namespace Servers.Chat
         TcpListener listener;
 
         public int Port { get; private set; }
+
+        /// <summary>Where each message received (its method and sNo) and each kick-out are written, if set.</summary>
+        public TextWriter Log { get; set; }
 
         /// <summary>When cleared, PING is read and left unanswered, as by a server that has hung.</summary>
         public bool AnswerPing { get; set; }
@@ -95,6 +99,8 @@ namespace Servers.Chat
                     {
                         break;
                     }
+                    if (Log != null)
+                        Log.WriteLine("chat: {0} {1}", msg.method, msg.sNo);
                     lock (sync) { Answer(session, msg); }
                 }
             }
@@ -116,12 +122,14 @@ namespace Servers.Chat
             switch (msg.method)
             {
                 case Method.LOGIN:
-                    if (sessions.Exists(s => s != session && s.sNo == msg.sNo))
+                    if (sessions.Exists(s => s != session && s.sNo == msg.sNo && s.deviceUuid == msg.login.deviceUuid))
                     {
                         Write(session, Reply(msg, (int)ErrorCode.CH_DUPLICATE_LOGIN));
                         break;
                     }
+                    KickOut(session, msg);
                     session.sNo = msg.sNo;
+                    session.deviceUuid = msg.login.deviceUuid;
                     session.channel = string.IsNullOrEmpty(msg.chatChannelId) ? FIRST_CHANNEL : msg.chatChannelId;
                     Write(session, Reply(msg, 0));
                     Write(session, new ReturnMessage { seq = 0, result = 0, method = Method.JOIN_CHAT_CHANNEL, sNo = session.sNo, chatChannelId = session.channel });
@@ -235,6 +243,23 @@ namespace Servers.Chat
                                                      currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds };
             fill(push);
             return push;
+        }
+
+        /// <summary>
+        /// The user signed in on another device: its session there is closed (KICK_OUT, then logged out), as the
+        /// client's kick-out popup tells ("chat_session_closed"). The same device logging in twice is refused instead.
+        /// </summary>
+        void KickOut(Session session, SendMessage msg)
+        {
+            foreach (Session old in sessions.FindAll(s => s != session && s.sNo == msg.sNo))
+            {
+                Write(old, new ReturnMessage { seq = 0, result = 0, method = Method.KICK_OUT, sNo = old.sNo,
+                                               currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds });
+                if (Log != null)
+                    Log.WriteLine("chat: KICK_OUT {0} (logged in from another device)", old.sNo);
+                old.sNo = null;
+                old.channel = null;
+            }
         }
 
         static ReturnMessage Reply(SendMessage msg, int result)
