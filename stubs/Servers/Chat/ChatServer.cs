@@ -227,6 +227,8 @@ namespace Servers.Chat
                 {
                     foreach (Session member in sessions.FindAll(m => m.sNo != null))
                         Write(member, Push(method, member, m => { }));
+                    if (Log != null)
+                        Log.WriteLine("chat: {0} pushed ({1} changed)", method, e.Name);
                 }
             };
             watcher.Changed += changed;
