@@ -57,7 +57,7 @@ public static class RENRELIAMessage
 		{
 			if ((_wait -= Time.unscaledDeltaTime) > 0 || !PushEnabled || !Directory.Exists(PushFolder)) return;
 			_wait = 1f;
-			foreach (var file in Directory.GetFiles(PushFolder))
+			foreach (var file in Directory.GetFiles(PushFolder, "*.json"))
 			{
 				var pushData = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file));
 				File.Delete(file);
