@@ -219,6 +219,7 @@ static class Program
     /// </summary>
     static void DeveloperScenes()
     {
+        EngineLoop.RegisterScene("ChattingUI", ChattingScene);
         EngineLoop.RegisterScene("CameraAnimTest", () => { Make("UI Root", "UIRoot"); MainCamera(); Make("CameraAnimTest", "CameraAnimTest"); });
         EngineLoop.RegisterScene("CameraHoleTest", () =>
         {
@@ -270,6 +271,18 @@ static class Program
             Set(map, "mapHight", 16);
             Set(map, "noiseScale", 4f);
         });
+    }
+
+    /// <summary>The debug chat window (ChattingUI, UIManager.Kind.Chat_ChattingTest), which nothing in the game opens: the
+    /// title scene's objects with the window in its UI root, usable once the login has connected the chat.</summary>
+    static void ChattingScene()
+    {
+        var root = Make("UI Root", "UIRoot");
+        MainCamera();
+        Make("EvriViaMain", "EvriViaMain");
+        var view = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/Chat/Chat_ChattingTest"));
+        view.name = "Chat_ChattingTest";
+        view.transform.SetParent(root.transform, false);
     }
 
     static Camera MainCamera()
