@@ -220,6 +220,34 @@ static class Program
     static void DeveloperScenes()
     {
         EngineLoop.RegisterScene("ChattingUI", ChattingScene);
+        EngineLoop.RegisterScene("EvriViaTestLoader", () =>
+        {
+            var root = Make("UI Root", "UIRoot");
+            MainCamera();
+            var loader = (MonoBehaviour)Make("EvriViaTestLoader", "EvriViaTestLoader");
+            loader.transform.SetParent(root.transform, false);
+            Blank(loader, "stageIndexInput");
+            var input = (UIInput)loader.GetType().GetField("stageIndexInput").GetValue(loader);
+            input.gameObject.AddComponent<BoxCollider>();
+            input.onSubmit.Add(new EventDelegate(loader, "SubmitStageIndex"));
+            Blank(loader, "startButton");
+            var start = (UIButton)loader.GetType().GetField("startButton").GetValue(loader);
+            start.gameObject.AddComponent<BoxCollider>();
+            new GameObject("Label").AddComponent<UILabel>().transform.SetParent(start.transform, false);
+            var toggles = new[] { "Quest", "Raid" }.Select(mode =>
+            {
+                var toggle = new GameObject(mode).AddComponent<UIToggle>();
+                toggle.transform.SetParent(loader.transform, false);
+                toggle.gameObject.AddComponent<BoxCollider>();
+                toggle.group = 1;
+                toggle.startsActive = mode == "Quest";
+                var change = new EventDelegate(loader, "ToggleGameMode");
+                change.parameters[0].obj = toggle;
+                toggle.onChange.Add(change);
+                return toggle;
+            }).ToArray();
+            Set(loader, "toggles", toggles);
+        });
         EngineLoop.RegisterScene("CameraAnimTest", () => { Make("UI Root", "UIRoot"); MainCamera(); Make("CameraAnimTest", "CameraAnimTest"); });
         EngineLoop.RegisterScene("CameraHoleTest", () =>
         {
