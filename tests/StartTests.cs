@@ -44,6 +44,12 @@ public class StartTests : IDisposable
         DataManager.instance.UdUnitInfo[7] = new UdUnit { unitSeq = 7, unitId = 101001 };
         DataManager.instance.GdUnitInfo.list = new[] { new GdUnit { id = 101001, iconName = "ch_Kn_Knight01" } };
         DataManager.instance.inviteIntrusionInfo = null;
+        // NetworkManager's call queue is static: a call another test left in flight would hold every later one
+        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
+        {
+            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
+        }
         game = GameServer.Start(EvriViaConfiguration.port, data);
         chat = ChatServer.Start(EvriViaConfiguration.chatPort, data);
         game.SignUp(EvriViaChatManager.sNo);
@@ -181,5 +187,81 @@ public class StartTests : IDisposable
         Until(() => (banner = EvriViaUIManager.Inst.GetUI<EvriViaUIPushNotification>(EvriViaUIManager.Kind.Common_Push)) != null && banner.isShowing);
         Assert.Equal("Stamina is full!", banner.messageLabel.text);
         Assert.Empty(Directory.GetFiles(RENRELIAMessage.PushFolder));
+    }
+
+    static void Tap(Component view, string path)
+    {
+        var go = view.transform.Find(path).gameObject;
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
+    }
+
+    [Fact]
+    public void DebugChatWindow_SendsALine_AndChangesChannel()
+    {
+        using (var peer = new Peer(chat.Port, "peer"))
+        {
+            var view = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/Chat/Chat_ChattingTest"));
+            var ui = view.GetComponent<ChattingUI>();
+            EngineLoop.Step();
+            Assert.True(ui.btnSend.isEnabled);
+            Submit(ui, "Input", "from the debug window");
+            Assert.Equal("from the debug window", peer.Read().chatChannel.content);
+
+            Submit(ui, "Input_Channel", "5");
+            Until(() => EvriViaChatManager.chatChannelId == "5");
+            Assert.StartsWith("Welcome to chat window!", ui.lblOutput.text);
+        }
+    }
+
+    [Fact]
+    public void AccountLinkButton_OnTheTitle_LogsInAgainAsADeviceChange()
+    {
+        var login = EvriViaUIManager.Inst.Show<EvriViaLoginUI>(EvriViaUIManager.Kind.Login);
+        login.ShowLogin(false);
+        EngineLoop.Step();
+        Tap(login, "LogIcon");
+        EvriViaUIPopup popup = null;
+        Until(() => (popup = UnityEngine.Object.FindObjectsOfType<EvriViaUIPopup>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
+        Tap(popup, "OK");
+        var linkage = EvriViaUIManager.Inst.GetUI<EvriViaLoginUIAccountLinkage>(EvriViaUIManager.Kind.Login_AccountLinkage);
+        Assert.True(linkage.isShowing);
+        Tap(linkage, "Grid/Btn_Google");
+        Assert.False(linkage.isShowing);
+        Assert.Equal(("GOOGLE", "Y"), (EvriViaLoginManager.loginType, PlayerPrefs.GetString("ChangeDevice")));
+        Until(() => game.Calls.Contains("GameData/GetVersion"));
+    }
+
+    [Fact]
+    public void Prologue_PlaysItsScenario_AndStepsThroughItsScenesOnEachNext()
+    {
+        var go = new GameObject("TutorialPrologue");
+        go.SetActive(false);
+        var prologue = go.AddComponent<EvriViaTutorialPrologue>();
+        foreach (var name in new[] { "SM1", "SM2", "SM3", "S5", "SM2_Effect", "SM1_Black2", "SM2_Black2", "SM3_Black2" })
+            typeof(EvriViaTutorialPrologue).GetField(name).SetValue(prologue, new GameObject(name));
+        prologue.cam = new GameObject("cam").AddComponent<Camera>();
+        go.SetActive(true);
+        EvriViaScenarioUI scenario = null;
+        Until(() => (scenario = EvriViaScenarioUI.current) != null && scenario.isPlaying);
+        Assert.Equal("Long ago, the gate between the worlds was sealed.", scenario.scriptLabel.text);
+        Assert.True(prologue.SM1.activeSelf);
+        Tap(scenario, "Next");
+        Tap(scenario, "Next");
+        Assert.True(prologue.S5.activeSelf);
+        Tap(scenario, "Next");
+        Assert.True(prologue.SM3.activeSelf);
+        Assert.Equal(7, prologue.step);
+        Assert.False(scenario.isPlaying);
+    }
+
+    [Fact]
+    public void DecryptTest_ReadsItsSample_WithThePlaceholderKey()
+    {
+        var test = new GameObject("DecryptTest").AddComponent<DecryptTest>();
+        test.text = Resources.Load<TextAsset>("DecryptTest");
+        EngineLoop.Step();
+        Assert.StartsWith("DecryptTest:", test.txt);
     }
 }
