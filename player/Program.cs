@@ -127,14 +127,22 @@ static class Program
             var cam = new GameObject("Main Camera") { tag = "MainCamera" };
             cam.AddComponent<Camera>();
             cam.transform.SetParent(holder.transform, false);
-            new GameObject("TownIsland");
+            new GameObject("grid7x7").transform.SetParent(new GameObject("TownIsland").transform, false);
+            if (root != null) new GameObject("ObjResource").transform.SetParent(root.transform, false);
+            new GameObject("NodesNew").transform.SetParent(Make("A_", "AstarPath").transform, false);
             var town = Make("TownMgr", "TownMgr");
             if (town == null) return;
             Blank(town, "_goBuildParent");
             Blank(town, "_goParent");
-            var view = new GameObject("View");
-            new GameObject("Target").transform.SetParent(view.transform, false);
-            town.GetType().GetField("viewTf").SetValue(town, view.transform);
+            Blank(town, "_goMakeBtn");
+            var makeBtn = (GameObject)Get(town, "_goMakeBtn");
+            makeBtn.transform.SetParent(((GameObject)Get(town, "_goParent")).transform, false);
+            new GameObject("Sprite_OK").transform.SetParent(makeBtn.transform, false);
+            new GameObject("Sprite_Cancle").transform.SetParent(makeBtn.transform, false);
+            makeBtn.SetActive(false);
+            // the pan target (viewTf's first child) carries the camera, which looks down at it
+            holder.transform.localRotation = Quaternion.Euler(50f, 45f, 0f);
+            town.GetType().GetField("viewTf").SetValue(town, dummy.transform);
         });
 
         Taps taps = tapsFile != null ? new Taps(File.ReadAllLines(tapsFile)) : login ? Taps.Login(nickname ?? "Player01") : null;
