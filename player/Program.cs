@@ -135,8 +135,8 @@ static class Program
             Blank(town, "_goBuildParent");
             Blank(town, "_goParent");
             Blank(town, "_goMakeBtn");
-            var makeBtn = (GameObject)Get(town, "_goMakeBtn");
-            makeBtn.transform.SetParent(((GameObject)Get(town, "_goParent")).transform, false);
+            var makeBtn = (GameObject)town.GetType().GetField("_goMakeBtn").GetValue(town);
+            makeBtn.transform.SetParent(((GameObject)town.GetType().GetField("_goParent").GetValue(town)).transform, false);
             new GameObject("Sprite_OK").transform.SetParent(makeBtn.transform, false);
             new GameObject("Sprite_Cancle").transform.SetParent(makeBtn.transform, false);
             makeBtn.SetActive(false);

@@ -1366,15 +1366,15 @@ public class EvriViaTownMgr : EvriViaUI
                     EvriViaStructureInfo ngsi = (EvriViaStructureInfo)_ui[temp];
                     UdTownStructure uts = DataManager.instance.udTownStructureInfo[structureSeq];
                     ngsi.NowPanelState = EvriViaStructureInfo.PanelState.Info;
-                    // An unfinished building offers upgrade controls; a finished one shows
-                    // info-and-upgrade only while nextStructureId is set.
+                    // An unfinished building offers the speed-up and cancel controls; a finished one
+                    // the option buttons (upgrade, move, storage) beside its info.
                     if (uts.isConstruct == "0")
                     {
                         ngsi.NowBtnState = EvriViaStructureInfo.BtnState.Upgrade;
                     }
                     else
                     {
-                        ngsi.NowBtnState = uts.nextStructureId == 0 ? EvriViaStructureInfo.BtnState.Info_Normal : EvriViaStructureInfo.BtnState.Info_Upgrade;
+                        ngsi.NowBtnState = EvriViaStructureInfo.BtnState.Info_Upgrade;
                     }
                     // 정보 셋팅
                     ngsi.StructureID = structureID;

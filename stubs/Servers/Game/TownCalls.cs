@@ -35,7 +35,7 @@ namespace Servers.Game
                 long time = (long?)TownRow("GdTownStructure", Long(a, "structureId"))["buildUpTime"] ?? 0;
                 structure = Seq(u, new JObject { ["structureId"] = Long(a, "structureId"), ["nextStructureId"] = 0, ["isConstruct"] = time > 0 ? "0" : "1", ["sno"] = u.SNo }, "structureSeq");
                 u.List("UdTownStructure").Add(structure);
-                town = new JObject { ["position"] = Arg(a, "position"), ["structureSeq"] = structure["structureSeq"], ["endBuildUpTime"] = Now(time), ["lastGainTime"] = Now(time), ["sno"] = u.SNo };
+                town = new JObject { ["position"] = Arg(a, "position"), ["structureSeq"] = structure["structureSeq"], ["endBuildUpTime"] = Now(time), ["lastGainTime"] = Produces(Long(a, "structureId")) ? Now(time) : "", ["sno"] = u.SNo };
                 u.List("UdTown").Add(town);
                 return new JObject { ["udTown"] = town, ["udTownStructure"] = structure };
             }
@@ -45,7 +45,7 @@ namespace Servers.Game
             switch (api)
             {
                 case "Town/BuildUpTownStructure":
-                    town = new JObject { ["position"] = Arg(a, "position"), ["structureSeq"] = structure["structureSeq"], ["endBuildUpTime"] = Now(), ["lastGainTime"] = Now(), ["sno"] = u.SNo };
+                    town = new JObject { ["position"] = Arg(a, "position"), ["structureSeq"] = structure["structureSeq"], ["endBuildUpTime"] = Now(), ["lastGainTime"] = Produces((long)structure["structureId"]) ? Now() : "", ["sno"] = u.SNo };
                     u.List("UdTown").Add(town);
                     return new JObject { ["udTown"] = town };
             }
@@ -141,6 +141,12 @@ namespace Servers.Game
         private JObject TownRow(string table, long id)
         {
             return (JObject)Rows(table).FirstOrDefault(r => (long)r["id"] == id);
+        }
+
+        /// <summary>Whether the building produces (the client shows a bubble for any building with a lastGainTime).</summary>
+        private bool Produces(long structureId)
+        {
+            return ((long?)(TownRow("GdTownStructureAbility", structureId) ?? new JObject())["productionResourceType"] ?? 0) != 0;
         }
 
         static string Now(long seconds)
