@@ -1,0 +1,187 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Servers.Game;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The town (005's TownMgr and EvriViaTownMgr) entered by a user past the tutorial, against the stand-in game server
+/// started here: its views tapped as a finger would, its buildings touched through EasyTouch.
+/// </summary>
+public class TownTests : IDisposable
+{
+    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+
+    const string SNo = "town-tests";
+    readonly GameServer game;
+    readonly GameServer.User user;
+
+    public TownTests()
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "town-tests-" + Guid.NewGuid().ToString("N"));
+        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
+        {
+            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
+        }
+        game = GameServer.Start(EvriViaConfiguration.port);
+        user = game.SignUp(SNo);
+        user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
+        user.Info["statusTutorial2"] = -1L;
+        user.Info["userGold"] = 800;
+        user.List("UdTownStructure").Add(new JObject { ["structureSeq"] = 901, ["structureId"] = 1010001, ["nextStructureId"] = 0, ["isConstruct"] = "1" });
+        user.List("UdTown").Add(new JObject { ["structureSeq"] = 901, ["position"] = "10010", ["endBuildUpTime"] = "2020-01-01T00:00:00", ["lastGainTime"] = "" });
+
+        // what the login leaves: the user, the game tables, the town's model bundle
+        var dm = DataManager.instance;
+        dm.UdUserInfo = new UdUser { sNo = SNo, nickname = "Towner", userRank = 3, userGold = 800, statusTutorial = UdUser.TUTORIAL_COMPLETE, statusTutorial2 = -1 };
+        Directory.CreateDirectory(Path.Combine(EngineLoop.DataPath, "GameData"));
+        foreach (var file in Directory.GetFiles(game.DataDir, "Gd*.json"))
+        {
+            var table = Path.GetFileNameWithoutExtension(file);
+            dm.SaveFileGameData("{\"list\":" + File.ReadAllText(file) + "}", null, table);
+            dm.InitGameData(table);
+        }
+        var models = new JObject();
+        foreach (var file in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(game.DataDir), "..", "Cdn", "Bundles", "Town", "Inven_Building")))
+            models[Path.GetFileName(file)] = File.ReadAllText(file);
+        var bundleFile = Path.Combine(EngineLoop.DataPath, "Inven_Building.bin");
+        File.WriteAllText(bundleFile, models.ToString());
+        var www = new WWW("file://" + bundleFile);
+        Until(() => www.isDone, "the bundle");
+        var bundles = (System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleDict", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        bundles["Town/Inven_Building"] = www.assetBundle;
+
+        // the Town scene's roots, as the player's scene table holds them
+        EngineLoop.RegisterScene("Town", () =>
+        {
+            var root = new GameObject("UI Root").AddComponent<UIRoot>();
+            new GameObject("Camera").AddComponent<Camera>().transform.SetParent(root.transform, false);
+            new GameObject("ObjResource").transform.SetParent(root.transform, false);
+            var dummy = new GameObject("Camera Dummy");
+            var holder = new GameObject("GameObject");
+            holder.transform.SetParent(dummy.transform, false);
+            holder.transform.localRotation = Quaternion.Euler(50f, 45f, 0f);
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.AddComponent<Camera>().transform.SetParent(holder.transform, false);
+            new GameObject("grid7x7").transform.SetParent(new GameObject("TownIsland").transform, false);
+            new GameObject("A_").AddComponent<AstarPath>();
+            var town = new GameObject("TownMgr").AddComponent<TownMgr>();
+            town._goBuildParent = new GameObject("_goBuildParent");
+            town._goParent = new GameObject("_goParent");
+            town._goMakeBtn = new GameObject("_goMakeBtn");
+            town._goMakeBtn.transform.SetParent(town._goParent.transform, false);
+            new GameObject("Sprite_OK").transform.SetParent(town._goMakeBtn.transform, false);
+            town._goMakeBtn.SetActive(false);
+            town.viewTf = dummy.transform;
+        });
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
+        Until(() => GameObject.Find("_goBuildParent/901/Obj") != null && Town.townZoomIn, "the town");
+    }
+
+    public void Dispose()
+    {
+        // TownMgr leaves EasyTouch's static events in its OnDestroy
+        UnityEngine.Object.Destroy(Town.gameObject);
+        EngineLoop.Step();
+        EngineLoop.Reset();
+        game.Dispose();
+    }
+
+    static TownMgr Town { get { return GameObject.Find("TownMgr").GetComponent<TownMgr>(); } }
+
+    static void Until(Func<bool> done, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
+            EngineLoop.Step(1f / 30f);
+            Thread.Sleep(2);
+        }
+    }
+
+    static GameObject Shown(string path)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+            .LastOrDefault(go => go.activeInHierarchy && (go.name == path || PathOf(go.transform).EndsWith("/" + path)));
+    }
+
+    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+    static void Tap(string path)
+    {
+        GameObject go = null;
+        Until(() => (go = Shown(path)) != null, path);
+        UICamera.Notify(go, "OnClick", null);
+    }
+
+    static void Touch(string path)
+    {
+        GameObject go = null;
+        Until(() => (go = Shown(path)) != null, path);
+        EasyTouch.RaiseEvent(EasyTouch.EvtType.On_SimpleTap, new Gesture { pickedObject = go });
+    }
+
+    static string GoldShown() { return Shown("Common_CommonTop/Gold/Label").GetComponent<UILabel>().text; }
+
+    [Fact]
+    public void Build_ShopCellThenOk_BuysTheBuilding_AndTheGoldShownDrops()
+    {
+        Assert.Equal("800", GoldShown());
+        Tap("TownMainBtn/Bot/Btn_Build");
+        Tap("1020001/Obj_ButtonConstruction1");
+        Touch("Sprite_OK");
+        Until(() => game.Calls.Contains("Town/BuyTownStructure") && GoldShown() == "300", "the gold after the purchase");
+
+        var bought = user.List("UdTownStructure").OfType<JObject>().Single(s => (int)s["structureId"] == 1020001);
+        Assert.Equal("0", (string)bought["isConstruct"]);
+        Assert.True(DataManager.instance.UdTownInfo.ContainsKey((long)bought["structureSeq"]));
+        Assert.NotNull(GameObject.Find("_goBuildParent/" + bought["structureSeq"] + "/Obj"));
+    }
+
+    [Fact]
+    public void Build_WithTooLittleGold_IsRefusedWithItsPopup_AndNothingIsBuilt()
+    {
+        Tap("TownMainBtn/Bot/Btn_Build");
+        Tap("1040001/Obj_ButtonConstruction1");
+        Touch("Sprite_OK");
+        Until(() => Shown("Popup/Message") != null, "the refusal popup");
+
+        Assert.Contains("1006", Shown("Popup/Message").GetComponent<UILabel>().text);
+        Assert.Equal("800", GoldShown());
+        Assert.Single(user.List("UdTownStructure"));
+        Assert.Single(DataManager.instance.UdTownInfo);
+    }
+
+    [Fact]
+    public void TownHall_UpgradeFromItsPanel_TakesGoldAndMaterial_ThenATouchFinishesIt()
+    {
+        user.List("UdItem").Add(new JObject { ["itemId"] = 100001, ["itemCount"] = 1 });
+        user.Info["userGold"] = 1200;
+        var dm = DataManager.instance;
+        dm.UdUserInfo.userGold = 1200;
+        dm.UdItemInfo[100001] = new UdItem { itemId = 100001, itemCount = 1 };
+        Touch("901/Obj");
+        Tap("Normal/Button/Obj_2_UP");
+        Tap("Upgrade/Obj_UPGradeButton");
+        Until(() => game.Calls.Contains("Town/LevelUpTownStructure") && dm.udTownStructureInfo[901].nextStructureId == 1010002, "the level-up");
+        Assert.Equal(("0", 200L, 0L), ((string)user.List("UdTownStructure")[0]["isConstruct"], (long)user.Info["userGold"], (long)user.List("UdItem")[0]["itemCount"]));
+        Until(() => GoldShown() == "200", "the gold shown after the level-up");
+
+        // its time (5 s) passes
+        user.List("UdTown")[0]["endBuildUpTime"] = "2020-01-01T00:00:00";
+        for (int i = 0; i < 240; i++) EngineLoop.Step(1f / 30f);
+        Touch("901/Obj");
+        Until(() => Town.TownHallLevel == 2, "the town hall's level 2");
+        Assert.Equal(1010002, (int)user.List("UdTownStructure")[0]["structureId"]);
+    }
+}
