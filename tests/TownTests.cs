@@ -39,6 +39,13 @@ public class TownTests : IDisposable
         user.Info["userGold"] = 800;
         user.List("UdTownStructure").Add(new JObject { ["structureSeq"] = 901, ["structureId"] = 1010001, ["nextStructureId"] = 0, ["isConstruct"] = "1" });
         user.List("UdTown").Add(new JObject { ["structureSeq"] = 901, ["position"] = "10010", ["endBuildUpTime"] = "2020-01-01T00:00:00", ["lastGainTime"] = "" });
+        // two gold mines: 902 full since long ago, 903 not producing yet
+        foreach (var seq in new[] { 902, 903 })
+        {
+            user.List("UdTownStructure").Add(new JObject { ["structureSeq"] = seq, ["structureId"] = 1020001, ["nextStructureId"] = 0, ["isConstruct"] = "1" });
+            user.List("UdTown").Add(new JObject { ["structureSeq"] = seq, ["position"] = seq == 902 ? "20030" : "22030", ["endBuildUpTime"] = "2020-01-01T00:00:00",
+                ["lastGainTime"] = seq == 902 ? "2020-01-01T00:00:00" : DateTime.Now.AddDays(1).ToString("yyyy-MM-dd'T'HH:mm:ss") });
+        }
 
         // what the login leaves: the user, the game tables, the town's model bundle
         var dm = DataManager.instance;
@@ -119,6 +126,7 @@ public class TownTests : IDisposable
 
     static void Tap(string path)
     {
+        for (int i = 0; i < 10; i++) EngineLoop.Step(1f / 30f);
         GameObject go = null;
         Until(() => (go = Shown(path)) != null, path);
         UICamera.Notify(go, "OnClick", null);
@@ -134,7 +142,7 @@ public class TownTests : IDisposable
     static string GoldShown() { return Shown("Common_CommonTop/Gold/Label").GetComponent<UILabel>().text; }
 
     [Fact]
-    public void Build_ShopCellThenOk_BuysTheBuilding_AndTheGoldShownDrops()
+    public void Build_ShopCellThenOk_BuysTheBuilding_AndTheGoldShownDrops_ThenItFinishesWhenItsTimeIsUp()
     {
         Assert.Equal("800", GoldShown());
         Tap("TownMainBtn/Bot/Btn_Build");
@@ -142,10 +150,14 @@ public class TownTests : IDisposable
         Touch("Sprite_OK");
         Until(() => game.Calls.Contains("Town/BuyTownStructure") && GoldShown() == "300", "the gold after the purchase");
 
-        var bought = user.List("UdTownStructure").OfType<JObject>().Single(s => (int)s["structureId"] == 1020001);
+        var bought = user.List("UdTownStructure").OfType<JObject>().Single(s => (int)s["structureSeq"] > 1000);
         Assert.Equal("0", (string)bought["isConstruct"]);
         Assert.True(DataManager.instance.UdTownInfo.ContainsKey((long)bought["structureSeq"]));
         Assert.NotNull(GameObject.Find("_goBuildParent/" + bought["structureSeq"] + "/Obj"));
+
+        // its time (5 s) passes: the gauge asks the server to finish it
+        Row(user.List("UdTown"), (long)bought["structureSeq"])["endBuildUpTime"] = "2020-01-01T00:00:00";
+        Until(() => game.Calls.Contains("Town/CompleteBuildUpTownStructure") && DataManager.instance.udTownStructureInfo[(long)bought["structureSeq"]].isConstruct == "1", "the finished building");
     }
 
     [Fact]
@@ -158,8 +170,8 @@ public class TownTests : IDisposable
 
         Assert.Contains("1006", Shown("Popup/Message").GetComponent<UILabel>().text);
         Assert.Equal("800", GoldShown());
-        Assert.Single(user.List("UdTownStructure"));
-        Assert.Single(DataManager.instance.UdTownInfo);
+        Assert.Equal(3, user.List("UdTownStructure").Count);
+        Assert.Equal(3, DataManager.instance.UdTownInfo.Count);
     }
 
     [Fact]
@@ -183,5 +195,79 @@ public class TownTests : IDisposable
         Touch("901/Obj");
         Until(() => Town.TownHallLevel == 2, "the town hall's level 2");
         Assert.Equal(1010002, (int)user.List("UdTownStructure")[0]["structureId"]);
+    }
+
+    static string Shows(string path) { return Shown(path).GetComponent<UILabel>().text; }
+
+    [Fact]
+    public void Collect_TheBubbleOfAFullMine_AddsItsGold()
+    {
+        Tap("902/Widget/Sprite_Bubble");
+        Until(() => GoldShown() == "1,100", "the gold after collecting");
+        Assert.Equal(1100, (long)user.Info["userGold"]);
+        Assert.Null(Shown("902/Widget/Sprite_Bubble"));
+    }
+
+    [Fact]
+    public void Construction_SpeededUpWithDia_OrCancelled()
+    {
+        user.Info["userGold"] = DataManager.instance.UdUserInfo.userGold = 5000;
+        user.Info["userDiaBonus"] = DataManager.instance.UdUserInfo.userDiaBonus = 100;
+        Tap("TownMainBtn/Bot/Btn_Build");
+        Tap("1030001/Obj_ButtonConstruction1");
+        Touch("Sprite_OK");
+        Until(() => DataManager.instance.UdTownInfo.ContainsKey(1001), "the first lumber mill");
+        Touch("1001/Obj");
+        Until(() => Shown("BuildUp/Label_Cost") != null, "the construction's options");
+        Assert.Equal("12", Shows("BuildUp/Label_Cost"));
+        Tap("BuildUp/Button/Obj_Pass");
+        Until(() => Shown("Common_CommonTop/Loco/Label") != null && Shows("Common_CommonTop/Loco/Label") == "88", "the dia after the speed-up");
+        Assert.Equal("1", (string)user.List("UdTownStructure").OfType<JObject>().Single(r => (int)r["structureSeq"] == 1001)["isConstruct"]);
+
+        Tap("TownMainBtn/Bot/Btn_Build");
+        Tap("1030001/Obj_ButtonConstruction1");
+        Touch("Sprite_OK");
+        Until(() => DataManager.instance.UdTownInfo.ContainsKey(1002), "the second lumber mill");
+        Touch("1002/Obj");
+        Tap("BuildUp/Button/Obj_Cancle");
+        Tap("Popup/OK");
+        Until(() => !DataManager.instance.UdTownInfo.ContainsKey(1002), "the cancel");
+        Assert.Null(Row(user.List("UdTownStructure"), 1002));
+        Assert.Null(GameObject.Find("_goBuildParent/1002"));
+    }
+
+    static JObject Row(JArray rows, long seq) { return rows.OfType<JObject>().FirstOrDefault(r => (long)r["structureSeq"] == seq); }
+
+    [Fact]
+    public void Move_ThenStorage_ThenBuildingItAgainFromStorage()
+    {
+        Touch("903/Obj");
+        Tap("Normal/Button/Obj_3_Move");
+        Touch("Sprite_OK");
+        Until(() => game.Calls.Contains("Town/MoveTownStructure") && Shown("_goMakeBtn") == null, "the move");
+
+        Touch("903/Obj");
+        Tap("Normal/Button/Obj_4_Storage");
+        Tap("Popup/OK");
+        Until(() => GameObject.Find("_goBuildParent/903") == null, "the storage");
+        Assert.Null(Row(user.List("UdTown"), 903));
+
+        Tap("TownMainBtn/Bot/Btn_Build");
+        Tap("Tabs/Tab_Storage");
+        Tap("1020001_903/Obj_ButtonConstruction2");
+        Touch("Sprite_OK");
+        Until(() => GameObject.Find("_goBuildParent/903/Obj") != null, "the building from storage");
+        Assert.Equal((string)Row(user.List("UdTown"), 903)["position"], DataManager.instance.UdTownInfo[903].position);
+    }
+
+    [Fact]
+    public void Attendance_TheCalendarShowsTheDays_AndItsTabsTurnThePage()
+    {
+        Tap("TownMainBtn/Bot/Btn_Attention");
+        Until(() => Shown("Tabs/Tab1/Cell7/Label_Date") != null, "the first week");
+        Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7" }, Enumerable.Range(1, 7).Select(i => Shows("Tabs/Tab1/Cell" + i + "/Label_Date")));
+        Tap("TabButtons/Button2");
+        Assert.NotNull(Shown("Obj_PopupAttendanceCheck/Tabs/Tab2"));
+        Assert.Null(Shown("Obj_PopupAttendanceCheck/Tabs/Tab1"));
     }
 }
