@@ -1,0 +1,158 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Servers.Cdn;
+using Servers.Chat;
+using Servers.Game;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// 005's shop, gacha, mail, friends, missions, profile and options screens: a returning user logged in to the town
+/// against the stand-in servers, each screen opened as its town button opens it and used through its view's buttons.
+/// </summary>
+public class ShopTests : IDisposable
+{
+    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+
+    readonly GameServer game;
+    readonly ChatServer chat;
+    readonly CdnServer cdn;
+    GameServer.User user;
+
+    public ShopTests()
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "shop-tests-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            game = GameServer.Start(EvriViaConfiguration.port);
+            chat = ChatServer.Start(EvriViaConfiguration.chatPort);
+            cdn = CdnServer.Start(int.Parse(EvriViaConfiguration.cdn.Split(':')[1]));
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
+        Global.LoginCheck = Global.RisemaraCheck = false;
+        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
+        {
+            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
+        }
+        foreach (var scene in new[] { "Main", "Loading", "Town" })
+            EngineLoop.RegisterScene(scene, () =>
+            {
+                new GameObject("UI Root").AddComponent<UIRoot>();
+                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+                if (scene == "Main") new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
+            });
+    }
+
+    public void Dispose()
+    {
+        EvriViaChatManager.Cleanup(true);
+        EngineLoop.Reset();
+        game?.Dispose();
+        chat?.Dispose();
+        cdn?.Dispose();
+    }
+
+    static void Until(Func<bool> done, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
+            EngineLoop.Step(1f / 30f);
+            Thread.Sleep(2);
+        }
+    }
+
+    static T Shown<T>() where T : Component
+    {
+        return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+    }
+
+    static EvriViaUIPopup Popup() { return Shown<EvriViaUIPopup>(); }
+
+    /// <summary>A returning user past the tutorial, logged in through the start button and the download, in town.</summary>
+    void EnterTown()
+    {
+        user = game.SignUp(SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", ""));
+        user.Info["nickname"] = "Shop01";
+        user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
+        user.Info["userGold"] = 1000;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        EvriViaLoginUI login = null;
+        Until(() => (login = Shown<EvriViaLoginUI>()) != null && login.objGameStart.GetComponentsInChildren<Collider>().All(c => c.enabled), "the start button");
+        login.OnBtnLogin();
+        Until(() => Popup() != null, "the download popup");
+        Popup().OK();
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Town", "the town");
+    }
+
+    /// <summary>A tap on the shown object at that path (suffix), as NGUI's camera delivers it.</summary>
+    static void Tap(string path)
+    {
+        GameObject go = null;
+        Until(() => (go = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+            .LastOrDefault(g => g.activeInHierarchy && PathOf(g.transform).EndsWith(path))) != null, path);
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
+        EngineLoop.Step(1f / 30f);
+    }
+
+    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+    void Called(string api) { Until(() => game.Calls.Contains(api), api); Until(() => !NetworkManagerBusy(), "the answer to " + api); }
+
+    static bool NetworkManagerBusy() { return typeof(NetworkManager).GetField("_nowAPICall", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) != null; }
+
+    static string Look(string path)
+    {
+        return UnityEngine.Object.FindObjectsOfType<UILabel>().Last(l => l.gameObject.activeInHierarchy && PathOf(l.transform).EndsWith(path)).text;
+    }
+
+    /// <summary>The shown popup's message, closed with its OK.</summary>
+    static string PopupOk()
+    {
+        Until(() => Popup() != null && Popup() != _lastPopup, "a popup");
+        _lastPopup = Popup();
+        var message = _lastPopup.messageLabel.text;
+        Tap("Popup/OK");
+        return message;
+    }
+
+    static EvriViaUIPopup _lastPopup;
+
+    // T8: the item shop lists the store; a gold item and a dia item are bought (each confirmed), the currencies drop
+    // and the items are the user's; a dia item dearer than the user's dia is refused by its popup without a call.
+    [Fact]
+    public void ItemShop_BuysTwoItems_AndRefusesOneTooDear()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show<EvriViaShop>(EvriViaUIManager.Kind.Shop_Item).ShowStore(EvriViaShopItem.ItemShopTab.BOOSTER);
+        Called("Store/ListItemStore");
+        foreach (var tab in new[] { "Booster", "Etc", "Package" })
+        {
+            Tap("Tabs/Tab" + tab);
+            Tap(tab + "/Scroll/Grid/Obj_ShopItemCell");
+            Assert.Equal(LocalizationManager.GT_Etc("shop_purchase_popup"), PopupOk());
+            Assert.Equal(LocalizationManager.GT_Etc(tab == "Package" ? "error_code_1016" : "shop_complete_popup"), PopupOk());
+            if (tab == "Etc") Assert.Equal("70", Look("Etc/Scroll/Grid/Obj_ShopItemCell/ItemType/Label_MyMoney"));
+        }
+
+        Assert.Equal(2, game.Calls.Count(c => c == "Store/BuyItem"));
+        Assert.Equal((700, 70), ((int)user.Info["userGold"], (int)user.Info["userDiaBonus"]));
+        Assert.Equal((1, 3), (DataManager.instance.GetUdItem(100002).itemCount, DataManager.instance.GetUdItem(100003).itemCount));
+    }
+}
