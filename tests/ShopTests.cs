@@ -155,4 +155,30 @@ public class ShopTests : IDisposable
         Assert.Equal((700, 70), ((int)user.Info["userGold"], (int)user.Info["userDiaBonus"]));
         Assert.Equal((1, 3), (DataManager.instance.GetUdItem(100002).itemCount, DataManager.instance.GetUdItem(100003).itemCount));
     }
+
+    // T28: the mailbox lists the user's mail; one is claimed (its rewards in the popup), then the rest of the tab at
+    // once after the confirmation; the gold, dia and item attached are the user's and the box is empty.
+    [Fact]
+    public void Mail_ClaimsOneThenAll()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Post);
+        Called("Mail/ListMail");
+        Assert.Equal("3/3", Look("Panel_Post/Label_Count"));
+        Tap("Obj_GoButton");
+        Called("Mail/RewardMail");
+        Tap("Post_PopUp/Btn_Close");
+        Assert.Equal("2/2", Look("Panel_Post/Label_Count"));
+        Tap("Panel_Post/Btn_TotalReward");
+        PopupOk();
+        Called("Mail/TotalRewardMailTab");
+        Tap("Post_PopUp/Btn_Close");
+        Called("Mail/ListMail");
+
+        Assert.Empty(user.List("UdMail"));
+        Assert.Equal((2500, 120, 10), ((int)user.Info["userGold"], (int)user.Info["userDiaBonus"], (int)user.Info["friendshipPoint"]));
+        Assert.Equal(3, DataManager.instance.GetUdItem(100001).itemCount);
+        Assert.Equal("0/0", Look("Panel_Post/Label_Count"));
+        Until(() => Look("CommonTop/Label_Gold") == "2,500", "the gold shown");
+    }
 }

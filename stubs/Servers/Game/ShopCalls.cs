@@ -15,6 +15,17 @@ namespace Servers.Game
             {
                 case "Store/ListItemStore":
                     return new JObject { ["GdItemStore"] = Rows("GdItemStore") };
+
+                case "Mail/TotalRewardMailTab":
+                {
+                    // every mail of the tab's type, each claimed as Mail/RewardMail claims one
+                    JObject[] mails = u.List("UdMail").OfType<JObject>().Where(m => (string)m["mailType"] == Arg(a, "rewardType")).ToArray();
+                    JArray items = new JArray();
+                    foreach (JObject mail in mails)
+                        foreach (JToken item in (JArray)Apply("Mail/RewardMail", u, new Dictionary<string, string> { ["uuid"] = (string)mail["uuid"] })["UdItem"])
+                            items.Add(item);
+                    return new JObject { ["TotalRewardList"] = new JArray(mails), ["SuccessCount"] = mails.Length, ["FailedCount"] = 0, ["UdItem"] = items };
+                }
             }
             return null;
         }
