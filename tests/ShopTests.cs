@@ -181,4 +181,39 @@ public class ShopTests : IDisposable
         Assert.Equal("0/0", Look("Panel_Post/Label_Count"));
         Until(() => Look("CommonTop/Label_Gold") == "2,500", "the gold shown");
     }
+
+    static void Type(string path, string text)
+    {
+        UIInput input = null;
+        Until(() => (input = UnityEngine.Object.FindObjectsOfType<UIInput>().LastOrDefault(i => i.gameObject.activeInHierarchy && PathOf(i.transform).EndsWith(path))) != null, path);
+        input.value = text;
+    }
+
+    // T32: the profile's nickname popup refuses an empty and a filtered name with its popup and no call, then sends a
+    // good one; the comment popup sends the comment; both show on the profile and are the user's.
+    [Fact]
+    public void Profile_ChangesNicknameAndComment_AndRefusesBadNames()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Option_UserOption);
+        Tap("Obj_UserInfo/Btn_Nickname");
+        foreach (var bad in new[] { "", "GMaster" })
+        {
+            Type("Popup_Name/Input", bad);
+            Tap("Popup_Name/OK");
+            Assert.Equal(LocalizationManager.GT_Etc("useroption_nick_text_error"), PopupOk());
+        }
+        Assert.DoesNotContain("User/ModifyNickname", game.Calls);
+        Type("Popup_Name/Input", "Hero77");
+        Tap("Popup_Name/OK");
+        Called("User/ModifyNickname");
+        Tap("Obj_UserInfo/Btn_Comment");
+        Type("Popup_Comment/Input", "Hello there");
+        Tap("Popup_Comment/OK");
+        Called("User/ModifyUserComment");
+        EngineLoop.Step(1f / 30f);
+
+        Assert.Equal(("Hero77", "Hello there"), ((string)user.Info["nickname"], (string)user.Info["userComment"]));
+        Assert.Equal(("Hero77", "Hello there"), (Look("Obj_UserInfo/Label_Nickname"), Look("Obj_UserInfo/Label_Comment")));
+    }
 }
