@@ -216,4 +216,23 @@ public class ShopTests : IDisposable
         Assert.Equal(("Hero77", "Hello there"), ((string)user.Info["nickname"], (string)user.Info["userComment"]));
         Assert.Equal(("Hero77", "Hello there"), (Look("Obj_UserInfo/Label_Nickname"), Look("Obj_UserInfo/Label_Comment")));
     }
+
+    // T33: the menu's option button opens the options; the BGM off box mutes the music and is saved with the settings
+    // when the options close, so a fresh load of the settings file keeps it; the payment tab shows the user's dia.
+    [Fact]
+    public void Options_TurnTheMusicOff_AndItIsKept()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Menu);
+        Tap("Menu/Btn_Option");
+        Tap("Obj_Sound/BGM_Off");
+        Assert.Equal((false, 0f), (EvriViaUserSettings.bgmOn, SoundManager.GetVolumeMusic()));
+        Tap("Tabs/Tab_Payment");
+        Assert.Equal(("0", "100"), (Look("Panel_Payment/Label_DiaPay"), Look("Panel_Payment/Label_DiaFree")));
+        Tap("Option/Btn_Close");
+
+        EvriViaUserSettings.bgmOn = true;
+        EvriViaUserSettings.Load();
+        Assert.False(EvriViaUserSettings.bgmOn);
+    }
 }
