@@ -235,4 +235,27 @@ public class ShopTests : IDisposable
         EvriViaUserSettings.Load();
         Assert.False(EvriViaUserSettings.bgmOn);
     }
+
+    // S17: a dia pack on the dia tab first asks for the store consent (an age box ticked, User/AgreeStore); then the
+    // purchase goes to the billing stand-in, which answers unpaid: the game's failure message, no Store/BuyDia.
+    [Fact]
+    public void DiaPurchase_AsksConsent_ThenEndsUnpaid()
+    {
+        RENRELIAPayment.Purchases.Clear();
+        EnterTown();
+        EvriViaUIManager.Inst.Show<EvriViaShop>(EvriViaUIManager.Kind.Shop_Item).ShowStore(EvriViaShopItem.ItemShopTab.DIA);
+        Called("Store/ListItemStore");
+        Tap("Dia/Scroll/Grid/Obj_ShopItemCell");
+        Tap("PopUp_AgeValidation/Toggle_Age2");
+        Tap("PopUp_AgeValidation/Btn_Accept");
+        Called("User/AgreeStore");
+        Assert.Equal(LocalizationManager.GT_Etc("age_validation_success"), PopupOk());
+        Tap("Dia/Scroll/Grid/Obj_ShopItemCell");
+        Assert.Equal(LocalizationManager.GT_Etc("shop_error_buy"), PopupOk());
+
+        Assert.Equal("Y", (string)user.Info["isAgreeStore"]);
+        Assert.Single(RENRELIAPayment.Purchases);
+        Assert.DoesNotContain("Store/BuyDia", game.Calls);
+        Assert.Equal((0, 100), ((int)user.Info["userDiaPay"], (int)user.Info["userDiaBonus"]));
+    }
 }
