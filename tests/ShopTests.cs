@@ -258,4 +258,25 @@ public class ShopTests : IDisposable
         Assert.DoesNotContain("Store/BuyDia", game.Calls);
         Assert.Equal((0, 100), ((int)user.Info["userDiaPay"], (int)user.Info["userDiaBonus"]));
     }
+
+    // T31: the mission menu opens the general missions; the cleared one is claimed with its button (the gold is the
+    // user's), the list comes again with the next mission in its place.
+    [Fact]
+    public void Mission_ClaimsTheClearedOne()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Mission_MissionMenu);
+        Tap("Mission_MissionMenu/Btn_General");
+        Called("Mission/ListMissionPeriod");
+        Assert.Equal("1/1", Look("mission_cell_0_1_00/Label_Rate"));
+        Tap("Btn_Receive");
+        Called("Mission/RewardMissionGeneral");
+        Assert.Equal(LocalizationManager.GT_Etc("mail_reward_achievement_success"), PopupOk());
+        Called("Mission/ListMissionPeriod");
+
+        Assert.Equal(1200, (int)user.Info["userGold"]);
+        Assert.Equal(new[] { 2, 3 }, user.List("UdMissionGeneral").Select(m => (int)m["missionId"]));
+        Assert.Equal(new[] { "0/3", "2/5" }, UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.name == "Label_Rate" && l.gameObject.activeInHierarchy).Select(l => l.text).OrderBy(t => t));
+        Assert.Equal("1,200", Look("Mission/CommonTop/Label_Gold"));
+    }
 }

@@ -26,6 +26,25 @@ namespace Servers.Game
                             items.Add(item);
                     return new JObject { ["TotalRewardList"] = new JArray(mails), ["SuccessCount"] = mails.Length, ["FailedCount"] = 0, ["UdItem"] = items };
                 }
+
+                case "Mission/RewardMissionGeneral":
+                {
+                    // a cleared mission's reward is the user's; the mission gives way to its next one
+                    JObject mission = Row(u.List("UdMissionGeneral"), "missionId", Arg(a, "missionId"));
+                    JObject row = (JObject)Rows("GdMissionGeneral").FirstOrDefault(r => (string)r["id"] == Arg(a, "missionId"));
+                    if (mission == null || row == null || (int)mission["isClear"] != 1)
+                        return Code("1801");
+                    string[] reward = { null, null, null, "userDiaBonus", "userGold", null, null, null, "friendshipPoint" };
+                    string field = reward[(int)row["rewardType"]];
+                    if (field != null)
+                        u.Info[field] = (long)u.Info[field] + (long)row["rewardCount"];
+                    JObject answer = new JObject { ["rewardUserGold"] = field == "userGold" ? row["rewardCount"] : 0, ["rewardUserDiaBonus"] = field == "userDiaBonus" ? row["rewardCount"] : 0 };
+                    mission.Remove();
+                    JObject next = (JObject)Rows("GdMissionGeneral").FirstOrDefault(r => (int)r["id"] == ((int?)row["nextMissionId01"] ?? 0));
+                    if (next != null)
+                        u.List("UdMissionGeneral").Add(new JObject { ["missionId"] = next["id"], ["missionType"] = next["missionType"], ["missionCount"] = 0, ["isClear"] = 0, ["tabType"] = next["tabType"] });
+                    return answer;
+                }
             }
             return null;
         }
