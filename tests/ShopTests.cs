@@ -117,6 +117,12 @@ public class ShopTests : IDisposable
 
     static bool NetworkManagerBusy() { return typeof(NetworkManager).GetField("_nowAPICall", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) != null; }
 
+    /// <summary>The label at that name under the shown objects at that path (cells are named by the code).</summary>
+    static string Look(string parent, string name)
+    {
+        return UnityEngine.Object.FindObjectsOfType<UILabel>().Last(l => l.gameObject.activeInHierarchy && l.name == name && PathOf(l.transform).Contains(parent + "/")).text;
+    }
+
     static string Look(string path)
     {
         return UnityEngine.Object.FindObjectsOfType<UILabel>().Last(l => l.gameObject.activeInHierarchy && PathOf(l.transform).EndsWith(path)).text;
@@ -278,5 +284,34 @@ public class ShopTests : IDisposable
         Assert.Equal(new[] { 2, 3 }, user.List("UdMissionGeneral").Select(m => (int)m["missionId"]));
         Assert.Equal(new[] { "0/3", "2/5" }, UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.name == "Label_Rate" && l.gameObject.activeInHierarchy).Select(l => l.text).OrderBy(t => t));
         Assert.Equal("1,200", Look("Mission/CommonTop/Label_Gold"));
+    }
+
+    // T29: the friends screen lists the invitation another player sent; one player is invited by short id, the
+    // invitation is accepted (the friend list shows them), then that friend is deleted after the confirmation.
+    [Fact]
+    public void Friends_InviteAcceptAndDelete()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.FriendsManagement);
+        Called("Friend/ListFriendInviteSend");
+        Tap("Tabs/Tab_Add");
+        Assert.Equal("Bran", Look("Request/Scroll/Grid", "Label_Name"));
+        Type("AddFriend/Input_ID", "ARIA0001");
+        Tap("AddFriend/Btn_Invite");
+        Called("Friend/InviteShortSNo");
+        Assert.Equal(LocalizationManager.GT_Etc("friend_invite_success"), PopupOk());
+        Tap("Btn_Accept");
+        Called("Friend/AcceptFriend");
+        Called("Friend/ListFriend");
+        Tap("Tabs/Tab_List");
+        Assert.Equal(("Bran", "1/50"), (Look("FriendList/Scroll/Grid", "Label_Name"), Look("FriendList/Label_Count")));
+        Tap("Btn_Delete");
+        PopupOk();
+        Called("Friend/DeleteFriend");
+
+        Assert.Empty(user.List("UdFriend"));
+        Assert.Equal("Aria", (string)user.List("FriendSend").Single()["nickname"]);
+        Assert.Equal(user.SNo, (string)game.Find("npc-friend-1").List("FriendReceive").Single()["friendSNo"]);
+        Assert.Equal("0/50", Look("FriendList/Label_Count"));
     }
 }

@@ -9,8 +9,13 @@ namespace Servers.Game
 {
     public partial class GameServer
     {
+        /// <summary>Other players to befriend: (sNo, short id, nickname); the second has already invited each user.</summary>
+        static readonly string[][] Others = { new[] { "npc-friend-1", "ARIA0001", "Aria" }, new[] { "npc-friend-2", "BRAN0002", "Bran" } };
+
         private JObject ApplyShopCalls(string api, User u, Dictionary<string, string> a)
         {
+            if (api.StartsWith("Friend/"))
+                return FriendCall(api, u, a);
             switch (api)
             {
                 case "Store/ListItemStore":
@@ -47,6 +52,76 @@ namespace Servers.Game
                 }
             }
             return null;
+        }
+    
+        /// <summary>Friends: each user keeps "UdFriend" (friends), "FriendReceive" and "FriendSend" (invitations) as UdFriend rows.</summary>
+        private JObject FriendCall(string api, User u, Dictionary<string, string> a)
+        {
+            foreach (string[] other in Others)
+                if (Find(other[0]) == null)
+                {
+                    User npc = SignUp(other[0]);
+                    npc.Info["shortSNo"] = other[1];
+                    npc.Info["nickname"] = other[2];
+                    npc.Info["userRank"] = 5;
+                }
+            if (u.Data["FriendReceive"] == null && !u.SNo.StartsWith("npc-"))
+                Invite(Find(Others[1][0]), u);
+            User them = Find(Arg(a, "friendSNo") ?? Arg(a, "inviteSNo"));
+            switch (api)
+            {
+                case "Friend/ListFriend":
+                    return new JObject { ["UdFriendUnit"] = new JArray(), ["UdFriendEquip"] = new JArray() };
+                case "Friend/ListFriendInviteReceive":
+                    return new JObject { ["UdFriendDomain"] = u.List("FriendReceive").DeepClone() };
+                case "Friend/InviteShortSNo":
+                case "Friend/InviteFriend":
+                    them = api == "Friend/InviteFriend" ? them : users.Values.FirstOrDefault(o => (string)o.Info["shortSNo"] == Arg(a, "shortSNo"));
+                    if (them == null)
+                        return Code("1181");
+                    Invite(u, them);
+                    break;
+                case "Friend/CancelInviteFriend":
+                case "Friend/RejectFriend":
+                case "Friend/AcceptFriend":
+                {
+                    User from = api == "Friend/CancelInviteFriend" ? u : them, to = api == "Friend/CancelInviteFriend" ? them : u;
+                    if (them == null || Remove(from.List("FriendSend"), "friendSNo", to.SNo) == 0)
+                        return Code("1178");
+                    Remove(to.List("FriendReceive"), "friendSNo", from.SNo);
+                    if (api == "Friend/AcceptFriend")
+                    {
+                        u.List("UdFriend").Add(Friend(them, 2));
+                        them.List("UdFriend").Add(Friend(u, 2));
+                    }
+                    return new JObject { ["UdFriendDomain"] = u.List(api == "Friend/CancelInviteFriend" ? "FriendSend" : "FriendReceive").DeepClone(),
+                        ["UdFriend"] = u.List("UdFriend").DeepClone(), ["UdFriendUnit"] = new JArray(), ["UdFriendEquip"] = new JArray() };
+                }
+                case "Friend/DeleteFriend":
+                    if (them == null || Remove(u.List("UdFriend"), "friendSNo", them.SNo) == 0)
+                        return Code("1178");
+                    Remove(them.List("UdFriend"), "friendSNo", u.SNo);
+                    u.Info["friendDeleteCount"] = (int)u.Info["friendDeleteCount"] + 1;
+                    return new JObject { ["UdFriend"] = u.List("UdFriend").DeepClone(), ["UdFriendUnit"] = new JArray(), ["UdFriendEquip"] = new JArray() };
+                default:
+                    return null;
+            }
+            return new JObject { ["UdFriendDomain"] = u.List("FriendSend").DeepClone() };
+        }
+
+        private static void Invite(User from, User to)
+        {
+            if (Row(from.List("FriendSend"), "friendSNo", to.SNo) == null)
+                from.List("FriendSend").Add(Friend(to, 3));
+            if (Row(to.List("FriendReceive"), "friendSNo", from.SNo) == null)
+                to.List("FriendReceive").Add(Friend(from, 3));
+        }
+
+        /// <summary>A user as a UdFriend row (friendType 2: friend, 3: invited).</summary>
+        private static JObject Friend(User o, int type)
+        {
+            return new JObject { ["friendSNo"] = o.SNo, ["friendType"] = type, ["nickname"] = o.Info["nickname"], ["userRank"] = o.Info["userRank"],
+                ["lastLoginDate"] = Now(), ["createDate"] = Now() };
         }
     }
 }
