@@ -87,6 +87,9 @@ public class ShopTests : IDisposable
     void EnterTown()
     {
         user = game.SignUp(SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", ""));
+        foreach (var seq in new[] { 7, 8 })
+            user.List("UdUnit").Add(new JObject { ["unitSeq"] = seq, ["unitId"] = 101000 + seq - 6, ["unitLevel"] = 1, ["unitGrade"] = 1 });
+        user.Info["userDelegateUnit"] = 7;
         user.Info["nickname"] = "Shop01";
         user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
         user.Info["userGold"] = 1000;
@@ -313,5 +316,24 @@ public class ShopTests : IDisposable
         Assert.Equal("Aria", (string)user.List("FriendSend").Single()["nickname"]);
         Assert.Equal(user.SNo, (string)game.Find("npc-friend-1").List("FriendReceive").Single()["friendSNo"]);
         Assert.Equal("0/50", Look("FriendList/Label_Count"));
+    }
+
+    // T30: the friends screen's support-unit tab lists the units; another one is picked and Change (confirmed) makes it
+    // the support unit shown as the current one.
+    [Fact]
+    public void SupportUnit_IsChanged()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.FriendsManagement);
+        Called("Friend/ListFriendInviteSend");
+        Tap("Tabs/Tab_Unit");
+        Tap("ChangeUnit/Scroll/Grid/1_98_8_101002_8");
+        Tap("ChangeUnit/Btn_Change");
+        PopupOk();
+        Called("Friend/ModifyUserDelegateUnit");
+        PopupOk();
+
+        Assert.Equal((8, 8L), ((int)user.Info["userDelegateUnit"], DataManager.instance.UdUserInfo.userDelegateUnit));
+        Assert.Equal(8L, UnityEngine.Object.FindObjectsOfType<EvriViaHeroSlot>().Single(h => h.name == "Current").unitSeq);
     }
 }
