@@ -336,4 +336,21 @@ public class ShopTests : IDisposable
         Assert.Equal((8, 8L), ((int)user.Info["userDelegateUnit"], DataManager.instance.UdUserInfo.userDelegateUnit));
         Assert.Equal(8L, UnityEngine.Object.FindObjectsOfType<EvriViaHeroSlot>().Single(h => h.name == "Current").unitSeq);
     }
+
+    // S16: the menu's event button opens the notice view, whose web view (the stand-in) is given the event page; the
+    // notification button hands the notice list to the platform's web view.
+    [Fact]
+    public void Notices_OpenInTheWebViews()
+    {
+        RENRELIAUiLauncher.GetInstance().Launched.Clear();
+        EnterTown();
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Menu);
+        Tap("Menu/Btn_Event");
+        var web = UnityEngine.Object.FindObjectOfType<WebViewObject>();
+        Assert.Equal(("http://fansite.example/index.html", true), (web.url, web.visibility));
+        Tap("Notice/Btn_Close");
+        Tap("Menu/Btn_Notification");
+
+        Assert.Equal("https://game.example/bravery/wv/info/list.html", RENRELIAUiLauncher.GetInstance().Launched.Single().Parameters["weburl"]);
+    }
 }
