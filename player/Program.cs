@@ -137,15 +137,25 @@ static class Program
             var cam = new GameObject("Main Camera") { tag = "MainCamera" };
             cam.AddComponent<Camera>();
             cam.transform.SetParent(holder.transform, false);
-            new GameObject("TownIsland");
+            new GameObject("grid7x7").transform.SetParent(new GameObject("TownIsland").transform, false);
+            if (root != null) new GameObject("ObjResource").transform.SetParent(root.transform, false);
+            new GameObject("NodesNew").transform.SetParent(Make("A_", "AstarPath").transform, false);
             var town = Make("TownMgr", "TownMgr");
             if (town == null) return;
             Blank(town, "_goBuildParent");
             Blank(town, "_goParent");
-            var view = new GameObject("View");
-            new GameObject("Target").transform.SetParent(view.transform, false);
-            town.GetType().GetField("viewTf").SetValue(town, view.transform);
+            Blank(town, "_goMakeBtn");
+            var makeBtn = (GameObject)town.GetType().GetField("_goMakeBtn").GetValue(town);
+            makeBtn.transform.SetParent(((GameObject)town.GetType().GetField("_goParent").GetValue(town)).transform, false);
+            new GameObject("Sprite_OK").transform.SetParent(makeBtn.transform, false);
+            new GameObject("Sprite_Cancle").transform.SetParent(makeBtn.transform, false);
+            makeBtn.SetActive(false);
+            // the pan target (viewTf's first child) carries the camera, which looks down at it
+            holder.transform.localRotation = Quaternion.Euler(50f, 45f, 0f);
+            town.GetType().GetField("viewTf").SetValue(town, dummy.transform);
         });
+
+        DeveloperScenes();
 
         Taps taps = tapsFile != null ? new Taps(File.ReadAllLines(tapsFile)) : login ? Taps.Login(nickname ?? "Player01") : null;
         UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
@@ -212,5 +222,123 @@ static class Program
         var child = new GameObject(field);
         child.transform.SetParent(owner.transform, false);
         f.SetValue(owner, type == typeof(GameObject) ? (object)child : child.AddComponent(type));
+    }
+
+    /// <summary>
+    /// The developer scenes (the editor's test scenes), each under its component's name, started with --scene NAME: the
+    /// component's object with the inspector fields its code dereferences, and the camera or UI root it looks up.
+    /// </summary>
+    static void DeveloperScenes()
+    {
+        EngineLoop.RegisterScene("ChattingUI", ChattingScene);
+        EngineLoop.RegisterScene("EvriViaTestLoader", () =>
+        {
+            var root = Make("UI Root", "UIRoot");
+            MainCamera();
+            var loader = (MonoBehaviour)Make("EvriViaTestLoader", "EvriViaTestLoader");
+            loader.transform.SetParent(root.transform, false);
+            Blank(loader, "stageIndexInput");
+            var input = (UIInput)loader.GetType().GetField("stageIndexInput").GetValue(loader);
+            input.gameObject.AddComponent<BoxCollider>();
+            input.onSubmit.Add(new EventDelegate(loader, "SubmitStageIndex"));
+            Blank(loader, "startButton");
+            var start = (UIButton)loader.GetType().GetField("startButton").GetValue(loader);
+            start.gameObject.AddComponent<BoxCollider>();
+            new GameObject("Label").AddComponent<UILabel>().transform.SetParent(start.transform, false);
+            var toggles = new[] { "Quest", "Raid" }.Select(mode =>
+            {
+                var toggle = new GameObject(mode).AddComponent<UIToggle>();
+                toggle.transform.SetParent(loader.transform, false);
+                toggle.gameObject.AddComponent<BoxCollider>();
+                toggle.group = 1;
+                toggle.startsActive = mode == "Quest";
+                var change = new EventDelegate(loader, "ToggleGameMode");
+                change.parameters[0].obj = toggle;
+                toggle.onChange.Add(change);
+                return toggle;
+            }).ToArray();
+            Set(loader, "toggles", toggles);
+        });
+        EngineLoop.RegisterScene("CameraAnimTest", () => { Make("UI Root", "UIRoot"); MainCamera(); Make("CameraAnimTest", "CameraAnimTest"); });
+        EngineLoop.RegisterScene("CameraHoleTest", () =>
+        {
+            MainCamera();
+            var test = Make("CameraHoleTest", "CameraHoleTest");
+            Set(test, "circleTex", new Texture2D(64, 64));
+            Set(test, "shader", Shader.Find("Unlit/Texture"));
+            Blank(test, "r");
+            Blank(test, "holeEffect");
+            var hole = (Component)test.GetType().GetField("holeEffect").GetValue(test);
+            Set(hole, "circleTex", new Texture2D(64, 64));
+            Set(hole, "rectTex", new Texture2D(64, 64));
+        });
+        EngineLoop.RegisterScene("DecryptTest", () => Set(Make("DecryptTest", "DecryptTest"), "text", Resources.Load<TextAsset>("DecryptTest")));
+        EngineLoop.RegisterScene("EvriViaDirectorTest", () =>
+        {
+            var cam = MainCamera();
+            Make(cam.gameObject, "EvriViaDirectorCamera");
+            var test = Make("EvriViaDirectorTest", "EvriViaDirector");
+            Make(test.gameObject, "EvriViaDirectorTest");
+        });
+        foreach (var name in new[] { "GameDataLoadTest", "MapNameTest", "SecureValueTest", "LowFPSTest" })
+            EngineLoop.RegisterScene(name, () => Make(name, name));
+        EngineLoop.RegisterScene("TestSpwanObj", () =>
+        {
+            var heal = new GameObject("Heal");
+            heal.SetActive(false);
+            Set(Make("TestSpwanObj", "TestSpwanObj"), "Heal", heal);
+        });
+        EngineLoop.RegisterScene("TutorialCameraTest", () =>
+        {
+            var cam = MainCamera();
+            Set(Make(cam.gameObject, "TutorialCameraTest"), "target", new GameObject("Target") { transform = { position = new Vector3(10, 0, 10) } }.transform);
+        });
+        EngineLoop.RegisterScene("testtrail", () =>
+        {
+            var go = new GameObject("testtrail");
+            Make(go, "AnimationController");
+            Blank(Make(go, "testtrail"), "trail");
+        });
+        EngineLoop.RegisterScene("MapGenerator", () =>
+        {
+            MainCamera();
+            var display = Make("MapDisplay", "MapDisplay");
+            Blank(display, "textureRender");
+            ((Renderer)display.GetType().GetField("textureRender").GetValue(display)).sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+            var map = Make("MapGenerator", "MapGenerator");
+            Set(map, "mapWith", 16);
+            Set(map, "mapHight", 16);
+            Set(map, "noiseScale", 4f);
+        });
+    }
+
+    /// <summary>The debug chat window (ChattingUI, UIManager.Kind.Chat_ChattingTest), which nothing in the game opens: the
+    /// title scene's objects with the window in its UI root, usable once the login has connected the chat.</summary>
+    static void ChattingScene()
+    {
+        var root = Make("UI Root", "UIRoot");
+        MainCamera();
+        Make("EvriViaMain", "EvriViaMain");
+        var view = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/Chat/Chat_ChattingTest"));
+        view.name = "Chat_ChattingTest";
+        view.transform.SetParent(root.transform, false);
+    }
+
+    static Camera MainCamera()
+    {
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        return cam;
+    }
+
+    /// <summary>The named game component added to an object of the scene.</summary>
+    static Component Make(GameObject go, string typeName)
+    {
+        return go.AddComponent(Game.GetType(typeName));
+    }
+
+    /// <summary>Sets an inspector field of a component to an asset or value.</summary>
+    static void Set(Component owner, string field, object value)
+    {
+        owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
     }
 }
