@@ -26,6 +26,36 @@ namespace Servers.Game
                     Remove(u.List("UdUnit"), "unitSeq", seqs);
                     return AddGold(user, gold);
                 }
+                case "Item/UseUnitMultiPotionItem":
+                case "Item/UseUnitPotionItem":
+                {
+                    // the potions' EXP (GdItem personalValue01 each) raises the unit through GdUnitLevelExp
+                    JObject unit = Row(u.List("UdUnit"), "unitSeq", Arg(a, "unitSeq"));
+                    string[] ids = (Arg(a, "itemId") ?? "").Split(','), counts = (Arg(a, "itemCount") ?? "").Split(',');
+                    if (unit == null || ids.Length != counts.Length)
+                        return Code("1401");
+                    JArray items = new JArray();
+                    long exp = 0;
+                    for (int i = 0; i < ids.Length; i++)
+                    {
+                        JObject item = Row(u.List("UdItem"), "itemId", ids[i]);
+                        long count = long.Parse(counts[i]);
+                        if (item == null || count <= 0 || (long)item["itemCount"] < count)
+                            return Code("1401");
+                        item["itemCount"] = (long)item["itemCount"] - count;
+                        items.Add(item.DeepClone());
+                        exp += count * ((long?)Rows("GdItem").First(r => (string)r["id"] == ids[i])["personalValue01"] ?? 0);
+                    }
+                    long level = (long)unit["unitLevel"];
+                    unit["unitExp"] = (long)unit["unitExp"] + exp;
+                    JArray levels = Rows("GdUnitLevelExp");
+                    while (levels.Any(r => (long)r["id"] == (long)unit["unitLevel"] + 1) && (long)unit["unitExp"] >= (long)levels.First(r => (long)r["id"] == (long)unit["unitLevel"])["needExpSum"])
+                        unit["unitLevel"] = (long)unit["unitLevel"] + 1;
+                    string levelUp = (long)unit["unitLevel"] > level ? "Y" : "N";
+                    if (api == "Item/UseUnitPotionItem")
+                        return new JObject { ["UdItem"] = items[0], ["UdUnit"] = new JArray(unit.DeepClone()), ["LevelUp"] = levelUp };
+                    return new JObject { ["UdItem"] = items, ["UdUnit"] = unit.DeepClone(), ["LevelUp"] = levelUp };
+                }
             }
             return null;
         }
