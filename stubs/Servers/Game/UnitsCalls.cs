@@ -56,8 +56,44 @@ namespace Servers.Game
                         return new JObject { ["UdItem"] = items[0], ["UdUnit"] = new JArray(unit.DeepClone()), ["LevelUp"] = levelUp };
                     return new JObject { ["UdItem"] = items, ["UdUnit"] = unit.DeepClone(), ["LevelUp"] = levelUp };
                 }
+                case "Unit/GradeUpUnit":
+                {
+                    // gold and runes from GdUnitGradeCost (type 99: the universal rune), and the material unit of the same kind and grade
+                    JObject unit = Row(u.List("UdUnit"), "unitSeq", Arg(a, "unitSeq")), material = Row(u.List("UdUnit"), "unitSeq", Arg(a, "materialUnitSeq"));
+                    if (unit == null || material == null || unit == material || (int)material["unitId"] != (int)unit["unitId"] || (int)material["unitGrade"] != (int)unit["unitGrade"])
+                        return Code("1201");
+                    int classType = (int)Rows("GdUnit").First(r => (int)r["id"] == (int)unit["unitId"])["classType"];
+                    JObject cost = (JObject)Rows("GdUnitGradeCost").FirstOrDefault(r => (int)r["classType"] == classType && (int)r["unitGrade"] == (int)unit["unitGrade"]);
+                    if (cost == null)
+                        return Code("1010");
+                    var runes = Arg(a, "type") == "99" ? new[] { Tuple.Create(10099L, (long)cost["allRuneCount"]) }
+                        : Enumerable.Range(1, 5).Select(i => Tuple.Create((long?)cost["materialId0" + i] ?? 0, (long?)cost["materialCount0" + i] ?? 0)).Where(t => t.Item1 != 0).ToArray();
+                    JArray items = Take(u, (long)cost["costGold"], runes);
+                    if (items == null)
+                        return Code("1006");
+                    material.Remove();
+                    unit["unitGrade"] = (int)unit["unitGrade"] + 1;
+                    unit["unitEnchant"] = 0;
+                    return new JObject { ["udUnit"] = unit.DeepClone(), ["udItem"] = items };
+                }
             }
             return null;
+        }
+
+        /// <summary>Takes the gold and the (item id, count) pairs from the user; null (nothing taken) when any is short.</summary>
+        private static JArray Take(User u, long gold, IEnumerable<Tuple<long, long>> items)
+        {
+            JObject[] rows = items.Select(t => Row(u.List("UdItem"), "itemId", t.Item1.ToString())).ToArray();
+            if ((long)u.Info["userGold"] < gold || items.Select((t, i) => rows[i] == null || (long)rows[i]["itemCount"] < t.Item2).Any(short_ => short_))
+                return null;
+            u.Info["userGold"] = (long)u.Info["userGold"] - gold;
+            JArray taken = new JArray();
+            foreach (var t in items.Select((t, i) => new { row = rows[i], count = t.Item2 }))
+            {
+                t.row["itemCount"] = (long)t.row["itemCount"] - t.count;
+                taken.Add(t.row.DeepClone());
+            }
+            return taken;
         }
 
         private static bool InParty(User u, string unitSeq)
