@@ -76,6 +76,34 @@ namespace Servers.Game
                     unit["unitEnchant"] = 0;
                     return new JObject { ["udUnit"] = unit.DeepClone(), ["udItem"] = items };
                 }
+                case "Equip/MountEquip":
+                {
+                    // the unit's equipment in that slot breaks (the client drops it); taking one off costs dia instead
+                    JObject equip = Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq")), unit = Row(u.List("UdUnit"), "unitSeq", Arg(a, "unitSeq"));
+                    if (equip == null || unit == null)
+                        return Code("1301");
+                    JObject current = u.List("UdEquip").OfType<JObject>().FirstOrDefault(e => (string)e["unitSeq"] == Arg(a, "unitSeq") && (string)e["dummyType"] == Arg(a, "dummyType"));
+                    if (current != null)
+                        current.Remove();
+                    equip["unitSeq"] = unit["unitSeq"];
+                    equip["dummyType"] = Long(a, "dummyType");
+                    return new JObject { ["UdUnit"] = unit.DeepClone(), ["UdEquip"] = equip.DeepClone(), ["currentUdEquip"] = current ?? new JObject() };
+                }
+                case "Equip/UnmountEquip":
+                {
+                    JObject equip = Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq"));
+                    if (equip == null)
+                        return Code("1301");
+                    long dia = (long?)Rows("GdEquipGrade").FirstOrDefault(g => (int)g["id"] == (int)equip["grade"])?["unmountDiaCost"] ?? 0;
+                    if ((long)user["userDiaBonus"] + (long)user["userDiaPay"] < dia)
+                        return Code("1016");
+                    long bonus = Math.Min(dia, (long)user["userDiaBonus"]);
+                    user["userDiaBonus"] = (long)user["userDiaBonus"] - bonus;
+                    user["userDiaPay"] = (long)user["userDiaPay"] - (dia - bonus);
+                    equip["unitSeq"] = 0;
+                    equip["dummyType"] = 0;
+                    return new JObject { ["UdEquip"] = equip.DeepClone() };
+                }
             }
             return null;
         }
