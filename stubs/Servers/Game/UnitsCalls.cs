@@ -76,6 +76,30 @@ namespace Servers.Game
                     unit["unitEnchant"] = 0;
                     return new JObject { ["udUnit"] = unit.DeepClone(), ["udItem"] = items };
                 }
+                case "Unit/EnchantUnit":
+                {
+                    // each material unit fills the gauge (GdUnitEnchant); each full 100 is one enchant level, up to 5; gold from GdUnitEnchantCost a material
+                    JObject unit = Row(u.List("UdUnit"), "unitSeq", Arg(a, "unitSeq"));
+                    string[] seqs = (Arg(a, "spendUnitSeq") ?? "").Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                    JObject[] materials = seqs.Select(s => Row(u.List("UdUnit"), "unitSeq", s)).ToArray();
+                    if (unit == null || materials.Length == 0 || materials.Any(m => m == null || m == unit) || seqs.Any(s => s == (string)user["userLeaderUnit"] || InParty(u, s)))
+                        return Code("1201");
+                    int grade = (int)unit["unitGrade"], enchant = (int?)unit["unitEnchant"] ?? 0;
+                    if (enchant >= 5)
+                        return Code("1053");
+                    long gold = materials.Length * ((long?)Rows("GdUnitEnchantCost").FirstOrDefault(r => (int)r["unitGrade"] == grade)?["enchant" + enchant + "Cost"] ?? 0);
+                    if (Take(u, gold, new Tuple<long, long>[0]) == null)
+                        return Code("1006");
+                    int gauge = ((int?)unit["unitEnchantGauge"] ?? 0) + materials.Sum(m => (int?)Rows("GdUnitEnchant").FirstOrDefault(r => (int)r["unitGrade"] == (int)m["unitGrade"])?["grade" + grade + "Gauge"] ?? 0);
+                    for (; gauge >= 100 && enchant < 5; gauge -= 100)
+                        enchant++;
+                    string isEnchant = enchant > ((int?)unit["unitEnchant"] ?? 0) ? "Y" : "N";
+                    unit["unitEnchant"] = enchant;
+                    unit["unitEnchantGauge"] = enchant >= 5 ? 0 : gauge;
+                    foreach (JObject m in materials)
+                        m.Remove();
+                    return new JObject { ["isEnchant"] = isEnchant, ["spendUnitSeq"] = new JArray(seqs.Select(long.Parse)), ["spendUserGold"] = gold, ["UdUnit"] = unit.DeepClone() };
+                }
                 case "Equip/MountEquip":
                 {
                     // the unit's equipment in that slot breaks (the client drops it); taking one off costs dia instead
