@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Servers.Game;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// 005's unit and equipment screens through their views (the hubs' wired buttons, the cells and buttons the code
+/// hooks up), against the stand-in game server started here: a signed-in user past the tutorial holding the new
+/// user's units, items and equipment.
+/// </summary>
+public class UnitsTests : IDisposable
+{
+    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+
+    readonly GameServer game;
+    GameServer.User user;
+
+    public UnitsTests()
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "units-tests-" + Guid.NewGuid().ToString("N"));
+        game = GameServer.Start(EvriViaConfiguration.port);
+        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
+        {
+            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
+        }
+        EngineLoop.RegisterScene("Town", () =>
+        {
+            new GameObject("UI Root").AddComponent<UIRoot>();
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        });
+        SignIn();
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        game.Dispose();
+    }
+
+    /// <summary>Signed in (Login2) as a user past the tutorial with the starting units; the game's tables and the user's rows loaded.</summary>
+    void SignIn()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
+        EngineLoop.Step();
+        EvriViaLoginManager.Init();
+        NetworkManager.Init();
+        EvriViaLoginManager.RENRELIALogin("GUEST", (ok, code, message) => { });
+        user = game.SignUp(EvriViaLoginManager.sNo);
+        var created = JObject.Parse(File.ReadAllText(Path.Combine(game.DataDir, "NewUser.json")))["created"];
+        long seq = 0;
+        foreach (JObject unit in created["UdUnit"])
+            user.List("UdUnit").Add(new JObject(unit) { ["unitSeq"] = ++seq });
+        user.Info["userLeaderUnit"] = user.Info["userDelegateUnit"] = 1;
+        user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
+        user.Info["userGold"] = 5000;
+        user.Info["userRank"] = 10;
+        bool done = false;
+        NetworkManager.Login2(EvriViaLoginManager.sNo, EvriViaLoginManager.authTicket, DataManager.instance.deviceUuid, "N", 2, (q, r) => done = true);
+        Until(() => done, "Login2");
+
+        var dm = DataManager.instance;
+        foreach (var file in Directory.GetFiles(game.DataDir, "Gd*.json"))
+        {
+            var table = typeof(DataManager).GetField(Path.GetFileNameWithoutExtension(file) + "Info");
+            if (table == null || !table.FieldType.IsGenericType) continue;
+            var rows = JsonConvert.DeserializeObject(File.ReadAllText(file), table.FieldType.GetGenericArguments()[0].MakeArrayType());
+            table.FieldType.GetMethod("Set").Invoke(table.GetValue(dm), new[] { rows });
+        }
+        dm.UdUserInfo = user.Info.ToObject<UdUser>();
+        dm.InitUdUnitInfo(user.List("UdUnit").ToObject<UdUnit[]>());
+        dm.InitUdItemInfo(user.List("UdItem").ToObject<UdItem[]>());
+        dm.InitUdEquipInfo(user.List("UdEquip").ToObject<UdEquip[]>());
+    }
+
+    static void Until(Func<bool> done, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
+            EngineLoop.Step(1f / 30f);
+            Thread.Sleep(2);
+        }
+    }
+
+    /// <summary>A tap on the shown object at the end of this path, as NGUI's camera delivers it (the newest match).</summary>
+    static void Tap(string path)
+    {
+        GameObject go = null;
+        Until(() => (go = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.gameObject.activeInHierarchy && ("/" + PathOf(t)).EndsWith("/" + path))
+            .Select(t => t.gameObject).LastOrDefault()) != null, path);
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
+    }
+
+    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+    static string Label(string path)
+    {
+        return UnityEngine.Object.FindObjectsOfType<UILabel>().LastOrDefault(l => l.gameObject.activeInHierarchy && PathOf(l.transform).EndsWith(path))?.text;
+    }
+
+    void Called(string api) { Until(() => game.Calls.Contains(api) && NetworkManagerIdle(), api); }
+
+    static bool NetworkManagerIdle()
+    {
+        return typeof(NetworkManager).GetField("_nowAPICall", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null;
+    }
+
+    JObject Unit(long seq) { return user.List("UdUnit").OfType<JObject>().FirstOrDefault(u => (long)u["unitSeq"] == seq); }
+
+    static void Hub(EvriViaUIManager.Kind kind) { EvriViaUIManager.Inst.Show(kind); }
+
+    // The unit hub's list button lists the six starting units; a cell opens the unit's info, another cell in its list the next.
+    [Fact]
+    public void UnitList_ShowsTheUnits_AndACellOpensItsInfo()
+    {
+        Hub(EvriViaUIManager.Kind.HeroSide);
+        Tap("HeroSide/Btn_UnitList");
+        Assert.Equal("6/50", Label("HeroManagementList/Obj_UnitCnt/Label_Count"));
+        Tap("Obj_TabBig/ScrollView/Grid/0_1_1_254_101002_254_0");
+        Assert.Equal("Lv.1 ch_Ar_Archer01", Label("HeroInfo/Obj_HeroInfo/Label_Name"));
+        Tap("Obj_List/ScrollView/Grid/0_1_1_254_101003_254_0");
+        Assert.Equal("Lv.1 ch_Ma_Mage01", Label("HeroInfo/Obj_HeroInfo/Label_Name"));
+    }
+
+    // Two potions queued (100 + 500 EXP) and the popup closed: its confirmation sends them and the unit reaches level 4.
+    [Fact]
+    public void Potions_QueuedInTheUnitInfo_LevelTheUnitOnClose()
+    {
+        ((EvriViaUnitInfo)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.HeroInfo, false)).Set(2);
+        Tap("Obj_HeroInfo/Btn_ItemUse");
+        Tap("Grid_Item/100101/Obj_AllIcon/Obj_Icon");
+        Tap("Grid_Item/100102/Obj_AllIcon/Obj_Icon");
+        Tap("HeroInfo_ConsumPopUp/Btn_Close");
+        Tap("Popup/OK");
+        Called("Item/UseUnitMultiPotionItem");
+        Assert.Equal((4L, 600L), ((long)Unit(2)["unitLevel"], (long)Unit(2)["unitExp"]));
+        Assert.Equal("Lv.4 ch_Ar_Archer01", Label("HeroInfo/Obj_HeroInfo/Label_Name"));
+    }
+
+    // A +5 knight picked, the other +5 knight as its material, the rune button: gold and runes paid, grade 2, the material gone.
+    [Fact]
+    public void GradeUp_TakesGoldRunesAndTheMaterial()
+    {
+        Hub(EvriViaUIManager.Kind.HeroSide);
+        Tap("HeroSide/Btn_Breakthrough");
+        Tap("Obj_List/Grid/0_1_1_254_101001_254_0");
+        Tap("Obj_List/Grid/0_1_1_254_101001_254_0");
+        Tap("Obj_Info/Obj_ButtonUpgradeTop");
+        // (its handler refreshes the town's top bar, which this test does not show)
+        Until(() => game.Calls.Contains("Unit/GradeUpUnit"), "GradeUpUnit");
+        var knights = new[] { 4L, 5L }.Select(Unit).Where(u => u != null).ToArray();
+        Assert.Equal(2, (int)Assert.Single(knights)["unitGrade"]);
+        Assert.Equal(4000L, (long)user.Info["userGold"]);
+        Assert.Equal(8L, (long)user.List("UdItem").OfType<JObject>().First(i => (int)i["itemId"] == 100201)["itemCount"]);
+    }
+
+    // The archer enchanted with the mage and the other archer: 40 + 40 gauge for 2 x 100 gold, both materials spent.
+    [Fact]
+    public void Enchant_FillsTheGaugeWithTheMaterialUnits()
+    {
+        Hub(EvriViaUIManager.Kind.HeroSide);
+        Tap("HeroSide/Btn_Enchant");
+        Tap("Obj_UnitList/Panel/Grid/0_1_1_254_101002_254_0");
+        Tap("Obj_TabMgr/Tab_Material");
+        Tap("Obj_UnitList/Panel/Grid/0_1_1_254_101003_254_0");
+        Tap("Obj_UnitList/Panel/Grid/0_1_1_254_101002_254_0");
+        Tap("HeroEnhanced/Btn_Enchant");
+        Assert.Equal("200", Label("Obj_Confirm/Label_Gold"));
+        Tap("Obj_Confirm/Btn_OK");
+        Called("Unit/EnchantUnit");
+        Until(() => Label("Obj_Result/Label_GaugeAfter") == "80%", "the result");
+        Assert.Equal(4, user.List("UdUnit").Count);
+        Assert.Equal(4800L, (long)user.Info["userGold"]);
+    }
+
+    // Two units checked in the sale list and sold through the confirmation: gone, paid at GdUnitSell's grade-1 price.
+    [Fact]
+    public void Sell_SellsTheCheckedUnits()
+    {
+        Hub(EvriViaUIManager.Kind.HeroSide);
+        Tap("HeroSide/Btn_Sell");
+        Tap("Obj_UnitList/Panel/Grid/0_1_1_254_101003_254_0");
+        Tap("Obj_UnitList/Panel/Grid/0_1_1_254_101002_254_0");
+        Tap("HeroSell/Btn_Sell");
+        Assert.Equal("200", Label("Obj_Confirm/Label_Gold"));
+        Tap("Obj_Confirm/Btn_Sell");
+        Called("Unit/SellUnit");
+        Assert.Equal(4, user.List("UdUnit").Count);
+        Assert.Equal(5200L, (long)user.Info["userGold"]);
+    }
+
+    // The leader is not in the sale list; asked for anyway, the server refuses it and the unit stays.
+    [Fact]
+    public void Sell_TheLeaderIsNotListed_AndIsRefused()
+    {
+        Hub(EvriViaUIManager.Kind.HeroSide);
+        Tap("HeroSide/Btn_Sell");
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<EvriViaHeroSlot>(), s => s.gameObject.activeInHierarchy && s.unitSeq == 1);
+        EvriViaUIManager.Inst.GetUI<EvriViaUnitSell>(EvriViaUIManager.Kind.HeroSell).SellUnit(new long[] { 1 });
+        Called("Unit/SellUnit");
+        Assert.NotNull(Unit(1));
+        Assert.Contains("1203", UnityEngine.Object.FindObjectsOfType<EvriViaUIPopup>().First(p => p.gameObject.activeInHierarchy).info.message);
+    }
+
+    // The archer's bow worn from the wear screen raises the attack shown by its 7; taken off (5 dia) it drops back.
+    [Fact]
+    public void Equip_WornAndTakenOff_ChangesTheAttackShown()
+    {
+        Hub(EvriViaUIManager.Kind.HeroSide);
+        Tap("HeroSide/Btn_Wear");
+        Tap("Obj_Tab/Toggle_02");
+        Tap("Obj_EquipList/ScrollView/Grid/Item_Equip2_2147483646_2_2147483640/Obj_ButtonEquip");
+        Tap("Obj_EquipPopup/Obj_ButtonConfirm");
+        Called("Equip/MountEquip");
+        Assert.Equal("7", Label("Obj_UnitEquipInfo/Obj_Stat/Label_Value01"));
+        Tap("Obj_UnitEquipInfo/Obj_EquipPanel/Obj_Btn/Btn_5");
+        Tap("Popup/OK");
+        Called("Equip/UnmountEquip");
+        Assert.Equal("0", Label("Obj_UnitEquipInfo/Obj_Stat/Label_Value01"));
+        Assert.Equal(95L, (long)user.Info["userDiaBonus"]);
+    }
+}
