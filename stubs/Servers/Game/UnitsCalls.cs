@@ -100,6 +100,18 @@ namespace Servers.Game
                         m.Remove();
                     return new JObject { ["isEnchant"] = isEnchant, ["spendUnitSeq"] = new JArray(seqs.Select(long.Parse)), ["spendUserGold"] = gold, ["UdUnit"] = unit.DeepClone() };
                 }
+                case "Equip/SellCheckedEquip":
+                {
+                    // equipSeq repeated once a piece; each sells at its GdEquip grade's GdEquipGrade sellCost; worn pieces are not for sale
+                    string[] seqs = (Arg(a, "equipSeq") ?? "").Split(new[] { '&', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    JObject[] equips = seqs.Select(s => Row(u.List("UdEquip"), "equipSeq", s)).ToArray();
+                    if (equips.Length == 0 || equips.Any(e => e == null || (long?)e["unitSeq"] > 0))
+                        return Code("1301");
+                    long gold = equips.Sum(e => (long?)Rows("GdEquipGrade").FirstOrDefault(g => (int)g["id"] == EquipGrade(e))?["sellCost"] ?? 0);
+                    foreach (JObject e in equips)
+                        e.Remove();
+                    return AddGold(user, gold);
+                }
                 case "Equip/MountEquip":
                 {
                     // the unit's equipment in that slot breaks (the client drops it); taking one off costs dia instead
@@ -146,6 +158,12 @@ namespace Servers.Game
                 taken.Add(t.row.DeepClone());
             }
             return taken;
+        }
+
+        /// <summary>The grade of the piece's kind (GdEquip equipGrade).</summary>
+        private int EquipGrade(JObject equip)
+        {
+            return (int?)Rows("GdEquip").FirstOrDefault(r => (int)r["id"] == (int)equip["equipId"])?["equipGrade"] ?? 1;
         }
 
         private static bool InParty(User u, string unitSeq)
