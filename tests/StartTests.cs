@@ -180,6 +180,7 @@ public class StartTests : IDisposable
     [Fact]
     public void PushNotification_AfterThePushServiceIsRegistered_ShowsItsBanner()
     {
+        typeof(RENRELIANotification).GetField("_init", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(RENRELIANotification.Inst, false);
         RENRELIANotification.Inst.Init();
         Directory.CreateDirectory(RENRELIAMessage.PushFolder);
         File.WriteAllText(Path.Combine(RENRELIAMessage.PushFolder, "1.json"), "{\"body\": \"Stamina is full!\"}");
