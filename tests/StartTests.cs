@@ -265,4 +265,17 @@ public class StartTests : IDisposable
         EngineLoop.Step();
         Assert.StartsWith("DecryptTest:", test.txt);
     }
+
+    [Fact]
+    public void AppPausedAndResumed_TheChatPingsAtOnce_OnTheSameConnection()
+    {
+        var client = typeof(EvriViaChatManager).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(EvriViaChatManager.sharedInstance);
+        var chatLog = new StringWriter();
+        chat.Log = chatLog;
+        EngineLoop.Pause(true);
+        EngineLoop.Pause(false);
+        Until(() => chatLog.ToString().Contains("PING"));
+        Assert.True(EvriViaChatManager.login);
+        Assert.Same(client, typeof(EvriViaChatManager).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(EvriViaChatManager.sharedInstance));
+    }
 }
