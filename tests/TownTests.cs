@@ -186,7 +186,7 @@ public class TownTests : IDisposable
         Tap("Normal/Button/Obj_2_UP");
         Tap("Upgrade/Obj_UPGradeButton");
         Until(() => game.Calls.Contains("Town/LevelUpTownStructure") && dm.udTownStructureInfo[901].nextStructureId == 1010002, "the level-up");
-        Assert.Equal(("0", 200L, 0L), ((string)user.List("UdTownStructure")[0]["isConstruct"], (long)user.Info["userGold"], (long)user.List("UdItem")[0]["itemCount"]));
+        Assert.Equal(("0", 200L, 0L), ((string)user.List("UdTownStructure")[0]["isConstruct"], (long)user.Info["userGold"], (long)user.List("UdItem").First(i => (int)i["itemId"] == 100001)["itemCount"]));
         Until(() => GoldShown() == "200", "the gold shown after the level-up");
 
         // its time (5 s) passes
