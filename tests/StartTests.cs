@@ -278,4 +278,19 @@ public class StartTests : IDisposable
         Assert.True(EvriViaChatManager.login);
         Assert.Same(client, typeof(EvriViaChatManager).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(EvriViaChatManager.sharedInstance));
     }
+
+    [Fact]
+    public void ContentUnlock_InTheWorld_ShowsItsPopup_AndOkClosesIt()
+    {
+        EngineLoop.RegisterScene("Main", () => new GameObject("UI Root").AddComponent<UIRoot>());
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        EngineLoop.Step();
+        Global.openContents = 32;
+        Assert.True(GlobalFunc.GetInstance().ShowOpenContent());
+        var popup = EvriViaUIManager.Inst.GetUI<EvriViaOpenContents>(EvriViaUIManager.Kind.Obj_PopupOpenContents);
+        Assert.Equal(LocalizationManager.GT_Etc("open_content_open_chatting"), popup.labelTitle.text);
+        Assert.Equal(string.Format(LocalizationManager.GT_Etc("open_content_chatting"), 5), popup.labelText.text);
+        Tap(popup, "Grid/Btn_Ok");
+        Assert.False(popup.isShowing);
+    }
 }
