@@ -143,6 +143,15 @@ static class Program
             // the pan target (viewTf's first child) carries the camera, which looks down at it
             holder.transform.localRotation = Quaternion.Euler(50f, 45f, 0f);
             town.GetType().GetField("viewTf").SetValue(town, dummy.transform);
+            // the camera's fly-in (CamMove): a button sets the camera off along a closed spline from its place
+            var fly = cam.AddComponent(Game.GetType("CamMove.Path"));
+            fly.GetType().GetField("path").SetValue(fly, new[] { Vector3.zero, new Vector3(10f, 8f, -10f), Vector3.zero }.Select(p => new GameObject("Point") { transform = { position = p } }.transform).ToArray());
+            Blank(fly, "cloud");
+            ((GameObject)fly.GetType().GetField("cloud").GetValue(fly)).SetActive(false);
+            var flyButton = new GameObject("Btn_FlyIn", typeof(BoxCollider));
+            if (root != null) flyButton.transform.SetParent(root.transform, false);
+            var flyUi = flyButton.AddComponent(Game.GetType("CamMove.UI"));
+            flyUi.GetType().GetField("cam").SetValue(flyUi, cam);
         });
 
         Taps taps = tapsFile != null ? new Taps(File.ReadAllLines(tapsFile)) : login ? Taps.Login(nickname ?? "Player01") : null;
