@@ -3,9 +3,10 @@
 // dereferences set to blank objects), loads "Splash" (or --scene NAME, as the editor plays one scene) and runs frames
 // until Application.Quit, the frame count, or the end of a failed taps file.
 //   mono Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--scene NAME]
-//                   [--taps FILE | --login [--nickname NAME]]
+//                   [--taps FILE | --login [--nickname NAME]] [--launching URL]
 // --taps FILE: the touches of a player, one a line (Taps.cs). --login: the taps of a new user logging in: the start
 // button, the nickname popup (NAME, default "Player01") and the download confirmation; a returning user gets the first.
+// --launching URL: the launching stand-in (default http://127.0.0.1:18083/lh), where 002's zone addresses point.
 // Game components are looked up by name in the Game assembly, so a scene whose script is still out of the build is
 // reported ("cannot build scene ...") instead of failing the player's own build.
 using System;
@@ -27,6 +28,7 @@ static class Program
         bool fast = false;
         string data = null, resources = null, nickname = null, scene = "Splash", tapsFile = null;
         bool login = false;
+        string launching = "http://127.0.0.1:18083/lh";
         for (int i = 0; i < args.Length; i++)
         {
             switch (args[i])
@@ -40,7 +42,8 @@ static class Program
                 case "--nickname": nickname = args[++i]; break;
                 case "--scene": scene = args[++i]; break;
                 case "--taps": tapsFile = args[++i]; break;
-                default: Console.Error.WriteLine("usage: Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--scene NAME] [--taps FILE | --login [--nickname NAME]]"); return 2;
+                case "--launching": launching = args[++i]; break;
+                default: Console.Error.WriteLine("usage: Player.exe [--frames N | --seconds S] [--fast] [--data DIR] [--resources DIR] [--scene NAME] [--taps FILE | --login [--nickname NAME]] [--launching URL]"); return 2;
             }
         }
         var exeDir = Path.GetDirectoryName(Path.GetFullPath(Assembly.GetEntryAssembly().Location));
@@ -51,6 +54,7 @@ static class Program
 
         EngineLoop.RegisterScene("Splash", () =>
         {
+            Make("ResolutionManager", "ResolutionManager");
             var splash = Make("Splash", "Splash");
             if (splash == null) return;
             Blank(splash, "drametorLogo");
@@ -61,6 +65,12 @@ static class Program
             Make("UI Root", "UIRoot");
             var cam = Make("Main Camera", "UnityEngine.Camera");
             if (cam != null) cam.gameObject.tag = "MainCamera";
+            // the platform plug-in's object: its inspector settings, and the SDK's zone addresses (launch servers and
+            // token refresh) pointed at the launching stand-in
+            EVDANO.Renrelia.RENRELIAUnityPlugin.GameNo = 10427;
+            EVDANO.Renrelia.RENRELIAUnityPlugin.GameId = "game";
+            foreach (var f in Game.GetType("CaldaNix.Internal.OrangeGameInfo").GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => f.Name.StartsWith("DOMAIN_")))
+                f.SetValue(null, launching + (f.Name.StartsWith("DOMAIN_KIWI_") ? "/identifier/token/refresh" : ""));
             Make("EvriViaMain", "EvriViaMain");
         });
         EngineLoop.RegisterScene("Loading", () =>
@@ -154,6 +164,8 @@ static class Program
             flyUi.GetType().GetField("cam").SetValue(flyUi, cam);
         });
 
+        DeveloperScenes();
+
         Taps taps = tapsFile != null ? new Taps(File.ReadAllLines(tapsFile)) : login ? Taps.Login(nickname ?? "Player01") : null;
         UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
         var clock = Stopwatch.StartNew();
@@ -168,6 +180,9 @@ static class Program
                 if (ahead > 0) System.Threading.Thread.Sleep((int)ahead);
             }
         }
+        // a quit asked between frames (by a tap) ends with the next frame, as Unity ends the frame it came in
+        // (OnApplicationQuit, then every object destroyed)
+        if (EngineLoop.QuitRequested) EngineLoop.Step(dt);
         Console.WriteLine("player: " + run + " frames, scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + (EngineLoop.QuitRequested ? ", quit" : ""));
         // the app ends here, with the game's own threads (chat connection, loaders) still running
         bool tapsLeft = taps != null && !taps.Done && !taps.Failed;
@@ -216,5 +231,123 @@ static class Program
         var child = new GameObject(field);
         child.transform.SetParent(owner.transform, false);
         f.SetValue(owner, type == typeof(GameObject) ? (object)child : child.AddComponent(type));
+    }
+
+    /// <summary>
+    /// The developer scenes (the editor's test scenes), each under its component's name, started with --scene NAME: the
+    /// component's object with the inspector fields its code dereferences, and the camera or UI root it looks up.
+    /// </summary>
+    static void DeveloperScenes()
+    {
+        EngineLoop.RegisterScene("ChattingUI", ChattingScene);
+        EngineLoop.RegisterScene("EvriViaTestLoader", () =>
+        {
+            var root = Make("UI Root", "UIRoot");
+            MainCamera();
+            var loader = (MonoBehaviour)Make("EvriViaTestLoader", "EvriViaTestLoader");
+            loader.transform.SetParent(root.transform, false);
+            Blank(loader, "stageIndexInput");
+            var input = (UIInput)loader.GetType().GetField("stageIndexInput").GetValue(loader);
+            input.gameObject.AddComponent<BoxCollider>();
+            input.onSubmit.Add(new EventDelegate(loader, "SubmitStageIndex"));
+            Blank(loader, "startButton");
+            var start = (UIButton)loader.GetType().GetField("startButton").GetValue(loader);
+            start.gameObject.AddComponent<BoxCollider>();
+            new GameObject("Label").AddComponent<UILabel>().transform.SetParent(start.transform, false);
+            var toggles = new[] { "Quest", "Raid" }.Select(mode =>
+            {
+                var toggle = new GameObject(mode).AddComponent<UIToggle>();
+                toggle.transform.SetParent(loader.transform, false);
+                toggle.gameObject.AddComponent<BoxCollider>();
+                toggle.group = 1;
+                toggle.startsActive = mode == "Quest";
+                var change = new EventDelegate(loader, "ToggleGameMode");
+                change.parameters[0].obj = toggle;
+                toggle.onChange.Add(change);
+                return toggle;
+            }).ToArray();
+            Set(loader, "toggles", toggles);
+        });
+        EngineLoop.RegisterScene("CameraAnimTest", () => { Make("UI Root", "UIRoot"); MainCamera(); Make("CameraAnimTest", "CameraAnimTest"); });
+        EngineLoop.RegisterScene("CameraHoleTest", () =>
+        {
+            MainCamera();
+            var test = Make("CameraHoleTest", "CameraHoleTest");
+            Set(test, "circleTex", new Texture2D(64, 64));
+            Set(test, "shader", Shader.Find("Unlit/Texture"));
+            Blank(test, "r");
+            Blank(test, "holeEffect");
+            var hole = (Component)test.GetType().GetField("holeEffect").GetValue(test);
+            Set(hole, "circleTex", new Texture2D(64, 64));
+            Set(hole, "rectTex", new Texture2D(64, 64));
+        });
+        EngineLoop.RegisterScene("DecryptTest", () => Set(Make("DecryptTest", "DecryptTest"), "text", Resources.Load<TextAsset>("DecryptTest")));
+        EngineLoop.RegisterScene("EvriViaDirectorTest", () =>
+        {
+            var cam = MainCamera();
+            Make(cam.gameObject, "EvriViaDirectorCamera");
+            var test = Make("EvriViaDirectorTest", "EvriViaDirector");
+            Make(test.gameObject, "EvriViaDirectorTest");
+        });
+        foreach (var name in new[] { "GameDataLoadTest", "MapNameTest", "SecureValueTest", "LowFPSTest" })
+            EngineLoop.RegisterScene(name, () => Make(name, name));
+        EngineLoop.RegisterScene("TestSpwanObj", () =>
+        {
+            var heal = new GameObject("Heal");
+            heal.SetActive(false);
+            Set(Make("TestSpwanObj", "TestSpwanObj"), "Heal", heal);
+        });
+        EngineLoop.RegisterScene("TutorialCameraTest", () =>
+        {
+            var cam = MainCamera();
+            Set(Make(cam.gameObject, "TutorialCameraTest"), "target", new GameObject("Target") { transform = { position = new Vector3(10, 0, 10) } }.transform);
+        });
+        EngineLoop.RegisterScene("testtrail", () =>
+        {
+            var go = new GameObject("testtrail");
+            Make(go, "AnimationController");
+            Blank(Make(go, "testtrail"), "trail");
+        });
+        EngineLoop.RegisterScene("MapGenerator", () =>
+        {
+            MainCamera();
+            var display = Make("MapDisplay", "MapDisplay");
+            Blank(display, "textureRender");
+            ((Renderer)display.GetType().GetField("textureRender").GetValue(display)).sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+            var map = Make("MapGenerator", "MapGenerator");
+            Set(map, "mapWith", 16);
+            Set(map, "mapHight", 16);
+            Set(map, "noiseScale", 4f);
+        });
+    }
+
+    /// <summary>The debug chat window (ChattingUI, UIManager.Kind.Chat_ChattingTest), which nothing in the game opens: the
+    /// title scene's objects with the window in its UI root, usable once the login has connected the chat.</summary>
+    static void ChattingScene()
+    {
+        var root = Make("UI Root", "UIRoot");
+        MainCamera();
+        Make("EvriViaMain", "EvriViaMain");
+        var view = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UI/Chat/Chat_ChattingTest"));
+        view.name = "Chat_ChattingTest";
+        view.transform.SetParent(root.transform, false);
+    }
+
+    static Camera MainCamera()
+    {
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        return cam;
+    }
+
+    /// <summary>The named game component added to an object of the scene.</summary>
+    static Component Make(GameObject go, string typeName)
+    {
+        return go.AddComponent(Game.GetType(typeName));
+    }
+
+    /// <summary>Sets an inspector field of a component to an asset or value.</summary>
+    static void Set(Component owner, string field, object value)
+    {
+        owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
     }
 }
