@@ -353,4 +353,29 @@ public class ShopTests : IDisposable
 
         Assert.Equal("https://game.example/bravery/wv/info/list.html", RENRELIAUiLauncher.GetInstance().Launched.Single().Parameters["weburl"]);
     }
+
+    // T9: the gacha screen lists the unit and equipment stores; a unit pull and an equipment pull (each confirmed on
+    // the gacha screen, the summon sequence played to its result) are paid in dia and are the user's.
+    [Fact]
+    public void Gacha_PullsAUnitAndAnEquipment()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show<EvriViaShop>(EvriViaUIManager.Kind.Shop).ShowGacha();
+        Called("Store/ListEquipStore");
+        foreach (var kind in new[] { "Hero", "Equip" })
+        {
+            Tap("PanelMain/Btn_" + kind);
+            Tap("Panel" + kind + "/Scroll/Grid/Obj_" + kind + "Cell/Btn_Purchase");
+            Tap("Gacha/PopUp/Btn_Draw");
+            Called(kind == "Hero" ? "Store/UnitGamble" : "Store/EquipGamble");
+            Tap("Result/Buttons/Btn_OK");
+            Until(() => Shown<EvriViaGacha>() == null, "the gacha closed");
+            Tap("Shop/Obj_CloseBtn");
+        }
+
+        Assert.Equal((3, 1), (user.List("UdUnit").Count, user.List("UdEquip").Count));
+        Assert.Equal(50, (int)user.Info["userDiaBonus"]);
+        Assert.True(DataManager.instance.UdUnitInfo.ContainsKey((long)user.List("UdUnit").Last()["unitSeq"]));
+        Assert.True(DataManager.instance.UdEquipInfo.ContainsKey((long)user.List("UdEquip").Last()["equipSeq"]));
+    }
 }

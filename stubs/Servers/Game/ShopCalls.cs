@@ -21,6 +21,44 @@ namespace Servers.Game
                 case "Store/ListItemStore":
                     return new JObject { ["GdItemStore"] = Rows("GdItemStore") };
 
+                case "Store/ListUnitStore":
+                    return new JObject { ["UnitStoreList"] = Rows("GdUnitStore") };
+                case "Store/ListEquipStore":
+                    return new JObject { ["EquipStoreList"] = Rows("GdEquipStore") };
+                case "Store/UnitGamble":
+                case "Store/EquipGamble":
+                {
+                    // the store's price is paid (bonus dia first, then paid dia); each pull is drawn over its group's rates
+                    bool units = api == "Store/UnitGamble";
+                    JObject store = (JObject)Rows(units ? "GdUnitStore" : "GdEquipStore").FirstOrDefault(r => (string)r["id"] == Arg(a, units ? "unitStoreId" : "equipStoreId"));
+                    if (store == null)
+                        return Code("1501");
+                    long cost = (long?)store["diaCost"] ?? 0, bonus = Math.Min(cost, (long)u.Info["userDiaBonus"]);
+                    if ((long)u.Info["userDiaBonus"] + (long)u.Info["userDiaPay"] < cost)
+                        return Code("1016");
+                    u.Info["userDiaBonus"] = (long)u.Info["userDiaBonus"] - bonus;
+                    u.Info["userDiaPay"] = (long)u.Info["userDiaPay"] - (cost - bonus);
+                    JObject[] group = Rows(units ? "GdUnitGroup" : "GdEquipGroup").OfType<JObject>().Where(r => (string)r["groupId"] == (string)store[units ? "unitGroupId" : "equipGroupId"]).ToArray();
+                    JArray pulled = new JArray();
+                    for (long i = 0, n = ((long?)store[units ? "unitCount" : "weaponCount"] ?? 1) + ((long?)store["bonusCount"] ?? 0); i < n; i++)
+                    {
+                        int roll = random.Next(group.Sum(r => (int)r[units ? "unitProb" : "equipProb"]));
+                        JObject pick = group.First(r => (roll -= (int)r[units ? "unitProb" : "equipProb"]) < 0);
+                        string id = (string)pick[units ? "unitId" : "equipId"];
+                        JObject row = (JObject)Rows(units ? "GdUnit" : "GdEquip").First(r => (string)r["id"] == id);
+                        JObject got = units
+                            ? Seq(u, new JObject { ["unitId"] = row["id"], ["evolutionId"] = 0, ["unitGrade"] = row["unitGrade"], ["unitLevel"] = 1, ["unitExp"] = 0,
+                                ["skill01Lv"] = 1, ["skill02Lv"] = 1, ["skill03Lv"] = 1, ["skill04Lv"] = 1 }, "unitSeq")
+                            : Seq(u, new JObject { ["equipId"] = row["id"], ["unitSeq"] = 0, ["equipLevel"] = 1, ["grade"] = row["equipGrade"], ["equipType"] = row["equipType"],
+                                ["equipName"] = row["equipName"] }, "equipSeq");
+                        u.List(units ? "UdUnit" : "UdEquip").Add(got);
+                        pulled.Add(got);
+                    }
+                    if (units)
+                        u.Info["unitGambleCount"] = (int)u.Info["unitGambleCount"] + 1;
+                    return new JObject { [units ? "UdUnit" : "UdEquip"] = pulled };
+                }
+
                 case "Mail/TotalRewardMailTab":
                 {
                     // every mail of the tab's type, each claimed as Mail/RewardMail claims one
