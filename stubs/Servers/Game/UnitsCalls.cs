@@ -112,6 +112,25 @@ namespace Servers.Game
                         e.Remove();
                     return AddGold(user, gold);
                 }
+                case "Equip/ProductEquip":
+                {
+                    // the design (scroll) and GdEquipProduction's materials and gold are spent; the piece's value is rolled in its GdEquip range
+                    JObject production = (JObject)Rows("GdEquipProduction").FirstOrDefault(r => (string)r["id"] == Arg(a, "designId"));
+                    JObject scroll = Row(u.List("UdScroll"), "scrollId", Arg(a, "designId"));
+                    if (production == null || scroll == null)
+                        return Code("1501");
+                    JArray items = Take(u, (long)production["costGold"], Enumerable.Range(1, 5)
+                        .Select(i => Tuple.Create((long?)production["material0" + i + "Id"] ?? 0, (long?)production["material0" + i + "Count"] ?? 0)).Where(t => t.Item1 != 0).ToArray());
+                    if (items == null)
+                        return Code("1006");
+                    scroll.Remove();
+                    JObject kind = (JObject)Rows("GdEquip").First(r => (int)r["id"] == (int)production["equipId"]);
+                    JObject equip = Seq(u, new JObject { ["equipId"] = kind["id"], ["equipName"] = kind["equipName"], ["grade"] = kind["equipGrade"], ["equipType"] = kind["equipType"],
+                        ["valueType"] = kind["valueType"], ["itemValue"] = random.Next((int)kind["valueMin"], (int)kind["valueMax"] + 1), ["attr01Id"] = kind["fixedAttr01Id"] ?? 0,
+                        ["attr01Value"] = kind["fixedAttr01Id"] == null ? 0 : 1, ["equipLevel"] = 1, ["unitSeq"] = 0, ["dummyType"] = 0 }, "equipSeq");
+                    u.List("UdEquip").Add(equip);
+                    return new JObject { ["UdEquip"] = equip.DeepClone(), ["UdItem"] = items };
+                }
                 case "Equip/MountEquip":
                 {
                     // the unit's equipment in that slot breaks (the client drops it); taking one off costs dia instead
