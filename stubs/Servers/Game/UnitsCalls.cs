@@ -131,6 +131,39 @@ namespace Servers.Game
                     u.List("UdEquip").Add(equip);
                     return new JObject { ["UdEquip"] = equip.DeepClone(), ["UdItem"] = items };
                 }
+                case "Equip/TemperEquip":
+                case "Equip/RetryTemperEquip":
+                {
+                    // type 1 (grade below 5, strengthened to 5): one grade up, strength back to 0; types 2 and 3 (grade 5) roll the
+                    // first attribute again in its GdEquipAttr range (3 keeps the better roll); gold, or dia for a retry, from GdEquipTemperCost
+                    JObject equip = Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq"));
+                    if (equip == null || (int?)equip["equipForce"] != 5)
+                        return Code("1301");
+                    int grade = (int)equip["grade"], type = (int)Long(a, "temperType");
+                    JObject cost = (JObject)Rows("GdEquipTemperCost").FirstOrDefault(r => (int)r["equipGrade"] == grade + 1);
+                    if (cost == null || (type == 1) != (grade < 5))
+                        return Code("1301");
+                    bool retry = api == "Equip/RetryTemperEquip";
+                    long price = (long)cost[retry ? (type == 3 ? "costDia2" : "costDia1") : (type == 3 ? "costGold2" : "costGold1")];
+                    if ((long)user[retry ? "userDiaBonus" : "userGold"] < price)
+                        return Code(retry ? "1016" : "1006");
+                    user[retry ? "userDiaBonus" : "userGold"] = (long)user[retry ? "userDiaBonus" : "userGold"] - price;
+                    if (type == 1)
+                    {
+                        equip["grade"] = grade + 1;
+                        equip["equipForce"] = 0;
+                        equip["itemValue"] = (int)equip["itemValue"] * 3 / 2;
+                    }
+                    else
+                    {
+                        JObject attr = (JObject)Rows("GdEquipAttr").FirstOrDefault(r => (string)r["id"] == (string)equip["attr01Id"]);
+                        int roll = attr == null ? 0 : random.Next((int)attr["valueMin"], (int)attr["valueMax"] + 1);
+                        equip["attr01Value"] = type == 3 ? Math.Max(roll, (int?)equip["attr01Value"] ?? 0) : roll;
+                    }
+                    return new JObject { ["udEquip"] = equip.DeepClone() };
+                }
+                case "Equip/EndTemperEquip":
+                    return Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq")) == null ? Code("1301") : new JObject();
                 case "Equip/MountEquip":
                 {
                     // the unit's equipment in that slot breaks (the client drops it); taking one off costs dia instead
