@@ -7,8 +7,8 @@ public static class GdDefinesValue
     /// <summary>GdItem.itemType.</summary>
     public static class ItemType
     {
-        /// <summary>Material that strengthens equipment for gold (EvriViaStrength).</summary>
-        public const int GoldUpgrade = 3;
+        /// <summary>Material that strengthens equipment for gold (EvriViaStrength): the stones GdItem.UpgradeMaterials lists (Item.TYPE.UNIT_COLLECT).</summary>
+        public const int GoldUpgrade = 5;
     }
 
     /// <summary>GdEquip.GetEquipType(): equipType / 100.</summary>

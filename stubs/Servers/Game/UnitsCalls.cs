@@ -131,6 +131,33 @@ namespace Servers.Game
                     u.List("UdEquip").Add(equip);
                     return new JObject { ["UdEquip"] = equip.DeepClone(), ["UdItem"] = items };
                 }
+                case "Equip/ForceEquip":
+                {
+                    // stones ("id:count_...", EXP GdItem personalValue01 each) and pieces ("seq_...", GdEquipGrade materialExp each) feed the
+                    // strength gauge (GdEquipGrade exp0N a level, up to maxForceLv) for forceCostPer1Exp gold a material
+                    JObject equip = Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq"));
+                    var stones = (Arg(a, "items") ?? "").Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Split(':'))
+                        .Select(p => Tuple.Create(long.Parse(p[0]), long.Parse(p[1]))).ToArray();
+                    JObject[] pieces = (Arg(a, "equips") ?? "").Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries).Select(s => Row(u.List("UdEquip"), "equipSeq", s)).ToArray();
+                    if (equip == null || stones.Length + pieces.Length == 0 || pieces.Any(p => p == null || p == equip || (long?)p["unitSeq"] > 0))
+                        return Code("1301");
+                    JArray grades = Rows("GdEquipGrade");
+                    Func<int, JToken> grade = g => grades.FirstOrDefault(r => (int)r["id"] == g);
+                    JToken own = grade((int)equip["grade"]);
+                    JArray items = Take(u, (long)own["forceCostPer1Exp"] * (stones.Sum(t => t.Item2) + pieces.Length), stones);
+                    if (items == null)
+                        return Code("1006");
+                    long exp = ((long?)equip["exp"] ?? 0) + pieces.Sum(p => (long?)grade((int)p["grade"])?["materialExp"] ?? 0)
+                        + stones.Sum(t => t.Item2 * ((long?)Rows("GdItem").First(r => (long)r["id"] == t.Item1)["personalValue01"] ?? 0));
+                    int force = (int?)equip["equipForce"] ?? 0, before = force;
+                    for (; force < (int)own["maxForceLv"] && exp >= (long)own["exp0" + force]; force++)
+                        exp -= (long)own["exp0" + force];
+                    equip["equipForce"] = force;
+                    equip["exp"] = force >= (int)own["maxForceLv"] ? 0 : exp;
+                    foreach (JObject p in pieces)
+                        p.Remove();
+                    return new JObject { ["ud_equip"] = equip.DeepClone(), ["ud_item"] = items, ["ForceUp"] = force > before ? "Y" : "N" };
+                }
                 case "Equip/TemperEquip":
                 case "Equip/RetryTemperEquip":
                 {
