@@ -1,6 +1,7 @@
 // Stands in for the asset-bundle CDN (the peer of 005's EvriViaResourceManager downloads): HTTP GET on
 // 127.0.0.1:PORT of /{abRev}/Android/versions.txt (this folder's versions.txt, whatever the revision) and of
-// /{abRev}/Android/{bundle}.bin for each bundle it lists, answered with a blank placeholder (no assets).
+// /{abRev}/Android/{bundle}.bin for each bundle it lists, answered with a blank placeholder (no assets), or, for a
+// bundle that holds data a job reads (a folder Cdn/Bundles/{bundle}), a JSON object of its files' texts by asset name.
 using System;
 using System.IO;
 using System.Net;
@@ -31,6 +32,18 @@ namespace Servers.Cdn
             return server;
         }
 
+        /// <summary>The files of Cdn/Bundles/{name} as {"asset path": "text"}, or null for a blank bundle.</summary>
+        static byte[] Bundle(string name)
+        {
+            string dir = Path.Combine(ServerFiles.Find("Cdn/Bundles"), name);
+            if (!Directory.Exists(dir))
+                return null;
+            JObject assets = new JObject();
+            foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                assets[file.Substring(dir.Length + 1).Replace('\\', '/')] = File.ReadAllText(file);
+            return Encoding.UTF8.GetBytes(assets.ToString());
+        }
+
         public void Dispose()
         {
             try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
@@ -53,7 +66,7 @@ namespace Servers.Cdn
                         if (parts[2] == "versions.txt")
                             body = Encoding.UTF8.GetBytes(versions);
                         else if (parts[2].EndsWith(".bin") && JObject.Parse(versions)["dict"][parts[2].Substring(0, parts[2].Length - 4)] != null)
-                            body = Placeholder;
+                            body = Bundle(parts[2].Substring(0, parts[2].Length - 4)) ?? Placeholder;
                     }
                     context.Response.StatusCode = body == null ? 404 : 200;
                     body = body ?? new byte[0];

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.WWW, WWWForm, AssetBundle, AssetBundleRequest and Caching (Unity engine web requests and
 // asset bundles). WWW fetches file:// URLs and http(s):// URLs for real (System.Net), GET or POST; coroutines can yield
-// on it. Asset bundles are blank placeholders: a downloaded or opened bundle holds nothing, so every load finds nothing.
+// on it. A downloaded bundle holds the assets its body lists as a JSON object {"asset path": "text"} (text assets, and
+// views as .prefab.json, see Resources.cs); any other bundle is a blank placeholder that holds nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -146,14 +147,14 @@ namespace UnityEngine
         }
         public Dictionary<string, string> responseHeaders { get { lock (m_Lock) return m_Done ? m_Headers : new Dictionary<string, string>(); } }
 
-        // The downloaded bundle is a blank placeholder (named after the URL's file) that holds nothing.
+        // The downloaded bundle (named after the URL's file) holds the assets its body lists, if any.
         public AssetBundle assetBundle
         {
             get
             {
                 CheckDone();
                 if (m_Error != null) return null;
-                if (m_Bundle == null) m_Bundle = new AssetBundle(Path.GetFileNameWithoutExtension(url.Split('?')[0]));
+                if (m_Bundle == null) m_Bundle = new AssetBundle(Path.GetFileNameWithoutExtension(url.Split('?')[0]), m_Bytes);
                 return m_Bundle;
             }
         }
@@ -221,18 +222,28 @@ namespace UnityEngine
         public Object asset { get { return null; } }
     }
 
-    // Blank placeholder: holds no assets.
+    // Holds the assets a downloaded body lists ({"asset path": "text"}); a blank placeholder holds none.
     public class AssetBundle : Object
     {
-        internal AssetBundle(string name) { this.name = name ?? ""; }
+        readonly Dictionary<string, string> m_Assets = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        internal AssetBundle(string name, byte[] body = null)
+        {
+            this.name = name ?? "";
+            if (body != null && body.Length > 0 && body[0] == '{')
+                foreach (var p in Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(body))) m_Assets[p.Key] = (string)p.Value;
+        }
 
         public static AssetBundle LoadFromFile(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
             return new AssetBundle(Path.GetFileNameWithoutExtension(path));
         }
-        public string[] GetAllAssetNames() { return new string[0]; }
-        public T LoadAsset<T>(string name) where T : Object { return null; }
+        public string[] GetAllAssetNames() { return m_Assets.Keys.ToArray(); }
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            var file = m_Assets.Keys.FirstOrDefault(k => string.Equals(Resources.StripExt(k), name, StringComparison.OrdinalIgnoreCase));
+            return file == null ? null : Resources.FromText(file, m_Assets[file], typeof(T)) as T;
+        }
         public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
         public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest(); r.Complete(); return r; }
         public void Unload(bool unloadAllLoadedObjects) { DestroyImmediate(this); }
