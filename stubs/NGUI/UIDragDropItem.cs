@@ -1,6 +1,7 @@
 // Stand-in for NGUI's UIDragDropItem: an item dragged by the pointer's drag events (OnPress, OnDragStart, OnDrag,
 // OnDragEnd as UICamera.Notify delivers them). While dragged it sits under the UI root and follows the drag; on
 // release it goes back under its parent (whose grid/table lays it out again), or, when it was a clone, goes away.
+// A clone made on drag gets the rest of the drag (OnDrag, OnDragEnd), as NGUI's camera hands it the touch.
 using UnityEngine;
 
 public class UIDragDropItem : MonoBehaviour
@@ -20,6 +21,7 @@ public class UIDragDropItem : MonoBehaviour
 	protected bool mPressed = false;
 	protected bool mDragging = false;
 	protected UICamera.MouseOrTouch mTouch;
+	UIDragDropItem mClone;
 
 	protected virtual void Awake()
 	{
@@ -74,6 +76,7 @@ public class UIDragDropItem : MonoBehaviour
 				item.mTouch = mTouch;
 				item.mPressed = true;
 				item.mDragging = true;
+				mClone = item;
 				item.OnClone(gameObject);
 				item.OnDragDropStart();
 				if (UICamera.currentTouch == null) UICamera.currentTouch = mTouch;
@@ -93,6 +96,7 @@ public class UIDragDropItem : MonoBehaviour
 
 	protected virtual void OnDrag(Vector2 delta)
 	{
+		if (mClone != null) { mClone.OnDrag(delta); return; }
 		if (!mDragging || !enabled || mTouch != UICamera.currentTouch) return;
 		float k = mRoot != null ? mRoot.pixelSizeAdjustment : 1f;
 		OnDragDropMove(delta * k);
@@ -100,6 +104,7 @@ public class UIDragDropItem : MonoBehaviour
 
 	protected virtual void OnDragEnd()
 	{
+		if (mClone != null) { var clone = mClone; mClone = null; clone.OnDragEnd(); return; }
 		if (!enabled || mTouch != UICamera.currentTouch) return;
 		StopDragging(UICamera.hoveredObject);
 	}
