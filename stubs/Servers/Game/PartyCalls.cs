@@ -1,6 +1,9 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
 // (Quest/*, Formation/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
 // clear opens the next quest, stage and zone; a formation upgrade is paid in gold from Data/GdFormationSet.json.
+// The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first); its season reward
+// (Data/GdRankingReward.json, dungeonType 2, by rank) comes by mail, once; a match takes an arena point and faces
+// another kept user (the user itself when alone).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,8 +68,87 @@ namespace Servers.Game
                     formation["formationLevel"] = (int)formation["formationLevel"] + 1;
                     return new JObject { ["UdFormation"] = formation.DeepClone() };
                 }
+                case "Arena/ModifyArenaParty":
+                {
+                    long[] values = (Arg(a, "party") ?? "").Split('_').Select(v => long.Parse(v)).ToArray();
+                    JObject party = new JObject { ["partyId"] = 6, ["formationId"] = values[0] };
+                    for (int j = 1; j < values.Length; j++)
+                        party["unitSeq0" + j] = values[j];
+                    u.Data["UdArenaParty"] = party;
+                    return new JObject { ["UdParty"] = party.DeepClone() };
+                }
+                case "Arena/ContentArena":
+                {
+                    Dictionary<string, JObject> ranking = ArenaRanking();
+                    JObject own = ranking.Values.First(r => (string)r["sNo"] == u.SNo);
+                    return new JObject { ["ArenaRankingMap"] = JObject.FromObject(ranking), ["ArenaFriendRankingMap"] = new JObject(), ["ArenaBeforeRankingMap"] = new JObject(),
+                        ["UdArena"] = Arena(u), ["UdParty"] = u.Data["UdArenaParty"] ?? new JObject { ["partyId"] = 6 },
+                        ["userArenaRanking"] = own["rank"], ["userArenaScore"] = own["score"], ["isReward"] = u.Data["arenaRewarded"] == null ? "Y" : "N" };
+                }
+                case "Arena/RewardArena":
+                {
+                    if (u.Data["arenaRewarded"] != null)
+                        return Code("1257");
+                    int rank = (int)ArenaRanking().Values.First(r => (string)r["sNo"] == u.SNo)["rank"];
+                    JObject reward = Rows("GdRankingReward").OfType<JObject>().FirstOrDefault(r => (int)r["dungeonType"] == 2 && (int)r["rankValue1"] <= rank && rank <= (int)r["rankValue2"]);
+                    if (reward == null)
+                        return Code("1257");
+                    u.Data["arenaRewarded"] = true;
+                    u.List("UdMail").Add(new JObject { ["uuid"] = "arena-" + u.SNo, ["mailType"] = 1, ["mailSendNickname"] = "GM", ["mailTitle"] = "Arena reward",
+                        ["mailGold"] = reward["reward1count"], ["mailCreateDate"] = Now(), ["mailExpireDate"] = "2099-01-01T00:00:00" });
+                    return new JObject { ["SendMail"] = "Y" };
+                }
+                case "Arena/StartArena":
+                {
+                    JObject stamina = (JObject)u.Data["UdStamina"], arena = Arena(u);
+                    if ((long)stamina["arenaPoint"] > 0)
+                        stamina["arenaPoint"] = (long)stamina["arenaPoint"] - 1;
+                    else if (Arg(a, "useDia") != "1")
+                        return Code("1255");
+                    else if (!Pay(u.Info, (long)TableRow("GdArena", "1")["costDia"]))
+                        return Code("1006");
+                    User target;
+                    lock (sync) { target = users.Values.FirstOrDefault(o => o != u) ?? u; }
+                    JObject targetRank = ArenaRanking().Values.First(r => (string)r["sNo"] == target.SNo);
+                    arena["uuid"] = Guid.NewGuid().ToString("N");
+                    arena["targetSNo"] = target.SNo;
+                    JObject delegateUnit = Row(target.List("UdUnit"), "unitSeq", (string)target.Info["userDelegateUnit"]);
+                    return new JObject { ["UdArena"] = arena.DeepClone(), ["targetSNo"] = target.SNo, ["targetRanking"] = targetRank["rank"], ["targetScore"] = targetRank["score"],
+                        ["targetNickname"] = target.Info["nickname"], ["targetLeaderUnit"] = delegateUnit == null ? 0 : delegateUnit["unitId"], ["targetDelegateUnit"] = delegateUnit,
+                        ["targetParty"] = target.Data["UdArenaParty"] ?? target.List("UdParty").FirstOrDefault(), ["targetFormation"] = target.List("UdFormation").FirstOrDefault(),
+                        ["targetUnitList"] = target.List("UdUnit").DeepClone(), ["targetEquipList"] = target.List("UdEquip").DeepClone(),
+                        ["targetTownList"] = target.List("UdTown").DeepClone(), ["targetTownStructureList"] = target.List("UdTownStructure").DeepClone() };
+                }
             }
             return null;
+        }
+
+        /// <summary>The kept users by arena score, best first, keyed by rank.</summary>
+        private Dictionary<string, JObject> ArenaRanking()
+        {
+            List<User> all;
+            lock (sync) { all = users.Values.OrderByDescending(o => (int?)o.Data["arenaScore"] ?? 0).ToList(); }
+            return all.Select((o, i) => new JObject { ["Index"] = i, ["sNo"] = o.SNo, ["rank"] = i + 1, ["score"] = (int?)o.Data["arenaScore"] ?? 0,
+                ["nickname"] = o.Info["nickname"], ["delegateUnitId"] = (int?)(Row(o.List("UdUnit"), "unitSeq", (string)o.Info["userDelegateUnit"]) ?? new JObject())["unitId"] ?? 0 })
+                .ToDictionary(r => ((int)r["rank"]).ToString());
+        }
+
+        private static JObject Arena(User u)
+        {
+            if (!(u.Data["UdArena"] is JObject))
+                u.Data["UdArena"] = new JObject { ["sNo"] = u.SNo, ["winCount"] = 0, ["loseCount"] = 0 };
+            return (JObject)u.Data["UdArena"];
+        }
+
+        /// <summary>Dia paid, the bonus dia first: false (nothing taken) when the user has too little.</summary>
+        private static bool Pay(JObject user, long dia)
+        {
+            if ((long)user["userDiaBonus"] + (long)user["userDiaPay"] < dia)
+                return false;
+            long bonus = Math.Min(dia, (long)user["userDiaBonus"]);
+            user["userDiaBonus"] = (long)user["userDiaBonus"] - bonus;
+            user["userDiaPay"] = (long)user["userDiaPay"] - (dia - bonus);
+            return true;
         }
 
         /// <summary>A battle start: the stamina is taken and a uuid handed out; null when the stamina is short.</summary>
