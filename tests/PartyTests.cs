@@ -1,0 +1,264 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Servers.Cdn;
+using Servers.Chat;
+using Servers.Game;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The world map, stage select, party and formation screens and the battle starts, through their views, against the
+/// stand-in servers: a user past the tutorial logs in and lands on the world map.
+/// </summary>
+public class PartyTests : IDisposable
+{
+    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+
+    readonly GameServer game;
+    readonly ChatServer chat;
+    readonly CdnServer cdn;
+    readonly GameServer.User user;
+
+    public PartyTests()
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "party-tests-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            game = GameServer.Start(EvriViaConfiguration.port);
+            chat = ChatServer.Start(EvriViaConfiguration.chatPort);
+            cdn = CdnServer.Start(int.Parse(EvriViaConfiguration.cdn.Split(':')[1]));
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
+        Global.LoginCheck = Global.RisemaraCheck = false;
+        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
+        {
+            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
+        }
+        foreach (var scene in new[] { "Main", "Loading" })
+            EngineLoop.RegisterScene(scene, () =>
+            {
+                new GameObject("UI Root").AddComponent<UIRoot>();
+                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+                if (scene == "Main") new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
+            });
+        // past the tutorial, with the quest to stage 1-6 done and the town's equip lesson not: the login ends on the world map
+        user = game.SignUp(SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", ""));
+        user.Info["nickname"] = "Party01";
+        user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
+        user.Info["statusTutorial2"] = 1L << (int)TutorialFlags.Quest1_6;
+        user.Info["userGold"] = 3000;
+        for (int i = 1; i <= 3; i++)
+            user.List("UdUnit").Add(new JObject { ["unitSeq"] = 500 + i, ["unitId"] = 101000 + i, ["unitGrade"] = 1, ["unitLevel"] = 1 });
+        user.Info["userDelegateUnit"] = user.Info["userLeaderUnit"] = 501;
+
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        Tap("Login/GameStart");
+        Tap("Popup/OK");
+        Until(() => Shown("StageIdx_1001") != null, "the world map's stages");
+    }
+
+    public void Dispose()
+    {
+        EvriViaChatManager.Cleanup(true);
+        EngineLoop.Reset();
+        game?.Dispose();
+        chat?.Dispose();
+        cdn?.Dispose();
+    }
+
+    static void Until(Func<bool> done, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
+            EngineLoop.Step(1f / 30f);
+            Thread.Sleep(2);
+        }
+    }
+
+    /// <summary>The newest shown object (its collider, if any, on) whose path ends with the given one, as the player's taps find it.</summary>
+    static GameObject Shown(string path)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.gameObject.activeInHierarchy && ("/" + PathOf(t)).EndsWith("/" + path)
+                && (t.GetComponent<Collider>() == null || t.GetComponent<Collider>().enabled))
+            .Select(t => t.gameObject).LastOrDefault();
+    }
+
+    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+    static string Text(string path) { return Shown(path).GetComponent<UILabel>().text; }
+
+    /// <summary>A finger's tap, once the object shows: OnPress, OnClick as NGUI's camera delivers them.</summary>
+    static void Tap(string path)
+    {
+        GameObject go = null;
+        Until(() => (go = Shown(path)) != null, path);
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
+        EngineLoop.Step(1f / 30f);
+    }
+
+    /// <summary>NGUI's drag and drop of one object onto another.</summary>
+    static void Drag(string from, string to)
+    {
+        GameObject a = null, b = null;
+        Until(() => (a = Shown(from)) != null && (b = Shown(to)) != null, from + " and " + to);
+        UICamera.Notify(a, "OnPress", true);
+        UICamera.Notify(a, "OnDragStart", null);
+        UICamera.Notify(a, "OnDrag", Vector2.one);
+        UICamera.hoveredObject = b;
+        UICamera.Notify(b, "OnDrop", a);
+        UICamera.Notify(a, "OnDragEnd", null);
+        UICamera.Notify(a, "OnPress", false);
+        UICamera.hoveredObject = null;
+    }
+
+    void Wait(string api) { Until(() => game.Calls.Contains(api), api); }
+
+    void OpenQuest(string quest)
+    {
+        Tap("StageIdx_1001");
+        Tap("item(#000" + quest + ")");
+        Tap("Obj_QuestInfo/Btn_Enter");
+    }
+
+    void PutInParty(string root, params int[] cells)
+    {
+        for (int i = 0; i < cells.Length; i++)
+            Drag(root + "/HeroList/ScrollView/Grid/Obj_HeroSlot_L_00" + cells[i], root + "/PartyManage/Obj_PartySlot" + (i + 1) + "/Sprite_IconFrame");
+    }
+
+    /// <summary>The party edit closed, and the party bar showing the party the server answered.</summary>
+    void CloseEdit(int members)
+    {
+        Tap("PartyManage/Btn_Close");
+        Until(() => UnityEngine.Object.FindObjectOfType<PartyManager>()._nowNumMembers == members, "the party bar's members");
+    }
+
+    [Fact]
+    public void StageSelect_QuestAndParty_StartQuestTakesStaminaAndLoadsTheBattle()
+    {
+        Assert.Equal("Holy Galatea", Text("Obj_WorldStageLabel/Label_Zone"));
+        Assert.Equal("1-1 Gateway", Text("StageIdx_1001/Sprite_Back/Label_StageNumber"));
+        OpenQuest("100101");
+        Assert.Equal("Gate Watch", Text("Panel_StageInfo/Label_Name"));
+        Assert.Equal("-5", Text("PartyManager/Btn_Start/Label_Stamina"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal("LevelScene", Loading.nextSceneName);
+        Assert.Equal((GameMode.Quest, 100101), (Global.gameMode, Global.GetModeStageID(GameMode.Quest)));
+        Assert.False(string.IsNullOrEmpty(Global.stageUUID));
+        Assert.Equal(25, (int)user.Data["UdStamina"]["staminaPoint"]);
+        Assert.Equal(25, DataManager.instance.UdStaminaInfo.staminaPoint);
+    }
+
+    [Fact]
+    public void PartyEdit_DraggedUnitsAreSavedForAllFivePartiesOnClose()
+    {
+        OpenQuest("100101");
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0, 1);
+        CloseEdit(2);
+
+        var party = (JObject)user.List("UdParty")[0];
+        var members = EvriViaUserSettings.GetParty(1);
+        Assert.Equal((1, members[0], members[1], 0L), ((int)party["partyId"], (long)party["unitSeq01"], (long)party["unitSeq02"], (long)party["unitSeq03"]));
+        Assert.Equal(5, user.List("UdParty").Count);
+        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EvriViaHeroSlot>().Count(s => s.gameObject.activeInHierarchy && PathOf(s.transform).Contains("PartyManager/Obj_Bottom")));
+    }
+
+    [Fact]
+    public void Formation_ChosenAndUpgraded_GoldPaidAndTheChoiceSent()
+    {
+        OpenQuest("100101");
+        Tap("PartyManager/Btn_PartyEdit");
+        Tap("PartyManage/Btn_Formation");
+        Tap("Grid/#0000002");
+        Tap("Grid/#0000001/Btn_Upgrade");
+        Assert.Equal("2", Text("UpgradePopup/Obj_After/Label_FormationLevel/Label_Value"));
+        Tap("UpgradePopup/Btn_Confirm");
+        Until(() => Text("Grid/#0000001/Label_Level") == "Lv.2/30", "the level shown");
+        Tap("PartyManager_ChangeFormation/Btn_Close");
+        Tap("PartyManage/Btn_Close");
+        Wait("Party/ModifyParty");
+
+        Assert.Equal((2, 2500L), ((int)user.List("UdFormation")[0]["formationLevel"], (long)user.Info["userGold"]));
+        Assert.Equal(2, (int)user.List("UdParty")[0]["formationId"]);
+        Assert.Equal(2500, DataManager.instance.UdUserInfo.userGold);
+    }
+
+    [Fact]
+    public void Arena_ShowsTheRanking_ClaimsTheRewardOnce_AndStartsAMatch()
+    {
+        Tap("Grid_Content/Btn_Arena");
+        Until(() => Shown("Grid/Obj_Cell_000/Label_UserName") != null, "the ranking");
+        Assert.Equal("Party01", Text("Grid/Obj_Cell_000/Label_UserName"));
+        Tap("Arena_Lobby/Btn_Reward");
+        Wait("Arena/RewardArena");
+        Tap("Popup/OK");
+        Tap("Arena_Lobby/Btn_Reward");
+        Assert.Equal(LocalizationManager.GT_Etc("arena_reward_error"), Text("Popup/Message"));
+        Tap("Popup/OK");
+        Assert.Equal(5000, (int)user.List("UdMail").OfType<JObject>().Single(m => (string)m["uuid"] == "arena-" + user.SNo)["mailGold"]);
+
+        Tap("Arena_Lobby/Btn_Enter");
+        PutInParty("Arena_PartyEdit", 2);
+        Tap("Arena_PartyEdit/Btn_StartArena");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the match's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Arena), (Loading.nextSceneName, Global.gameMode));
+        Assert.Equal(new[] { "Arena/RewardArena", "Arena/ModifyArenaParty", "Arena/StartArena" }, game.Calls.Where(c => c.StartsWith("Arena/") && c != "Arena/ContentArena"));
+        Assert.Equal(4, (int)user.Data["UdStamina"]["arenaPoint"]);
+    }
+
+    [Fact]
+    public void Start_RefusedWithItsPopup_ForAnEmptyPartyAndForTooLittleStamina()
+    {
+        OpenQuest("100102");
+        Tap("PartyManager/Btn_Start");
+        Assert.Equal(LocalizationManager.GT_Etc("1004"), Text("Popup/Message"));
+        Tap("Popup/OK");
+        Assert.DoesNotContain("Quest/StartQuest", game.Calls);
+
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => Shown("Popup/Cancel") != null, "the stamina popup");
+
+        Assert.Equal(LocalizationManager.GT_Etc("net_1032"), Text("Popup/Message"));
+        Assert.Equal(30, (int)user.Data["UdStamina"]["staminaPoint"]);
+        Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ScenarioStage_StartsAndClearsTheQuest_OpeningTheNextZone()
+    {
+        Tap("StageIdx_1002");
+        Wait("Quest/ClearedQuest");
+        Until(() => DataManager.instance.UdMaxPlayedInfo.zoneId == 2, "the clear applied");
+
+        Assert.Equal(new[] { "Quest/StartQuest", "Quest/ClearedQuest" }, game.Calls.Where(c => c.StartsWith("Quest/") && c != "Quest/InfoQuest"));
+        Assert.Equal(3, DataManager.instance.GetUdQuest(100201).clearType);
+        Assert.Equal(200101, DataManager.instance.UdMaxPlayedInfo.questId);
+    }
+}
