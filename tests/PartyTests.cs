@@ -231,6 +231,25 @@ public class PartyTests : IDisposable
     }
 
     [Fact]
+    public void DailyDungeon_CellToStageInfo_StartCountsThePlayAndLoadsTheBattle()
+    {
+        Tap("Grid_Content/Btn_Special");
+        Tap("SPDungeon/ScrollView/Grid/0_1");
+        Assert.Equal("0/3", Text("0_1/Obj_Count/Label_Count"));
+        Tap("SPDungeon/Btn_Enter");
+        Assert.Equal("Knight Trial", Text("Panel_StageInfo/Label_Name"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Daily, 1001), (Loading.nextSceneName, Global.gameMode, Global.dailyDungeonID));
+        var played = (JObject)user.List("UdDailyDungeonSchedule").Single();
+        Assert.Equal((1, (string)played["uuid"], 24), ((int)played["playCount"], Global.stageUUID, (int)user.Data["UdStamina"]["staminaPoint"]));
+    }
+
+    [Fact]
     public void Start_RefusedWithItsPopup_ForAnEmptyPartyAndForTooLittleStamina()
     {
         OpenQuest("100102");

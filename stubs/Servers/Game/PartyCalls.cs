@@ -1,5 +1,5 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
-// (Quest/*, Formation/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
+// (Quest/*, Formation/*, DailyDungeon/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
 // clear opens the next quest, stage and zone; a formation upgrade is paid in gold from Data/GdFormationSet.json.
 // The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first); its season reward
 // (Data/GdRankingReward.json, dungeonType 2, by rank) comes by mail, once; a match takes an arena point and faces
@@ -67,6 +67,30 @@ namespace Servers.Game
                     user["userGold"] = (long)user["userGold"] - ((long?)set["goldCost"] ?? 0);
                     formation["formationLevel"] = (int)formation["formationLevel"] + 1;
                     return new JObject { ["UdFormation"] = formation.DeepClone() };
+                }
+                case "DailyDungeon/ContentDailyDungeon2":
+                    return new JObject { ["dayOfWeek"] = (int)DateTime.Now.DayOfWeek, ["PlayDate"] = DateTime.Now.ToString("yyyyMMdd") };
+                case "DailyDungeon/StartDailyDungeon2":
+                {
+                    JObject dungeon = TableRow("GdDailyDungeon", Arg(a, "dungeonId"));
+                    JObject schedule = dungeon == null ? null : (JObject)Rows("GdDailyDungeonSchedule").FirstOrDefault(r => (int)r["dungeonInfo"] == (int)dungeon["groupNo"]);
+                    if (schedule == null)
+                        return Code("1001");
+                    // one row a dungeon type: today's plays, up to Data/GdDailyDungeonPlayCount.json
+                    string today = DateTime.Now.ToString("yyyyMMdd");
+                    JObject played = Row(u.List("UdDailyDungeonSchedule"), "dungeonType", (string)schedule["dungeonType"]);
+                    int count = played != null && (string)played["playDate"] == today ? (int)played["playCount"] : 0;
+                    JObject limit = (JObject)Rows("GdDailyDungeonPlayCount").FirstOrDefault(r => (int)r["dungeonType"] == (int)schedule["dungeonType"]);
+                    if (limit != null && count >= (int)limit["playCount"])
+                        return Code("1265");
+                    JObject start = Start(u, (int?)dungeon["needStamina"] ?? 0);
+                    if (start == null)
+                        return Code("1032");
+                    played?.Remove();
+                    played = new JObject { ["sNo"] = u.SNo, ["dungeonType"] = schedule["dungeonType"], ["playDate"] = today, ["playCount"] = count + 1,
+                        ["uuid"] = start["uuid"], ["startDate"] = Now(), ["dungeonId"] = dungeon["id"] };
+                    u.List("UdDailyDungeonSchedule").Add(played);
+                    return new JObject { ["UdDailyDungeonSchedule"] = played.DeepClone() };
                 }
                 case "Arena/ModifyArenaParty":
                 {
