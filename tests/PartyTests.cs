@@ -250,6 +250,23 @@ public class PartyTests : IDisposable
     }
 
     [Fact]
+    public void Raid_BossInfoEnterToParty_StartRaidLoadsTheBattle()
+    {
+        Tap("Grid_Content/Btn_Raid");
+        Wait("Raid/ContentRaid");
+        Tap("Raid/Panel_BossInfo/Obj_Buttons/Bottom/Obj_Button_Enter");
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Raid, 1), (Loading.nextSceneName, Global.gameMode, Global.GetModeStageID(GameMode.Raid)));
+        Assert.Equal((DataManager.instance.UdRaid.uuid, 9011), (Global.stageUUID, DataManager.instance.UdRaid.raidId));
+        Assert.Equal(22, (int)user.Data["UdStamina"]["staminaPoint"]);
+    }
+
+    [Fact]
     public void Start_RefusedWithItsPopup_ForAnEmptyPartyAndForTooLittleStamina()
     {
         OpenQuest("100102");

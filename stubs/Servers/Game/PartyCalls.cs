@@ -1,5 +1,5 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
-// (Quest/*, Formation/*, DailyDungeon/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
+// (Quest/*, Formation/*, DailyDungeon/*, Raid/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
 // clear opens the next quest, stage and zone; a formation upgrade is paid in gold from Data/GdFormationSet.json.
 // The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first); its season reward
 // (Data/GdRankingReward.json, dungeonType 2, by rank) comes by mail, once; a match takes an arena point and faces
@@ -91,6 +91,16 @@ namespace Servers.Game
                         ["uuid"] = start["uuid"], ["startDate"] = Now(), ["dungeonId"] = dungeon["id"] };
                     u.List("UdDailyDungeonSchedule").Add(played);
                     return new JObject { ["UdDailyDungeonSchedule"] = played.DeepClone() };
+                }
+                case "Raid/ContentRaid":
+                    return new JObject { ["CurrentWeek"] = DateTime.Now.ToString("yyyyMMdd") };
+                case "Raid/StartRaid":
+                {
+                    JObject raid = TableRow("GdRaidDungeonList", Arg(a, "raidListId"));
+                    if (raid == null)
+                        return Code("1001");
+                    JObject start = Start(u, (int?)raid["needStamina"] ?? 0);
+                    return start == null ? Code("1032") : new JObject { ["UdRaid"] = new JObject { ["uuid"] = start["uuid"], ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["startDate"] = Now() } };
                 }
                 case "Arena/ModifyArenaParty":
                 {
