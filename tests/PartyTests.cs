@@ -218,7 +218,7 @@ public class PartyTests : IDisposable
         Tap("Arena_Lobby/Btn_Reward");
         Assert.Equal(LocalizationManager.GT_Etc("arena_reward_error"), Text("Popup/Message"));
         Tap("Popup/OK");
-        Assert.Equal(5000, (int)user.List("UdMail").OfType<JObject>().Single(m => (string)m["uuid"] == "arena-" + user.SNo)["mailGold"]);
+        Assert.Equal(5000, (int)user.List("UdMail").OfType<JObject>().Single(m => (string)m["uuid"] == "reward2-" + user.SNo)["mailGold"]);
 
         Tap("Arena_Lobby/Btn_Enter");
         PutInParty("Arena_PartyEdit", 2);
@@ -264,6 +264,30 @@ public class PartyTests : IDisposable
         Assert.Equal(("LevelScene", GameMode.Raid, 1), (Loading.nextSceneName, Global.gameMode, Global.GetModeStageID(GameMode.Raid)));
         Assert.Equal((DataManager.instance.UdRaid.uuid, 9011), (Global.stageUUID, DataManager.instance.UdRaid.raidId));
         Assert.Equal(22, (int)user.Data["UdStamina"]["staminaPoint"]);
+    }
+
+    [Fact]
+    public void BossDungeon_RewardOnce_RankingTab_AndEnterStartsTheBoss()
+    {
+        Tap("Grid_Content/Btn_Boss");
+        Tap("Obj_Reward/Btn_Reward");
+        Wait("Boss/RewardBoss");
+        Tap("Popup/OK");
+        Tap("SpecialStage_BossDungeon/Tab_Ranking");
+        Until(() => Shown("Panel_Ranking/ScrollView/Grid/0000000/Label_UserName") != null, "the top 100");
+        Assert.Equal("Party01", Text("0000000/Label_UserName"));
+        Tap("SpecialStage_BossDungeon/Tab_BossList");
+        Tap("Obj_RightInfo_BossList/Btn_Enter");
+        Assert.Equal("0/5", Text("Obj_HeroEnter/Label_Count"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Suppress, 9101), (Loading.nextSceneName, Global.gameMode, Global.bossdungeonListId));
+        Assert.Equal((1, 1, 20), ((int)user.Data["UdBoss"]["playEasyBoss01"], (int)user.Data["UdBoss"]["totalPlayEasyBoss"], (int)user.Data["UdStamina"]["staminaPoint"]));
+        Assert.Equal(2000, (int)user.List("UdMail").OfType<JObject>().Single(m => (string)m["uuid"] == "reward1-" + user.SNo)["mailGold"]);
     }
 
     [Fact]

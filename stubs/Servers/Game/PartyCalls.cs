@@ -1,9 +1,9 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
-// (Quest/*, Formation/*, DailyDungeon/*, Raid/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
+// (Quest/*, Formation/*, DailyDungeon/*, Raid/*, Boss/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
 // clear opens the next quest, stage and zone; a formation upgrade is paid in gold from Data/GdFormationSet.json.
-// The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first); its season reward
-// (Data/GdRankingReward.json, dungeonType 2, by rank) comes by mail, once; a match takes an arena point and faces
-// another kept user (the user itself when alone).
+// The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon by their
+// boss score; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
+// match takes an arena point and faces another kept user (the user itself when alone).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -102,6 +102,37 @@ namespace Servers.Game
                     JObject start = Start(u, (int?)raid["needStamina"] ?? 0);
                     return start == null ? Code("1032") : new JObject { ["UdRaid"] = new JObject { ["uuid"] = start["uuid"], ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["startDate"] = Now() } };
                 }
+                case "Boss/ContentBoss":
+                {
+                    int rank = BossRanking().FindIndex(o => o == u) + 1;
+                    return new JObject { ["UdRaidInfo"] = new JObject { ["id"] = 1, ["bossId"] = 1, ["currentWeek"] = DateTime.Now.ToString("yyyyMMdd") },
+                        ["UdBoss"] = Boss(u).DeepClone(), ["difficultyType"] = 1, ["totalUserCountEasy"] = BossRanking().Count, ["userRankingEasy"] = rank,
+                        ["isReward"] = u.Data["rewarded1"] == null ? "Y" : "N" };
+                }
+                case "Boss/RewardBoss":
+                    return RewardMail(u, 1, BossRanking().FindIndex(o => o == u) + 1);
+                case "Boss/ListTop100Boss":
+                {
+                    JArray top = new JArray(BossRanking().Take(100).Select(o => { JObject row = (JObject)Boss(o).DeepClone(); row["nickname"] = o.Info["nickname"];
+                        row["unitId"] = (Row(o.List("UdUnit"), "unitSeq", (string)o.Info["userDelegateUnit"]) ?? new JObject { ["unitId"] = 0 })["unitId"]; return row; }));
+                    return new JObject { ["listTop100"] = top, ["difficultyType"] = Long(a, "difficultyType") };
+                }
+                case "Boss/StartBoss":
+                {
+                    JObject dungeon = TableRow("GdBossDungeonList", Arg(a, "bossListId"));
+                    if (dungeon == null)
+                        return Code("1001");
+                    JObject start = Start(u, (int?)dungeon["needStamina"] ?? 0);
+                    if (start == null)
+                        return Code("1032");
+                    // the plays of the boss at its place (bossId 1..3) in the difficulty (1 easy, 2 normal, 3 hard)
+                    string level = new[] { "Easy", "Normal", "Hard" }[Math.Max(1, Math.Min(3, (int)Long(a, "difficultyType"))) - 1];
+                    JObject boss = Boss(u);
+                    boss["uuid"] = start["uuid"];
+                    boss["play" + level + "Boss0" + Long(a, "bossId")] = ((int?)boss["play" + level + "Boss0" + Long(a, "bossId")] ?? 0) + 1;
+                    boss["totalPlay" + level + "Boss"] = ((int?)boss["totalPlay" + level + "Boss"] ?? 0) + 1;
+                    return new JObject { ["UdBoss"] = boss.DeepClone() };
+                }
                 case "Arena/ModifyArenaParty":
                 {
                     long[] values = (Arg(a, "party") ?? "").Split('_').Select(v => long.Parse(v)).ToArray();
@@ -117,21 +148,10 @@ namespace Servers.Game
                     JObject own = ranking.Values.First(r => (string)r["sNo"] == u.SNo);
                     return new JObject { ["ArenaRankingMap"] = JObject.FromObject(ranking), ["ArenaFriendRankingMap"] = new JObject(), ["ArenaBeforeRankingMap"] = new JObject(),
                         ["UdArena"] = Arena(u), ["UdParty"] = u.Data["UdArenaParty"] ?? new JObject { ["partyId"] = 6 },
-                        ["userArenaRanking"] = own["rank"], ["userArenaScore"] = own["score"], ["isReward"] = u.Data["arenaRewarded"] == null ? "Y" : "N" };
+                        ["userArenaRanking"] = own["rank"], ["userArenaScore"] = own["score"], ["isReward"] = u.Data["rewarded2"] == null ? "Y" : "N" };
                 }
                 case "Arena/RewardArena":
-                {
-                    if (u.Data["arenaRewarded"] != null)
-                        return Code("1257");
-                    int rank = (int)ArenaRanking().Values.First(r => (string)r["sNo"] == u.SNo)["rank"];
-                    JObject reward = Rows("GdRankingReward").OfType<JObject>().FirstOrDefault(r => (int)r["dungeonType"] == 2 && (int)r["rankValue1"] <= rank && rank <= (int)r["rankValue2"]);
-                    if (reward == null)
-                        return Code("1257");
-                    u.Data["arenaRewarded"] = true;
-                    u.List("UdMail").Add(new JObject { ["uuid"] = "arena-" + u.SNo, ["mailType"] = 1, ["mailSendNickname"] = "GM", ["mailTitle"] = "Arena reward",
-                        ["mailGold"] = reward["reward1count"], ["mailCreateDate"] = Now(), ["mailExpireDate"] = "2099-01-01T00:00:00" });
-                    return new JObject { ["SendMail"] = "Y" };
-                }
+                    return RewardMail(u, 2, (int)ArenaRanking().Values.First(r => (string)r["sNo"] == u.SNo)["rank"]);
                 case "Arena/StartArena":
                 {
                     JObject stamina = (JObject)u.Data["UdStamina"], arena = Arena(u);
@@ -165,6 +185,31 @@ namespace Servers.Game
             return all.Select((o, i) => new JObject { ["Index"] = i, ["sNo"] = o.SNo, ["rank"] = i + 1, ["score"] = (int?)o.Data["arenaScore"] ?? 0,
                 ["nickname"] = o.Info["nickname"], ["delegateUnitId"] = (int?)(Row(o.List("UdUnit"), "unitSeq", (string)o.Info["userDelegateUnit"]) ?? new JObject())["unitId"] ?? 0 })
                 .ToDictionary(r => ((int)r["rank"]).ToString());
+        }
+
+        /// <summary>The kept users by their easy boss score sum, best first.</summary>
+        private List<User> BossRanking()
+        {
+            lock (sync) { return users.Values.OrderByDescending(o => (int?)Boss(o)["sumScoreEasyBoss"] ?? 0).ToList(); }
+        }
+
+        private static JObject Boss(User u)
+        {
+            if (!(u.Data["UdBoss"] is JObject))
+                u.Data["UdBoss"] = new JObject { ["createWeek"] = long.Parse(DateTime.Now.ToString("yyyyMMdd")) };
+            return (JObject)u.Data["UdBoss"];
+        }
+
+        /// <summary>A content's season reward (Data/GdRankingReward.json rows of its dungeonType holding the rank) sent by mail, once.</summary>
+        private JObject RewardMail(User u, int dungeonType, int rank)
+        {
+            JObject reward = Rows("GdRankingReward").OfType<JObject>().FirstOrDefault(r => (int)r["dungeonType"] == dungeonType && (int)r["rankValue1"] <= rank && rank <= (int)r["rankValue2"]);
+            if (reward == null || u.Data["rewarded" + dungeonType] != null)
+                return Code("1257");
+            u.Data["rewarded" + dungeonType] = true;
+            u.List("UdMail").Add(new JObject { ["uuid"] = "reward" + dungeonType + "-" + u.SNo, ["mailType"] = 1, ["mailSendNickname"] = "GM", ["mailTitle"] = "Ranking reward",
+                ["mailGold"] = reward["reward1count"], ["mailCreateDate"] = Now(), ["mailExpireDate"] = "2099-01-01T00:00:00" });
+            return new JObject { ["SendMail"] = "Y" };
         }
 
         private static JObject Arena(User u)
