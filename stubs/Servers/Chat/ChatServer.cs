@@ -33,6 +33,9 @@ namespace Servers.Chat
 
         public int Port { get; private set; }
 
+        /// <summary>Where each message received (its method and sNo) and each kick-out are written, if set.</summary>
+        public TextWriter Log { get; set; }
+
         /// <summary>When cleared, PING is read and left unanswered, as by a server that has hung.</summary>
         public bool AnswerPing { get; set; }
 
@@ -92,6 +95,8 @@ namespace Servers.Chat
                     {
                         break;
                     }
+                    if (Log != null)
+                        Log.WriteLine("chat: {0} {1}", msg.method, msg.sNo);
                     lock (sync) { Answer(session, msg); }
                 }
             }
@@ -152,6 +157,42 @@ namespace Servers.Chat
                     session.channel = null;
                     break;
             }
+        }
+
+        FileSystemWatcher versionWatcher;
+
+        /// <summary>
+        /// When the game server goes into maintenance (its Data/Version.json edited to "state" 1), every chat session is
+        /// closed: KICK_OUT, then logged out, as the client's kick-out popup tells ("chat_session_closed", then quit).
+        /// </summary>
+        public void KickOutOnMaintenance(string gameDataDir)
+        {
+            versionWatcher = new FileSystemWatcher(gameDataDir, "Version.json") { NotifyFilter = NotifyFilters.LastWrite };
+            versionWatcher.Changed += (s, e) =>
+            {
+                try
+                {
+                    if ((int)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(e.FullPath))["state"] != 1)
+                        return;
+                }
+                catch (Exception)
+                {
+                    return; // still being written: the next change event reads it
+                }
+                lock (sync)
+                {
+                    foreach (Session member in sessions.FindAll(m => m.sNo != null))
+                    {
+                        if (Log != null)
+                            Log.WriteLine("chat: KICK_OUT {0} (maintenance)", member.sNo);
+                        Write(member, new ReturnMessage { seq = 0, result = 0, method = Method.KICK_OUT, sNo = member.sNo,
+                                                          currentDate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds });
+                        member.sNo = null;
+                        member.channel = null;
+                    }
+                }
+            };
+            versionWatcher.EnableRaisingEvents = true;
         }
 
         static ReturnMessage Reply(SendMessage msg, int result)
