@@ -291,6 +291,40 @@ public class PartyTests : IDisposable
     }
 
     [Fact]
+    public void Dimension_StageInfoShowsTheEnemies_ItsOwnPartyStartsTheStage()
+    {
+        Tap("Grid_Content/Btn_Dimension");
+        Tap("Dimension/ScrollView/stage_01");
+        Assert.Equal("Rift I", Text("Dimension_StageInfo/Label_StageName"));
+        Assert.Equal("10", Text("Obj_Slot5/Obj_EnemySlot/Label_Level"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Dimension, 1), (Loading.nextSceneName, Global.gameMode, Global.GetModeStageID(GameMode.Dimension)));
+        Assert.Equal((string)user.Data["UdDimension"]["uuid"], Global.stageUUID);
+        Assert.DoesNotContain("Party/ModifyParty", game.Calls);
+        Assert.NotEqual(0L, EvriViaUserSettings.GetParty(EvriViaUserSettings.PARTY_NUMBER_DIMENISON)[0]);
+    }
+
+    [Fact]
+    public void Dimension_ChestOfAClearedStage_PaysItsGoldAndOpensTheNext()
+    {
+        Tap("Grid_Content/Btn_Dimension");
+        Wait("Dimension/ContentDimension");
+        user.Data["UdDimension"]["dimensionId"] = 2;
+        Tap("Dimension/Btn_Close");
+        Tap("Grid_Content/Btn_Dimension");
+        Tap("stage_01/Btn_Treasure");
+        Wait("Dimension/RewardDimension");
+        Until(() => DataManager.instance.UdDimensionInfo.dimensionId == 3, "the next stage");
+
+        Assert.Equal(3400L, (long)user.Info["userGold"]);
+    }
+
+    [Fact]
     public void Start_RefusedWithItsPopup_ForAnEmptyPartyAndForTooLittleStamina()
     {
         OpenQuest("100102");

@@ -1,5 +1,5 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
-// (Quest/*, Formation/*, DailyDungeon/*, Raid/*, Boss/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
+// (Quest/*, Formation/*, DailyDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
 // clear opens the next quest, stage and zone; a formation upgrade is paid in gold from Data/GdFormationSet.json.
 // The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon by their
 // boss score; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
@@ -133,6 +133,32 @@ namespace Servers.Game
                     boss["totalPlay" + level + "Boss"] = ((int?)boss["totalPlay" + level + "Boss"] ?? 0) + 1;
                     return new JObject { ["UdBoss"] = boss.DeepClone() };
                 }
+                case "Dimension/ContentDimension":
+                    return new JObject { ["UdDimension"] = Dimension(u).DeepClone(), ["IsReset"] = "N", ["remainCreateTime"] = 86400 };
+                case "Dimension/StartDimension":
+                {
+                    JObject dimension = Dimension(u), stage = TableRow("GdDimension", (string)dimension["dimensionId"]);
+                    if ((int)stage["stageType"] != 1)
+                        return Code("1103");
+                    JObject start = Start(u, (int?)stage["needStamina"] ?? 0);
+                    if (start == null)
+                        return Code("1032");
+                    dimension["uuid"] = start["uuid"];
+                    dimension["startDate"] = Now();
+                    return new JObject { ["UdDimension"] = dimension.DeepClone() };
+                }
+                case "Dimension/RewardDimension":
+                {
+                    // the chest of a cleared stage: its gold, and the next stage opened
+                    JObject dimension = Dimension(u), chest = TableRow("GdDimension", (string)dimension["dimensionId"]);
+                    if ((int)chest["stageType"] != 2)
+                        return Code("1103");
+                    JObject stage = (JObject)Rows("GdDimension").First(r => (int)r["nextStageId"] == (int)chest["id"]);
+                    long gold = (long?)stage["rewardGold"] ?? 0;
+                    AddGold(u.Info, gold);
+                    dimension["dimensionId"] = (int)chest["nextStageId"] == 0 ? 1 : (int)chest["nextStageId"];
+                    return new JObject { ["UdDimension"] = dimension.DeepClone(), ["rewardUserGold"] = gold, ["rewardItem"] = new JObject(), ["SendMail"] = "N" };
+                }
                 case "Arena/ModifyArenaParty":
                 {
                     long[] values = (Arg(a, "party") ?? "").Split('_').Select(v => long.Parse(v)).ToArray();
@@ -210,6 +236,19 @@ namespace Servers.Game
             u.List("UdMail").Add(new JObject { ["uuid"] = "reward" + dungeonType + "-" + u.SNo, ["mailType"] = 1, ["mailSendNickname"] = "GM", ["mailTitle"] = "Ranking reward",
                 ["mailGold"] = reward["reward1count"], ["mailCreateDate"] = Now(), ["mailExpireDate"] = "2099-01-01T00:00:00" });
             return new JObject { ["SendMail"] = "Y" };
+        }
+
+        /// <summary>The user's dimension: its stage (Data/GdDimension.json, from 1) and the five enemies of unit list 1, all alive at first.</summary>
+        private static JObject Dimension(User u)
+        {
+            if (!(u.Data["UdDimension"] is JObject))
+            {
+                JObject dimension = new JObject { ["dimensionId"] = 1, ["unitId"] = 1, ["createDate"] = Now() };
+                for (int i = 1; i <= 5; i++)
+                    dimension["unit" + i + "IsAlive"] = "Y";
+                u.Data["UdDimension"] = dimension;
+            }
+            return (JObject)u.Data["UdDimension"];
         }
 
         private static JObject Arena(User u)
