@@ -1,8 +1,10 @@
 // Stands in for the asset-bundle CDN (the peer of 005's EvriViaResourceManager downloads): HTTP GET on
 // 127.0.0.1:PORT of /{abRev}/Android/versions.txt (this folder's versions.txt, whatever the revision) and of
-// /{abRev}/Android/{bundle}.bin for each bundle it lists, answered with a blank placeholder (no assets).
+// /{abRev}/Android/{bundle}.bin for each bundle it lists, answered with a zip of the files in Bundles/{bundle}/ (the
+// bundle's text assets and views, under their asset names) where that folder exists, else a blank placeholder (no assets).
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -36,6 +38,21 @@ namespace Servers.Cdn
             try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
         }
 
+        /// <summary>The zip of the files under Bundles/{name}/, or null when the bundle has no such folder.</summary>
+        private static byte[] Bundle(string name)
+        {
+            string dir = Path.Combine(Path.GetDirectoryName(ServerFiles.Find("Cdn/versions.txt")), "Bundles", name);
+            if (!Directory.Exists(dir)) return null;
+            using (MemoryStream m = new MemoryStream())
+            {
+                using (ZipArchive zip = new ZipArchive(m, ZipArchiveMode.Create, true))
+                    foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                        using (Stream e = zip.CreateEntry(file.Substring(dir.Length + 1).Replace('\\', '/')).Open())
+                            e.Write(File.ReadAllBytes(file), 0, (int)new FileInfo(file).Length);
+                return m.ToArray();
+            }
+        }
+
         private void Serve()
         {
             while (listener.IsListening)
@@ -53,7 +70,7 @@ namespace Servers.Cdn
                         if (parts[2] == "versions.txt")
                             body = Encoding.UTF8.GetBytes(versions);
                         else if (parts[2].EndsWith(".bin") && JObject.Parse(versions)["dict"][parts[2].Substring(0, parts[2].Length - 4)] != null)
-                            body = Placeholder;
+                            body = Bundle(parts[2].Substring(0, parts[2].Length - 4)) ?? Placeholder;
                     }
                     context.Response.StatusCode = body == null ? 404 : 200;
                     body = body ?? new byte[0];

@@ -116,6 +116,8 @@ namespace UnityEngine
         public AnimationCullingType cullingType { get; set; }
 
         public AnimationState this[string name] { get { return GetState(name); } }
+        // The inspector's clip list (Unity's serialized m_Animations), as a view sets it: each clip under its name.
+        AnimationClip[] m_Animations { set { foreach (var c in value) AddClip(c, c.name); } }
         AnimationState GetState(string name) { return m_States.FirstOrDefault(s => s.name == name); }
 
         public void AddClip(AnimationClip clip, string newName)

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.WWW, WWWForm, AssetBundle, AssetBundleRequest and Caching (Unity engine web requests and
 // asset bundles). WWW fetches file:// URLs and http(s):// URLs for real (System.Net), GET or POST; coroutines can yield
-// on it. Asset bundles are blank placeholders: a downloaded or opened bundle holds nothing, so every load finds nothing.
+// on it. A downloaded or opened asset bundle holds the assets of the zip it is (see AssetBundle), else nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -146,14 +146,14 @@ namespace UnityEngine
         }
         public Dictionary<string, string> responseHeaders { get { lock (m_Lock) return m_Done ? m_Headers : new Dictionary<string, string>(); } }
 
-        // The downloaded bundle is a blank placeholder (named after the URL's file) that holds nothing.
+        // The downloaded bundle (named after the URL's file), holding what its bytes hold.
         public AssetBundle assetBundle
         {
             get
             {
                 CheckDone();
                 if (m_Error != null) return null;
-                if (m_Bundle == null) m_Bundle = new AssetBundle(Path.GetFileNameWithoutExtension(url.Split('?')[0]));
+                if (m_Bundle == null) m_Bundle = new AssetBundle(Path.GetFileNameWithoutExtension(url.Split('?')[0]), m_Bytes);
                 return m_Bundle;
             }
         }
@@ -218,24 +218,46 @@ namespace UnityEngine
 
     public class AssetBundleRequest : AsyncOperation
     {
-        public Object asset { get { return null; } }
+        internal Object _asset;
+        public Object asset { get { return _asset; } }
     }
 
-    // Blank placeholder: holds no assets.
+    // A bundle is the zip of its assets' files the CDN stand-in serves (text assets, and .prefab.json views built as
+    // Resources builds them), found by asset name or path without extension; any other bundle is blank.
     public class AssetBundle : Object
     {
-        internal AssetBundle(string name) { this.name = name ?? ""; }
+        readonly Dictionary<string, byte[]> m_Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+        internal AssetBundle(string name, byte[] bytes = null)
+        {
+            this.name = name ?? "";
+            if (bytes == null || bytes.Length < 4 || bytes[0] != 'P' || bytes[1] != 'K') return;
+            using (var zip = new System.IO.Compression.ZipArchive(new MemoryStream(bytes)))
+                foreach (var e in zip.Entries)
+                    using (var s = e.Open()) using (var m = new MemoryStream()) { s.CopyTo(m); m_Files[e.FullName] = m.ToArray(); }
+        }
 
         public static AssetBundle LoadFromFile(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-            return new AssetBundle(Path.GetFileNameWithoutExtension(path));
+            return new AssetBundle(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(path));
         }
-        public string[] GetAllAssetNames() { return new string[0]; }
-        public T LoadAsset<T>(string name) where T : Object { return null; }
-        public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-        public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest(); r.Complete(); return r; }
+        public string[] GetAllAssetNames() { return m_Files.Keys.ToArray(); }
+        public T LoadAsset<T>(string name) where T : Object { return Load(name, typeof(T)) as T; }
+        public T[] LoadAllAssets<T>() where T : Object { return m_Files.Keys.Select(k => Load(k, typeof(T)) as T).Where(a => a != null).ToArray(); }
+        public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest { _asset = Load(name, typeof(Object)) }; r.Complete(); return r; }
         public void Unload(bool unloadAllLoadedObjects) { DestroyImmediate(this); }
+
+        Object Load(string name, Type type)
+        {
+            var key = m_Files.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase) || string.Equals(Resources.StripExt(k), name, StringComparison.OrdinalIgnoreCase));
+            if (key == null) return null;
+            Object asset;
+            if (!m_Loaded.TryGetValue(key, out asset)) m_Loaded[key] = asset = Resources.FromBytes(m_Files[key], key, type);
+            if (asset is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+            return type.IsInstanceOfType(asset) ? asset : null;
+        }
     }
 
     public static class Caching
