@@ -77,12 +77,14 @@ static class Program
         });
         Action battle = () =>
         {
-            Make("UI Root", "UIRoot");
+            var uiRoot = Make("UI Root", "UIRoot");
+            // the UI camera (the HUDs place themselves through UICamera.list[0])
+            if (uiRoot != null) new GameObject("Camera", typeof(Camera), typeof(UICamera)).transform.SetParent(uiRoot.transform, false);
             var cam = Make("Main Camera", "UnityEngine.Camera");
             if (cam != null) cam.gameObject.tag = "MainCamera";
             Make("EvriViaController", "EvriViaController");
         };
-        EngineLoop.RegisterScene("TutorialBattle", battle);
+        EngineLoop.RegisterScene("TutorialBattle", () => { battle(); TutorialHelper(); });
         // every stage: SceneManager.NextScene sends each to LevelScene through Loading
         EngineLoop.RegisterScene("LevelScene", battle);
         // the prologue, loaded additively during a new user's first download (EvriViaLoginUI._PrologueStart)
@@ -181,6 +183,38 @@ static class Program
             return null;
         }
         return new GameObject(objectName).AddComponent(type);
+    }
+
+    /// <summary>The tutorial battle's scene helper (EvriViaModeTutorial_Helper): the heroes' (h*) and enemies' (e*) marks,
+    /// the sphere under its own parent, the camera rigs ani1-ani4 with the clips the steps play, the scene animators.</summary>
+    static void TutorialHelper()
+    {
+        var helper = Make("TutorialHelper", "EvriViaModeTutorial_Helper");
+        if (helper == null) return;
+        var sphereRoot = new GameObject("SphereRoot");
+        sphereRoot.transform.SetParent(helper.transform, false);
+        foreach (var f in helper.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            var z = f.Name.StartsWith("e") ? 4f : -4f;
+            if (f.FieldType.IsArray && f.FieldType.GetElementType() == typeof(Transform))
+                f.SetValue(helper, Enumerable.Range(0, 5).Select(i => Mark(helper, f.Name + "_" + i, new Vector3(i * 1.5f - 3f, 0f, z + i * 0.5f))).ToArray());
+            else if (f.FieldType == typeof(Transform)) f.SetValue(helper, Mark(helper, f.Name, new Vector3(0f, 0f, z + 4f)));
+            else if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) Blank(helper, f.Name);
+        }
+        ((GameObject)helper.GetType().GetField("sphere").GetValue(helper)).transform.SetParent(sphereRoot.transform, false);
+        foreach (var rig in new[] { "ani1:01", "ani2:02", "ani3:03_01", "ani4:03_02" })
+        {
+            var parts = rig.Split(':');
+            ((GameObject)helper.GetType().GetField(parts[0]).GetValue(helper)).AddComponent<Animation>().AddClip(new AnimationClip { name = parts[1] }, parts[1]);
+        }
+    }
+
+    static Transform Mark(Component owner, string name, Vector3 position)
+    {
+        var mark = new GameObject(name).transform;
+        mark.SetParent(owner.transform, false);
+        mark.localPosition = position;
+        return mark;
     }
 
     /// <summary>Sets an array inspector field of a component to an empty array.</summary>
