@@ -115,7 +115,8 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            return InChildren(type, includeInactive).FirstOrDefault();
+            // the object itself is searched whether it is active or not, as Unity does
+            return Live(type).FirstOrDefault() ?? _transform._children.ToArray().SelectMany(c => c.gameObject.InChildren(type, includeInactive)).FirstOrDefault();
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return InChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
