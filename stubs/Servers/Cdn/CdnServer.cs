@@ -1,10 +1,9 @@
 // Stands in for the asset-bundle CDN (the peer of 005's EvriViaResourceManager downloads): HTTP GET on
 // 127.0.0.1:PORT of /{abRev}/Android/versions.txt (this folder's versions.txt, whatever the revision) and of
-// /{abRev}/Android/{bundle}.bin for each bundle it lists, answered with a zip of the files in Bundles/{bundle}/ (the
-// bundle's text assets and views, under their asset names) where that folder exists, else a blank placeholder (no assets).
+// /{abRev}/Android/{bundle}.bin for each bundle it lists, answered with a blank placeholder (no assets), or, for a
+// bundle that holds data a job reads (a folder Cdn/Bundles/{bundle}), a JSON object of its files' texts by asset name.
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -33,24 +32,21 @@ namespace Servers.Cdn
             return server;
         }
 
+        /// <summary>The files of Cdn/Bundles/{name} as {"asset path": "text"}, or null for a blank bundle.</summary>
+        static byte[] Bundle(string name)
+        {
+            string dir = Path.Combine(ServerFiles.Find("Cdn/Bundles"), name);
+            if (!Directory.Exists(dir))
+                return null;
+            JObject assets = new JObject();
+            foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                assets[file.Substring(dir.Length + 1).Replace('\\', '/')] = File.ReadAllText(file);
+            return Encoding.UTF8.GetBytes(assets.ToString());
+        }
+
         public void Dispose()
         {
             try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
-        }
-
-        /// <summary>The zip of the files under Bundles/{name}/, or null when the bundle has no such folder.</summary>
-        private static byte[] Bundle(string name)
-        {
-            string dir = Path.Combine(Path.GetDirectoryName(ServerFiles.Find("Cdn/versions.txt")), "Bundles", name);
-            if (!Directory.Exists(dir)) return null;
-            using (MemoryStream m = new MemoryStream())
-            {
-                using (ZipArchive zip = new ZipArchive(m, ZipArchiveMode.Create, true))
-                    foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
-                        using (Stream e = zip.CreateEntry(file.Substring(dir.Length + 1).Replace('\\', '/')).Open())
-                            e.Write(File.ReadAllBytes(file), 0, (int)new FileInfo(file).Length);
-                return m.ToArray();
-            }
         }
 
         private void Serve()

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.WWW, WWWForm, AssetBundle, AssetBundleRequest and Caching (Unity engine web requests and
 // asset bundles). WWW fetches file:// URLs and http(s):// URLs for real (System.Net), GET or POST; coroutines can yield
-// on it. A downloaded or opened asset bundle holds the assets of the zip it is (see AssetBundle), else nothing.
+// on it. A downloaded bundle holds the assets its body lists as a JSON object {"asset path": "text"} (text assets, and
+// views as .prefab.json, see Resources.cs); any other bundle is a blank placeholder that holds nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -146,7 +147,7 @@ namespace UnityEngine
         }
         public Dictionary<string, string> responseHeaders { get { lock (m_Lock) return m_Done ? m_Headers : new Dictionary<string, string>(); } }
 
-        // The downloaded bundle (named after the URL's file), holding what its bytes hold.
+        // The downloaded bundle (named after the URL's file) holds the assets its body lists, if any.
         public AssetBundle assetBundle
         {
             get
@@ -222,20 +223,15 @@ namespace UnityEngine
         public Object asset { get { return _asset; } }
     }
 
-    // A bundle is the zip of its assets' files the CDN stand-in serves (text assets, and .prefab.json views built as
-    // Resources builds them), found by asset name or path without extension; any other bundle is blank.
+    // Holds the assets a downloaded body lists ({"asset path": "text"}); a blank placeholder holds none.
     public class AssetBundle : Object
     {
-        readonly Dictionary<string, byte[]> m_Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
-        readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
-
-        internal AssetBundle(string name, byte[] bytes = null)
+        readonly Dictionary<string, string> m_Assets = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        internal AssetBundle(string name, byte[] body = null)
         {
             this.name = name ?? "";
-            if (bytes == null || bytes.Length < 4 || bytes[0] != 'P' || bytes[1] != 'K') return;
-            using (var zip = new System.IO.Compression.ZipArchive(new MemoryStream(bytes)))
-                foreach (var e in zip.Entries)
-                    using (var s = e.Open()) using (var m = new MemoryStream()) { s.CopyTo(m); m_Files[e.FullName] = m.ToArray(); }
+            if (body != null && body.Length > 0 && body[0] == '{')
+                foreach (var p in Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(body))) m_Assets[p.Key] = (string)p.Value;
         }
 
         public static AssetBundle LoadFromFile(string path)
@@ -243,21 +239,15 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
             return new AssetBundle(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(path));
         }
-        public string[] GetAllAssetNames() { return m_Files.Keys.ToArray(); }
-        public T LoadAsset<T>(string name) where T : Object { return Load(name, typeof(T)) as T; }
-        public T[] LoadAllAssets<T>() where T : Object { return m_Files.Keys.Select(k => Load(k, typeof(T)) as T).Where(a => a != null).ToArray(); }
-        public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest { _asset = Load(name, typeof(Object)) }; r.Complete(); return r; }
-        public void Unload(bool unloadAllLoadedObjects) { DestroyImmediate(this); }
-
-        Object Load(string name, Type type)
+        public string[] GetAllAssetNames() { return m_Assets.Keys.ToArray(); }
+        public T LoadAsset<T>(string name) where T : Object
         {
-            var key = m_Files.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase) || string.Equals(Resources.StripExt(k), name, StringComparison.OrdinalIgnoreCase));
-            if (key == null) return null;
-            Object asset;
-            if (!m_Loaded.TryGetValue(key, out asset)) m_Loaded[key] = asset = Resources.FromBytes(m_Files[key], key, type);
-            if (asset is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
-            return type.IsInstanceOfType(asset) ? asset : null;
+            var file = m_Assets.Keys.FirstOrDefault(k => string.Equals(Resources.StripExt(k), name, StringComparison.OrdinalIgnoreCase));
+            return file == null ? null : Resources.FromText(file, m_Assets[file], typeof(T)) as T;
         }
+        public T[] LoadAllAssets<T>() where T : Object { return m_Assets.Keys.Select(k => Resources.FromText(k, m_Assets[k], typeof(T)) as T).Where(a => a != null).ToArray(); }
+        public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest { _asset = LoadAsset<Object>(name) }; r.Complete(); return r; }
+        public void Unload(bool unloadAllLoadedObjects) { DestroyImmediate(this); }
     }
 
     public static class Caching
