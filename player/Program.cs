@@ -78,6 +78,14 @@ static class Program
             if (cam != null) cam.gameObject.tag = "MainCamera";
             Make("EvriViaController", "EvriViaController");
         });
+        EngineLoop.RegisterScene("CameraAnimTest", () =>
+        {
+            var root = Make("UI Root", "UIRoot");
+            var cam = Make("Main Camera", "UnityEngine.Camera");
+            if (cam != null) cam.gameObject.tag = "MainCamera";
+            Make("CameraAnimTest", "CameraAnimTest");
+            if (root != null) NGUITools.AddChild(root.gameObject, Resources.Load<GameObject>("UI/CameraAnim/CameraAnimTools"));
+        });
         EngineLoop.RegisterScene("Town", () =>
         {
             var root = Make("UI Root", "UIRoot");
