@@ -139,8 +139,9 @@ namespace Servers.Game
             {
                 int eq = pair.IndexOf('=');
                 string key = eq < 0 ? pair : pair.Substring(0, eq);
-                if (!args.ContainsKey(key))
-                    args[key] = eq < 0 ? "" : Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
+                string value = eq < 0 ? "" : Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
+                // a key repeated (StartDimension's unitSeq, ClearedDimension's unitInfo) gives its values joined by '&'
+                args[key] = args.ContainsKey(key) ? args[key] + "&" + value : value;
             }
             return args;
         }

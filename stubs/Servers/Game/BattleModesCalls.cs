@@ -1,0 +1,290 @@
+// Stands in for the game server (see GameServer.cs): the battle modes other than the quest: event dungeon, daily
+// dungeon, raid, boss dungeon (Suppress), intrusion, dimension and arena: each start (stamina taken, a battle uuid
+// handed out), clear or fail (rewards from the mode's table row, the kept state moved on) and end call.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Servers.Game
+{
+    public partial class GameServer
+    {
+        private const int ArenaWinScore = 10, ArenaLoseScore = 5;
+
+        private JObject ApplyBattleModesCalls(string api, User u, Dictionary<string, string> a)
+        {
+            switch (api)
+            {
+                case "EventDungeon/StartEventDungeon":
+                {
+                    JObject quest = TableRow("GdQuest", Arg(a, "dungeonId"));
+                    JObject refused = quest == null ? Code("1101") : TakeStamina(u, quest);
+                    if (refused != null)
+                        return refused;
+                    JObject played = Battle(u, "UdEventDungeon", new JObject { ["scheduleId"] = Long(a, "scheduleId"), ["dungeonId"] = Long(a, "dungeonId"), ["sNo"] = u.SNo });
+                    return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = played["uuid"], ["questId"] = Long(a, "dungeonId") }), ["UdEventDungeon"] = played };
+                }
+                case "EventDungeon/ClearedEventDungeon":
+                {
+                    JObject played = Ended(u, "UdEventDungeon", Arg(a, "uuid"));
+                    if (played == null)
+                        return Code("1053");
+                    played["clearCount"] = ((int?)played["clearCount"] ?? 0) + 1;
+                    JObject answer = Rewards(u, TableRow("GdQuest", Arg(a, "dungeonId")));
+                    answer["UdEventDungeon"] = new JArray(played.DeepClone());
+                    return answer;
+                }
+                case "EventDungeon/FailedEventDungeon":
+                    return Ended(u, "UdEventDungeon", Arg(a, "uuid")) == null ? Code("1053") : new JObject { ["ContinueDia"] = 0 };
+
+                case "DailyDungeon/StartDailyDungeon2":
+                {
+                    JObject dungeon = TableRow("GdDailyDungeon", Arg(a, "dungeonId"));
+                    JObject refused = dungeon == null ? Code("1101") : TakeStamina(u, dungeon);
+                    if (refused != null)
+                        return refused;
+                    JObject played = Battle(u, "UdDailyDungeonSchedule", new JObject { ["dungeonId"] = dungeon["id"], ["dungeonType"] = dungeon["dayType"], ["playDate"] = DateTime.Now.ToString("yyyyMMdd"), ["sNo"] = u.SNo });
+                    played["playCount"] = u.List("UdDailyDungeonSchedule").Count(r => (string)r["playDate"] == (string)played["playDate"]);
+                    return new JObject { ["UdDailyDungeonSchedule"] = played, ["spendItemCount"] = 0 };
+                }
+                case "DailyDungeon/ClearedDailyDungeon2":
+                    return Ended(u, "UdDailyDungeonSchedule", Arg(a, "uuid")) == null ? Code("1053") : Rewards(u, TableRow("GdDailyDungeon", Arg(a, "dungeonId")));
+                case "DailyDungeon/FailedDailyDungeon2":
+                    return Ended(u, "UdDailyDungeonSchedule", Arg(a, "uuid")) == null ? Code("1053") : new JObject();
+
+                case "Raid/StartRaid":
+                {
+                    JObject raid = TableRow("GdRaidDungeonList", Arg(a, "raidListId"));
+                    JObject refused = raid == null ? Code("1101") : TakeStamina(u, raid);
+                    if (refused != null)
+                        return refused;
+                    return new JObject { ["UdRaid"] = Battle(u, "UdRaid", new JObject { ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["listUnitId"] = Arg(a, "unitSeq"), ["sno"] = u.SNo }) };
+                }
+                case "Raid/ClearedRaid":
+                {
+                    JObject played = Ended(u, "UdRaid", Arg(a, "uuid"));
+                    if (played == null)
+                        return Code("1053");
+                    JObject answer = Rewards(u, TableRow("GdRaidDungeonList", (string)played["raidListId"]));
+                    answer["UdRaid"] = played;
+                    return answer;
+                }
+                case "Raid/FailedRaid":
+                    return Ended(u, "UdRaid", Arg(a, "uuid")) == null ? Code("1053") : new JObject();
+
+                case "Boss/StartBoss":
+                {
+                    JObject boss = TableRow("GdBossDungeonList", Arg(a, "bossListId"));
+                    JObject refused = boss == null ? Code("1101") : TakeStamina(u, boss);
+                    if (refused != null)
+                        return refused;
+                    JObject state = BossState(u);
+                    state["uuid"] = Guid.NewGuid().ToString("N");
+                    state["boss"] = Difficulty((int)Long(a, "difficultyType")) + "Boss0" + Long(a, "bossId");
+                    state["play" + state["boss"]] = ((int?)state["play" + state["boss"]] ?? 0) + 1;
+                    state["totalPlay" + Difficulty((int)Long(a, "difficultyType")) + "Boss"] = ((int?)state["totalPlay" + Difficulty((int)Long(a, "difficultyType")) + "Boss"] ?? 0) + 1;
+                    return new JObject { ["UdBoss"] = state.DeepClone() };
+                }
+                case "Boss/EndBoss":
+                {
+                    // the score is the damage dealt: the best one of each boss and their sum are kept
+                    JObject state = BossState(u);
+                    if ((string)state["uuid"] != Arg(a, "uuid"))
+                        return Code("1053");
+                    string boss = (string)state["boss"], difficulty = boss.Substring(0, boss.Length - 6);
+                    state["maxScore" + boss] = Math.Max((int?)state["maxScore" + boss] ?? 0, (int)Long(a, "score"));
+                    state["sumScore" + difficulty + "Boss"] = Enumerable.Range(1, 3).Sum(i => (int?)state["maxScore" + difficulty + "Boss0" + i] ?? 0);
+                    state["uuid"] = null;
+                    return new JObject { ["UdBoss"] = state.DeepClone() };
+                }
+
+                case "Intrusion/StartIntrusion":
+                {
+                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    if (intrusion == null || (int)intrusion["currentHp"] <= 0)
+                        return Code("1101");
+                    JObject member = new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = u.SNo, ["score"] = 0, ["battleUuid"] = Guid.NewGuid().ToString("N"), ["startDate"] = Now() };
+                    u.List("UdIntrusionMember").Add(member);
+                    return new JObject { ["UdIntrusion"] = intrusion.DeepClone(), ["UdIntrusionMember"] = member.DeepClone() };
+                }
+                case "Intrusion/EndIntrusion":
+                {
+                    // the damage dealt comes off the boss's shared HP; at 0 the intrusion is cleared
+                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    JObject member = Row(u.List("UdIntrusionMember"), "battleUuid", Arg(a, "battleUuid"));
+                    if (intrusion == null || member == null)
+                        return Code("1053");
+                    int damage = (int)Math.Min(Long(a, "damageScore"), (int)intrusion["currentHp"]);
+                    member["score"] = (int)member["score"] + damage;
+                    intrusion["currentHp"] = (int)intrusion["currentHp"] - damage;
+                    intrusion["isClear"] = (int)intrusion["currentHp"] == 0 ? "Y" : "N";
+                    JObject answer = Rewards(u, null);
+                    answer["UdIntrusion"] = intrusion.DeepClone();
+                    answer["UdIntrusionMember"] = new JArray(u.List("UdIntrusionMember").Where(m => (string)m["uuid"] == (string)intrusion["uuid"]).Select(m => m.DeepClone()));
+                    return answer;
+                }
+
+                case "Dimension/StartDimension":
+                {
+                    JObject dimension = u.Data["UdDimension"] as JObject;
+                    if (dimension == null)
+                        return Code("1103");
+                    JObject refused = TakeStamina(u, TableRow("GdDimension", (string)dimension["dimensionId"]));
+                    if (refused != null)
+                        return refused;
+                    dimension["uuid"] = Guid.NewGuid().ToString("N");
+                    dimension["startDate"] = Now();
+                    return new JObject { ["UdDimension"] = dimension.DeepClone() };
+                }
+                case "Dimension/ClearedDimension":
+                case "Dimension/FailedDimension":
+                {
+                    // unitInfo: seq_alive_hp_mp per unit: the user's units on a clear, the enemy's five slots on a loss
+                    JObject dimension = u.Data["UdDimension"] as JObject;
+                    if (dimension == null || (string)dimension["uuid"] != Arg(a, "uuid"))
+                        return Code("1103");
+                    foreach (string[] info in (Arg(a, "unitInfo") ?? "").Split('&').Select(s => s.Split('_')).Where(s => s.Length == 4))
+                    {
+                        if (api == "Dimension/FailedDimension")
+                        {
+                            dimension["unit" + info[0] + "IsAlive"] = info[1];
+                            dimension["unit" + info[0] + "Hp"] = int.Parse(info[2]);
+                            dimension["unit" + info[0] + "Mp"] = int.Parse(info[3]);
+                            continue;
+                        }
+                        JObject unit = Row(u.List("UdDimensionUnit"), "unitSeq", info[0]);
+                        if (unit == null)
+                            u.List("UdDimensionUnit").Add(unit = new JObject { ["unitSeq"] = long.Parse(info[0]) });
+                        unit["isAlive"] = info[1];
+                        unit["unitHp"] = int.Parse(info[2]);
+                        unit["unitMp"] = int.Parse(info[3]);
+                    }
+                    if (api == "Dimension/ClearedDimension")
+                        dimension["index"] = ((int?)dimension["index"] ?? 0) + 1;
+                    dimension["uuid"] = null;
+                    return new JObject { ["UdDimension"] = dimension.DeepClone(), ["UdDimensionUnit"] = u.List("UdDimensionUnit").DeepClone() };
+                }
+
+                case "Arena/StartArena":
+                {
+                    // the opponent is another kept user with an arena party (else a party of theirs)
+                    User target;
+                    lock (sync) { target = users.Values.Where(o => o != u && ArenaParty(o) != null).OrderBy(o => random.Next()).FirstOrDefault(); }
+                    if (target == null)
+                        return Code("1101");
+                    JObject stamina = (JObject)u.Data["UdStamina"];
+                    if ((long)stamina["arenaPoint"] < 1)
+                        return Code("1032");
+                    stamina["arenaPoint"] = (long)stamina["arenaPoint"] - 1;
+                    JObject arena = ArenaState(u);
+                    arena["uuid"] = Guid.NewGuid().ToString("N");
+                    arena["targetSNo"] = target.SNo;
+                    arena["startDate"] = Now();
+                    JObject party = ArenaParty(target);
+                    long[] seqs = Enumerable.Range(1, 5).Select(i => (long?)party["unitSeq0" + i] ?? 0).ToArray();
+                    JObject delegateUnit = Row(target.List("UdUnit"), "unitSeq", (string)target.Info["userDelegateUnit"]) ?? (JObject)target.List("UdUnit").FirstOrDefault();
+                    return new JObject {
+                        ["UdArena"] = arena.DeepClone(), ["targetSNo"] = target.SNo, ["targetNickname"] = target.Info["nickname"],
+                        ["targetScore"] = ArenaState(target)["score"], ["targetRanking"] = 0, ["targetLeaderUnit"] = target.Info["userLeaderUnit"],
+                        ["targetDelegateUnit"] = delegateUnit, ["targetParty"] = party.DeepClone(),
+                        ["targetFormation"] = target.List("UdFormation").FirstOrDefault(f => (long)f["formationId"] == ((long?)party["formationId"] ?? 0)) ?? target.List("UdFormation").FirstOrDefault(),
+                        ["targetUnitList"] = new JArray(target.List("UdUnit").Where(r => seqs.Contains((long)r["unitSeq"])).Select(r => r.DeepClone())),
+                        ["targetEquipList"] = new JArray(target.List("UdEquip").Where(r => seqs.Contains((long?)r["unitSeq"] ?? 0)).Select(r => r.DeepClone())),
+                        ["targetTownList"] = target.List("UdTown").DeepClone(), ["targetTownStructureList"] = target.List("UdTownStructure").DeepClone() };
+                }
+                case "Arena/ClearedArena":
+                case "Arena/FailedArena":
+                {
+                    JObject arena = ArenaState(u);
+                    if ((string)arena["uuid"] != Arg(a, "uuid"))
+                        return Code("1053");
+                    bool won = api == "Arena/ClearedArena";
+                    int before = (int)arena["score"];
+                    arena[won ? "winCount" : "loseCount"] = (int)arena[won ? "winCount" : "loseCount"] + 1;
+                    arena["score"] = Math.Max(0, before + (won ? ArenaWinScore : -ArenaLoseScore));
+                    arena["uuid"] = null;
+                    return new JObject { ["UdArena"] = arena.DeepClone(), ["userArenaScore"] = arena["score"], ["userArenaRanking"] = 0,
+                        [won ? "appendArenaScore" : "spendArenaScore"] = Math.Abs((int)arena["score"] - before) };
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The row of a game table with that id, or null.</summary>
+        private JObject TableRow(string table, string id)
+        {
+            return Row(Rows(table), "id", id);
+        }
+
+        /// <summary>Takes the row's needStamina from the user; null when taken, else the refusal (1032: too little).</summary>
+        private static JObject TakeStamina(User u, JObject row)
+        {
+            JObject stamina = (JObject)u.Data["UdStamina"];
+            long need = row == null ? 0 : (long?)row["needStamina"] ?? 0;
+            if ((long)stamina["staminaPoint"] < need)
+                return Code("1032");
+            stamina["staminaPoint"] = (long)stamina["staminaPoint"] - need;
+            return null;
+        }
+
+        /// <summary>A battle under way: the row kept in the user's list of that type with a new uuid.</summary>
+        private static JObject Battle(User u, string type, JObject row)
+        {
+            row["uuid"] = Guid.NewGuid().ToString("N");
+            row["startDate"] = Now();
+            u.List(type).Add(row);
+            return row;
+        }
+
+        /// <summary>The battle of that uuid, ended (so it cannot be ended twice); null when there is none under way.</summary>
+        private static JObject Ended(User u, string type, string uuid)
+        {
+            JObject row = Row(u.List(type), "uuid", uuid);
+            if (row == null || row["ended"] != null)
+                return null;
+            row["ended"] = true;
+            return row;
+        }
+
+        /// <summary>A clear's rewards from the mode's row (rewardGold, rewardRankExp, rewardUnitExp), given to the user and
+        /// the party's units, in the fields of ClearedQuestResult.</summary>
+        private JObject Rewards(User u, JObject row)
+        {
+            long gold = row == null ? 0 : (long?)row["rewardGold"] ?? 0;
+            JObject user = u.Info;
+            AddGold(user, gold);
+            user["userExp"] = (long)user["userExp"] + (row == null ? 0 : (long?)row["rewardRankExp"] ?? 0);
+            long unitExp = row == null ? 0 : (long?)row["rewardUnitExp"] ?? 0;
+            foreach (JObject unit in u.List("UdUnit"))
+                unit["unitExp"] = ((long?)unit["unitExp"] ?? 0) + unitExp;
+            return new JObject { ["appendGold"] = gold, ["rewardUserGold"] = gold, ["UdUnit"] = u.List("UdUnit").DeepClone(),
+                ["RandomBox"] = new JObject { ["RandomBoxType"] = 0 }, ["rewardItem"] = new JObject(), ["rewardEquip"] = new JObject(), ["rewardScroll"] = new JObject() };
+        }
+
+        private static JObject BossState(User u)
+        {
+            if (!(u.Data["UdBoss"] is JObject))
+                u.Data["UdBoss"] = new JObject { ["createWeek"] = 1 };
+            return (JObject)u.Data["UdBoss"];
+        }
+
+        /// <summary>Easy, Normal or Hard, as UdBoss names its counters, from a difficultyType (1-3).</summary>
+        private static string Difficulty(int difficultyType)
+        {
+            return new[] { "Easy", "Normal", "Hard" }[Math.Max(0, Math.Min(2, difficultyType - 1))];
+        }
+
+        private static JObject ArenaState(User u)
+        {
+            if (!(u.Data["UdArena"] is JObject))
+                u.Data["UdArena"] = new JObject { ["sNo"] = u.SNo, ["winCount"] = 0, ["loseCount"] = 0, ["score"] = 1000 };
+            return (JObject)u.Data["UdArena"];
+        }
+
+        private static JObject ArenaParty(User u)
+        {
+            return (u.Data["UdArenaParty"] as JObject) ?? u.List("UdParty").OfType<JObject>().FirstOrDefault(p => (long?)p["unitSeq01"] > 0);
+        }
+    }
+}
