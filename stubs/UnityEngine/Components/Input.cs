@@ -18,11 +18,11 @@ namespace UnityEngine
         static Touch[] m_Touches = new Touch[0];
         static Vector3 m_MousePosition;
 
-        // ---- stand-in setters (what a device would report); a key goes down or up in the current frame
+        // ---- stand-in setters (what a device would report, between frames); a key goes down or up in the next frame
         public static void SetKey(KeyCode key, bool down)
         {
-            if (down && held.Add(key)) downFrame[key] = Time.frameCount;
-            else if (!down && held.Remove(key)) upFrame[key] = Time.frameCount;
+            if (down && held.Add(key)) downFrame[key] = Time.frameCount + 1;
+            else if (!down && held.Remove(key)) upFrame[key] = Time.frameCount + 1;
         }
         public static void SetMousePosition(Vector3 position) { m_MousePosition = position; }
         public static void SetTouches(params Touch[] current) { m_Touches = (Touch[])(current ?? new Touch[0]).Clone(); }
