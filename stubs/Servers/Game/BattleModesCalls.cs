@@ -211,12 +211,6 @@ namespace Servers.Game
             return null;
         }
 
-        /// <summary>The row of a game table with that id, or null.</summary>
-        private JObject TableRow(string table, string id)
-        {
-            return Row(Rows(table), "id", id);
-        }
-
         /// <summary>Takes the row's needStamina from the user; null when taken, else the refusal (1032: too little).</summary>
         private static JObject TakeStamina(User u, JObject row)
         {
