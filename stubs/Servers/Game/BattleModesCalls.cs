@@ -166,6 +166,23 @@ namespace Servers.Game
                     return new JObject { ["UdDimension"] = dimension.DeepClone(), ["UdDimensionUnit"] = u.List("UdDimensionUnit").DeepClone() };
                 }
 
+                case "Friend/ListBattleFriend":
+                {
+                    // the other kept users with a unit, each offering its delegate unit (friendType 2: a guest)
+                    JArray friends = new JArray(), units = new JArray();
+                    List<User> others;
+                    lock (sync) { others = users.Values.Where(o => o != u && o.List("UdUnit").Count > 0).ToList(); }
+                    foreach (User other in others)
+                    {
+                        JObject unit = (JObject)(Row(other.List("UdUnit"), "unitSeq", (string)other.Info["userDelegateUnit"]) ?? other.List("UdUnit")[0]).DeepClone();
+                        unit["friendSNo"] = other.SNo;
+                        units.Add(unit);
+                        friends.Add(new JObject { ["friendSNo"] = other.SNo, ["friendType"] = 2, ["nickname"] = other.Info["nickname"], ["userRank"] = other.Info["userRank"],
+                            ["unitSeq"] = unit["unitSeq"], ["unitId"] = unit["unitId"], ["unitGrade"] = unit["unitGrade"], ["unitLevel"] = unit["unitLevel"] });
+                    }
+                    return new JObject { ["UdBattleFriendList"] = friends, ["UdBattleFriendUnit"] = units, ["UdBattleFriendEquip"] = new JArray() };
+                }
+
                 case "Arena/StartArena":
                 {
                     // the opponent is another kept user with an arena party (else a party of theirs)
