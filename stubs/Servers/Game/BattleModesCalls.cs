@@ -190,10 +190,21 @@ namespace Servers.Game
                     lock (sync) { target = users.Values.Where(o => o != u && ArenaParty(o) != null).OrderBy(o => random.Next()).FirstOrDefault(); }
                     if (target == null)
                         return Code("1101");
-                    JObject stamina = (JObject)u.Data["UdStamina"];
-                    if ((long)stamina["arenaPoint"] < 1)
-                        return Code("1032");
-                    stamina["arenaPoint"] = (long)stamina["arenaPoint"] - 1;
+                    // an arena point a match; with none left, useDia=1 pays the season's costDia instead (1255: offer it)
+                    JObject stamina = (JObject)u.Data["UdStamina"], user = u.Info;
+                    long costDia = (long?)TableRow("GdArena", "1")?["costDia"] ?? 0;
+                    if ((long)stamina["arenaPoint"] > 0)
+                        stamina["arenaPoint"] = (long)stamina["arenaPoint"] - 1;
+                    else if (Long(a, "useDia") != 1)
+                        return Code("1255");
+                    else if ((long)user["userDiaBonus"] + (long)user["userDiaPay"] < costDia)
+                        return Code("1006");
+                    else
+                    {
+                        long bonus = Math.Min(costDia, (long)user["userDiaBonus"]);
+                        user["userDiaBonus"] = (long)user["userDiaBonus"] - bonus;
+                        user["userDiaPay"] = (long)user["userDiaPay"] - (costDia - bonus);
+                    }
                     JObject arena = ArenaState(u);
                     arena["uuid"] = Guid.NewGuid().ToString("N");
                     arena["targetSNo"] = target.SNo;
@@ -203,7 +214,7 @@ namespace Servers.Game
                     JObject delegateUnit = Row(target.List("UdUnit"), "unitSeq", (string)target.Info["userDelegateUnit"]) ?? (JObject)target.List("UdUnit").FirstOrDefault();
                     return new JObject {
                         ["UdArena"] = arena.DeepClone(), ["targetSNo"] = target.SNo, ["targetNickname"] = target.Info["nickname"],
-                        ["targetScore"] = ArenaState(target)["score"], ["targetRanking"] = 0, ["targetLeaderUnit"] = target.Info["userLeaderUnit"],
+                        ["targetScore"] = ArenaState(target)["score"], ["targetRanking"] = 0, ["targetLeaderUnit"] = (Row(target.List("UdUnit"), "unitSeq", (string)target.Info["userLeaderUnit"]) ?? delegateUnit)["unitId"],
                         ["targetDelegateUnit"] = delegateUnit, ["targetParty"] = party.DeepClone(),
                         ["targetFormation"] = target.List("UdFormation").FirstOrDefault(f => (long)f["formationId"] == ((long?)party["formationId"] ?? 0)) ?? target.List("UdFormation").FirstOrDefault(),
                         ["targetUnitList"] = new JArray(target.List("UdUnit").Where(r => seqs.Contains((long)r["unitSeq"])).Select(r => r.DeepClone())),
