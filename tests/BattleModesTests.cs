@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
+using Servers.Game;
 using UnityEngine;
 using Xunit;
 
@@ -94,6 +97,104 @@ public class BattleModesTests
         finally
         {
             Environment.CurrentDirectory = cwd;
+        }
+    }
+
+    static void Until(Func<bool> done, string what, float seconds = 60f)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out waiting for " + what);
+            EngineLoop.Step(1f / 30f);
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    static T Call<T>(Action<NetworkManager.APIHandler> call) where T : NetworkManager.APIResultData, new()
+    {
+        T result = null;
+        call((q, r) => result = r.GetData<T>());
+        Until(() => result != null, typeof(T).Name);
+        return result;
+    }
+
+    static void Scenes()
+    {
+        EngineLoop.RegisterScene("Loading", () =>
+        {
+            new GameObject("UI Root").AddComponent<UIRoot>();
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            var loading = new GameObject("Loading").AddComponent<Loading>();
+            foreach (var f in new[] { "uiProgressBar", "lblTip", "background" })
+            {
+                var field = typeof(Loading).GetField(f, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                var child = new GameObject(f);
+                child.transform.SetParent(loading.transform, false);
+                field.SetValue(loading, field.FieldType == typeof(GameObject) ? (object)child : child.AddComponent(field.FieldType));
+            }
+            typeof(Loading).GetField("shaderCollections", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(loading, Array.CreateInstance(typeof(Loading).GetField("shaderCollections", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FieldType.GetElementType(), 0));
+        });
+        EngineLoop.RegisterScene("LevelScene", () =>
+        {
+            new GameObject("UI Root").AddComponent<UIRoot>();
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            new GameObject("EvriViaController").AddComponent<EvriViaController>();
+        });
+        EngineLoop.RegisterScene("Main", () => new GameObject("UI Root").AddComponent<UIRoot>());
+    }
+
+    /// <summary>A signed-in user past the tutorial grants, with the game tables and a party of its units.</summary>
+    static GameServer SignedIn()
+    {
+        var game = GameServer.Start(EvriViaConfiguration.port);
+        Global.LoginCheck = Global.RisemaraCheck = false;
+        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
+        {
+            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
+        }
+        Scenes();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        EngineLoop.Step();
+        EvriViaLoginManager.Init();
+        NetworkManager.Init();
+        EvriViaLoginManager.RENRELIALogin("GUEST", (ok, code, message) => { });
+        var login = Call<NetworkManager.Login2Result>(h => NetworkManager.Login2(EvriViaLoginManager.sNo, EvriViaLoginManager.authTicket, DataManager.instance.deviceUuid, "N", 2, h));
+        DataManager.instance.UdUserInfo = login.UdUser;
+        DataManager.instance.UdStaminaInfo = login.UdStamina;
+        foreach (var file in Directory.GetFiles(game.DataDir, "Gd*.json"))
+        {
+            var name = System.IO.Path.GetFileNameWithoutExtension(file);
+            DataManager.instance.SaveFileGameData(new JObject { ["list"] = JArray.Parse(File.ReadAllText(file)) }.ToString(), "", name);
+            DataManager.instance.InitGameData(name);
+        }
+        var units = Call<NetworkManager.CreateDefaultUnitResult>(h => NetworkManager.CreateDefaultUnit(DataManager.instance.UdUserInfo.sNo, h));
+        DataManager.instance.InitUdUnitInfo(units.UdUnit);
+        EvriViaUserSettings.SetPartyMembers(1, units.UdUnit.Select(u => u.unitSeq).Take(4).ToArray());
+        return game;
+    }
+
+    /// <summary>The party screen's start of the mode (PartyManager's BattleStartHandler) on party 1.</summary>
+    static void Start(GameMode mode, int stageId)
+    {
+        Global.SetGameMode(mode);
+        var party = EvriViaUIManager.Inst.Show<PartyManager>(EvriViaUIManager.Kind.PartyManager, true);
+        party.stageID = stageId;
+        party.SetPartyNumber(1);
+        typeof(PartyManager).GetMethod("BattleStartHandler", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(party, null);
+    }
+
+    [Fact]
+    public void Harness_Daily()
+    {
+        using (var game = SignedIn())
+        {
+            Global.dailyDungeonID = 1;
+            Global.SetModeStageID(GameMode.Daily, 1, 1);
+            Start(GameMode.Daily, 1);
+            Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "LevelScene", "LevelScene");
+            Until(() => game.Calls.Any(c => c.StartsWith("DailyDungeon/Cleared") || c.StartsWith("DailyDungeon/Failed")), "the end", 120);
         }
     }
 }
