@@ -26,7 +26,7 @@ public class BattleModesTests
     static GameObject Shown(string path)
     {
         return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-            .Last(g => g.activeInHierarchy && (g.name == path || PathOf(g).EndsWith("/" + path)));
+            .LastOrDefault(g => g.activeInHierarchy && (g.name == path || PathOf(g).EndsWith("/" + path)));
     }
 
     static string PathOf(GameObject g) { return g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name; }
@@ -185,16 +185,34 @@ public class BattleModesTests
         typeof(PartyManager).GetMethod("BattleStartHandler", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(party, null);
     }
 
+    static string Look(string path)
+    {
+        return Shown(path).GetComponent<UILabel>().text;
+    }
+
+    // B9 (start): the arena's start (EvriViaPartyManagementUI.StartArenaStatic) takes an arena point, gets another kept
+    // user's saved team as the opponent, and Loading shows Arena_StartIntro with both sides before LevelScene.
     [Fact]
-    public void Harness_Daily()
+    public void Arena_StartsAgainstAnotherUsersTeam_AndTheIntroShowsBothSides()
     {
         using (var game = SignedIn())
         {
-            Global.dailyDungeonID = 1;
-            Global.SetModeStageID(GameMode.Daily, 1, 1);
-            Start(GameMode.Daily, 1);
+            var rival = game.SignUp("rival");
+            rival.Info["nickname"] = "Rival";
+            rival.List("UdUnit").Add(new JObject { ["unitSeq"] = 7, ["unitId"] = 101002, ["unitLevel"] = 3, ["unitGrade"] = 1 });
+            rival.Data["UdParty"] = new JArray(new JObject { ["partyId"] = 1, ["formationId"] = 1, ["unitSeq01"] = 7 });
+            var me = game.Find(DataManager.instance.UdUserInfo.sNo);
+            me.Info["nickname"] = "Me";
+            DataManager.instance.UdUserInfo.nickname = "Me";
+
+            EvriViaPartyManagementUI.StartArenaStatic();
+            Until(() => Shown("Arena_StartIntro/Other/Label_Nickname") != null, "the arena intro");
+            Assert.Equal("Rival", Look("Other/Label_Nickname"));
+            Assert.Equal("Me", Look("My/Label_Nickname"));
+            Assert.Equal(GameMode.Arena, Global.gameMode);
+            Assert.Equal(new long[] { 7 }, DataManager.instance.arenaMatchInfo.unitList.Select(u => u.unitSeq));
+            Assert.Equal(4, (long)me.Data["UdStamina"]["arenaPoint"]);
             Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "LevelScene", "LevelScene");
-            Until(() => game.Calls.Any(c => c.StartsWith("DailyDungeon/Cleared") || c.StartsWith("DailyDungeon/Failed")), "the end", 120);
         }
     }
 }
