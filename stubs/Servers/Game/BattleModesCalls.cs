@@ -1,5 +1,5 @@
 // Stands in for the game server (see GameServer.cs): the battle modes other than the quest: event dungeon, daily
-// dungeon, raid, boss dungeon (Suppress), intrusion, dimension and arena: each start (stamina taken, a battle uuid
+// dungeon, raid, boss dungeon (Suppress), intrusion, dimension, and the arena's end (its start is PartyCalls.cs): each start (stamina taken, a battle uuid
 // handed out), clear or fail (rewards from the mode's table row, the kept state moved on) and end call.
 using System;
 using System.Collections.Generic;
@@ -183,57 +183,20 @@ namespace Servers.Game
                     return new JObject { ["UdBattleFriendList"] = friends, ["UdBattleFriendUnit"] = units, ["UdBattleFriendEquip"] = new JArray() };
                 }
 
-                case "Arena/StartArena":
-                {
-                    // the opponent is another kept user with an arena party (else a party of theirs)
-                    User target;
-                    lock (sync) { target = users.Values.Where(o => o != u && ArenaParty(o) != null).OrderBy(o => random.Next()).FirstOrDefault(); }
-                    if (target == null)
-                        return Code("1101");
-                    // an arena point a match; with none left, useDia=1 pays the season's costDia instead (1255: offer it)
-                    JObject stamina = (JObject)u.Data["UdStamina"], user = u.Info;
-                    long costDia = (long?)TableRow("GdArena", "1")?["costDia"] ?? 0;
-                    if ((long)stamina["arenaPoint"] > 0)
-                        stamina["arenaPoint"] = (long)stamina["arenaPoint"] - 1;
-                    else if (Long(a, "useDia") != 1)
-                        return Code("1255");
-                    else if ((long)user["userDiaBonus"] + (long)user["userDiaPay"] < costDia)
-                        return Code("1006");
-                    else
-                    {
-                        long bonus = Math.Min(costDia, (long)user["userDiaBonus"]);
-                        user["userDiaBonus"] = (long)user["userDiaBonus"] - bonus;
-                        user["userDiaPay"] = (long)user["userDiaPay"] - (costDia - bonus);
-                    }
-                    JObject arena = ArenaState(u);
-                    arena["uuid"] = Guid.NewGuid().ToString("N");
-                    arena["targetSNo"] = target.SNo;
-                    arena["startDate"] = Now();
-                    JObject party = ArenaParty(target);
-                    long[] seqs = Enumerable.Range(1, 5).Select(i => (long?)party["unitSeq0" + i] ?? 0).ToArray();
-                    JObject delegateUnit = Row(target.List("UdUnit"), "unitSeq", (string)target.Info["userDelegateUnit"]) ?? (JObject)target.List("UdUnit").FirstOrDefault();
-                    return new JObject {
-                        ["UdArena"] = arena.DeepClone(), ["targetSNo"] = target.SNo, ["targetNickname"] = target.Info["nickname"],
-                        ["targetScore"] = ArenaState(target)["score"], ["targetRanking"] = 0, ["targetLeaderUnit"] = (Row(target.List("UdUnit"), "unitSeq", (string)target.Info["userLeaderUnit"]) ?? delegateUnit)["unitId"],
-                        ["targetDelegateUnit"] = delegateUnit, ["targetParty"] = party.DeepClone(),
-                        ["targetFormation"] = target.List("UdFormation").FirstOrDefault(f => (long)f["formationId"] == ((long?)party["formationId"] ?? 0)) ?? target.List("UdFormation").FirstOrDefault(),
-                        ["targetUnitList"] = new JArray(target.List("UdUnit").Where(r => seqs.Contains((long)r["unitSeq"])).Select(r => r.DeepClone())),
-                        ["targetEquipList"] = new JArray(target.List("UdEquip").Where(r => seqs.Contains((long?)r["unitSeq"] ?? 0)).Select(r => r.DeepClone())),
-                        ["targetTownList"] = target.List("UdTown").DeepClone(), ["targetTownStructureList"] = target.List("UdTownStructure").DeepClone() };
-                }
                 case "Arena/ClearedArena":
                 case "Arena/FailedArena":
                 {
-                    JObject arena = ArenaState(u);
+                    // the score (kept as the party calls' arena ranking reads it) moves by a win or a loss
+                    JObject arena = Arena(u);
                     if ((string)arena["uuid"] != Arg(a, "uuid"))
                         return Code("1053");
                     bool won = api == "Arena/ClearedArena";
-                    int before = (int)arena["score"];
+                    int before = (int?)u.Data["arenaScore"] ?? 0;
                     arena[won ? "winCount" : "loseCount"] = (int)arena[won ? "winCount" : "loseCount"] + 1;
-                    arena["score"] = Math.Max(0, before + (won ? ArenaWinScore : -ArenaLoseScore));
+                    u.Data["arenaScore"] = Math.Max(0, before + (won ? ArenaWinScore : -ArenaLoseScore));
                     arena["uuid"] = null;
-                    return new JObject { ["UdArena"] = arena.DeepClone(), ["userArenaScore"] = arena["score"], ["userArenaRanking"] = 0,
-                        [won ? "appendArenaScore" : "spendArenaScore"] = Math.Abs((int)arena["score"] - before) };
+                    return new JObject { ["UdArena"] = arena.DeepClone(), ["userArenaScore"] = u.Data["arenaScore"], ["userArenaRanking"] = 0,
+                        [won ? "appendArenaScore" : "spendArenaScore"] = Math.Abs((int)u.Data["arenaScore"] - before) };
                 }
             }
             return null;
@@ -295,18 +258,6 @@ namespace Servers.Game
         private static string Difficulty(int difficultyType)
         {
             return new[] { "Easy", "Normal", "Hard" }[Math.Max(0, Math.Min(2, difficultyType - 1))];
-        }
-
-        private static JObject ArenaState(User u)
-        {
-            if (!(u.Data["UdArena"] is JObject))
-                u.Data["UdArena"] = new JObject { ["sNo"] = u.SNo, ["winCount"] = 0, ["loseCount"] = 0, ["score"] = 1000 };
-            return (JObject)u.Data["UdArena"];
-        }
-
-        private static JObject ArenaParty(User u)
-        {
-            return (u.Data["UdArenaParty"] as JObject) ?? u.List("UdParty").OfType<JObject>().FirstOrDefault(p => (long?)p["unitSeq01"] > 0);
         }
     }
 }
