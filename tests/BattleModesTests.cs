@@ -100,7 +100,7 @@ public class BattleModesTests
         }
     }
 
-    static void Until(Func<bool> done, string what, float seconds = 60f)
+    internal static void Until(Func<bool> done, string what, float seconds = 60f)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while (!done())
@@ -145,7 +145,7 @@ public class BattleModesTests
     }
 
     /// <summary>A signed-in user past the tutorial grants, with the game tables and a party of its units.</summary>
-    static GameServer SignedIn()
+    internal static GameServer SignedIn()
     {
         var game = GameServer.Start(EvriViaConfiguration.port);
         Global.LoginCheck = Global.RisemaraCheck = false;
@@ -176,7 +176,7 @@ public class BattleModesTests
     }
 
     /// <summary>The party screen's start of the mode (PartyManager's BattleStartHandler) on party 1.</summary>
-    static void Start(GameMode mode, int stageId)
+    internal static void Start(GameMode mode, int stageId)
     {
         Global.SetGameMode(mode);
         var party = EvriViaUIManager.Inst.Show<PartyManager>(EvriViaUIManager.Kind.PartyManager, true);

@@ -239,11 +239,18 @@ namespace Servers.Game
             long gold = row == null ? 0 : (long?)row["rewardGold"] ?? 0;
             JObject user = u.Info;
             AddGold(user, gold);
-            user["userExp"] = (long)user["userExp"] + (row == null ? 0 : (long?)row["rewardRankExp"] ?? 0);
+            long userExp = (long)user["userExp"];
+            user["userExp"] = userExp + (row == null ? 0 : (long?)row["rewardRankExp"] ?? 0);
             long unitExp = row == null ? 0 : (long?)row["rewardUnitExp"] ?? 0;
+            JArray levelUps = new JArray();
             foreach (JObject unit in u.List("UdUnit"))
-                unit["unitExp"] = ((long?)unit["unitExp"] ?? 0) + unitExp;
-            return new JObject { ["appendGold"] = gold, ["rewardUserGold"] = gold, ["UdUnit"] = u.List("UdUnit").DeepClone(),
+            {
+                long before = (long?)unit["unitExp"] ?? 0;
+                unit["unitExp"] = before + unitExp;
+                levelUps.Add(new JObject { ["unitSeq"] = unit["unitSeq"], ["unitLevel"] = unit["unitLevel"], ["unitExp"] = unit["unitExp"], ["unitPrevExp"] = before });
+            }
+            return new JObject { ["appendGold"] = gold, ["rewardUserGold"] = gold, ["UdUnit"] = u.List("UdUnit").DeepClone(), ["UnitLevelUp"] = levelUps,
+                ["UserRankUp"] = new JObject { ["userRank"] = user["userRank"], ["userExp"] = user["userExp"], ["userPrevExp"] = userExp },
                 ["RandomBox"] = new JObject { ["RandomBoxType"] = 0 }, ["rewardItem"] = new JObject(), ["rewardEquip"] = new JObject(), ["rewardScroll"] = new JObject() };
         }
 
