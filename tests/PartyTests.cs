@@ -218,7 +218,7 @@ public class PartyTests : IDisposable
         Tap("Arena_Lobby/Btn_Reward");
         Assert.Equal(LocalizationManager.GT_Etc("arena_reward_error"), Text("Popup/Message"));
         Tap("Popup/OK");
-        Assert.Equal(5000, (int)user.List("UdMail").OfType<JObject>().Single(m => (string)m["uuid"] == "arena-" + user.SNo)["mailGold"]);
+        Assert.Equal(5000, (int)user.List("UdMail").OfType<JObject>().Single(m => (string)m["uuid"] == "reward2-" + user.SNo)["mailGold"]);
 
         Tap("Arena_Lobby/Btn_Enter");
         PutInParty("Arena_PartyEdit", 2);
@@ -228,6 +228,100 @@ public class PartyTests : IDisposable
         Assert.Equal(("LevelScene", GameMode.Arena), (Loading.nextSceneName, Global.gameMode));
         Assert.Equal(new[] { "Arena/RewardArena", "Arena/ModifyArenaParty", "Arena/StartArena" }, game.Calls.Where(c => c.StartsWith("Arena/") && c != "Arena/ContentArena"));
         Assert.Equal(4, (int)user.Data["UdStamina"]["arenaPoint"]);
+    }
+
+    [Fact]
+    public void DailyDungeon_CellToStageInfo_StartCountsThePlayAndLoadsTheBattle()
+    {
+        Tap("Grid_Content/Btn_Special");
+        Tap("SPDungeon/ScrollView/Grid/0_1");
+        Assert.Equal("0/3", Text("0_1/Obj_Count/Label_Count"));
+        Tap("SPDungeon/Btn_Enter");
+        Assert.Equal("Knight Trial", Text("Panel_StageInfo/Label_Name"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Daily, 1001), (Loading.nextSceneName, Global.gameMode, Global.dailyDungeonID));
+        var played = (JObject)user.List("UdDailyDungeonSchedule").Single();
+        Assert.Equal((1, (string)played["uuid"], 24), ((int)played["playCount"], Global.stageUUID, (int)user.Data["UdStamina"]["staminaPoint"]));
+    }
+
+    [Fact]
+    public void Raid_BossInfoEnterToParty_StartRaidLoadsTheBattle()
+    {
+        Tap("Grid_Content/Btn_Raid");
+        Wait("Raid/ContentRaid");
+        Tap("Raid/Panel_BossInfo/Obj_Buttons/Bottom/Obj_Button_Enter");
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Raid, 1), (Loading.nextSceneName, Global.gameMode, Global.GetModeStageID(GameMode.Raid)));
+        Assert.Equal((DataManager.instance.UdRaid.uuid, 9011), (Global.stageUUID, DataManager.instance.UdRaid.raidId));
+        Assert.Equal(22, (int)user.Data["UdStamina"]["staminaPoint"]);
+    }
+
+    [Fact]
+    public void BossDungeon_RewardOnce_RankingTab_AndEnterStartsTheBoss()
+    {
+        Tap("Grid_Content/Btn_Boss");
+        Tap("Obj_Reward/Btn_Reward");
+        Wait("Boss/RewardBoss");
+        Tap("Popup/OK");
+        Tap("SpecialStage_BossDungeon/Tab_Ranking");
+        Until(() => Shown("Panel_Ranking/ScrollView/Grid/0000000/Label_UserName") != null, "the top 100");
+        Assert.Equal("Party01", Text("0000000/Label_UserName"));
+        Tap("SpecialStage_BossDungeon/Tab_BossList");
+        Tap("Obj_RightInfo_BossList/Btn_Enter");
+        Assert.Equal("0/5", Text("Obj_HeroEnter/Label_Count"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Suppress, 9101), (Loading.nextSceneName, Global.gameMode, Global.bossdungeonListId));
+        Assert.Equal((1, 1, 20), ((int)user.Data["UdBoss"]["playEasyBoss01"], (int)user.Data["UdBoss"]["totalPlayEasyBoss"], (int)user.Data["UdStamina"]["staminaPoint"]));
+        Assert.Equal(2000, (int)user.List("UdMail").OfType<JObject>().Single(m => (string)m["uuid"] == "reward1-" + user.SNo)["mailGold"]);
+    }
+
+    [Fact]
+    public void Dimension_StageInfoShowsTheEnemies_ItsOwnPartyStartsTheStage()
+    {
+        Tap("Grid_Content/Btn_Dimension");
+        Tap("Dimension/ScrollView/stage_01");
+        Assert.Equal("Rift I", Text("Dimension_StageInfo/Label_StageName"));
+        Assert.Equal("10", Text("Obj_Slot5/Obj_EnemySlot/Label_Level"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.Dimension, 1), (Loading.nextSceneName, Global.gameMode, Global.GetModeStageID(GameMode.Dimension)));
+        Assert.Equal((string)user.Data["UdDimension"]["uuid"], Global.stageUUID);
+        Assert.DoesNotContain("Party/ModifyParty", game.Calls);
+        Assert.NotEqual(0L, EvriViaUserSettings.GetParty(EvriViaUserSettings.PARTY_NUMBER_DIMENISON)[0]);
+    }
+
+    [Fact]
+    public void Dimension_ChestOfAClearedStage_PaysItsGoldAndOpensTheNext()
+    {
+        Tap("Grid_Content/Btn_Dimension");
+        Wait("Dimension/ContentDimension");
+        user.Data["UdDimension"]["dimensionId"] = 2;
+        Tap("Dimension/Btn_Close");
+        Tap("Grid_Content/Btn_Dimension");
+        Tap("stage_01/Btn_Treasure");
+        Wait("Dimension/RewardDimension");
+        Until(() => DataManager.instance.UdDimensionInfo.dimensionId == 3, "the next stage");
+
+        Assert.Equal(3400L, (long)user.Info["userGold"]);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
-// Stands in for the game server (see GameServer.cs): the battle modes other than the quest: event dungeon, daily
-// dungeon, raid, boss dungeon (Suppress), intrusion, dimension, and the arena's end (its start is PartyCalls.cs): each start (stamina taken, a battle uuid
-// handed out), clear or fail (rewards from the mode's table row, the kept state moved on) and end call.
+// Stands in for the game server (see GameServer.cs): the battle modes other than the quest: the event dungeon's and the
+// intrusion's start (stamina taken, a battle uuid handed out), and each mode's clear, fail or end (event dungeon, daily
+// dungeon, raid, boss dungeon, intrusion, dimension, arena): rewards from the mode's table row, the kept state moved on.
+// The other modes' starts are the party calls' (PartyCalls.cs). Also the battle friends offered before a battle.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,11 +20,14 @@ namespace Servers.Game
                 case "EventDungeon/StartEventDungeon":
                 {
                     JObject quest = TableRow("GdQuest", Arg(a, "dungeonId"));
-                    JObject refused = quest == null ? Code("1101") : TakeStamina(u, quest);
-                    if (refused != null)
-                        return refused;
-                    JObject played = Battle(u, "UdEventDungeon", new JObject { ["scheduleId"] = Long(a, "scheduleId"), ["dungeonId"] = Long(a, "dungeonId"), ["sNo"] = u.SNo });
-                    return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = played["uuid"], ["questId"] = Long(a, "dungeonId") }), ["UdEventDungeon"] = played };
+                    if (quest == null)
+                        return Code("1101");
+                    JObject start = Start(u, (int?)quest["needStamina"] ?? 0);
+                    if (start == null)
+                        return Code("1032");
+                    JObject played = new JObject { ["uuid"] = start["uuid"], ["scheduleId"] = Long(a, "scheduleId"), ["dungeonId"] = quest["id"], ["sNo"] = u.SNo, ["createDate"] = Now() };
+                    u.List("UdEventDungeon").Add(played);
+                    return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = start["uuid"], ["questId"] = quest["id"] }), ["UdEventDungeon"] = played.DeepClone() };
                 }
                 case "EventDungeon/ClearedEventDungeon":
                 {
@@ -38,61 +42,35 @@ namespace Servers.Game
                 case "EventDungeon/FailedEventDungeon":
                     return Ended(u, "UdEventDungeon", Arg(a, "uuid")) == null ? Code("1053") : new JObject { ["ContinueDia"] = 0 };
 
-                case "DailyDungeon/StartDailyDungeon2":
-                {
-                    JObject dungeon = TableRow("GdDailyDungeon", Arg(a, "dungeonId"));
-                    JObject refused = dungeon == null ? Code("1101") : TakeStamina(u, dungeon);
-                    if (refused != null)
-                        return refused;
-                    JObject played = Battle(u, "UdDailyDungeonSchedule", new JObject { ["dungeonId"] = dungeon["id"], ["dungeonType"] = dungeon["dayType"], ["playDate"] = DateTime.Now.ToString("yyyyMMdd"), ["sNo"] = u.SNo });
-                    played["playCount"] = u.List("UdDailyDungeonSchedule").Count(r => (string)r["playDate"] == (string)played["playDate"]);
-                    return new JObject { ["UdDailyDungeonSchedule"] = played, ["spendItemCount"] = 0 };
-                }
                 case "DailyDungeon/ClearedDailyDungeon2":
                     return Ended(u, "UdDailyDungeonSchedule", Arg(a, "uuid")) == null ? Code("1053") : Rewards(u, TableRow("GdDailyDungeon", Arg(a, "dungeonId")));
                 case "DailyDungeon/FailedDailyDungeon2":
                     return Ended(u, "UdDailyDungeonSchedule", Arg(a, "uuid")) == null ? Code("1053") : new JObject();
 
+                // the starts of the raid and the boss dungeon are the party calls' (PartyCalls.cs): only what their ends need is
+                // kept here (the raid list row, the boss played), and the call goes on to them
                 case "Raid/StartRaid":
-                {
-                    JObject raid = TableRow("GdRaidDungeonList", Arg(a, "raidListId"));
-                    JObject refused = raid == null ? Code("1101") : TakeStamina(u, raid);
-                    if (refused != null)
-                        return refused;
-                    return new JObject { ["UdRaid"] = Battle(u, "UdRaid", new JObject { ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["listUnitId"] = Arg(a, "unitSeq"), ["sno"] = u.SNo }) };
-                }
+                    u.Data["raidListId"] = Arg(a, "raidListId");
+                    return null;
                 case "Raid/ClearedRaid":
                 {
-                    JObject played = Ended(u, "UdRaid", Arg(a, "uuid"));
-                    if (played == null)
-                        return Code("1053");
-                    JObject answer = Rewards(u, TableRow("GdRaidDungeonList", (string)played["raidListId"]));
-                    answer["UdRaid"] = played;
+                    JObject answer = Rewards(u, TableRow("GdRaidDungeonList", (string)u.Data["raidListId"]));
+                    answer["UdRaid"] = new JObject { ["uuid"] = Arg(a, "uuid"), ["raidListId"] = u.Data["raidListId"] };
                     return answer;
                 }
                 case "Raid/FailedRaid":
-                    return Ended(u, "UdRaid", Arg(a, "uuid")) == null ? Code("1053") : new JObject();
+                    return new JObject();
 
                 case "Boss/StartBoss":
-                {
-                    JObject boss = TableRow("GdBossDungeonList", Arg(a, "bossListId"));
-                    JObject refused = boss == null ? Code("1101") : TakeStamina(u, boss);
-                    if (refused != null)
-                        return refused;
-                    JObject state = BossState(u);
-                    state["uuid"] = Guid.NewGuid().ToString("N");
-                    state["boss"] = Difficulty((int)Long(a, "difficultyType")) + "Boss0" + Long(a, "bossId");
-                    state["play" + state["boss"]] = ((int?)state["play" + state["boss"]] ?? 0) + 1;
-                    state["totalPlay" + Difficulty((int)Long(a, "difficultyType")) + "Boss"] = ((int?)state["totalPlay" + Difficulty((int)Long(a, "difficultyType")) + "Boss"] ?? 0) + 1;
-                    return new JObject { ["UdBoss"] = state.DeepClone() };
-                }
+                    u.Data["bossPlayed"] = Difficulty((int)Long(a, "difficultyType")) + "Boss0" + Long(a, "bossId");
+                    return null;
                 case "Boss/EndBoss":
                 {
                     // the score is the damage dealt: the best one of each boss and their sum are kept
-                    JObject state = BossState(u);
-                    if ((string)state["uuid"] != Arg(a, "uuid"))
+                    JObject state = u.Data["UdBoss"] as JObject;
+                    if (state == null || (string)state["uuid"] != Arg(a, "uuid"))
                         return Code("1053");
-                    string boss = (string)state["boss"], difficulty = boss.Substring(0, boss.Length - 6);
+                    string boss = (string)u.Data["bossPlayed"], difficulty = boss.Substring(0, boss.Length - 6);
                     state["maxScore" + boss] = Math.Max((int?)state["maxScore" + boss] ?? 0, (int)Long(a, "score"));
                     state["sumScore" + difficulty + "Boss"] = Enumerable.Range(1, 3).Sum(i => (int?)state["maxScore" + difficulty + "Boss0" + i] ?? 0);
                     state["uuid"] = null;
@@ -125,18 +103,6 @@ namespace Servers.Game
                     return answer;
                 }
 
-                case "Dimension/StartDimension":
-                {
-                    JObject dimension = u.Data["UdDimension"] as JObject;
-                    if (dimension == null)
-                        return Code("1103");
-                    JObject refused = TakeStamina(u, TableRow("GdDimension", (string)dimension["dimensionId"]));
-                    if (refused != null)
-                        return refused;
-                    dimension["uuid"] = Guid.NewGuid().ToString("N");
-                    dimension["startDate"] = Now();
-                    return new JObject { ["UdDimension"] = dimension.DeepClone() };
-                }
                 case "Dimension/ClearedDimension":
                 case "Dimension/FailedDimension":
                 {
@@ -160,8 +126,9 @@ namespace Servers.Game
                         unit["unitHp"] = int.Parse(info[2]);
                         unit["unitMp"] = int.Parse(info[3]);
                     }
+                    // a clear opens the stage's chest (its next stage, taken by RewardDimension)
                     if (api == "Dimension/ClearedDimension")
-                        dimension["index"] = ((int?)dimension["index"] ?? 0) + 1;
+                        dimension["dimensionId"] = TableRow("GdDimension", (string)dimension["dimensionId"])?["nextStageId"] ?? dimension["dimensionId"];
                     dimension["uuid"] = null;
                     return new JObject { ["UdDimension"] = dimension.DeepClone(), ["UdDimensionUnit"] = u.List("UdDimensionUnit").DeepClone() };
                 }
@@ -202,26 +169,6 @@ namespace Servers.Game
             return null;
         }
 
-        /// <summary>Takes the row's needStamina from the user; null when taken, else the refusal (1032: too little).</summary>
-        private static JObject TakeStamina(User u, JObject row)
-        {
-            JObject stamina = (JObject)u.Data["UdStamina"];
-            long need = row == null ? 0 : (long?)row["needStamina"] ?? 0;
-            if ((long)stamina["staminaPoint"] < need)
-                return Code("1032");
-            stamina["staminaPoint"] = (long)stamina["staminaPoint"] - need;
-            return null;
-        }
-
-        /// <summary>A battle under way: the row kept in the user's list of that type with a new uuid.</summary>
-        private static JObject Battle(User u, string type, JObject row)
-        {
-            row["uuid"] = Guid.NewGuid().ToString("N");
-            row["startDate"] = Now();
-            u.List(type).Add(row);
-            return row;
-        }
-
         /// <summary>The battle of that uuid, ended (so it cannot be ended twice); null when there is none under way.</summary>
         private static JObject Ended(User u, string type, string uuid)
         {
@@ -252,13 +199,6 @@ namespace Servers.Game
             return new JObject { ["appendGold"] = gold, ["rewardUserGold"] = gold, ["UdUnit"] = u.List("UdUnit").DeepClone(), ["UnitLevelUp"] = levelUps,
                 ["UserRankUp"] = new JObject { ["userRank"] = user["userRank"], ["userExp"] = user["userExp"], ["userPrevExp"] = userExp },
                 ["RandomBox"] = new JObject { ["RandomBoxType"] = 0 }, ["rewardItem"] = new JObject(), ["rewardEquip"] = new JObject(), ["rewardScroll"] = new JObject() };
-        }
-
-        private static JObject BossState(User u)
-        {
-            if (!(u.Data["UdBoss"] is JObject))
-                u.Data["UdBoss"] = new JObject { ["createWeek"] = 1 };
-            return (JObject)u.Data["UdBoss"];
         }
 
         /// <summary>Easy, Normal or Hard, as UdBoss names its counters, from a difficultyType (1-3).</summary>
