@@ -129,6 +129,14 @@ static class Program
             // the map opens in 3D (EvriViaWorldMapController.ChangeView)
             ((Component)map.GetType().GetField("worldMap2D").GetValue(map)).gameObject.SetActive(false);
         });
+        EngineLoop.RegisterScene("CameraAnimTest", () =>
+        {
+            var root = Make("UI Root", "UIRoot");
+            var cam = Make("Main Camera", "UnityEngine.Camera");
+            if (cam != null) cam.gameObject.tag = "MainCamera";
+            Make("CameraAnimTest", "CameraAnimTest");
+            if (root != null) NGUITools.AddChild(root.gameObject, Resources.Load<GameObject>("UI/CameraAnim/CameraAnimTools"));
+        });
         EngineLoop.RegisterScene("Town", () =>
         {
             var root = Make("UI Root", "UIRoot");

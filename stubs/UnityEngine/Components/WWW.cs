@@ -219,8 +219,7 @@ namespace UnityEngine
 
     public class AssetBundleRequest : AsyncOperation
     {
-        internal Object _asset;
-        public Object asset { get { return _asset; } }
+        public Object asset { get { return null; } }
     }
 
     // Holds the assets a downloaded body lists ({"asset path": "text"}); a blank placeholder holds none.
@@ -237,7 +236,7 @@ namespace UnityEngine
         public static AssetBundle LoadFromFile(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-            return new AssetBundle(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(path));
+            return new AssetBundle(Path.GetFileNameWithoutExtension(path));
         }
         public string[] GetAllAssetNames() { return m_Assets.Keys.ToArray(); }
         public T LoadAsset<T>(string name) where T : Object
