@@ -68,6 +68,7 @@ class Taps
         if (_scene == null) _scene = scene;
         if (line.Optional && scene != _scene) { Console.WriteLine("taps: skipped " + line.Text); Next(); return; }
         if (Try(line, dt)) { Next(); return; }
+        if (line.Verb == "wait" || line.Verb == "pause") return;
         _waited += dt;
         if (_waited > Timeout && _clock.Elapsed.TotalSeconds > Timeout)
         {
@@ -94,7 +95,6 @@ class Taps
                 _until -= dt;
                 if (_until > 0f) return false;
                 if (line.Verb == "pause") EngineLoop.Pause(false);
-                _waited = -dt;
                 return true;
             case "key":
                 Log(line);
