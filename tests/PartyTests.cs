@@ -65,9 +65,24 @@ public class PartyTests : IDisposable
         user.Info["userDelegateUnit"] = user.Info["userLeaderUnit"] = 501;
 
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
-        Tap("Login/GameStart");
-        Tap("Popup/OK");
-        Until(() => Shown("StageIdx_1001") != null, "the world map's stages");
+        try
+        {
+            Tap("Login/GameStart");
+            Tap("Popup/OK");
+            // a new device plays the prologue during its first download: read through
+            Until(() =>
+            {
+                var next = Shown("Scenario/Next");
+                if (next != null)
+                    UICamera.Notify(next, "OnClick", null);
+                return Shown("StageIdx_1001") != null;
+            }, "the world map's stages");
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     public void Dispose()
