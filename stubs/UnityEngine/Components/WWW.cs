@@ -219,7 +219,8 @@ namespace UnityEngine
 
     public class AssetBundleRequest : AsyncOperation
     {
-        public Object asset { get { return null; } }
+        internal Object _asset;
+        public Object asset { get { return _asset; } }
     }
 
     // Holds the assets a downloaded body lists ({"asset path": "text"}); a blank placeholder holds none.
@@ -236,7 +237,7 @@ namespace UnityEngine
         public static AssetBundle LoadFromFile(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-            return new AssetBundle(Path.GetFileNameWithoutExtension(path));
+            return new AssetBundle(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(path));
         }
         public string[] GetAllAssetNames() { return m_Assets.Keys.ToArray(); }
         public T LoadAsset<T>(string name) where T : Object
