@@ -293,4 +293,21 @@ public class StartTests : IDisposable
         Tap(popup, "Grid/Btn_Ok");
         Assert.False(popup.isShowing);
     }
+
+    [Fact]
+    public void UnitDrawnFromTheGacha_IsToldToTheDrawersChannel()
+    {
+        var drawer = game.SignUp("drawer");
+        drawer.Info["nickname"] = "Drawer";
+        using (new Peer(chat.Port, "drawer"))
+        {
+            var ui = ShowChat();
+            using (var web = new WebClient())
+                web.DownloadString(string.Format("http://127.0.0.1:{0}/Store/UnitGamble?sNo=drawer&unitStoreId=1", game.Port));
+            Until(() => EvriViaChatManager.GetChannelLiveLog().Count == 1);
+            var live = EvriViaChatManager.GetChannelLiveLog().Peek().broadcastChatChannel;
+            Assert.Equal(("drawer", "Drawer", GameServer.GachaPlace), (live.sNo, live.nickname, live.getPlace));
+            Assert.Equal((string)drawer.List("UdUnit").Last()["unitId"], live.unitId.ToString());
+        }
+    }
 }

@@ -39,12 +39,12 @@ namespace Servers.Game
                 }
                 case "Store/UnitGamble":
                 {
-                    HashSet<string> had = new HashSet<string>(u.List("UdUnit").Select(r => (string)r["unitSeq"]));
+                    int had = u.List("UdUnit").Count;
                     JObject answer;
                     tellingChat = true;
                     try { answer = Apply(api, u, a); }
                     finally { tellingChat = false; }
-                    foreach (JObject unit in u.List("UdUnit").OfType<JObject>().Where(r => !had.Contains((string)r["unitSeq"])).ToList())
+                    foreach (JObject unit in u.List("UdUnit").OfType<JObject>().Skip(had).ToList())
                         chat.Broadcast(u.SNo, new BroadcastChatChannel { nickname = (string)u.Info["nickname"] ?? "", getPlace = GachaPlace,
                             unitId = (int)unit["unitId"], unitGrade = (int?)unit["unitGrade"] ?? 0 });
                     return answer ?? new JObject();
