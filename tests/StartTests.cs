@@ -154,7 +154,7 @@ public class StartTests : IDisposable
     {
         var host = game.SignUp("host");
         host.Info["nickname"] = "Host";
-        host.Data["UdIntrusion"] = new Newtonsoft.Json.Linq.JObject { ["uuid"] = "boss-1", ["intrusionId"] = 3, ["bossId"] = 40001 };
+        host.List("UdIntrusion").Add(new Newtonsoft.Json.Linq.JObject { ["uuid"] = "boss-1", ["intrusionId"] = 3, ["bossId"] = 40001 });
         using (new Peer(chat.Port, "host"))
         {
             var ui = ShowChat();

@@ -31,7 +31,7 @@ namespace Servers.Game
             {
                 case "Intrusion/InviteIntrusion":
                 {
-                    JObject intrusion = u.Data["UdIntrusion"] as JObject ?? new JObject();
+                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid")) ?? new JObject();
                     InviteIntrusion invite = new InviteIntrusion { sNo = u.SNo, nickname = (string)u.Info["nickname"] ?? "", uuid = Arg(a, "uuid") ?? "",
                         inviteType = (int)Long(a, "inviteType"), intrusionId = (int?)intrusion["intrusionId"] ?? 0, bossId = (int?)intrusion["bossId"] ?? 0 };
                     chat.Invite(invite, invite.inviteType == 1 ? u.List("UdFriend").Select(f => (string)f["friendSNo"]).ToList() : null);
