@@ -286,6 +286,7 @@ public class StartTests : IDisposable
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
         EngineLoop.Step();
         Global.openContents = 32;
+        Global.actionStart = null;      // the world map's unveiling hook another test's EvriViaMain may have left
         Assert.True(GlobalFunc.GetInstance().ShowOpenContent());
         var popup = EvriViaUIManager.Inst.GetUI<EvriViaOpenContents>(EvriViaUIManager.Kind.Obj_PopupOpenContents);
         Assert.Equal(LocalizationManager.GT_Etc("open_content_open_chatting"), popup.labelTitle.text);
