@@ -154,7 +154,7 @@ public class StartTests : IDisposable
     {
         var host = game.SignUp("host");
         host.Info["nickname"] = "Host";
-        host.Data["UdIntrusion"] = new Newtonsoft.Json.Linq.JObject { ["uuid"] = "boss-1", ["intrusionId"] = 3, ["bossId"] = 40001 };
+        host.List("UdIntrusion").Add(new Newtonsoft.Json.Linq.JObject { ["uuid"] = "boss-1", ["intrusionId"] = 3, ["bossId"] = 40001 });
         using (new Peer(chat.Port, "host"))
         {
             var ui = ShowChat();
@@ -286,11 +286,29 @@ public class StartTests : IDisposable
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
         EngineLoop.Step();
         Global.openContents = 32;
+        Global.actionStart = null;      // the world map's unveiling hook another test's EvriViaMain may have left
         Assert.True(GlobalFunc.GetInstance().ShowOpenContent());
         var popup = EvriViaUIManager.Inst.GetUI<EvriViaOpenContents>(EvriViaUIManager.Kind.Obj_PopupOpenContents);
         Assert.Equal(LocalizationManager.GT_Etc("open_content_open_chatting"), popup.labelTitle.text);
         Assert.Equal(string.Format(LocalizationManager.GT_Etc("open_content_chatting"), 5), popup.labelText.text);
         Tap(popup, "Grid/Btn_Ok");
         Assert.False(popup.isShowing);
+    }
+
+    [Fact]
+    public void UnitDrawnFromTheGacha_IsToldToTheDrawersChannel()
+    {
+        var drawer = game.SignUp("drawer");
+        drawer.Info["nickname"] = "Drawer";
+        using (new Peer(chat.Port, "drawer"))
+        {
+            var ui = ShowChat();
+            using (var web = new WebClient())
+                web.DownloadString(string.Format("http://127.0.0.1:{0}/Store/UnitGamble?sNo=drawer&unitStoreId=1", game.Port));
+            Until(() => EvriViaChatManager.GetChannelLiveLog().Count == 1);
+            var live = EvriViaChatManager.GetChannelLiveLog().Peek().broadcastChatChannel;
+            Assert.Equal(("drawer", "Drawer", GameServer.GachaPlace), (live.sNo, live.nickname, live.getPlace));
+            Assert.Equal((string)drawer.List("UdUnit").Last()["unitId"], live.unitId.ToString());
+        }
     }
 }

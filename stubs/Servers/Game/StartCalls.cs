@@ -31,7 +31,7 @@ namespace Servers.Game
             {
                 case "Intrusion/InviteIntrusion":
                 {
-                    JObject intrusion = u.Data["UdIntrusion"] as JObject ?? new JObject();
+                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid")) ?? new JObject();
                     InviteIntrusion invite = new InviteIntrusion { sNo = u.SNo, nickname = (string)u.Info["nickname"] ?? "", uuid = Arg(a, "uuid") ?? "",
                         inviteType = (int)Long(a, "inviteType"), intrusionId = (int?)intrusion["intrusionId"] ?? 0, bossId = (int?)intrusion["bossId"] ?? 0 };
                     chat.Invite(invite, invite.inviteType == 1 ? u.List("UdFriend").Select(f => (string)f["friendSNo"]).ToList() : null);
@@ -39,12 +39,12 @@ namespace Servers.Game
                 }
                 case "Store/UnitGamble":
                 {
-                    HashSet<string> had = new HashSet<string>(u.List("UdUnit").Select(r => (string)r["unitSeq"]));
+                    int had = u.List("UdUnit").Count;
                     JObject answer;
                     tellingChat = true;
                     try { answer = Apply(api, u, a); }
                     finally { tellingChat = false; }
-                    foreach (JObject unit in u.List("UdUnit").OfType<JObject>().Where(r => !had.Contains((string)r["unitSeq"])).ToList())
+                    foreach (JObject unit in u.List("UdUnit").OfType<JObject>().Skip(had).ToList())
                         chat.Broadcast(u.SNo, new BroadcastChatChannel { nickname = (string)u.Info["nickname"] ?? "", getPlace = GachaPlace,
                             unitId = (int)unit["unitId"], unitGrade = (int?)unit["unitGrade"] ?? 0 });
                     return answer ?? new JObject();
