@@ -378,4 +378,20 @@ public class ShopTests : IDisposable
         Assert.True(DataManager.instance.UdUnitInfo.ContainsKey((long)user.List("UdUnit").Last()["unitSeq"]));
         Assert.True(DataManager.instance.UdEquipInfo.ContainsKey((long)user.List("UdEquip").Last()["equipSeq"]));
     }
+
+    // T10: the tutorial's gacha (the component the tutorial battle adds at its end) plays its scenario, which opens the
+    // gacha on the tutorial store; Draw pulls the store's unit for free, the result ends the scenario and leaves for Main.
+    [Fact]
+    public void TutorialGacha_PullsTheTutorialUnit()
+    {
+        EnterTown();
+        new GameObject("TutorialHelper").AddComponent<EvriViaTutorialGacha>();
+        Tap("Gacha/PopUp/Btn_Draw");
+        Called("Store/UnitGamble");
+        Until(() => Loading.nextSceneName == "Main", "the scene after the gacha");
+
+        Assert.Equal(3, user.List("UdUnit").Count);
+        Assert.Contains((int)user.List("UdUnit").Last()["unitId"], new[] { 101001, 101002, 101003 });
+        Assert.Equal(100, (int)user.Info["userDiaBonus"]);
+    }
 }

@@ -22,7 +22,8 @@ namespace Servers.Game
                     return new JObject { ["GdItemStore"] = Rows("GdItemStore") };
 
                 case "Store/ListUnitStore":
-                    return new JObject { ["UnitStoreList"] = Rows("GdUnitStore") };
+                    // the stores on sale (the tutorial's own store is not listed)
+                    return new JObject { ["UnitStoreList"] = new JArray(Rows("GdUnitStore").Where(r => (int)r["usedType"] == 1)) };
                 case "Store/ListEquipStore":
                     return new JObject { ["EquipStoreList"] = Rows("GdEquipStore") };
                 case "Store/UnitGamble":
