@@ -87,12 +87,14 @@ static class Program
         });
         Action battle = () =>
         {
-            Make("UI Root", "UIRoot");
+            var uiRoot = Make("UI Root", "UIRoot");
+            // the UI camera (the HUDs place themselves through UICamera.list[0])
+            if (uiRoot != null) new GameObject("Camera", typeof(Camera), typeof(UICamera)).transform.SetParent(uiRoot.transform, false);
             var cam = Make("Main Camera", "UnityEngine.Camera");
             if (cam != null) cam.gameObject.tag = "MainCamera";
             Make("EvriViaController", "EvriViaController");
         };
-        EngineLoop.RegisterScene("TutorialBattle", battle);
+        EngineLoop.RegisterScene("TutorialBattle", () => { battle(); TutorialHelper(); });
         // every stage: SceneManager.NextScene sends each to LevelScene through Loading
         EngineLoop.RegisterScene("LevelScene", battle);
         // the prologue, loaded additively during a new user's first download (EvriViaLoginUI._PrologueStart)
@@ -127,6 +129,14 @@ static class Program
             // the map opens in 3D (EvriViaWorldMapController.ChangeView)
             ((Component)map.GetType().GetField("worldMap2D").GetValue(map)).gameObject.SetActive(false);
         });
+        EngineLoop.RegisterScene("CameraAnimTest", () =>
+        {
+            var root = Make("UI Root", "UIRoot");
+            var cam = Make("Main Camera", "UnityEngine.Camera");
+            if (cam != null) cam.gameObject.tag = "MainCamera";
+            Make("CameraAnimTest", "CameraAnimTest");
+            if (root != null) NGUITools.AddChild(root.gameObject, Resources.Load<GameObject>("UI/CameraAnim/CameraAnimTools"));
+        });
         EngineLoop.RegisterScene("Town", () =>
         {
             var root = Make("UI Root", "UIRoot");
@@ -153,6 +163,15 @@ static class Program
             // the pan target (viewTf's first child) carries the camera, which looks down at it
             holder.transform.localRotation = Quaternion.Euler(50f, 45f, 0f);
             town.GetType().GetField("viewTf").SetValue(town, dummy.transform);
+            // the camera's fly-in (CamMove): a button sets the camera off along a closed spline from its place
+            var fly = cam.AddComponent(Game.GetType("CamMove.Path"));
+            fly.GetType().GetField("path").SetValue(fly, new[] { Vector3.zero, new Vector3(10f, 8f, -10f), Vector3.zero }.Select(p => new GameObject("Point") { transform = { position = p } }.transform).ToArray());
+            Blank(fly, "cloud");
+            ((GameObject)fly.GetType().GetField("cloud").GetValue(fly)).SetActive(false);
+            var flyButton = new GameObject("Btn_FlyIn", typeof(BoxCollider));
+            if (root != null) flyButton.transform.SetParent(root.transform, false);
+            var flyUi = flyButton.AddComponent(Game.GetType("CamMove.UI"));
+            flyUi.GetType().GetField("cam").SetValue(flyUi, cam);
         });
 
         DeveloperScenes();
@@ -204,6 +223,38 @@ static class Program
             return null;
         }
         return new GameObject(objectName).AddComponent(type);
+    }
+
+    /// <summary>The tutorial battle's scene helper (EvriViaModeTutorial_Helper): the heroes' (h*) and enemies' (e*) marks,
+    /// the sphere under its own parent, the camera rigs ani1-ani4 with the clips the steps play, the scene animators.</summary>
+    static void TutorialHelper()
+    {
+        var helper = Make("TutorialHelper", "EvriViaModeTutorial_Helper");
+        if (helper == null) return;
+        var sphereRoot = new GameObject("SphereRoot");
+        sphereRoot.transform.SetParent(helper.transform, false);
+        foreach (var f in helper.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            var z = f.Name.StartsWith("e") ? 4f : -4f;
+            if (f.FieldType.IsArray && f.FieldType.GetElementType() == typeof(Transform))
+                f.SetValue(helper, Enumerable.Range(0, 5).Select(i => Mark(helper, f.Name + "_" + i, new Vector3(i * 1.5f - 3f, 0f, z + i * 0.5f))).ToArray());
+            else if (f.FieldType == typeof(Transform)) f.SetValue(helper, Mark(helper, f.Name, new Vector3(0f, 0f, z + 4f)));
+            else if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) Blank(helper, f.Name);
+        }
+        ((GameObject)helper.GetType().GetField("sphere").GetValue(helper)).transform.SetParent(sphereRoot.transform, false);
+        foreach (var rig in new[] { "ani1:01", "ani2:02", "ani3:03_01", "ani4:03_02" })
+        {
+            var parts = rig.Split(':');
+            ((GameObject)helper.GetType().GetField(parts[0]).GetValue(helper)).AddComponent<Animation>().AddClip(new AnimationClip { name = parts[1] }, parts[1]);
+        }
+    }
+
+    static Transform Mark(Component owner, string name, Vector3 position)
+    {
+        var mark = new GameObject(name).transform;
+        mark.SetParent(owner.transform, false);
+        mark.localPosition = position;
+        return mark;
     }
 
     /// <summary>Sets an array inspector field of a component to an empty array.</summary>

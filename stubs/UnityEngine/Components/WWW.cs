@@ -244,8 +244,8 @@ namespace UnityEngine
             var file = m_Assets.Keys.FirstOrDefault(k => string.Equals(Resources.StripExt(k), name, StringComparison.OrdinalIgnoreCase));
             return file == null ? null : Resources.FromText(file, m_Assets[file], typeof(T)) as T;
         }
-        public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-        public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest(); r.Complete(); return r; }
+        public T[] LoadAllAssets<T>() where T : Object { return m_Assets.Keys.Select(k => Resources.FromText(k, m_Assets[k], typeof(T)) as T).Where(a => a != null).ToArray(); }
+        public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest { _asset = LoadAsset<Object>(name) }; r.Complete(); return r; }
         public void Unload(bool unloadAllLoadedObjects) { DestroyImmediate(this); }
     }
 
