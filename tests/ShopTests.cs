@@ -360,6 +360,7 @@ public class ShopTests : IDisposable
     public void Gacha_PullsAUnitAndAnEquipment()
     {
         EnterTown();
+        var had = (user.List("UdUnit").Count, user.List("UdEquip").Count);
         EvriViaUIManager.Inst.Show<EvriViaShop>(EvriViaUIManager.Kind.Shop).ShowGacha();
         Called("Store/ListEquipStore");
         foreach (var kind in new[] { "Hero", "Equip" })
@@ -373,7 +374,7 @@ public class ShopTests : IDisposable
             Tap("Shop/Obj_CloseBtn");
         }
 
-        Assert.Equal((3, 1), (user.List("UdUnit").Count, user.List("UdEquip").Count));
+        Assert.Equal((had.Item1 + 1, had.Item2 + 1), (user.List("UdUnit").Count, user.List("UdEquip").Count));
         Assert.Equal(50, (int)user.Info["userDiaBonus"]);
         Assert.True(DataManager.instance.UdUnitInfo.ContainsKey((long)user.List("UdUnit").Last()["unitSeq"]));
         Assert.True(DataManager.instance.UdEquipInfo.ContainsKey((long)user.List("UdEquip").Last()["equipSeq"]));
@@ -386,8 +387,11 @@ public class ShopTests : IDisposable
     {
         EnterTown();
         new GameObject("TutorialHelper").AddComponent<EvriViaTutorialGacha>();
+        Tap("Scenario/Next");
         Tap("Gacha/PopUp/Btn_Draw");
         Called("Store/UnitGamble");
+        Until(() => EvriViaScenarioUI.current != null && EvriViaScenarioUI.current.currentScript.type == "script", "the scenario's last line");
+        Tap("Scenario/Next");
         Until(() => Loading.nextSceneName == "Main", "the scene after the gacha");
 
         Assert.Equal(3, user.List("UdUnit").Count);
