@@ -15,9 +15,21 @@ public class EventDelegate
 	{
 		/// <summary>An object argument as a view sets it (kept through Instantiate); other values are set by code.</summary>
 		public UnityEngine.Object obj;
+		/// <summary>As NGUI's: when set, the argument is that field's or property's value on obj at the call.</summary>
+		public string field;
 		[NonSerialized] object mValue;
 
-		public object value { get { return mValue ?? obj; } set { mValue = value; } }
+		public object value
+		{
+			get
+			{
+				if (obj == null || string.IsNullOrEmpty(field)) return mValue ?? obj;
+				var t = obj.GetType();
+				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				return f != null ? f.GetValue(obj) : t.GetProperty(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(obj, null);
+			}
+			set { mValue = value; }
+		}
 
 		public Parameter() { }
 		public Parameter(object val) { value = val; }

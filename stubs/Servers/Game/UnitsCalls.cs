@@ -100,6 +100,25 @@ namespace Servers.Game
                         m.Remove();
                     return new JObject { ["isEnchant"] = isEnchant, ["spendUnitSeq"] = new JArray(seqs.Select(long.Parse)), ["spendUserGold"] = gold, ["UdUnit"] = unit.DeepClone() };
                 }
+                case "Unit/LevelUpUnitSkill":
+                {
+                    // GdUnitSkillCost's row for the skill's level: its gold for that skill and its skill books (item 30001); the highest
+                    // level is the skillLv of the last row the unit's level reaches
+                    JObject unit = Row(u.List("UdUnit"), "unitSeq", Arg(a, "unitSeq"));
+                    string type = Arg(a, "skillType") ?? "";
+                    if (unit == null || !new[] { "01", "02", "03", "04" }.Contains(type))
+                        return Code("1201");
+                    int level = (int?)unit["skill" + type + "Lv"] ?? 1;
+                    JArray costs = Rows("GdUnitSkillCost");
+                    JToken cost = costs.FirstOrDefault(r => (int)r["id"] == level), max = costs.LastOrDefault(r => (int)r["limitLevel"] <= (int)unit["unitLevel"]);
+                    if (cost == null || max == null || level >= (int)max["skillLv"])
+                        return Code("1034");
+                    JArray items = Take(u, (long)cost["skill" + type + "NeedGold"], (long)cost["needSkillBook"] > 0 ? new[] { Tuple.Create(30001L, (long)cost["needSkillBook"]) } : new Tuple<long, long>[0]);
+                    if (items == null)
+                        return Code("1006");
+                    unit["skill" + type + "Lv"] = level + 1;
+                    return new JObject { ["skillLv"] = level + 1, ["udItem"] = items.FirstOrDefault() ?? Row(u.List("UdItem"), "itemId", "30001") ?? new JObject { ["itemId"] = 30001 } };
+                }
                 case "Equip/SellCheckedEquip":
                 {
                     // equipSeq repeated once a piece; each sells at its GdEquip grade's GdEquipGrade sellCost; worn pieces are not for sale
