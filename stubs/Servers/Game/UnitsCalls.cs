@@ -119,6 +119,23 @@ namespace Servers.Game
                     unit["skill" + type + "Lv"] = level + 1;
                     return new JObject { ["skillLv"] = level + 1, ["udItem"] = items.FirstOrDefault() ?? Row(u.List("UdItem"), "itemId", "30001") ?? new JObject { ["itemId"] = 30001 } };
                 }
+                case "Item/UseBoosterItem":
+                {
+                    // one booster item (GdItem type 41 EXP, 42 gold) sets that rate (personalValue02) for personalValue01 seconds; one at a time
+                    JObject item = Row(u.List("UdItem"), "itemId", Arg(a, "itemId"));
+                    JToken kind = Rows("GdItem").FirstOrDefault(r => (string)r["id"] == Arg(a, "itemId"));
+                    JObject booster = u.Data["UdBooster"] as JObject ?? new JObject { ["expBooster"] = 0, ["goldBooster"] = 0 };
+                    if ((int?)booster["expBooster"] > 0 || (int?)booster["goldBooster"] > 0)
+                        return Code("1128");
+                    if (item == null || kind == null || (long)item["itemCount"] < 1 || ((int)kind["itemType"] != 41 && (int)kind["itemType"] != 42))
+                        return Code("1401");
+                    item["itemCount"] = (long)item["itemCount"] - 1;
+                    string rate = (int)kind["itemType"] == 41 ? "exp" : "gold";
+                    booster[rate + "Booster"] = kind["personalValue02"];
+                    booster[rate + "BoosterTime"] = DateTime.Now.AddSeconds((int)kind["personalValue01"]).ToString("yyyy-MM-dd'T'HH:mm:ss");
+                    u.Data["UdBooster"] = booster;
+                    return new JObject { ["UdBooster"] = booster.DeepClone(), ["UdItem"] = item.DeepClone() };
+                }
                 case "Equip/SellCheckedEquip":
                 {
                     // equipSeq repeated once a piece; each sells at its GdEquip grade's GdEquipGrade sellCost; worn pieces are not for sale
