@@ -234,4 +234,113 @@ public class UnitsTests : IDisposable
         Assert.Equal("30", Label("Obj_UnitEquipInfo/Obj_Stat/Label_Value01"));
         Assert.Equal(95L, (long)user.Info["userDiaBonus"]);
     }
+
+    JObject Equip(long seq) { return user.List("UdEquip").OfType<JObject>().FirstOrDefault(e => (long)e["equipSeq"] == seq); }
+
+    long Items(int id) { return (long)user.List("UdItem").OfType<JObject>().First(i => (int)i["itemId"] == id)["itemCount"]; }
+
+    // The first skill's upgrade button and the confirmation's OK (its unit and skill type bound from the popup): level 2 for 100 gold.
+    [Fact]
+    public void Skill_LevelsUpForItsGold()
+    {
+        // the skills the login reads from the CDN's SkillTriggerData bundle
+        DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
+            Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "HeroSkills.txt"))));
+        Hub(EvriViaUIManager.Kind.HeroSide);
+        Tap("HeroSide/Btn_SkillUpgrade");
+        Tap("Obj_SkillInfo/Grid/Skill0/Obj_ButtonUpgrade");
+        Tap("Obj_SkillPopup/Btn_Ok");
+        Called("Unit/LevelUpUnitSkill");
+        Assert.Equal("Lv.2/5", Label("Obj_SkillInfo/Grid/Skill0/Label_SkillLv"));
+        Assert.Equal(4900L, (long)user.Info["userGold"]);
+    }
+
+    // Upgrade with nothing picked sends nothing; two 40 and two 120 stones take the long sword to +1 with 120 EXP over, for 4 x 10 gold.
+    [Fact]
+    public void Strengthen_NeedsAMaterial_AndStonesRaiseTheStrength()
+    {
+        Hub(EvriViaUIManager.Kind.Inventory_InvenSide);
+        Tap("Inventory_InvenSide/Btn_Upgrade");
+        Tap("Obj_TabMgr/Tab_Equip");
+        Tap("Obj_ItemUpgradeSelect/Obj_EquipPanel/Obj_Btn/Btn_4");
+        Tap("Obj_LeftSide/Obj_ButtonUpgrade");
+        foreach (var stone in new[] { 100301, 100301, 100302, 100302 })
+            Tap("Obj_ItemList/ScrollView/Grid/Item_" + stone + "/Obj_Icon");
+        Assert.DoesNotContain("Equip/ForceEquip", game.Calls);
+        Tap("Obj_LeftSide/Obj_ButtonUpgrade");
+        Until(() => game.Calls.Contains("Equip/ForceEquip"), "ForceEquip");
+        Assert.Equal((1, 120L), ((int)Equip(502)["equipForce"], (long)Equip(502)["exp"]));
+        Assert.Equal((8L, 1L, 4960L), (Items(100301), Items(100302), (long)user.Info["userGold"]));
+    }
+
+    // The +5 sword raised a grade (value x 1.5, strength back to 0) for 900 gold; the grade-5 bow's attribute rolled again within its range.
+    [Fact]
+    public void Refine_RaisesTheGrade_AndTempersTheAttribute()
+    {
+        Hub(EvriViaUIManager.Kind.Inventory_InvenSide);
+        Tap("Inventory_InvenSide/Btn_Refine");
+        Tap("Obj_TabMgr/Tab_1");
+        Tap("Obj_ItemRefinement/Obj_EquipPanel/Obj_Btn/Btn_1");
+        Tap("Obj_Confirm/Btn_Temper");
+        Called("Equip/TemperEquip");
+        Assert.Equal((3, 0, 13), ((int)Equip(504)["grade"], (int)Equip(504)["equipForce"], (int)Equip(504)["itemValue"]));
+        Tap("Obj_Result/Obj_BtnOk/Btn_Ok");
+        Tap("Obj_TabMgr/Tab_2");
+        Tap("Obj_ItemRefinement/Obj_EquipPanel/Obj_Btn/Btn_3");
+        Tap("Obj_Choose/Opt0");
+        Tap("Obj_Confirm/Btn_Temper");
+        Until(() => game.Calls.Count(c => c == "Equip/TemperEquip") == 2 && NetworkManagerIdle(), "the temper");
+        Assert.InRange((int)Equip(505)["attr01Value"], 100, 500);
+        Assert.Equal(5000L - 900 - 1800, (long)user.Info["userGold"]);
+    }
+
+    // The owned design crafted: its two runes and 500 gold spent, a new Iron Sword of 12-18 attack, the design gone.
+    [Fact]
+    public void Craft_MakesThePieceFromTheDesign()
+    {
+        Hub(EvriViaUIManager.Kind.Inventory_InvenSide);
+        Tap("Inventory_InvenSide/Btn_Make");
+        Tap("Obj_LeftSide/Obj_ButtonCraft");
+        Until(() => game.Calls.Contains("Equip/ProductEquip"), "ProductEquip");
+        var made = user.List("UdEquip").OfType<JObject>().Single(e => (int)e["equipId"] == 200101);
+        Assert.InRange((int)made["itemValue"], 12, 18);
+        Assert.Equal((8L, 4500L), (Items(100201), (long)user.Info["userGold"]));
+        Assert.Empty(user.List("UdScroll"));
+    }
+
+    // The equipment tab's bulk sale: the sword and the bow checked and sold at their grade-1 price (2 x 100).
+    [Fact]
+    public void EquipmentSale_SellsTheCheckedPieces()
+    {
+        Hub(EvriViaUIManager.Kind.Inventory_InvenSide);
+        Tap("Inventory_InvenSide/Btn_Sell");
+        Tap("Obj_Tab/Toggle_02");
+        Tap("Obj_EquipInfo/Obj_ButtonBulkSales");
+        Tap("Obj_SellItemList/ScrollView/Grid/Item_Equip2_2147483646_1_2147483639/Obj_Icon");
+        Tap("Obj_SellItemList/ScrollView/Grid/Item_Equip2_2147483646_2_2147483640/Obj_Icon");
+        Assert.Equal("200", Label("Obj_SellItemInfo/Label_Gold"));
+        Tap("Obj_SellItemInfo/Obj_ButtonBulkSales");
+        Tap("Popup/OK");
+        Until(() => game.Calls.Contains("Equip/SellCheckedEquip"), "SellCheckedEquip");
+        Assert.Null(Equip(501));
+        Assert.Null(Equip(503));
+        Assert.Equal(5200L, (long)user.Info["userGold"]);
+    }
+
+    // The EXP booster used from the booster screen turns the EXP rate on; a second is refused while it runs.
+    [Fact]
+    public void Booster_IsUsed_AndASecondIsRefusedWhileItRuns()
+    {
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Booster);
+        Tap("Grid/slot_41_20000");
+        Tap("Popup/OK");
+        Called("Item/UseBoosterItem");
+        Assert.Equal(20000, DataManager.instance.UdBoosterInfo.expBooster);
+        Assert.Equal("x0", Label("Grid/slot_41_20000/Label_Count"));
+        user.List("UdItem").OfType<JObject>().First(i => (int)i["itemId"] == 100401)["itemCount"] = 1;
+        bool refused = false;
+        NetworkManager.UseBoosterItem(DataManager.instance.UdUserInfo.sNo, 100401, (q, r) => refused = r.GetData<NetworkManager.UseBoosterItemResult>().Code == "1128");
+        Until(() => refused, "the refusal");
+    }
 }
+
