@@ -100,6 +100,42 @@ namespace Servers.Game
                         m.Remove();
                     return new JObject { ["isEnchant"] = isEnchant, ["spendUnitSeq"] = new JArray(seqs.Select(long.Parse)), ["spendUserGold"] = gold, ["UdUnit"] = unit.DeepClone() };
                 }
+                case "Unit/LevelUpUnitSkill":
+                {
+                    // GdUnitSkillCost's row for the skill's level: its gold for that skill and its skill books (item 30001); the highest
+                    // level is the skillLv of the last row the unit's level reaches
+                    JObject unit = Row(u.List("UdUnit"), "unitSeq", Arg(a, "unitSeq"));
+                    string type = Arg(a, "skillType") ?? "";
+                    if (unit == null || !new[] { "01", "02", "03", "04" }.Contains(type))
+                        return Code("1201");
+                    int level = (int?)unit["skill" + type + "Lv"] ?? 1;
+                    JArray costs = Rows("GdUnitSkillCost");
+                    JToken cost = costs.FirstOrDefault(r => (int)r["id"] == level), max = costs.LastOrDefault(r => (int)r["limitLevel"] <= (int)unit["unitLevel"]);
+                    if (cost == null || max == null || level >= (int)max["skillLv"])
+                        return Code("1034");
+                    JArray items = Take(u, (long)cost["skill" + type + "NeedGold"], (long)cost["needSkillBook"] > 0 ? new[] { Tuple.Create(30001L, (long)cost["needSkillBook"]) } : new Tuple<long, long>[0]);
+                    if (items == null)
+                        return Code("1006");
+                    unit["skill" + type + "Lv"] = level + 1;
+                    return new JObject { ["skillLv"] = level + 1, ["udItem"] = items.FirstOrDefault() ?? Row(u.List("UdItem"), "itemId", "30001") ?? new JObject { ["itemId"] = 30001 } };
+                }
+                case "Item/UseBoosterItem":
+                {
+                    // one booster item (GdItem type 41 EXP, 42 gold) sets that rate (personalValue02) for personalValue01 seconds; one at a time
+                    JObject item = Row(u.List("UdItem"), "itemId", Arg(a, "itemId"));
+                    JToken kind = Rows("GdItem").FirstOrDefault(r => (string)r["id"] == Arg(a, "itemId"));
+                    JObject booster = u.Data["UdBooster"] as JObject ?? new JObject { ["expBooster"] = 0, ["goldBooster"] = 0 };
+                    if ((int?)booster["expBooster"] > 0 || (int?)booster["goldBooster"] > 0)
+                        return Code("1128");
+                    if (item == null || kind == null || (long)item["itemCount"] < 1 || ((int)kind["itemType"] != 41 && (int)kind["itemType"] != 42))
+                        return Code("1401");
+                    item["itemCount"] = (long)item["itemCount"] - 1;
+                    string rate = (int)kind["itemType"] == 41 ? "exp" : "gold";
+                    booster[rate + "Booster"] = kind["personalValue02"];
+                    booster[rate + "BoosterTime"] = DateTime.Now.AddSeconds((int)kind["personalValue01"]).ToString("yyyy-MM-dd'T'HH:mm:ss");
+                    u.Data["UdBooster"] = booster;
+                    return new JObject { ["UdBooster"] = booster.DeepClone(), ["UdItem"] = item.DeepClone() };
+                }
                 case "Equip/SellCheckedEquip":
                 {
                     // equipSeq repeated once a piece; each sells at its GdEquip grade's GdEquipGrade sellCost; worn pieces are not for sale
