@@ -129,6 +129,14 @@ static class Program
             // the map opens in 3D (EvriViaWorldMapController.ChangeView)
             ((Component)map.GetType().GetField("worldMap2D").GetValue(map)).gameObject.SetActive(false);
         });
+        EngineLoop.RegisterScene("CameraAnimTest", () =>
+        {
+            var root = Make("UI Root", "UIRoot");
+            var cam = Make("Main Camera", "UnityEngine.Camera");
+            if (cam != null) cam.gameObject.tag = "MainCamera";
+            Make("CameraAnimTest", "CameraAnimTest");
+            if (root != null) NGUITools.AddChild(root.gameObject, Resources.Load<GameObject>("UI/CameraAnim/CameraAnimTools"));
+        });
         EngineLoop.RegisterScene("Town", () =>
         {
             var root = Make("UI Root", "UIRoot");
@@ -155,6 +163,15 @@ static class Program
             // the pan target (viewTf's first child) carries the camera, which looks down at it
             holder.transform.localRotation = Quaternion.Euler(50f, 45f, 0f);
             town.GetType().GetField("viewTf").SetValue(town, dummy.transform);
+            // the camera's fly-in (CamMove): a button sets the camera off along a closed spline from its place
+            var fly = cam.AddComponent(Game.GetType("CamMove.Path"));
+            fly.GetType().GetField("path").SetValue(fly, new[] { Vector3.zero, new Vector3(10f, 8f, -10f), Vector3.zero }.Select(p => new GameObject("Point") { transform = { position = p } }.transform).ToArray());
+            Blank(fly, "cloud");
+            ((GameObject)fly.GetType().GetField("cloud").GetValue(fly)).SetActive(false);
+            var flyButton = new GameObject("Btn_FlyIn", typeof(BoxCollider));
+            if (root != null) flyButton.transform.SetParent(root.transform, false);
+            var flyUi = flyButton.AddComponent(Game.GetType("CamMove.UI"));
+            flyUi.GetType().GetField("cam").SetValue(flyUi, cam);
         });
 
         DeveloperScenes();

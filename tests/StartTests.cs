@@ -180,6 +180,7 @@ public class StartTests : IDisposable
     [Fact]
     public void PushNotification_AfterThePushServiceIsRegistered_ShowsItsBanner()
     {
+        typeof(RENRELIANotification).GetField("_init", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(RENRELIANotification.Inst, false);
         RENRELIANotification.Inst.Init();
         Directory.CreateDirectory(RENRELIAMessage.PushFolder);
         File.WriteAllText(Path.Combine(RENRELIAMessage.PushFolder, "1.json"), "{\"body\": \"Stamina is full!\"}");
@@ -263,5 +264,33 @@ public class StartTests : IDisposable
         test.text = Resources.Load<TextAsset>("DecryptTest");
         EngineLoop.Step();
         Assert.StartsWith("DecryptTest:", test.txt);
+    }
+
+    [Fact]
+    public void AppPausedAndResumed_TheChatPingsAtOnce_OnTheSameConnection()
+    {
+        var client = typeof(EvriViaChatManager).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(EvriViaChatManager.sharedInstance);
+        var chatLog = new StringWriter();
+        chat.Log = chatLog;
+        EngineLoop.Pause(true);
+        EngineLoop.Pause(false);
+        Until(() => chatLog.ToString().Contains("PING"));
+        Assert.True(EvriViaChatManager.login);
+        Assert.Same(client, typeof(EvriViaChatManager).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(EvriViaChatManager.sharedInstance));
+    }
+
+    [Fact]
+    public void ContentUnlock_InTheWorld_ShowsItsPopup_AndOkClosesIt()
+    {
+        EngineLoop.RegisterScene("Main", () => new GameObject("UI Root").AddComponent<UIRoot>());
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        EngineLoop.Step();
+        Global.openContents = 32;
+        Assert.True(GlobalFunc.GetInstance().ShowOpenContent());
+        var popup = EvriViaUIManager.Inst.GetUI<EvriViaOpenContents>(EvriViaUIManager.Kind.Obj_PopupOpenContents);
+        Assert.Equal(LocalizationManager.GT_Etc("open_content_open_chatting"), popup.labelTitle.text);
+        Assert.Equal(string.Format(LocalizationManager.GT_Etc("open_content_chatting"), 5), popup.labelText.text);
+        Tap(popup, "Grid/Btn_Ok");
+        Assert.False(popup.isShowing);
     }
 }

@@ -112,6 +112,85 @@ namespace Servers.Game
                         e.Remove();
                     return AddGold(user, gold);
                 }
+                case "Equip/ProductEquip":
+                {
+                    // the design (scroll) and GdEquipProduction's materials and gold are spent; the piece's value is rolled in its GdEquip range
+                    JObject production = (JObject)Rows("GdEquipProduction").FirstOrDefault(r => (string)r["id"] == Arg(a, "designId"));
+                    JObject scroll = Row(u.List("UdScroll"), "scrollId", Arg(a, "designId"));
+                    if (production == null || scroll == null)
+                        return Code("1501");
+                    JArray items = Take(u, (long)production["costGold"], Enumerable.Range(1, 5)
+                        .Select(i => Tuple.Create((long?)production["material0" + i + "Id"] ?? 0, (long?)production["material0" + i + "Count"] ?? 0)).Where(t => t.Item1 != 0).ToArray());
+                    if (items == null)
+                        return Code("1006");
+                    scroll.Remove();
+                    JObject kind = (JObject)Rows("GdEquip").First(r => (int)r["id"] == (int)production["equipId"]);
+                    JObject equip = Seq(u, new JObject { ["equipId"] = kind["id"], ["equipName"] = kind["equipName"], ["grade"] = kind["equipGrade"], ["equipType"] = kind["equipType"],
+                        ["valueType"] = kind["valueType"], ["itemValue"] = random.Next((int)kind["valueMin"], (int)kind["valueMax"] + 1), ["attr01Id"] = kind["fixedAttr01Id"] ?? 0,
+                        ["attr01Value"] = kind["fixedAttr01Id"] == null ? 0 : 1, ["equipLevel"] = 1, ["unitSeq"] = 0, ["dummyType"] = 0 }, "equipSeq");
+                    u.List("UdEquip").Add(equip);
+                    return new JObject { ["UdEquip"] = equip.DeepClone(), ["UdItem"] = items };
+                }
+                case "Equip/ForceEquip":
+                {
+                    // stones ("id:count_...", EXP GdItem personalValue01 each) and pieces ("seq_...", GdEquipGrade materialExp each) feed the
+                    // strength gauge (GdEquipGrade exp0N a level, up to maxForceLv) for forceCostPer1Exp gold a material
+                    JObject equip = Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq"));
+                    var stones = (Arg(a, "items") ?? "").Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Split(':'))
+                        .Select(p => Tuple.Create(long.Parse(p[0]), long.Parse(p[1]))).ToArray();
+                    JObject[] pieces = (Arg(a, "equips") ?? "").Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries).Select(s => Row(u.List("UdEquip"), "equipSeq", s)).ToArray();
+                    if (equip == null || stones.Length + pieces.Length == 0 || pieces.Any(p => p == null || p == equip || (long?)p["unitSeq"] > 0))
+                        return Code("1301");
+                    JArray grades = Rows("GdEquipGrade");
+                    Func<int, JToken> grade = g => grades.FirstOrDefault(r => (int)r["id"] == g);
+                    JToken own = grade((int)equip["grade"]);
+                    JArray items = Take(u, (long)own["forceCostPer1Exp"] * (stones.Sum(t => t.Item2) + pieces.Length), stones);
+                    if (items == null)
+                        return Code("1006");
+                    long exp = ((long?)equip["exp"] ?? 0) + pieces.Sum(p => (long?)grade((int)p["grade"])?["materialExp"] ?? 0)
+                        + stones.Sum(t => t.Item2 * ((long?)Rows("GdItem").First(r => (long)r["id"] == t.Item1)["personalValue01"] ?? 0));
+                    int force = (int?)equip["equipForce"] ?? 0, before = force;
+                    for (; force < (int)own["maxForceLv"] && exp >= (long)own["exp0" + force]; force++)
+                        exp -= (long)own["exp0" + force];
+                    equip["equipForce"] = force;
+                    equip["exp"] = force >= (int)own["maxForceLv"] ? 0 : exp;
+                    foreach (JObject p in pieces)
+                        p.Remove();
+                    return new JObject { ["ud_equip"] = equip.DeepClone(), ["ud_item"] = items, ["ForceUp"] = force > before ? "Y" : "N" };
+                }
+                case "Equip/TemperEquip":
+                case "Equip/RetryTemperEquip":
+                {
+                    // type 1 (grade below 5, strengthened to 5): one grade up, strength back to 0; types 2 and 3 (grade 5) roll the
+                    // first attribute again in its GdEquipAttr range (3 keeps the better roll); gold, or dia for a retry, from GdEquipTemperCost
+                    JObject equip = Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq"));
+                    if (equip == null || (int?)equip["equipForce"] != 5)
+                        return Code("1301");
+                    int grade = (int)equip["grade"], type = (int)Long(a, "temperType");
+                    JObject cost = (JObject)Rows("GdEquipTemperCost").FirstOrDefault(r => (int)r["equipGrade"] == grade + 1);
+                    if (cost == null || (type == 1) != (grade < 5))
+                        return Code("1301");
+                    bool retry = api == "Equip/RetryTemperEquip";
+                    long price = (long)cost[retry ? (type == 3 ? "costDia2" : "costDia1") : (type == 3 ? "costGold2" : "costGold1")];
+                    if ((long)user[retry ? "userDiaBonus" : "userGold"] < price)
+                        return Code(retry ? "1016" : "1006");
+                    user[retry ? "userDiaBonus" : "userGold"] = (long)user[retry ? "userDiaBonus" : "userGold"] - price;
+                    if (type == 1)
+                    {
+                        equip["grade"] = grade + 1;
+                        equip["equipForce"] = 0;
+                        equip["itemValue"] = (int)equip["itemValue"] * 3 / 2;
+                    }
+                    else
+                    {
+                        JObject attr = (JObject)Rows("GdEquipAttr").FirstOrDefault(r => (string)r["id"] == (string)equip["attr01Id"]);
+                        int roll = attr == null ? 0 : random.Next((int)attr["valueMin"], (int)attr["valueMax"] + 1);
+                        equip["attr01Value"] = type == 3 ? Math.Max(roll, (int?)equip["attr01Value"] ?? 0) : roll;
+                    }
+                    return new JObject { ["udEquip"] = equip.DeepClone() };
+                }
+                case "Equip/EndTemperEquip":
+                    return Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq")) == null ? Code("1301") : new JObject();
                 case "Equip/MountEquip":
                 {
                     // the unit's equipment in that slot breaks (the client drops it); taking one off costs dia instead
