@@ -219,7 +219,8 @@ namespace UnityEngine
 
     public class AssetBundleRequest : AsyncOperation
     {
-        public Object asset { get { return null; } }
+        internal Object _asset;
+        public Object asset { get { return _asset; } }
     }
 
     // Holds the assets a downloaded body lists ({"asset path": "text"}); a blank placeholder holds none.
