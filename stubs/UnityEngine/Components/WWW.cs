@@ -219,7 +219,8 @@ namespace UnityEngine
 
     public class AssetBundleRequest : AsyncOperation
     {
-        public Object asset { get { return null; } }
+        internal Object _asset;
+        public Object asset { get { return _asset; } }
     }
 
     // Holds the assets a downloaded body lists ({"asset path": "text"}); a blank placeholder holds none.
@@ -236,7 +237,7 @@ namespace UnityEngine
         public static AssetBundle LoadFromFile(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-            return new AssetBundle(Path.GetFileNameWithoutExtension(path));
+            return new AssetBundle(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(path));
         }
         public string[] GetAllAssetNames() { return m_Assets.Keys.ToArray(); }
         public T LoadAsset<T>(string name) where T : Object
@@ -244,8 +245,8 @@ namespace UnityEngine
             var file = m_Assets.Keys.FirstOrDefault(k => string.Equals(Resources.StripExt(k), name, StringComparison.OrdinalIgnoreCase));
             return file == null ? null : Resources.FromText(file, m_Assets[file], typeof(T)) as T;
         }
-        public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-        public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest(); r.Complete(); return r; }
+        public T[] LoadAllAssets<T>() where T : Object { return m_Assets.Keys.Select(k => Resources.FromText(k, m_Assets[k], typeof(T)) as T).Where(a => a != null).ToArray(); }
+        public AssetBundleRequest LoadAssetAsync(string name) { var r = new AssetBundleRequest { _asset = LoadAsset<Object>(name) }; r.Complete(); return r; }
         public void Unload(bool unloadAllLoadedObjects) { DestroyImmediate(this); }
     }
 
