@@ -137,7 +137,7 @@ public class BattleModesTests
         });
         EngineLoop.RegisterScene("LevelScene", () =>
         {
-            new GameObject("UI Root").AddComponent<UIRoot>();
+            new GameObject("Camera", typeof(Camera), typeof(UICamera)).transform.SetParent(new GameObject("UI Root").AddComponent<UIRoot>().transform, false);
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             new GameObject("EvriViaController").AddComponent<EvriViaController>();
         });
@@ -185,8 +185,111 @@ public class BattleModesTests
         typeof(PartyManager).GetMethod("BattleStartHandler", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(party, null);
     }
 
-    static string Look(string path)
+
+    static string Look(string path) { return Shown(path).GetComponent<UILabel>().text; }
+
+    /// <summary>The mode's battle, once LevelScene has built it, ended by the mode's own Win or Lose (as its round check ends it).</summary>
+    static EvriViaMode End(bool win)
     {
-        return Shown(path).GetComponent<UILabel>().text;
+        Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
+        EngineLoop.Run(60);
+        var mode = EvriViaController.sharedInstance.playManager.mode;
+        if (win) mode.Win(); else mode.Lose();
+        return mode;
+    }
+
+    // B4: a daily dungeon started from the party screen and won: ClearedDailyDungeon2 pays the row's gold and EXP, the
+    // answer is applied and Battle_Win shows them.
+    [Fact]
+    public void Daily_Cleared_TheRewardsArePaidAndTheWinScreenShowsThem()
+    {
+        using (var game = SignedIn())
+        {
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            Global.SetModeStageID(GameMode.Daily, 10, 1001);
+            Start(GameMode.Daily, 1001);
+            End(true);
+            Until(() => Shown("Battle_Win/Label_StageName") != null, "the win screen");
+            Assert.Equal("Knight Trial", Look("Battle_Win/Label_StageName"));
+            Assert.Equal(300, (long)user.Info["userGold"]);
+            Assert.Equal(300, DataManager.instance.UdUserInfo.userGold);
+            Assert.Contains("DailyDungeon/ClearedDailyDungeon2", game.Calls);
+        }
+    }
+
+    // B7: an intrusion's end sends the damage dealt (the shared HP at the start less the boss's HP now), which comes off
+    // the intrusion's HP on the server.
+    [Fact]
+    public void Intrusion_End_TakesTheDamageDealtOffTheSharedHp()
+    {
+        using (var game = SignedIn())
+        {
+            var intrusion = new JObject { ["uuid"] = "in1", ["dungeonId"] = 9101, ["bossId"] = 1, ["totalHp"] = 5000, ["currentHp"] = 5000, ["isClear"] = "N" };
+            game.Find(DataManager.instance.UdUserInfo.sNo).List("UdIntrusion").Add(intrusion);
+            DataManager.instance.UdIntrusionInfo = intrusion.ToObject<UdIntrusion>();
+            Start(GameMode.Intrusion, 1);
+            End(true);
+            var boss = EvriViaController.sharedInstance.playManager.otherParty[0];
+            Until(() => game.Calls.Contains("Intrusion/EndIntrusion") && Shown("Battle_Win/UserInfo") != null, "the end and the win screen");
+            Assert.Equal((int)boss.currentHP, (int)intrusion["currentHp"]);
+            Assert.Equal((int)boss.currentHP, DataManager.instance.UdIntrusionInfo.currentHp);
+        }
+    }
+
+    // B8: a dimension stage won keeps each unit's HP (seq_alive_hp_mp per unit) and opens the stage's chest.
+    [Fact]
+    public void Dimension_Cleared_KeepsEachUnitsHp_AndOpensTheChest()
+    {
+        using (var game = SignedIn())
+        {
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            Start(GameMode.Dimension, 1);
+            End(true);
+            var heroes = EvriViaController.sharedInstance.playManager.myParty.members.ToList();
+            Until(() => game.Calls.Contains("Dimension/ClearedDimension") && Shown("Battle_Win/UserInfo") != null, "the clear and the win screen");
+            Assert.Equal(heroes.Select(h => h.unitSeq + ":" + (int)h.currentHP), user.List("UdDimensionUnit").Select(r => (long)r["unitSeq"] + ":" + (int)r["unitHp"]));
+            Assert.Equal(2, (int)user.Data["UdDimension"]["dimensionId"]);
+            Assert.Equal(2, DataManager.instance.UdDimensionInfo.dimensionId);
+        }
+    }
+
+    // B6: the boss dungeon's end sends the damage dealt as the score; the server keeps the boss's best and the suppress
+    // result screen shows the score.
+    [Fact]
+    public void Boss_End_KeepsTheBestScore_AndTheSuppressResultShowsIt()
+    {
+        using (var game = SignedIn())
+        {
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            Global.bossDungeonId = 9101;
+            Global.bossDungeondiffculty = 1;
+            Global.bossIdx = 1;
+            Start(GameMode.Suppress, 9101);
+            var mode = End(false);
+            Until(() => Shown("Battle_Result_BossDungeon/Label_Score") != null, "the suppress result");
+            Assert.Equal(((int)mode.score).ToString("N0"), Look("Battle_Result_BossDungeon/Label_Score"));
+            Assert.Equal((int)mode.score, (int)user.Data["UdBoss"]["maxScoreEasyBoss01"]);
+            Assert.Equal(JTokenType.Null, user.Data["UdBoss"]["uuid"].Type);
+        }
+    }
+
+    // B9 (end): the arena won: ClearedArena adds to the score and Arena_Result shows the new score and the gain.
+    [Fact]
+    public void Arena_Cleared_AddsToTheScore_AndTheResultShowsIt()
+    {
+        using (var game = SignedIn())
+        {
+            var rival = game.SignUp("rival");
+            rival.List("UdUnit").Add(new JObject { ["unitSeq"] = 7, ["unitId"] = 101002, ["unitLevel"] = 3, ["unitGrade"] = 1 });
+            rival.Info["userDelegateUnit"] = 7;
+            rival.Data["UdArenaParty"] = new JObject { ["partyId"] = 6, ["formationId"] = 1, ["unitSeq01"] = 7 };
+            EvriViaUserSettings.SetPartyMembers(6, EvriViaUserSettings.GetParty(1));
+            DataManager.instance.UdUserInfo.userDelegateUnit = EvriViaUserSettings.GetParty(1)[0];
+            EvriViaPartyManagementUI.StartArenaStatic();
+            End(true);
+            Until(() => Shown("Arena_Result/Label_AddScore") != null, "the arena result");
+            Assert.Equal("(+10)", Look("Arena_Result/Label_AddScore"));
+            Assert.Equal(10, (int)game.Find(DataManager.instance.UdUserInfo.sNo).Data["arenaScore"]);
+        }
     }
 }
