@@ -224,7 +224,7 @@ public class BattleModesTests
     {
         using (var game = SignedIn())
         {
-            var intrusion = new JObject { ["uuid"] = "in1", ["dungeonId"] = 9101, ["bossId"] = 1, ["totalHp"] = 5000, ["currentHp"] = 5000, ["isClear"] = "N" };
+            var intrusion = new JObject { ["uuid"] = "in1", ["dungeonId"] = 1, ["bossId"] = 1, ["totalHp"] = 5000, ["currentHp"] = 5000, ["isClear"] = "N" };
             game.Find(DataManager.instance.UdUserInfo.sNo).List("UdIntrusion").Add(intrusion);
             DataManager.instance.UdIntrusionInfo = intrusion.ToObject<UdIntrusion>();
             Start(GameMode.Intrusion, 1);
