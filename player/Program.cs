@@ -129,14 +129,6 @@ static class Program
             // the map opens in 3D (EvriViaWorldMapController.ChangeView)
             ((Component)map.GetType().GetField("worldMap2D").GetValue(map)).gameObject.SetActive(false);
         });
-        EngineLoop.RegisterScene("CameraAnimTest", () =>
-        {
-            var root = Make("UI Root", "UIRoot");
-            var cam = Make("Main Camera", "UnityEngine.Camera");
-            if (cam != null) cam.gameObject.tag = "MainCamera";
-            Make("CameraAnimTest", "CameraAnimTest");
-            if (root != null) NGUITools.AddChild(root.gameObject, Resources.Load<GameObject>("UI/CameraAnim/CameraAnimTools"));
-        });
         EngineLoop.RegisterScene("Town", () =>
         {
             var root = Make("UI Root", "UIRoot");
@@ -310,7 +302,14 @@ static class Program
             }).ToArray();
             Set(loader, "toggles", toggles);
         });
-        EngineLoop.RegisterScene("CameraAnimTest", () => { Make("UI Root", "UIRoot"); MainCamera(); Make("CameraAnimTest", "CameraAnimTest"); });
+        // the camera-animation editor: the tools panel (its snapshot and timeline editors) under the UI root
+        EngineLoop.RegisterScene("CameraAnimTest", () =>
+        {
+            var root = Make("UI Root", "UIRoot");
+            MainCamera();
+            Make("CameraAnimTest", "CameraAnimTest");
+            if (root != null) NGUITools.AddChild(root.gameObject, Resources.Load<GameObject>("UI/CameraAnim/CameraAnimTools"));
+        });
         EngineLoop.RegisterScene("CameraHoleTest", () =>
         {
             MainCamera();
