@@ -47,6 +47,8 @@ public class PartyTests : IDisposable
             var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
             field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
         }
+        // a bundle load another test left in flight would hold every later load of that bundle
+        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         foreach (var scene in new[] { "Main", "Loading" })
             EngineLoop.RegisterScene(scene, () =>
             {
@@ -64,10 +66,18 @@ public class PartyTests : IDisposable
             user.List("UdUnit").Add(new JObject { ["unitSeq"] = 500 + i, ["unitId"] = 101000 + i, ["unitGrade"] = 1, ["unitLevel"] = 1 });
         user.Info["userDelegateUnit"] = user.Info["userLeaderUnit"] = 501;
 
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
-        Tap("Login/GameStart");
-        Tap("Popup/OK");
-        Until(() => Shown("StageIdx_1001") != null, "the world map's stages");
+        try
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+            Tap("Login/GameStart");
+            Tap("Popup/OK");
+            Until(() => Shown("StageIdx_1001") != null, "the world map's stages");
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     public void Dispose()
@@ -322,6 +332,25 @@ public class PartyTests : IDisposable
         Until(() => DataManager.instance.UdDimensionInfo.dimensionId == 3, "the next stage");
 
         Assert.Equal(3400L, (long)user.Info["userGold"]);
+    }
+
+    [Fact]
+    public void EventDungeon_CategoryToEpisode_EnterStartsTheEventQuest()
+    {
+        Tap("Grid_Content/Btn_EventDungeon");
+        Tap("EventDungeonCategory/ScrollView/Grid/000");
+        Assert.Equal("Festival Raiders", Text("EventDungeon/ScrollView/Grid/000/Label_Title"));
+        Tap("EventDungeon/ScrollView/Grid/000");
+        Tap("EventDungeon/Btn_Enter");
+        Assert.Equal("Festival Raiders", Text("Panel_StageInfo/Label_Name"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.EventDungeon, 300101), (Loading.nextSceneName, Global.gameMode, Global.GetModeStageID(GameMode.EventDungeon)));
+        Assert.Equal(26, (int)user.Data["UdStamina"]["staminaPoint"]);
     }
 
     [Fact]

@@ -1,5 +1,5 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
-// (Quest/*, Formation/*, DailyDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
+// (Quest/*, Formation/*, DailyDungeon/*, EventDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
 // clear opens the next quest, stage and zone; a formation upgrade is paid in gold from Data/GdFormationSet.json.
 // The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon by their
 // boss score; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
@@ -158,6 +158,24 @@ namespace Servers.Game
                     AddGold(u.Info, gold);
                     dimension["dimensionId"] = (int)chest["nextStageId"] == 0 ? 1 : (int)chest["nextStageId"];
                     return new JObject { ["UdDimension"] = dimension.DeepClone(), ["rewardUserGold"] = gold, ["rewardItem"] = new JObject(), ["SendMail"] = "N" };
+                }
+                case "EventDungeon/ContentEventDungeon":
+                    // each running event (Data/GdSpecialDungeonSchedule.json, dungeonType 3) opens its first quest to the user
+                    foreach (JObject schedule in Rows("GdSpecialDungeonSchedule").OfType<JObject>().Where(r => (int)r["dungeonType"] == 3))
+                        if (Row(u.List("UdEventDungeon"), "scheduleId", (string)schedule["id"]) == null)
+                            u.List("UdEventDungeon").Add(new JObject { ["sNo"] = u.SNo, ["scheduleId"] = schedule["id"], ["createDate"] = Now(),
+                                ["dungeonId"] = TableRow("GdStage", (string)schedule["dungeonInfo"])["questId"], ["clearType"] = 0, ["clearCount"] = 0 });
+                    return new JObject();
+                case "EventDungeon/StartEventDungeon":
+                {
+                    JObject quest = TableRow("GdQuest", Arg(a, "dungeonId"));
+                    JObject own = Row(u.List("UdEventDungeon"), "dungeonId", Arg(a, "dungeonId"));
+                    if (quest == null || own == null)
+                        return Code("1001");
+                    JObject start = Start(u, (int?)quest["needStamina"] ?? 0);
+                    if (start == null)
+                        return Code("1032");
+                    return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = start["uuid"], ["questId"] = quest["id"] }), ["UdEventDungeon"] = own.DeepClone() };
                 }
                 case "Arena/ModifyArenaParty":
                 {
