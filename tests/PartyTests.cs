@@ -47,8 +47,7 @@ public class PartyTests : IDisposable
             var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
             field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
         }
-        // a bundle load another test left in flight would hold every later load of that bundle
-        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+
         foreach (var scene in new[] { "Main", "Loading" })
             EngineLoop.RegisterScene(scene, () =>
             {
