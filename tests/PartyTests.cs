@@ -47,6 +47,7 @@ public class PartyTests : IDisposable
             var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
             field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
         }
+
         foreach (var scene in new[] { "Main", "Loading" })
             EngineLoop.RegisterScene(scene, () =>
             {
@@ -337,6 +338,25 @@ public class PartyTests : IDisposable
         Until(() => DataManager.instance.UdDimensionInfo.dimensionId == 3, "the next stage");
 
         Assert.Equal(3400L, (long)user.Info["userGold"]);
+    }
+
+    [Fact]
+    public void EventDungeon_CategoryToEpisode_EnterStartsTheEventQuest()
+    {
+        Tap("Grid_Content/Btn_EventDungeon");
+        Tap("EventDungeonCategory/ScrollView/Grid/000");
+        Assert.Equal("Festival Raiders", Text("EventDungeon/ScrollView/Grid/000/Label_Title"));
+        Tap("EventDungeon/ScrollView/Grid/000");
+        Tap("EventDungeon/Btn_Enter");
+        Assert.Equal("Festival Raiders", Text("Panel_StageInfo/Label_Name"));
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        Assert.Equal(("LevelScene", GameMode.EventDungeon, 300101), (Loading.nextSceneName, Global.gameMode, Global.GetModeStageID(GameMode.EventDungeon)));
+        Assert.Equal(26, (int)user.Data["UdStamina"]["staminaPoint"]);
     }
 
     [Fact]
