@@ -11,7 +11,7 @@ namespace Servers.Game
 {
     public partial class GameServer
     {
-        private const long SellUnitGold = 100, SellEquipGold = 100;
+        private const long SellEquipGold = 100;
 
         /// <summary>Each area's calls (Game/&lt;Area&gt;Calls.cs): a method "Apply&lt;Area&gt;Calls(api, user, args)" that answers
         /// null for a call that is not its own, else the answer fields (an empty object when there are none).</summary>
@@ -80,12 +80,6 @@ namespace Servers.Game
                     user["statusTutorial"] = 7;
                     return AddGold(user, (long)Created()["userGold"]);
 
-                case "Unit/SellUnit":
-                {
-                    string[] seqs = (Arg(a, "sellUnitSeq") ?? "").Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
-                    int sold = Remove(u.List("UdUnit"), "unitSeq", seqs);
-                    return AddGold(user, sold * SellUnitGold);
-                }
                 case "Equip/SellEquip":
                     return Remove(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq")) == 0 ? Code("1301") : AddGold(user, SellEquipGold);
                 case "Item/SellItem":
@@ -118,28 +112,6 @@ namespace Servers.Game
                     return new JObject { ["UdItem"] = AddItem(u, (int)sale["itemId"], ((long?)sale["sellCount"] ?? 0) + ((long?)sale["bonusCount"] ?? 0)) };
                 }
 
-                case "Equip/MountEquip":
-                {
-                    JObject equip = Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq"));
-                    JObject unit = Row(u.List("UdUnit"), "unitSeq", Arg(a, "unitSeq"));
-                    if (equip == null || unit == null)
-                        return Code("1301");
-                    // the unit's equipment of the same type comes off
-                    JObject current = u.List("UdEquip").OfType<JObject>().FirstOrDefault(e => (string)e["unitSeq"] == Arg(a, "unitSeq") && (int?)e["equipType"] == (int?)equip["equipType"]);
-                    if (current != null)
-                        current["unitSeq"] = 0;
-                    equip["unitSeq"] = unit["unitSeq"];
-                    return new JObject { ["UdUnit"] = unit, ["UdEquip"] = equip, ["currentUdEquip"] = current };
-                }
-                case "Equip/UnmountEquip":
-                {
-                    JObject equip = Row(u.List("UdEquip"), "equipSeq", Arg(a, "equipSeq"));
-                    if (equip == null)
-                        return Code("1301");
-                    equip["unitSeq"] = 0;
-                    return new JObject { ["UdEquip"] = equip };
-                }
-
                 case "Mail/RewardMail":
                 {
                     JObject mail = Row(u.List("UdMail"), "uuid", Arg(a, "uuid"));
@@ -159,35 +131,6 @@ namespace Servers.Game
                         items.Add(AddItem(u, int.Parse(idCount[0]), long.Parse(idCount[1])));
                     }
                     return new JObject { ["UdItem"] = items };
-                }
-
-                case "Town/BuyTownStructure":
-                {
-                    JObject structure = Seq(u, new JObject { ["structureId"] = Long(a, "structureId"), ["nextStructureId"] = 0, ["isConstruct"] = "N", ["sno"] = u.SNo }, "structureSeq");
-                    u.List("UdTownStructure").Add(structure);
-                    JObject town = new JObject { ["position"] = Arg(a, "position"), ["structureSeq"] = structure["structureSeq"], ["endBuildUpTime"] = Now(), ["lastGainTime"] = Now(), ["sno"] = u.SNo };
-                    u.List("UdTown").Add(town);
-                    return new JObject { ["udTown"] = town, ["udTownStructure"] = structure };
-                }
-                case "Town/BuildUpTownStructure":
-                {
-                    if (Row(u.List("UdTownStructure"), "structureSeq", Arg(a, "structureSeq")) == null)
-                        return Code("1701");
-                    JObject town = new JObject { ["position"] = Arg(a, "position"), ["structureSeq"] = Long(a, "structureSeq"), ["endBuildUpTime"] = Now(), ["lastGainTime"] = Now(), ["sno"] = u.SNo };
-                    u.List("UdTown").Add(town);
-                    return new JObject { ["udTown"] = town };
-                }
-                case "Town/MoveTownStructure":
-                case "Town/StorageTownStructure":
-                {
-                    JObject town = Row(u.List("UdTown"), "structureSeq", Arg(a, "structureSeq"));
-                    if (town == null)
-                        return Code("1701");
-                    if (api == "Town/MoveTownStructure")
-                        town["position"] = Arg(a, "position");
-                    else
-                        town.Remove();
-                    return new JObject { ["udTown"] = town };
                 }
 
                 case "Party/ModifyParty":
