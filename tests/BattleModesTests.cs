@@ -154,6 +154,8 @@ public class BattleModesTests
             var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
             field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
         }
+        // bundle loads another test left in flight would hold this one's
+        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         Scenes();
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
         EngineLoop.Step();

@@ -50,6 +50,8 @@ public class StartTests : IDisposable
             var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
             field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
         }
+        // bundle loads another test left in flight would hold this one's
+        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         game = GameServer.Start(EvriViaConfiguration.port, data);
         chat = ChatServer.Start(EvriViaConfiguration.chatPort, data);
         game.SignUp(EvriViaChatManager.sNo);

@@ -35,6 +35,8 @@ public class UnitsTests : IDisposable
             var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
             field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
         }
+        // bundle loads another test left in flight would hold this one's
+        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         EngineLoop.RegisterScene("Town", () =>
         {
             new GameObject("UI Root").AddComponent<UIRoot>();
