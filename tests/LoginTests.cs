@@ -108,7 +108,14 @@ public class LoginTests : IDisposable
         Until(() => Popup() != null, "the download popup");
         Assert.Equal(LocalizationManager.GT_Etc("download"), Popup().info.okTitle);
         Tap(Popup().okButton);
-        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, "scene " + scene);
+        // a device's first download plays the prologue, read through to its end
+        Until(() =>
+        {
+            var prologue = EvriViaScenarioUI.current;
+            if (prologue != null && prologue.isPlaying)
+                Tap(prologue.transform.Find("Next"));
+            return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene;
+        }, "scene " + scene);
         Assert.True(Global.LoginCheck);
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "GameAssets", "UI", "A_AtlasCH.bin")));
     }
