@@ -154,7 +154,8 @@ public class BattleModesTests
             var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
             field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
         }
-        // bundle loads another test left in flight would hold this one's
+        // bundles another test loaded, or left in flight, would hold this one's (a new launch starts without them)
+        EvriViaResourceManager.Cleanup();
         ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         Scenes();
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");

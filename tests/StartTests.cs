@@ -50,24 +50,33 @@ public class StartTests : IDisposable
             var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
             field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
         }
-        // bundle loads another test left in flight would hold this one's
+        // bundles another test loaded, or left in flight, would hold this one's (a new launch starts without them)
+        EvriViaResourceManager.Cleanup();
         ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-        game = GameServer.Start(EvriViaConfiguration.port, data);
-        chat = ChatServer.Start(EvriViaConfiguration.chatPort, data);
-        game.SignUp(EvriViaChatManager.sNo);
-        bool? connected = null;
-        EvriViaChatManager.Init(ok => connected = ok);
-        Until(() => connected != null);
-        EvriViaChatManager.Send(EvriViaChatManager.NewSendMessage(Method.LOGIN));
-        Until(() => EvriViaChatManager.chatChannelId != null);
+        try
+        {
+            game = GameServer.Start(EvriViaConfiguration.port, data);
+            chat = ChatServer.Start(EvriViaConfiguration.chatPort, data);
+            game.SignUp(EvriViaChatManager.sNo);
+            bool? connected = null;
+            EvriViaChatManager.Init(ok => connected = ok);
+            Until(() => connected != null);
+            EvriViaChatManager.Send(EvriViaChatManager.NewSendMessage(Method.LOGIN));
+            Until(() => EvriViaChatManager.chatChannelId != null);
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     public void Dispose()
     {
         EvriViaChatManager.Cleanup(true);
         EngineLoop.Reset();
-        game.Dispose();
-        chat.Dispose();
+        game?.Dispose();
+        chat?.Dispose();
     }
 
     static void Until(Func<bool> done)
