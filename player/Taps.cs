@@ -25,7 +25,7 @@ class Taps
     {
         public string Text, Verb;
         public string[] Args;
-        /// <summary>Skipped when the scene it waits in is left first (the --login taps a returning user doesn't get).</summary>
+        /// <summary>Skipped once the scene the taps began in is left (the --login taps a returning user doesn't get).</summary>
         public bool Optional;
     }
 
@@ -52,10 +52,12 @@ class Taps
         }
     }
 
-    /// <summary>The taps of a new user logging in; a returning user gets only the first.</summary>
+    /// <summary>The taps of a new user logging in, reading through the prologue of the first download; a returning user
+    /// gets only the first.</summary>
     public static Taps Login(string nickname)
     {
-        return new Taps(new[] { "tap Login/GameStart", "type Popup_NickName/Input " + nickname, "tap Popup_NickName/OK", "tap Popup/OK" }, true);
+        return new Taps(new[] { "tap Login/GameStart", "type Popup_NickName/Input " + nickname, "tap Popup_NickName/OK", "tap Popup/OK",
+                                "tap Scenario/Next", "tap Scenario/Next", "tap Scenario/Next" }, true);
     }
 
     /// <summary>Called after each frame: does the next line once its object shows.</summary>
@@ -77,7 +79,7 @@ class Taps
         }
     }
 
-    void Next() { _next++; _waited = 0f; _until = -1f; _scene = null; _clock.Restart(); }
+    void Next() { _next++; _waited = 0f; _until = -1f; _clock.Restart(); }
 
     bool Try(Line line, float dt)
     {
