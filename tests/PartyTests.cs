@@ -42,14 +42,7 @@ public class PartyTests : IDisposable
             throw;
         }
         Global.LoginCheck = Global.RisemaraCheck = false;
-        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
-        {
-            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
-            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
-        }
-        // bundles another test loaded, or left in flight, would hold this one's (a new launch starts without them)
-        EvriViaResourceManager.Cleanup();
-        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        NewLaunch.Reset();
 
         foreach (var scene in new[] { "Main", "Loading" })
             EngineLoop.RegisterScene(scene, () =>

@@ -44,15 +44,7 @@ public class StartTests : IDisposable
         DataManager.instance.UdUnitInfo[7] = new UdUnit { unitSeq = 7, unitId = 101001 };
         DataManager.instance.GdUnitInfo.list = new[] { new GdUnit { id = 101001, iconName = "ch_Kn_Knight01" } };
         DataManager.instance.inviteIntrusionInfo = null;
-        // NetworkManager's call queue is static: a call another test left in flight would hold every later one
-        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
-        {
-            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
-            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
-        }
-        // bundles another test loaded, or left in flight, would hold this one's (a new launch starts without them)
-        EvriViaResourceManager.Cleanup();
-        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        NewLaunch.Reset();
         try
         {
             game = GameServer.Start(EvriViaConfiguration.port, data);

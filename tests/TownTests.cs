@@ -27,14 +27,7 @@ public class TownTests : IDisposable
         EngineLoop.Reset();
         EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
         EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "town-tests-" + Guid.NewGuid().ToString("N"));
-        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
-        {
-            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
-            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
-        }
-        // bundles another test loaded, or left in flight, would hold this one's (a new launch starts without them)
-        EvriViaResourceManager.Cleanup();
-        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        NewLaunch.Reset();
         game = GameServer.Start(EvriViaConfiguration.port);
         user = game.SignUp(SNo);
         user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;

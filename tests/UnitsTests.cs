@@ -30,14 +30,7 @@ public class UnitsTests : IDisposable
         EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
         EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "units-tests-" + Guid.NewGuid().ToString("N"));
         game = GameServer.Start(EvriViaConfiguration.port);
-        foreach (var name in new[] { "_nowAPICall", "_nonce", "_waitingAPICallResponse", "_queue" })
-        {
-            var field = typeof(NetworkManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
-            field.SetValue(null, name == "_queue" ? Activator.CreateInstance(field.FieldType) : null);
-        }
-        // bundles another test loaded, or left in flight, would hold this one's (a new launch starts without them)
-        EvriViaResourceManager.Cleanup();
-        ((System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        NewLaunch.Reset();
         EngineLoop.RegisterScene("Town", () =>
         {
             new GameObject("UI Root").AddComponent<UIRoot>();
