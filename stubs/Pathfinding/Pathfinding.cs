@@ -1,7 +1,8 @@
 // Stand-in for the A* Pathfinding Project (its delegates and enums are in 005_CytaTec/src/PathfindingTypes.cs).
-// No graphs are scanned: a path is the straight line from start to end, handed to the callback on the next
-// frame; the world counts as one-unit nodes (a path inside one node has a single node). Agents (AIPath,
-// RVOController) move along paths at their speed; the rest keeps the settings it is given.
+// No graphs are scanned: a path is the straight line from start to end, handed to the callback at the end of the
+// frame (before the next frame's scripts, as AstarPath's early update hands it on); the world counts as one-unit
+// nodes (a path inside one node has a single node). Agents (AIPath, RVOController) move along paths at their
+// speed; the rest keeps the settings it is given.
 using System.Collections;
 using System.Collections.Generic;
 using Pathfinding;
@@ -113,7 +114,7 @@ namespace Pathfinding
         public StartEndModifier startEndModifier = new StartEndModifier();
         Path _pending;
 
-        /// <summary>Starts a path; callback gets it on the next frame. A newer request replaces one not yet delivered.</summary>
+        /// <summary>Starts a path; callback gets it at the end of the frame. A newer request replaces one not yet delivered.</summary>
         public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback = null)
         {
             var p = ABPath.Construct(start, end, callback);
@@ -124,7 +125,7 @@ namespace Pathfinding
 
         IEnumerator deliver(Path p)
         {
-            yield return null;
+            yield return new WaitForEndOfFrame();
             if (_pending != p) yield break;
             _pending = null;
             if (p.callback != null) p.callback(p);
