@@ -213,6 +213,22 @@ public class BattleModesTests
         }
     }
 
+    // B5: a raid started from the party screen and won: ClearedRaid pays the raid list row's gold and Battle_Win shows it.
+    [Fact]
+    public void Raid_Cleared_TheListRowsGoldIsPaid_AndTheWinScreenShowsIt()
+    {
+        using (var game = SignedIn())
+        {
+            Global.raidID = 1;
+            Global.raidDugeonID = 9011;
+            Global.SetModeStageID(GameMode.Raid, 1, 1);
+            Start(GameMode.Raid, 9011);
+            End(true);
+            Until(() => Shown("Battle_Win/UserInfo/Label_Gold") != null && Look("Battle_Win/UserInfo/Label_Gold") == "500", "the win screen's gold");
+            Assert.Equal(500, (long)game.Find(DataManager.instance.UdUserInfo.sNo).Info["userGold"]);
+        }
+    }
+
     // B7: an intrusion's end sends the damage dealt (the shared HP at the start less the boss's HP now), which comes off
     // the intrusion's HP on the server.
     [Fact]
