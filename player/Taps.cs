@@ -4,6 +4,9 @@
 //                     OnPress false, OnClick, delivered through UICamera.Notify as NGUI's camera delivers a tap
 //   touch NAME        a scene object by its path (or name): EasyTouch's On_TouchStart, On_SimpleTap, On_TouchUp with it picked
 //   drag FROM TO      NGUI drag and drop of FROM onto TO: OnPress, OnDragStart, OnDrag, OnDrop (on TO), OnDragEnd, OnPress false
+//   swipe FROM TO     a scene object dragged through EasyTouch to TO (a scene object, or a screen point X,Y): the pointer
+//                     (Input.mousePosition) on FROM, On_TouchStart, On_DragStart, the pointer on TO, On_Drag, On_DragEnd,
+//                     On_TouchUp, each with FROM picked and the pointer's position
 //   type PATH TEXT    a UIInput's value as the keyboard gives it (onChange), then submitted (onSubmit)
 //   key NAME          a key (KeyCode name) down for one frame; Escape is the back button
 //   pause SECONDS     the app paused (OnApplicationPause true), the time passing, then resumed
@@ -155,6 +158,25 @@ class Taps
                 UICamera.Notify(from, "OnDragEnd", null);
                 UICamera.Notify(from, "OnPress", false);
                 UICamera.hoveredObject = null;
+                return true;
+            }
+            case "swipe":
+            {
+                var from = Shown(a[0]);
+                var point = a[1].Split(',');
+                var to = point.Length == 2 ? null : Shown(a[1]);
+                if (from == null || (to == null && point.Length != 2)) return false;
+                Log(line);
+                var cam = Camera.main;
+                var gesture = new Gesture { fingerIndex = 0, pickedObject = from, position = cam.WorldToScreenPoint(from.transform.position) };
+                Input.SetMousePosition(gesture.position);
+                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchStart, gesture);
+                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_DragStart, gesture);
+                gesture.position = to != null ? (Vector2)cam.WorldToScreenPoint(to.transform.position) : new Vector2(Seconds(point[0]), Seconds(point[1]));
+                Input.SetMousePosition(gesture.position);
+                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_Drag, gesture);
+                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_DragEnd, gesture);
+                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchUp, gesture);
                 return true;
             }
         }
