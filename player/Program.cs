@@ -133,6 +133,8 @@ static class Program
         {
             var root = Make("UI Root", "UIRoot");
             if (root != null) new GameObject("Camera").AddComponent<Camera>().transform.SetParent(root.transform, false);
+            // the UI sits away from the town, so that the UI camera's rays (TownMgr.GetPickGo) meet no building
+            if (root != null) root.transform.position = new Vector3(0f, -1000f, 0f);
             var dummy = new GameObject("Camera Dummy");
             var holder = new GameObject("GameObject");
             holder.transform.SetParent(dummy.transform, false);
