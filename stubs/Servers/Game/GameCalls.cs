@@ -72,7 +72,7 @@ namespace Servers.Game
                     {
                         JObject structure = Seq(u, new JObject { ["structureId"] = town["structureId"], ["nextStructureId"] = 0, ["isConstruct"] = "Y", ["sno"] = u.SNo }, "structureSeq");
                         u.List("UdTownStructure").Add(structure);
-                        u.List("UdTown").Add(new JObject { ["position"] = town["position"], ["structureSeq"] = structure["structureSeq"], ["endBuildUpTime"] = Now(), ["lastGainTime"] = Now(), ["sno"] = u.SNo });
+                        u.List("UdTown").Add(new JObject { ["position"] = town["position"], ["structureSeq"] = structure["structureSeq"], ["endBuildUpTime"] = Now(), ["lastGainTime"] = Produces((long)town["structureId"]) ? Now() : "", ["sno"] = u.SNo });
                     }
                     user["statusTutorial"] = 5;
                     return null;
