@@ -77,6 +77,9 @@ namespace Servers.Game
                     user["userDiaBonus"] = (long)user["userDiaBonus"] - bonus;
                     user["userDiaPay"] = (long)user["userDiaPay"] - (dia - bonus);
                     town["endBuildUpTime"] = Now();
+                    // a building finished early produces from now on
+                    if (api == "Town/ImmediateBuyTownStructure" && (string)town["lastGainTime"] != "")
+                        town["lastGainTime"] = Now();
                     break;
                 }
                 case "Town/CancelBuyTownStructure":
