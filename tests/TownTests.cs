@@ -68,6 +68,7 @@ public class TownTests : IDisposable
         {
             var root = new GameObject("UI Root").AddComponent<UIRoot>();
             new GameObject("Camera").AddComponent<Camera>().transform.SetParent(root.transform, false);
+            root.transform.position = new Vector3(0f, -1000f, 0f);
             new GameObject("ObjResource").transform.SetParent(root.transform, false);
             var dummy = new GameObject("Camera Dummy");
             var holder = new GameObject("GameObject");
@@ -135,6 +136,19 @@ public class TownTests : IDisposable
         EasyTouch.RaiseEvent(EasyTouch.EvtType.On_SimpleTap, new Gesture { pickedObject = go });
     }
 
+    /// <summary>A finger dragging the object to the screen point, as EasyTouch reports it with the pointer.</summary>
+    static void Swipe(string path, Vector2 to)
+    {
+        GameObject go = null;
+        Until(() => (go = Shown(path)) != null, path);
+        var gesture = new Gesture { pickedObject = go, position = Camera.main.WorldToScreenPoint(go.transform.position) };
+        Input.SetMousePosition(gesture.position);
+        EasyTouch.RaiseEvent(EasyTouch.EvtType.On_DragStart, gesture);
+        Input.SetMousePosition(gesture.position = to);
+        EasyTouch.RaiseEvent(EasyTouch.EvtType.On_Drag, gesture);
+        EasyTouch.RaiseEvent(EasyTouch.EvtType.On_DragEnd, gesture);
+    }
+
     static string GoldShown() { return Shown("Common_CommonTop/Gold/Label").GetComponent<UILabel>().text; }
 
     [Fact]
@@ -173,16 +187,15 @@ public class TownTests : IDisposable
     [Fact]
     public void TownHall_UpgradeFromItsPanel_TakesGoldAndMaterial_ThenATouchFinishesIt()
     {
-        user.List("UdItem").Add(new JObject { ["itemId"] = 100001, ["itemCount"] = 1 });
         user.Info["userGold"] = 1200;
         var dm = DataManager.instance;
         dm.UdUserInfo.userGold = 1200;
-        dm.UdItemInfo[100001] = new UdItem { itemId = 100001, itemCount = 1 };
+        dm.UdItemInfo[100301] = new UdItem { itemId = 100301, itemCount = 10 };
         Touch("901/Obj");
         Tap("Normal/Button/Obj_2_UP");
         Tap("Upgrade/Obj_UPGradeButton");
         Until(() => game.Calls.Contains("Town/LevelUpTownStructure") && dm.udTownStructureInfo[901].nextStructureId == 1010002, "the level-up");
-        Assert.Equal(("0", 200L, 0L), ((string)user.List("UdTownStructure")[0]["isConstruct"], (long)user.Info["userGold"], (long)user.List("UdItem").First(i => (int)i["itemId"] == 100001)["itemCount"]));
+        Assert.Equal(("0", 200L, 9L), ((string)user.List("UdTownStructure")[0]["isConstruct"], (long)user.Info["userGold"], (long)user.List("UdItem").First(i => (int)i["itemId"] == 100301)["itemCount"]));
         Until(() => GoldShown() == "200", "the gold shown after the level-up");
 
         // its time (5 s) passes
@@ -235,12 +248,15 @@ public class TownTests : IDisposable
     static JObject Row(JArray rows, long seq) { return rows.OfType<JObject>().FirstOrDefault(r => (long)r["structureSeq"] == seq); }
 
     [Fact]
-    public void Move_ThenStorage_ThenBuildingItAgainFromStorage()
+    public void Move_DraggedToAnotherTile_ThenStorage_ThenBuildingItAgainFromStorage()
     {
         Touch("903/Obj");
         Tap("Normal/Button/Obj_3_Move");
+        Swipe("903/Obj", new Vector2(500f, 200f));
         Touch("Sprite_OK");
         Until(() => game.Calls.Contains("Town/MoveTownStructure") && Shown("_goMakeBtn") == null, "the move");
+        Assert.NotEqual("22030", (string)Row(user.List("UdTown"), 903)["position"]);
+        Assert.Equal((string)Row(user.List("UdTown"), 903)["position"], DataManager.instance.UdTownInfo[903].position);
 
         Touch("903/Obj");
         Tap("Normal/Button/Obj_4_Storage");
@@ -265,5 +281,22 @@ public class TownTests : IDisposable
         Tap("TabButtons/Button2");
         Assert.NotNull(Shown("Obj_PopupAttendanceCheck/Tabs/Tab2"));
         Assert.Null(Shown("Obj_PopupAttendanceCheck/Tabs/Tab1"));
+    }
+
+    [Fact]
+    public void FlyIn_ItsButton_SendsTheCameraAlongTheSplineUnderTheCloud_ToItsLastPoint()
+    {
+        var cam = Camera.main.gameObject;
+        var fly = cam.AddComponent<CamMove.Path>();
+        fly.path = new[] { Vector3.zero, new Vector3(10f, 8f, -10f), new Vector3(2f, 3f, 4f) }.Select(p => new GameObject("Point") { transform = { position = p } }.transform).ToArray();
+        fly.cloud = new GameObject("cloud");
+        fly.cloud.SetActive(false);
+        new GameObject("Btn_FlyIn", typeof(BoxCollider)).AddComponent<CamMove.UI>().cam = cam;
+        Tap("Btn_FlyIn");
+        EngineLoop.Step(1f / 30f);
+        Assert.True(fly.cloud.activeSelf && Shown("Btn_FlyIn") == null);
+        Until(() => cam.transform.position.y > 1f, "the camera on its way");
+        Until(() => !fly.cloud.activeSelf, "the end of the flight");
+        Assert.True(Vector3.Distance(new Vector3(2f, 3f, 4f), cam.transform.position) < 0.5f);
     }
 }
