@@ -148,6 +148,37 @@ public class UnitsTests : IDisposable
         Assert.Equal("Lv.4 ch_Ar_Archer01", Label("HeroInfo/Obj_HeroInfo/Label_Name"));
     }
 
+    // From the inventory: the 100 EXP potion's info, its use button, two taps on the mage and the popup closed: sent, level 2.
+    [Fact]
+    public void Potions_FromTheInventory_LevelTheTappedUnit()
+    {
+        Hub(EvriViaUIManager.Kind.Inventory_InvenSide);
+        Tap("Inventory_InvenSide/Btn_Sell");
+        Tap("Obj_Inventory/ScrollView/Grid/Item_Union(100101)/Obj_Icon");
+        Tap("Panel_ItemInfo/Obj_ButtonType_05/Obj_Button_Consume");
+        Tap("Obj_ConsumPopUp/ScrollView/Grid/0_1_1_254_101003_254_0");
+        Tap("Obj_ConsumPopUp/ScrollView/Grid/0_1_1_254_101003_254_0");
+        Tap("Obj_ConsumPopUp/Obj_CloseBtn");
+        Tap("Popup/OK");
+        Called("Item/UseUnitPotionItem");
+        Assert.Equal((2L, 200L, 8L), ((long)Unit(3)["unitLevel"], (long)Unit(3)["unitExp"], Items(100101)));
+    }
+
+    // The archer's leader button compares the two leader skills; its OK makes the archer the leader and closes the info.
+    [Fact]
+    public void Leader_IsSetFromTheUnitInfo()
+    {
+        foreach (var file in new[] { "HeroSkills.txt", "LeaderSkills.txt" })
+            DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
+                Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", file))));
+        ((EvriViaUnitInfo)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.HeroInfo, false)).Set(2);
+        Tap("Obj_HeroInfo/Btn_Leader");
+        Assert.Equal(("Vanguard", "Eagle Eye"), (Label("Before/Obj_LeaderSkill/Label_SkillName"), Label("After/Obj_LeaderSkill/Label_SkillName")));
+        Tap("Obj_Leader/Btn_Ok");
+        Called("User/ModifyUserLeaderUnit");
+        Assert.Equal((2L, 2L), ((long)user.Info["userLeaderUnit"], DataManager.instance.UdUserInfo.userLeaderUnit));
+    }
+
     // A +5 knight picked, the other +5 knight as its material, the rune button: gold and runes paid, grade 2, the material gone.
     [Fact]
     public void GradeUp_TakesGoldRunesAndTheMaterial()
@@ -321,6 +352,27 @@ public class UnitsTests : IDisposable
         Assert.Null(Equip(501));
         Assert.Null(Equip(503));
         Assert.Equal(5200L, (long)user.Info["userGold"]);
+    }
+
+    // Single sales from the inventory's info panels: two of the 10-gold runes (Item/SellItem), then the sword (Equip/SellEquip, 100).
+    [Fact]
+    public void SingleSales_SellAnItemAndAPiece()
+    {
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Common_CommonTop);
+        Hub(EvriViaUIManager.Kind.Inventory_InvenSide);
+        Tap("Inventory_InvenSide/Btn_Sell");
+        Tap("Obj_Inventory/ScrollView/Grid/Item_Union(010099)/Obj_Icon");
+        Tap("Panel_ItemInfo/Obj_ButtonType_06/Obj_Button_Sell");
+        Tap("Panel_Sell/Obj_Sell/Sprite_UP");
+        Tap("Panel_Sell/Obj_Sell/Obj_Button_YN/Obj_Y");
+        Called("Item/SellItem");
+        Assert.Equal((3L, 5020L), (Items(10099), (long)user.Info["userGold"]));
+        Tap("Obj_Inventory/ScrollView/Grid/Item_Equip2_2147483646_1_2147483639/Obj_Icon");
+        Tap("Panel_HeroEquipInfo/Button/Obj_ButtonType_03/Obj_Button_N");
+        Tap("Popup/OK");
+        Called("Equip/SellEquip");
+        Assert.Null(Equip(501));
+        Until(() => Label("Common_CommonTop/Gold/Label") == "5,120", "the gold shown");
     }
 
     // The EXP booster used from the booster screen turns the EXP rate on; a second is refused while it runs.
