@@ -356,6 +356,45 @@ public class PartyTests : IDisposable
     }
 
     [Fact]
+    public void EventDungeon_StoryEpisode_PlaysItsScenario_ClearsAndShowsTheCompletePopup()
+    {
+        Tap("Grid_Content/Btn_EventDungeon");
+        Tap("EventDungeonCategory/ScrollView/Grid/001");
+        Tap("EventDungeon/ScrollView/Grid/000");
+        Tap("EventDungeon/Btn_Enter");
+        Tap("Scenario/Next");
+        Until(() => Shown("Popup_CompleteReward/Label_Message") != null, "the complete popup");
+
+        Assert.Equal("Lantern Night" + LocalizationManager.GT_Etc("eventdungeon_complete"), Text("Popup_CompleteReward/Label_Message"));
+        Assert.Equal(new[] { "EventDungeon/StartEventDungeon", "EventDungeon/ClearedEventDungeon" }, game.Calls.Where(c => c.StartsWith("EventDungeon/") && c != "EventDungeon/ContentEventDungeon"));
+        Tap("Popup_CompleteReward/Btn_OK");
+        Until(() => Shown("Popup_CompleteReward/Label_Message") == null, "the popup closed");
+    }
+
+    [Fact]
+    public void Intrusion_TheButtonShowsTheBoss_OpensItsStageInfo_InvitesAndStarts()
+    {
+        // the first level's boss (0 points) intrudes at the world map button's first list
+        Until(() => Shown("Obj_Intrusion/Label_Percent")?.GetComponent<UILabel>().text == "MAX", "the boss on the button");
+        Tap("Grid_Content/Obj_Intrusion");
+        Until(() => Shown("Obj_IntrusionInfo/Label_Percent") != null, "the intrusion's stage info");
+        Assert.Equal("600/600 (100%)", Text("Obj_IntrusionInfo/Label_Percent"));
+        Tap("Obj_IntrusionInfo/Btn_Notify");
+        Tap("Obj_NotifyPopup/Btn_All");
+        Wait("Intrusion/InviteIntrusion");
+        Tap("Popup/OK");
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0);
+        CloseEdit(1);
+        Tap("PartyManager/Btn_Start");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading", "the battle's loading");
+
+        var intrusion = (JObject)user.List("UdIntrusion").Single();
+        Assert.Equal(("LevelScene", GameMode.Intrusion, (string)intrusion["uuid"]), (Loading.nextSceneName, Global.gameMode, Global.stageUUID));
+        Assert.Equal((990190, 1), ((int)intrusion["bossId"], user.List("UdIntrusionMember").Count));
+    }
+
+    [Fact]
     public void Start_RefusedWithItsPopup_ForAnEmptyPartyAndForTooLittleStamina()
     {
         OpenQuest("100102");

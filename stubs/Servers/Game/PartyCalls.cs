@@ -1,6 +1,6 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
-// (Quest/*, Formation/*, DailyDungeon/*, EventDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*): stamina is taken at a start and a battle uuid handed out; a scenario stage's
-// clear opens the next quest, stage and zone; a formation upgrade is paid in gold from Data/GdFormationSet.json.
+// (Quest/*, Formation/*, DailyDungeon/*, EventDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*, Intrusion/ListIntrusion and ContentIntrusion): stamina is taken at a start and a battle uuid handed out; a scenario stage's
+// clear opens the next quest, stage and zone; lost quests bring the intrusion bosses (Data/GdIntrusion.json); a formation upgrade is paid in gold from Data/GdFormationSet.json.
 // The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon by their
 // boss score; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
 // match takes an arena point and faces another kept user (the user itself when alone).
@@ -54,6 +54,39 @@ namespace Servers.Game
                     foreach (string list in new[] { "UdZone", "UdStage", "UdQuest" })
                         answer[list] = u.List(list).DeepClone();
                     return answer;
+                }
+                case "Quest/FailedQuest":
+                    // a lost quest is a humiliation point (UdUser.intrusionPoint), counted toward the level's boss
+                    u.Info["intrusionPoint"] = (int)u.Info["intrusionPoint"] + 1;
+                    return new JObject();
+                case "Intrusion/ListIntrusion":
+                {
+                    // once the points reach the level's (Data/GdIntrusion.json; the first level's are 0), the level's boss
+                    // intrudes for a day: the head of the dungeon's monster group, with that NPC's HP
+                    JObject user = u.Info;
+                    user["intrusionId"] = Math.Max(1, (int)user["intrusionId"]);
+                    JObject level = TableRow("GdIntrusion", (string)user["intrusionId"]);
+                    if (level == null || (int)user["intrusionPoint"] < (int)level["intrusionPoint"] || u.List("UdIntrusion").OfType<JObject>().Any(i => (string)i["isClear"] == "N"))
+                        return new JObject();
+                    JObject dungeon = TableRow("GdBossDungeonList", (string)level["dungeonId"]), group = TableRow("GdMonsterGroup", (string)dungeon["monsterGroup"]);
+                    JObject boss = TableRow("GdNpc", (string)group["npcId_0" + group["npcHead"]]);
+                    string end = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd'T'HH:mm:ss");
+                    u.List("UdIntrusion").Add(new JObject { ["uuid"] = Guid.NewGuid().ToString("N"), ["sNo"] = u.SNo, ["dungeonId"] = dungeon["id"], ["bossId"] = boss["id"],
+                        ["intrusionId"] = level["id"], ["endDate"] = end, ["rewardDate"] = end, ["totalHp"] = boss["healthPoint"], ["currentHp"] = boss["healthPoint"], ["isClear"] = "N" });
+                    user["intrusionPoint"] = 0;
+                    return new JObject();
+                }
+                case "Intrusion/ContentIntrusion":
+                {
+                    // the intrusion and its members as the panel shows them (the user, its damage so far and delegate unit)
+                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    if (intrusion == null)
+                        return Code("1101");
+                    JObject unit = Row(u.List("UdUnit"), "unitSeq", (string)u.Info["userDelegateUnit"]) ?? new JObject();
+                    JObject member = new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = u.SNo, ["nickname"] = u.Info["nickname"], ["userRank"] = u.Info["userRank"],
+                        ["score"] = u.List("UdIntrusionMember").Where(m => (string)m["uuid"] == (string)intrusion["uuid"]).Sum(m => (int)m["score"]),
+                        ["userDelegateUnit"] = u.Info["userDelegateUnit"], ["unitId"] = unit["unitId"], ["unitLevel"] = unit["unitLevel"], ["unitGrade"] = unit["unitGrade"] };
+                    return new JObject { ["UdIntrusion"] = intrusion.DeepClone(), ["UdIntrusionMemberDomain"] = new JArray(member) };
                 }
                 case "Formation/UpgradeFormation":
                 {
