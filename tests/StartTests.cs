@@ -314,4 +314,33 @@ public class StartTests : IDisposable
             Assert.Equal((string)drawer.List("UdUnit").Last()["unitId"], live.unitId.ToString());
         }
     }
+    [Fact]
+    public void ChatButton_BelowRank5_ShowsTheRankPopup_AndNoChatWindow()
+    {
+        DataManager.instance.UdUserInfo.userRank = 4;
+        var top = EvriViaUIManager.Inst.Show<EvriViaCommonTopUI>(EvriViaUIManager.Kind.Common_CommonTop);
+        EngineLoop.Step();
+        Tap(top, "Chat");
+        EvriViaUIPopup popup = null;
+        Until(() => (popup = UnityEngine.Object.FindObjectsOfType<EvriViaUIPopup>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
+        Assert.Equal(string.Format(LocalizationManager.GT_Etc("1040"), 5), popup.info.message);
+        Assert.NotEqual(true, EvriViaUIManager.Inst.GetUI<EvriViaChatUI>(EvriViaUIManager.Kind.Chat)?.isShowing);
+    }
+
+    [Fact]
+    public void BackFromTheTutorialBattle_LoadsTheUserDataAndTablesAgain()
+    {
+        game.Find(EvriViaChatManager.sNo).Info["statusTutorial"] = DataManager.instance.UdUserInfo.statusTutorial = 12;     // the tutorial's gacha done
+        EngineLoop.RegisterScene("Main", () =>
+        {
+            new GameObject("UI Root").AddComponent<UIRoot>();
+            new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
+        });
+        Global.LoginCheck = Global.RisemaraCheck = true;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        EvriViaLoginUI login = null;
+        Until(() => (login = EvriViaUIManager.Inst.GetUI<EvriViaLoginUI>(EvriViaUIManager.Kind.Login)) != null && login.loadingText.text == LocalizationManager.GT_Etc("loading_user_data"));
+        Until(() => game.Calls.Contains("GameData/ListGameData"));
+        Assert.Equal(new[] { "Equip/ListEquip", "Item/ListItem", "Item/ListScroll" }, game.Calls.Take(3));
+    }
 }
