@@ -188,17 +188,34 @@ namespace Servers.Game
             AddGold(user, gold);
             long userExp = (long)user["userExp"];
             user["userExp"] = userExp + (row == null ? 0 : (long?)row["rewardRankExp"] ?? 0);
+            int rankUp = Raise(user, "userRank", "userExp", "GdUserRankExp");
             long unitExp = row == null ? 0 : (long?)row["rewardUnitExp"] ?? 0;
             JArray levelUps = new JArray();
             foreach (JObject unit in u.List("UdUnit"))
             {
                 long before = (long?)unit["unitExp"] ?? 0;
                 unit["unitExp"] = before + unitExp;
-                levelUps.Add(new JObject { ["unitSeq"] = unit["unitSeq"], ["unitLevel"] = unit["unitLevel"], ["unitExp"] = unit["unitExp"], ["unitPrevExp"] = before });
+                int levelUp = Raise(unit, "unitLevel", "unitExp", "GdUnitLevelExp");
+                levelUps.Add(new JObject { ["unitSeq"] = unit["unitSeq"], ["unitLevel"] = unit["unitLevel"], ["levelUp"] = levelUp, ["unitExp"] = unit["unitExp"], ["unitPrevExp"] = before });
             }
             return new JObject { ["appendGold"] = gold, ["rewardUserGold"] = gold, ["UdUnit"] = u.List("UdUnit").DeepClone(), ["UnitLevelUp"] = levelUps,
-                ["UserRankUp"] = new JObject { ["userRank"] = user["userRank"], ["userExp"] = user["userExp"], ["userPrevExp"] = userExp },
+                ["UserRankUp"] = new JObject { ["userRank"] = user["userRank"], ["userExp"] = user["userExp"], ["userPrevExp"] = userExp, ["rankUp"] = rankUp },
                 ["RandomBox"] = new JObject { ["RandomBoxType"] = 0 }, ["rewardItem"] = new JObject(), ["rewardEquip"] = new JObject(), ["rewardScroll"] = new JObject() };
+        }
+
+        /// <summary>Raises the row's level while its EXP reaches the table's needExpSum for that level (and the table has the next); the levels raised.</summary>
+        private int Raise(JObject row, string levelField, string expField, string table)
+        {
+            JArray levels = Rows(table);
+            int raised = 0;
+            JToken need;
+            while ((need = levels.FirstOrDefault(r => (long)r["id"] == (long)row[levelField])) != null && levels.Any(r => (long)r["id"] == (long)row[levelField] + 1)
+                && (long)row[expField] >= (long)need["needExpSum"])
+            {
+                row[levelField] = (long)row[levelField] + 1;
+                raised++;
+            }
+            return raised;
         }
 
         /// <summary>Easy, Normal or Hard, as UdBoss names its counters, from a difficultyType (1-3).</summary>
