@@ -23,7 +23,7 @@ public class BattleModesTests
         EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "battlemodes-tests-" + Guid.NewGuid().ToString("N"));
     }
 
-    static GameObject Shown(string path)
+    internal static GameObject Shown(string path)
     {
         return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
             .LastOrDefault(g => g.activeInHierarchy && (g.name == path || PathOf(g).EndsWith("/" + path)));
@@ -31,7 +31,7 @@ public class BattleModesTests
 
     static string PathOf(GameObject g) { return g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name; }
 
-    static void Tap(string path)
+    internal static void Tap(string path)
     {
         var go = Shown(path);
         UICamera.Notify(go, "OnPress", true);
@@ -182,10 +182,10 @@ public class BattleModesTests
     }
 
 
-    static string Look(string path) { return Shown(path).GetComponent<UILabel>().text; }
+    internal static string Look(string path) { return Shown(path).GetComponent<UILabel>().text; }
 
     /// <summary>The mode's battle, once LevelScene has built it, ended by the mode's own Win or Lose (as its round check ends it).</summary>
-    static EvriViaMode End(bool win)
+    internal static EvriViaMode End(bool win)
     {
         Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
         EngineLoop.Run(60);

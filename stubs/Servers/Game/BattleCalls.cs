@@ -1,6 +1,7 @@
 // Stands in for the game server (see GameServer.cs): the quest battle's end. Quest/ClearedQuest opens the stage as the
 // party's calls do (PartyCalls.cs) and pays the quest's rewards (Data/GdQuest.json rewardGold, rewardRankExp,
-// rewardUnitExp: BattleModesCalls.cs Rewards) in the same answer. Quest/FailedQuest names the continue's price
+// rewardUnitExp: BattleModesCalls.cs Rewards) in the same answer. Quest/FailedQuest counts the party's humiliation point
+// (PartyCalls.cs) and names the continue's price
 // (ContinueDia, a fixed 10 here: no table names it); Quest/ContinueQuest takes it, bonus dia first, or refuses with 1016.
 using System;
 using System.Collections.Generic;
@@ -15,7 +16,11 @@ namespace Servers.Game
         private JObject ApplyBattleCalls(string api, User u, Dictionary<string, string> a)
         {
             if (api == "Quest/FailedQuest")
-                return new JObject { ["ContinueDia"] = ContinueDia };
+            {
+                JObject failed = ApplyPartyCalls(api, u, a);
+                failed["ContinueDia"] = ContinueDia;
+                return failed;
+            }
             if (api == "Quest/ContinueQuest")
             {
                 long bonus = Math.Min(ContinueDia, (long)u.Info["userDiaBonus"]);
