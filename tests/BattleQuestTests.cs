@@ -28,8 +28,7 @@ public class BattleQuestTests
         using (var game = SignedIn())
         {
             var user = game.Find(DataManager.instance.UdUserInfo.sNo);
-            Global.SetModeStageID(GameMode.Quest, 100101);
-            Start(GameMode.Quest, 1001);
+            Start(GameMode.Quest, 100101);
             End(true);
             Until(() => game.Calls.Contains("Quest/ClearedQuest") && Shown("BattleResult/Win/Btn_WorldMap") != null, "the clear and the win screen");
             Assert.Equal(100, (long)user.Info["userGold"]);
@@ -47,8 +46,7 @@ public class BattleQuestTests
         using (var game = SignedIn())
         {
             var user = game.Find(DataManager.instance.UdUserInfo.sNo);
-            Global.SetModeStageID(GameMode.Quest, 100101);
-            Start(GameMode.Quest, 1001);
+            Start(GameMode.Quest, 100101);
             Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
             EngineLoop.Run(60);
             foreach (var button in new[] { "Container/Pause", "Option/Btn_GiveUp", "Popup/OK" })
@@ -57,8 +55,8 @@ public class BattleQuestTests
                 Tap(button);
             }
             Until(() => game.Calls.Contains("Quest/FailedQuest") && Shown("BattleResult/Lose/Btn_Continue") != null, "the lose screen");
-            Tap("BattleResult/Lose/Btn_Continue");
-            Until(() => Shown("Popup/OK") != null, "the continue popup");
+            // the result's buttons answer once its animation has ended
+            Until(() => { Tap("BattleResult/Lose/Btn_Continue"); return Shown("Popup/OK") != null; }, "the continue popup");
             Tap("Popup/OK");
             Until(() => game.Calls.Contains("Quest/ContinueQuest"), "the continue");
             Assert.Equal(90, (long)user.Info["userDiaBonus"]);
