@@ -21,7 +21,7 @@ public class BattleQuestTests
     }
 
     // B1, B21: the quest won sends ClearedQuest; its gold and rank EXP are paid (10 EXP is rank 2 in GdUserRankExp),
-    // the answer is applied and the result screen shows the stage and the gold.
+    // the answer is applied, the result screen shows the stage and its gauge opens the rank-up popup.
     [Fact]
     public void Quest_Cleared_PaysTheRewards_RaisesTheRank_AndTheResultShowsThem()
     {
@@ -35,6 +35,7 @@ public class BattleQuestTests
             Assert.Equal(2, (long)user.Info["userRank"]);
             Assert.Equal(2, DataManager.instance.UdUserInfo.userRank);
             Assert.Equal("Gate Watch", Look("BattleResult/StageName"));
+            Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
         }
     }
 
