@@ -1,8 +1,8 @@
 // Stands in for the game server (see GameServer.cs): the quest battle's end. Quest/ClearedQuest opens the stage as the
 // party's calls do (PartyCalls.cs) and pays the quest's rewards (Data/GdQuest.json rewardGold, rewardRankExp,
 // rewardUnitExp: BattleModesCalls.cs Rewards) in the same answer. Quest/FailedQuest counts the party's humiliation point
-// (PartyCalls.cs) and names the continue's price
-// (ContinueDia, a fixed 10 here: no table names it); Quest/ContinueQuest takes it, bonus dia first, or refuses with 1016.
+// (PartyCalls.cs) and names the continue's price (ContinueDia, a fixed 10 here: no table names it); Quest/ContinueQuest
+// takes it, bonus dia first, or refuses with 1016.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
