@@ -46,12 +46,8 @@ namespace Servers.Game
                         items.Add(item.DeepClone());
                         exp += count * ((long?)Rows("GdItem").First(r => (string)r["id"] == ids[i])["personalValue01"] ?? 0);
                     }
-                    long level = (long)unit["unitLevel"];
                     unit["unitExp"] = (long)unit["unitExp"] + exp;
-                    JArray levels = Rows("GdUnitLevelExp");
-                    while (levels.Any(r => (long)r["id"] == (long)unit["unitLevel"] + 1) && (long)unit["unitExp"] >= (long)levels.First(r => (long)r["id"] == (long)unit["unitLevel"])["needExpSum"])
-                        unit["unitLevel"] = (long)unit["unitLevel"] + 1;
-                    string levelUp = (long)unit["unitLevel"] > level ? "Y" : "N";
+                    string levelUp = Raise(unit, "unitLevel", "unitExp", "GdUnitLevelExp") > 0 ? "Y" : "N";
                     if (api == "Item/UseUnitPotionItem")
                         return new JObject { ["UdItem"] = items[0], ["UdUnit"] = new JArray(unit.DeepClone()), ["LevelUp"] = levelUp };
                     return new JObject { ["UdItem"] = items, ["UdUnit"] = unit.DeepClone(), ["LevelUp"] = levelUp };
