@@ -12,6 +12,7 @@ using Servers.Chat;
 using Servers.Game;
 using UnityEngine;
 using Xunit;
+using static BattleModesTests;
 
 /// <summary>
 /// The chat window and the chat server's pushes through the game's own views and chat manager, against the stand-in
@@ -19,7 +20,7 @@ using Xunit;
 /// </summary>
 public class StartTests : IDisposable
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+    internal static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
 
     readonly string data = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
     readonly GameServer game;
@@ -44,6 +45,7 @@ public class StartTests : IDisposable
         DataManager.instance.UdUnitInfo[7] = new UdUnit { unitSeq = 7, unitId = 101001 };
         DataManager.instance.GdUnitInfo.list = new[] { new GdUnit { id = 101001, iconName = "ch_Kn_Knight01" } };
         DataManager.instance.inviteIntrusionInfo = null;
+        Global.LoginCheck = false;      // a logged-in top bar counts this user's (unset) stamina time up to now
         NewLaunch.Reset();
         try
         {
@@ -101,11 +103,14 @@ public class StartTests : IDisposable
         public void Dispose() { tcp.Close(); }
     }
 
+    /// <summary>The chat window as the top bar's chat button opens it (the user is rank 5).</summary>
     static EvriViaChatUI ShowChat()
     {
-        var ui = EvriViaUIManager.Inst.Show<EvriViaChatUI>(EvriViaUIManager.Kind.Chat);
+        var top = EvriViaUIManager.Inst.Show<EvriViaCommonTopUI>(EvriViaUIManager.Kind.Common_CommonTop);
         EngineLoop.Step();
-        return ui;
+        Tap(top, "Chat");
+        EngineLoop.Step();
+        return EvriViaUIManager.Inst.GetUI<EvriViaChatUI>(EvriViaUIManager.Kind.Chat);
     }
 
     static void Submit(Component view, string input, string text)
@@ -283,22 +288,6 @@ public class StartTests : IDisposable
     }
 
     [Fact]
-    public void ContentUnlock_InTheWorld_ShowsItsPopup_AndOkClosesIt()
-    {
-        EngineLoop.RegisterScene("Main", () => new GameObject("UI Root").AddComponent<UIRoot>());
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
-        EngineLoop.Step();
-        Global.openContents = 32;
-        Global.actionStart = null;      // the world map's unveiling hook another test's EvriViaMain may have left
-        Assert.True(GlobalFunc.GetInstance().ShowOpenContent());
-        var popup = EvriViaUIManager.Inst.GetUI<EvriViaOpenContents>(EvriViaUIManager.Kind.Obj_PopupOpenContents);
-        Assert.Equal(LocalizationManager.GT_Etc("open_content_open_chatting"), popup.labelTitle.text);
-        Assert.Equal(string.Format(LocalizationManager.GT_Etc("open_content_chatting"), 5), popup.labelText.text);
-        Tap(popup, "Grid/Btn_Ok");
-        Assert.False(popup.isShowing);
-    }
-
-    [Fact]
     public void UnitDrawnFromTheGacha_IsToldToTheDrawersChannel()
     {
         var drawer = game.SignUp("drawer");
@@ -342,5 +331,42 @@ public class StartTests : IDisposable
         Until(() => (login = EvriViaUIManager.Inst.GetUI<EvriViaLoginUI>(EvriViaUIManager.Kind.Login)) != null && login.loadingText.text == LocalizationManager.GT_Etc("loading_user_data"));
         Until(() => game.Calls.Contains("GameData/ListGameData"));
         Assert.Equal(new[] { "Equip/ListEquip", "Item/ListItem", "Item/ListScroll" }, game.Calls.Take(3));
+    }
+}
+
+/// <summary>
+/// X6 from the quest's result: a clear that lifts the rank from 4 to 5 (the battle tests' signed-in user and quest start,
+/// on their own stand-in game server) fills the gauge to rank 5 and flags the chat's unlock for the world map.
+/// </summary>
+public class StartRankUpTests
+{
+    public StartRankUpTests()
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(StartTests.Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "start-rankup-tests-" + Guid.NewGuid().ToString("N"));
+    }
+
+    [Fact]
+    public void QuestClear_IntoRank5_LevelsUpTheGauge_AndBackInTheWorldTheChatUnlockPopupShows()
+    {
+        using (var game = SignedIn())
+        {
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            user.Info["userRank"] = DataManager.instance.UdUserInfo.userRank = 4;
+            user.Info["userExp"] = DataManager.instance.UdUserInfo.userExp = 30;
+            Global.openContents = 0;
+            Start(GameMode.Quest, 100101);
+            End(true);
+            Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
+            Assert.Equal("5", Look("BattleResult/UserInfo/Level"));
+            Assert.NotNull(Shown("BattleResult/UserInfo/LevelUp"));
+            Tap("Popup_RankUPPopup/Btn_OK");
+            Until(() => { Tap("BattleResult/Win/Btn_WorldMap"); return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main"; }, "the world");
+            Assert.True(GlobalFunc.GetInstance().ShowOpenContent());
+            Assert.Equal(LocalizationManager.GT_Etc("open_content_open_chatting"), Look("Obj_PopupOpenContents/Title"));
+            Tap("Obj_PopupOpenContents/Grid/Btn_Ok");
+            Assert.Null(Shown("Obj_PopupOpenContents/Title"));
+        }
     }
 }

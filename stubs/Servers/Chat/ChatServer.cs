@@ -151,6 +151,8 @@ namespace Servers.Chat
                         line.chatChannel = new ChatChannel { icon = msg.chatChannel.icon, nickname = msg.chatChannel.nickname,
                                                              content = msg.chatChannel.content, createDate = line.currentDate };
                         Write(member, line);
+                        if (Log != null)
+                            Log.WriteLine("chat: line \"{0}\" on channel {1} to {2}", line.chatChannel.content, session.channel, member.sNo);
                     }
                     break;
 
