@@ -1,74 +1,19 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Threading;
-using Servers.Cdn;
-using Servers.Chat;
 using Servers.Game;
 using UnityEngine;
 using Xunit;
+using static OnScreen;
 
 /// <summary>
 /// 005's login and its NetworkManager jobs through the game's own code on the engine stand-in, against the stand-in
 /// game, chat and CDN servers started here on the loopback ports the Configuration names.
 /// </summary>
-public class LoginTests : IDisposable
+public class LoginTests : OnServers
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
-    readonly GameServer game;
-    readonly ChatServer chat;
-    readonly CdnServer cdn;
-
-    public LoginTests()
-    {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "login-tests-" + Guid.NewGuid().ToString("N"));
-        try
-        {
-            game = GameServer.Start(EvriViaConfiguration.port);
-            chat = ChatServer.Start(EvriViaConfiguration.chatPort);
-            cdn = CdnServer.Start(int.Parse(EvriViaConfiguration.cdn.Split(':')[1]));
-        }
-        catch
-        {
-            Dispose();
-            throw;
-        }
-        Global.LoginCheck = Global.RisemaraCheck = false;
-        NewLaunch.Reset();
-        foreach (var scene in new[] { "Main", "Loading", "Town" })
-            EngineLoop.RegisterScene(scene, () =>
-            {
-                new GameObject("UI Root").AddComponent<UIRoot>();
-                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-                if (scene == "Main") new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
-            });
-    }
-
-    public void Dispose()
-    {
-        EvriViaChatManager.Cleanup(true);
-        EngineLoop.Reset();
-        game?.Dispose();
-        chat?.Dispose();
-        cdn?.Dispose();
-    }
-
-    static void Until(Func<bool> done, string what)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
-            EngineLoop.Step(1f / 30f);
-            Thread.Sleep(2);
-        }
-    }
+    public LoginTests() : base("login", "Main", "Loading", "Town") { }
 
     static T Shown<T>() where T : Component
     {

@@ -1,56 +1,23 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using Newtonsoft.Json.Linq;
-using Servers.Cdn;
-using Servers.Chat;
 using Servers.Game;
 using UnityEngine;
 using Xunit;
+using static OnScreen;
 
 /// <summary>
 /// The world map, stage select, party and formation screens and the battle starts, through their views, against the
 /// stand-in servers: a user past the tutorial logs in and lands on the world map.
 /// </summary>
-public class PartyTests : IDisposable
+public class PartyTests : OnServers
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
-    readonly GameServer game;
-    readonly ChatServer chat;
-    readonly CdnServer cdn;
     readonly GameServer.User user;
 
-    public PartyTests()
+    public PartyTests() : base("party", "Main", "Loading")
     {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "party-tests-" + Guid.NewGuid().ToString("N"));
-        try
-        {
-            game = GameServer.Start(EvriViaConfiguration.port);
-            chat = ChatServer.Start(EvriViaConfiguration.chatPort);
-            cdn = CdnServer.Start(int.Parse(EvriViaConfiguration.cdn.Split(':')[1]));
-        }
-        catch
-        {
-            Dispose();
-            throw;
-        }
-        Global.LoginCheck = Global.RisemaraCheck = false;
-        NewLaunch.Reset();
-
-        foreach (var scene in new[] { "Main", "Loading" })
-            EngineLoop.RegisterScene(scene, () =>
-            {
-                new GameObject("UI Root").AddComponent<UIRoot>();
-                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-                if (scene == "Main") new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
-            });
         // past the tutorial, with the quest to stage 1-6 done and the town's equip lesson not: the login ends on the world map
         user = game.SignUp(SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", ""));
         user.Info["nickname"] = "Party01";
@@ -80,49 +47,6 @@ public class PartyTests : IDisposable
             Dispose();
             throw;
         }
-    }
-
-    public void Dispose()
-    {
-        EvriViaChatManager.Cleanup(true);
-        EngineLoop.Reset();
-        game?.Dispose();
-        chat?.Dispose();
-        cdn?.Dispose();
-    }
-
-    static void Until(Func<bool> done, string what)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
-            EngineLoop.Step(1f / 30f);
-            Thread.Sleep(2);
-        }
-    }
-
-    /// <summary>The newest shown object (its collider, if any, on) whose path ends with the given one, as the player's taps find it.</summary>
-    static GameObject Shown(string path)
-    {
-        return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.gameObject.activeInHierarchy && ("/" + PathOf(t)).EndsWith("/" + path)
-                && (t.GetComponent<Collider>() == null || t.GetComponent<Collider>().enabled))
-            .Select(t => t.gameObject).LastOrDefault();
-    }
-
-    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
-
-    static string Text(string path) { return Shown(path).GetComponent<UILabel>().text; }
-
-    /// <summary>A finger's tap, once the object shows: OnPress, OnClick as NGUI's camera delivers them.</summary>
-    static void Tap(string path)
-    {
-        GameObject go = null;
-        Until(() => (go = Shown(path)) != null, path);
-        UICamera.Notify(go, "OnPress", true);
-        UICamera.Notify(go, "OnPress", false);
-        UICamera.Notify(go, "OnClick", null);
-        EngineLoop.Step(1f / 30f);
     }
 
     /// <summary>NGUI's drag and drop of one object onto another.</summary>

@@ -1,76 +1,22 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using Newtonsoft.Json.Linq;
-using Servers.Cdn;
-using Servers.Chat;
 using Servers.Game;
 using UnityEngine;
 using Xunit;
+using static OnScreen;
 
 /// <summary>
 /// 005's shop, gacha, mail, friends, missions, profile and options screens: a returning user logged in to the town
 /// against the stand-in servers, each screen opened as its town button opens it and used through its view's buttons.
 /// </summary>
-public class ShopTests : IDisposable
+public class ShopTests : OnServers
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
-    readonly GameServer game;
-    readonly ChatServer chat;
-    readonly CdnServer cdn;
     GameServer.User user;
 
-    public ShopTests()
-    {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "shop-tests-" + Guid.NewGuid().ToString("N"));
-        try
-        {
-            game = GameServer.Start(EvriViaConfiguration.port);
-            chat = ChatServer.Start(EvriViaConfiguration.chatPort);
-            cdn = CdnServer.Start(int.Parse(EvriViaConfiguration.cdn.Split(':')[1]));
-        }
-        catch
-        {
-            Dispose();
-            throw;
-        }
-        Global.LoginCheck = Global.RisemaraCheck = false;
-        NewLaunch.Reset();
-        foreach (var scene in new[] { "Main", "Loading", "Town" })
-            EngineLoop.RegisterScene(scene, () =>
-            {
-                new GameObject("UI Root").AddComponent<UIRoot>();
-                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-                if (scene == "Main") new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
-            });
-    }
-
-    public void Dispose()
-    {
-        EvriViaChatManager.Cleanup(true);
-        EngineLoop.Reset();
-        game?.Dispose();
-        chat?.Dispose();
-        cdn?.Dispose();
-    }
-
-    static void Until(Func<bool> done, string what)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
-            EngineLoop.Step(1f / 30f);
-            Thread.Sleep(2);
-        }
-    }
+    public ShopTests() : base("shop", "Main", "Loading", "Town") { }
 
     static T Shown<T>() where T : Component
     {
@@ -109,8 +55,6 @@ public class ShopTests : IDisposable
         UICamera.Notify(go, "OnClick", null);
         EngineLoop.Step(1f / 30f);
     }
-
-    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
     void Called(string api) { Until(() => game.Calls.Contains(api), api); Until(() => !NetworkManagerBusy(), "the answer to " + api); }
 

@@ -1,14 +1,12 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Servers.Game;
 using UnityEngine;
 using Xunit;
+using static OnScreen;
 
 /// <summary>
 /// The town (005's TownMgr and EvriViaTownMgr) entered by a user past the tutorial, against the stand-in game server
@@ -16,8 +14,6 @@ using Xunit;
 /// </summary>
 public class TownTests : IDisposable
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
     const string SNo = "town-tests";
     readonly GameServer game;
     readonly GameServer.User user;
@@ -102,24 +98,11 @@ public class TownTests : IDisposable
 
     static TownMgr Town { get { return GameObject.Find("TownMgr").GetComponent<TownMgr>(); } }
 
-    static void Until(Func<bool> done, string what)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
-            EngineLoop.Step(1f / 30f);
-            Thread.Sleep(2);
-        }
-    }
-
     static GameObject Shown(string path)
     {
         return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
             .LastOrDefault(go => go.activeInHierarchy && (go.name == path || PathOf(go.transform).EndsWith("/" + path)));
     }
-
-    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
     static void Tap(string path)
     {

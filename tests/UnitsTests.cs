@@ -1,16 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Servers.Game;
 using UnityEngine;
 using Xunit;
+using static OnScreen;
 
 /// <summary>
 /// 005's unit and equipment screens through their views (the hubs' wired buttons, the cells and buttons the code
@@ -19,8 +17,6 @@ using Xunit;
 /// </summary>
 public class UnitsTests : IDisposable
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
     readonly GameServer game;
     GameServer.User user;
 
@@ -80,17 +76,6 @@ public class UnitsTests : IDisposable
         dm.InitUdEquipInfo(user.List("UdEquip").ToObject<UdEquip[]>());
     }
 
-    static void Until(Func<bool> done, string what)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
-            EngineLoop.Step(1f / 30f);
-            Thread.Sleep(2);
-        }
-    }
-
     /// <summary>A tap on the shown object at the end of this path, as NGUI's camera delivers it (the newest match).</summary>
     static void Tap(string path)
     {
@@ -101,8 +86,6 @@ public class UnitsTests : IDisposable
         UICamera.Notify(go, "OnPress", false);
         UICamera.Notify(go, "OnClick", null);
     }
-
-    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
     static string Label(string path)
     {

@@ -1,0 +1,97 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Servers.Cdn;
+using Servers.Chat;
+using Servers.Game;
+using UnityEngine;
+using Xunit;
+
+/// <summary>What the area tests share with the player's taps: the engine stepped until a thing shows, a shown object
+/// found by the end of its path, and a finger's tap as NGUI's camera delivers it.</summary>
+static class OnScreen
+{
+    public static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+
+    public static void Until(Func<bool> done, string what)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
+            EngineLoop.Step(1f / 30f);
+            Thread.Sleep(2);
+        }
+    }
+
+    public static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+    /// <summary>The newest shown object (its collider, if any, on) whose path ends with the given one, as the player's taps find it.</summary>
+    public static GameObject Shown(string path)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.gameObject.activeInHierarchy && ("/" + PathOf(t)).EndsWith("/" + path)
+                && (t.GetComponent<Collider>() == null || t.GetComponent<Collider>().enabled))
+            .Select(t => t.gameObject).LastOrDefault();
+    }
+
+    public static string Text(string path) { return Shown(path).GetComponent<UILabel>().text; }
+
+    /// <summary>A finger's tap, once the object shows: OnPress, OnClick as NGUI's camera delivers them.</summary>
+    public static void Tap(string path)
+    {
+        GameObject go = null;
+        Until(() => (go = Shown(path)) != null, path);
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
+        EngineLoop.Step(1f / 30f);
+    }
+}
+
+/// <summary>A test class's stand-in game, chat and CDN servers on the loopback ports the Configuration names, the
+/// engine and the game's static state as a new launch has them, and the scenes' roots as the player builds them.</summary>
+public abstract class OnServers : IDisposable
+{
+    protected readonly GameServer game;
+    protected readonly ChatServer chat;
+    protected readonly CdnServer cdn;
+
+    protected OnServers(string name, params string[] scenes)
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(OnScreen.Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), name + "-tests-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            game = GameServer.Start(EvriViaConfiguration.port);
+            chat = ChatServer.Start(EvriViaConfiguration.chatPort);
+            cdn = CdnServer.Start(int.Parse(EvriViaConfiguration.cdn.Split(':')[1]));
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
+        Global.LoginCheck = Global.RisemaraCheck = false;
+        NewLaunch.Reset();
+        foreach (var scene in scenes)
+            EngineLoop.RegisterScene(scene, () =>
+            {
+                new GameObject("UI Root").AddComponent<UIRoot>();
+                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+                if (scene == "Main") new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
+            });
+    }
+
+    public void Dispose()
+    {
+        EvriViaChatManager.Cleanup(true);
+        EngineLoop.Reset();
+        game?.Dispose();
+        chat?.Dispose();
+        cdn?.Dispose();
+    }
+}
