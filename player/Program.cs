@@ -303,6 +303,8 @@ static class Program
                 return toggle;
             }).ToArray();
             Set(loader, "toggles", toggles);
+            // the editor's asset database: the game-data bundles the login loads, from the device's downloaded copies
+            Game.GetType("EvriViaResourceManager").GetMethod("LoadAssetBundlesAsync").Invoke(null, new object[] { new[] { "Gameplay/Localization", "Gameplay/SkillTriggerData", "Gameplay/Formation" }, null, null });
         });
         // the camera-animation editor: the tools panel (its snapshot and timeline editors) under the UI root
         EngineLoop.RegisterScene("CameraAnimTest", () =>

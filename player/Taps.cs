@@ -70,9 +70,8 @@ class Taps
         if (Done || Failed) return;
         var line = _lines[_next];
         var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
-        if (_scene == null) _scene = scene;
         if (line.Optional && scene != _scene) { Console.WriteLine("taps: skipped " + line.Text); Next(); return; }
-        if (Try(line, dt)) { Next(); return; }
+        if (Try(line, dt)) { if (_scene == null) _scene = scene; Next(); return; }
         if (line.Verb == "wait" || line.Verb == "pause") return;
         _waited += dt;
         if (_waited > Timeout && _clock.Elapsed.TotalSeconds > Timeout)

@@ -71,7 +71,7 @@ public class BattleCameraTests
         {
             // the skills the login reads from the CDN's SkillTriggerData bundle
             DataManager.instance.InitSkillTriggerData((System.Collections.Generic.Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
-                Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "HeroSkills.txt"))));
+                Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
             Battle();
             Until(() => Shown("Container/Auto") != null, "the auto button");
             Tap("Container/Auto");

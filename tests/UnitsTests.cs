@@ -151,9 +151,8 @@ public class UnitsTests : IDisposable
     [Fact]
     public void Leader_IsSetFromTheUnitInfo()
     {
-        foreach (var file in new[] { "HeroSkills.txt", "LeaderSkills.txt" })
-            DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
-                Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", file))));
+        DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
+            Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
         ((EvriViaUnitInfo)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.HeroInfo, false)).Set(2);
         Tap("Obj_HeroInfo/Btn_Leader");
         Assert.Equal(("Vanguard", "Eagle Eye"), (Label("Before/Obj_LeaderSkill/Label_SkillName"), Label("After/Obj_LeaderSkill/Label_SkillName")));
@@ -255,7 +254,7 @@ public class UnitsTests : IDisposable
     {
         // the skills the login reads from the CDN's SkillTriggerData bundle
         DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
-            Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "HeroSkills.txt"))));
+            Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
         Hub(EvriViaUIManager.Kind.HeroSide);
         Tap("HeroSide/Btn_SkillUpgrade");
         Tap("Obj_SkillInfo/Grid/Skill0/Obj_ButtonUpgrade");
