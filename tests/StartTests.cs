@@ -20,7 +20,7 @@ using static BattleModesTests;
 /// </summary>
 public class StartTests : IDisposable
 {
-    internal static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
 
     readonly string data = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
     readonly GameServer game;
@@ -343,7 +343,7 @@ public class StartRankUpTests
     public StartRankUpTests()
     {
         EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(StartTests.Root(), "005_CytaTec", "Resources");
+        EngineLoop.ResourcesRoot = Path.Combine(OnScreen.Root(), "005_CytaTec", "Resources");
         EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "start-rankup-tests-" + Guid.NewGuid().ToString("N"));
     }
 
