@@ -5,12 +5,13 @@
 //   touch NAME        a scene object by its path (or name): EasyTouch's On_TouchStart, On_SimpleTap, On_TouchUp with it picked
 //   drag FROM TO      NGUI drag and drop of FROM onto TO: OnPress, OnDragStart, OnDrag, OnDrop (on TO), OnDragEnd, OnPress false
 //   swipe FROM TO     a scene object dragged through EasyTouch to TO (a scene object, or a screen point X,Y): the pointer
-//                     (Input.mousePosition) on FROM, On_TouchStart, On_DragStart, the pointer on TO, On_Drag, On_DragEnd,
-//                     On_TouchUp, each with FROM picked and the pointer's position
+//                     (Input.mousePosition) on FROM, On_TouchStart, On_DragStart, the pointer on TO, On_Drag, then after a
+//                     frame (the game's Update sees the pointer on TO) On_DragEnd, On_TouchUp, each with FROM picked
 //   type PATH TEXT    a UIInput's value as the keyboard gives it (onChange), then submitted (onSubmit)
 //   key NAME          a key (KeyCode name) down for one frame; Escape is the back button
 //   pause SECONDS     the app paused (OnApplicationPause true), the time passing, then resumed
 //   look [PATH]       prints the text of every active UILabel and UIInput under PATH, or under every shown view
+//                     (and, for a scene object that is not a widget, its position)
 //   wait SECONDS      game time passes
 // A line whose object does not show within 30 seconds (game time and wall-clock time both) ends the run: the line is printed and the exit is non-zero.
 // Blank lines and lines starting with # are skipped.
@@ -38,6 +39,7 @@ class Taps
     readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
     string _scene;
     KeyCode? _keyUp;
+    Action _dragEnd;
 
     public bool Failed { get; private set; }
     public bool Done { get { return _next >= _lines.Count; } }
@@ -67,6 +69,7 @@ class Taps
     public void Frame(float dt)
     {
         if (_keyUp != null) { Input.SetKey(_keyUp.Value, false); _keyUp = null; }
+        if (_dragEnd != null) { _dragEnd(); _dragEnd = null; }
         if (Done || Failed) return;
         var line = _lines[_next];
         var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
@@ -175,8 +178,7 @@ class Taps
                 gesture.position = to != null ? (Vector2)cam.WorldToScreenPoint(to.transform.position) : new Vector2(Seconds(point[0]), Seconds(point[1]));
                 Input.SetMousePosition(gesture.position);
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_Drag, gesture);
-                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_DragEnd, gesture);
-                EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchUp, gesture);
+                _dragEnd = () => { EasyTouch.RaiseEvent(EasyTouch.EvtType.On_DragEnd, gesture); EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchUp, gesture); };
                 return true;
             }
         }
@@ -213,6 +215,7 @@ class Taps
             : UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null);
         foreach (var root in roots)
         {
+            if (path != null && root.GetComponent<UIRect>() == null) Console.WriteLine("look: " + PathOf(root.transform) + " at " + root.transform.position);
             foreach (var label in root.GetComponentsInChildren<UILabel>())
                 if (!string.IsNullOrEmpty(label.text)) Console.WriteLine("look: " + PathOf(label.transform) + ": " + label.text);
             foreach (var input in root.GetComponentsInChildren<UIInput>())

@@ -81,6 +81,10 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type componentType)
         {
+            // the components a [RequireComponent] names come first, as Unity adds them
+            foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                    if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = AddComponentInternal(componentType);
             if (c is Behaviour b) b.RefreshState(activeInHierarchy && !EngineLoop.LifecycleSuspended && !_isAsset);
             return c;
