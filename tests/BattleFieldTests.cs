@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+using static BattleModesTests;
+
+/// <summary>
+/// Battle I on the field: the Rampart Night quest (GdQuest 300301, the event stage 3003's, its own stage
+/// St01_Gateway01_N01a) started from the party screen on the stand-in game server: the battle's statistics on the
+/// result's damage screen, the stage's own map settings.
+/// </summary>
+public class BattleFieldTests
+{
+
+    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
+
+    public BattleFieldTests()
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "battlefield-tests-" + Guid.NewGuid().ToString("N"));
+        NewLaunch.Reset();
+    }
+
+    /// <summary>The Rampart Night quest started from the party screen, its battle built (stage, units, battle UI).</summary>
+    static EvriViaPlayManager Started()
+    {
+        Start(GameMode.Quest, 300301);
+        Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
+        EngineLoop.Run(30);
+        return EvriViaController.sharedInstance.playManager;
+    }
+
+    // B25: hits in the battle (EvriViaUnit.Damage, as a swing lands) are recorded per unit, dealt and taken; after the
+    // clear the result's damage button opens Battle_DamageInfo showing each hero's recorded damage.
+    [Fact]
+    public void DamageInfo_AfterTheClear_ShowsTheDamageRecordedPerHero()
+    {
+        using (var game = SignedIn())
+        {
+            var play = Started();
+            var heroes = play.myParty.members;
+            var enemy = play.otherParty.members[0];
+            play.inBattle = true;   // the round's fight on (EvriViaMode.BattleStart), where hits count
+            enemy.Damage(heroes[1], 7f);
+            enemy.Damage(heroes[0], 3f);
+            Assert.Equal((7d, 10d), (EvriViaStatisticsManager.GetUnitData(heroes[1]).damageDealt, EvriViaStatisticsManager.GetUnitData(enemy).damageTaken));
+            play.mode.Win();
+            Until(() => game.Calls.Contains("Quest/ClearedQuest") && Shown("Win/Btn_BattleInfo") != null, "the win screen");
+            // the result's buttons answer once its animation has ended, after the rank-up popup (the quest's 10 EXP: rank 2)
+            Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
+            Tap("Popup_RankUPPopup/Btn_OK");
+            Until(() => { Tap("Win/Btn_BattleInfo"); return Shown("Battle_DamageInfo/Heroes") != null; }, "the damage screen");
+            EngineLoop.Run(90);
+            var shown = Shown("Battle_DamageInfo/Heroes").GetComponentsInChildren<EvriViaBattleUIDamageInfoHeroSlot>();
+            Assert.Equal(heroes.Take(play.heroCount).Select(h => Mathf.RoundToInt((float)EvriViaStatisticsManager.GetUnitData(h).damageDealt).ToString()).OrderBy(t => t),
+                         shown.Select(slot => slot.damageLabel.text).OrderBy(t => t));
+            Assert.Contains("7", shown.Select(slot => slot.damageLabel.text));
+            Assert.Contains("3", shown.Select(slot => slot.damageLabel.text));
+        }
+    }
+
+    // B26: the quest's battleStage names its own stage; its map settings file places the spawn points on its start
+    // points and gives its way points and enemy positions.
+    [Fact]
+    public void StageMapSettings_TheQuestsOwnStage_LoadedWithItsPositions()
+    {
+        using (var game = SignedIn())
+        {
+            Started();
+            var stage = EvriViaController.sharedInstance.stageManager;
+            Assert.Equal("St01_Gateway01_N01a", stage.mapName);
+            Assert.Equal((new Vector3(-8, 0, 14), new Vector3(8, 0, 14), new Vector3(0, 0, 20)),
+                         (stage.heroDefaultPosition.localPosition, stage.enemyDefaultPosition.localPosition, stage.bossAppearPosition.localPosition));
+            Assert.Equal(new Vector3(0, 0, 2), stage.GetWayPoint(STAGE_WAYPOINT.WAYPOINT_ONE));
+            Assert.Equal(new Vector3(5, 0, 12), stage.mapSettings.GetEnemyPosition(1));
+        }
+    }
+
+    // A stage name with no map of its own fails the load (the controller's popup then goes back to the world map).
+    [Fact]
+    public void StageLoad_AStageWithoutItsMap_Fails()
+    {
+        var stage = new GameObject("stage").AddComponent<EvriViaStageManager>();
+        Assert.Throws<EvriViaStageManager.StageLoadException>(() => stage.Load("St09_Nowhere01_N01a", 1));
+    }
+}
