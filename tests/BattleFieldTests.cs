@@ -8,12 +8,11 @@ using static BattleModesTests;
 
 /// <summary>
 /// Battle I on the field: the Rampart Night quest (GdQuest 300301, the event stage 3003's, its own stage
-/// St01_Gateway01_N01a) started from the party screen on the stand-in game server: the battle's statistics on the
-/// result's damage screen, the stage's own map settings.
+/// St01_Gateway01_N01a) started from the party screen on the stand-in game server: the battle UI's formation button, the
+/// battle's statistics on the result's damage screen, the stage's own map settings.
 /// </summary>
 public class BattleFieldTests
 {
-
     static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
 
     public BattleFieldTests()
@@ -31,6 +30,32 @@ public class BattleFieldTests
         Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
         EngineLoop.Run(30);
         return EvriViaController.sharedInstance.playManager;
+    }
+
+    /// <summary>The round's fight on as the quest mode's _BattleStart puts it: the battle UI shown, the play manager in
+    /// battle (the mode's own way there waits on the effect bundles a login downloads, which these tests don't).</summary>
+    static EvriViaPlayManager Fighting()
+    {
+        var play = Started();
+        EvriViaController.sharedInstance.battleUIManager.Show();
+        play.inBattle = true;
+        return play;
+    }
+
+    // The auto-attack toggle off holds the heroes where they are sent (a drag, a tap); the formation button for the
+    // attack lets them fight again.
+    [Fact]
+    public void AttackFormationButton_EndsTheHold()
+    {
+        using (var game = SignedIn())
+        {
+            var heroes = Fighting().myParty.members;
+            Tap("Container/AutoAttack");
+            if (!heroes[0].isHoldMove) Tap("Container/AutoAttack");   // the round's start shows it on; before that it shows off
+            Assert.All(heroes, h => Assert.True(h.isHoldMove));
+            Tap("Container/Btn_AttackFormation");
+            Assert.All(heroes, h => Assert.False(h.isHoldMove));
+        }
     }
 
     // B25: hits in the battle (EvriViaUnit.Damage, as a swing lands) are recorded per unit, dealt and taken; after the
