@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
@@ -61,6 +62,46 @@ public class BattleQuestTests
             Tap("Popup/OK");
             Until(() => game.Calls.Contains("Quest/ContinueQuest"), "the continue");
             Assert.Equal(90, (long)user.Info["userDiaBonus"]);
+        }
+    }
+
+    // B20: Normal 1-1 (difficultyType 2, a quest that may be replayed) won, the result offers retry; its wired button
+    // opens the quest panel again and the party screen's start sends the second StartQuest.
+    [Fact]
+    public void NormalQuest_Cleared_RetryStartsItAgain()
+    {
+        using (var game = SignedIn())
+        {
+            Start(GameMode.Quest, 110101);
+            End(true);
+            Until(() => game.Calls.Contains("Quest/ClearedQuest") && Shown("BattleResult/Win/Btn_Retry") != null, "the retry button");
+            Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
+            Tap("Popup_RankUPPopup/Btn_OK");
+            Until(() => { Tap("BattleResult/Win/Btn_Retry"); return Shown("Obj_QuestInfo/Btn_Enter") != null; }, "the quest panel");
+            Tap("Obj_QuestInfo/Btn_Enter");
+            Until(() => Shown("PartyManager/Btn_Start") != null, "the party screen");
+            Tap("PartyManager/Btn_Start");
+            Until(() => game.Calls.Count(c => c == "Quest/StartQuest") == 2, "the second start");
+        }
+    }
+
+    // B20: a start refused for stamina (1032) opens the shop's stamina tab; its sale is paid in dia and the stamina
+    // comes back in UdStamina.
+    [Fact]
+    public void StaminaShort_TheShopSellsStaminaForDia()
+    {
+        using (var game = SignedIn())
+        {
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            EvriViaIAPHelper.Init();    // as EvriViaMain starts it: the shop fills its tabs once the store's products are loaded
+            Start(GameMode.Quest, 100102);
+            Until(() => Shown("Popup/OK") != null, "the stamina popup");
+            Tap("Popup/OK");
+            Until(() => Shown("Stamina/Scroll/Grid/Obj_ShopItemCell") != null, "the stamina tab");
+            Tap("Stamina/Scroll/Grid/Obj_ShopItemCell");
+            Tap("Popup/OK");
+            Until(() => game.Calls.Contains("Store/BuyItem") && DataManager.instance.UdStaminaInfo.staminaPoint == 130, "the stamina bought");
+            Assert.Equal(70, (long)user.Info["userDiaBonus"]);
         }
     }
 }

@@ -1020,7 +1020,7 @@ public class EvriViaBattleUIResult_Quest : EvriViaUI
             EvriViaUIManager.Inst.HideLoadingIndicator();
             Global.SetGameMode(GameMode.Quest);
             _subStageInfo = (EvriViaSubStageInfo)evriviaUI;
-            _subStageInfo.StageID = Global.GetCurrentModeStageID().ToString();
+            _subStageInfo.StageID = DataManager.instance.GdQuestInfo[_stageIdx].stageId.ToString();
             _subStageInfo.SubStageIdx = _stageIdx.ToString();
             _subStageInfo.ShowSubPanel(EvriViaSubStageInfo.STATE.Quest);
             _subStageInfo.OnSubStageInfoClose += _OnSubStageInfoClose;

@@ -109,7 +109,14 @@ namespace Servers.Game
                             return Code("1502");
                         user[pair[1]] = (long)user[pair[1]] - cost;
                     }
-                    return new JObject { ["UdItem"] = AddItem(u, (int)sale["itemId"], ((long?)sale["sellCount"] ?? 0) + ((long?)sale["bonusCount"] ?? 0)) };
+                    long count = ((long?)sale["sellCount"] ?? 0) + ((long?)sale["bonusCount"] ?? 0);
+                    // a stamina tab's sale of no item (itemId 0, as the shop cell tells it) is that many stamina points (UdStamina)
+                    if ((int)sale["itemId"] == 0 && (int)sale["tabType"] == 3)
+                    {
+                        u.Data["UdStamina"]["staminaPoint"] = (long)u.Data["UdStamina"]["staminaPoint"] + count;
+                        return new JObject();
+                    }
+                    return new JObject { ["UdItem"] = AddItem(u, (int)sale["itemId"], count) };
                 }
 
                 case "Mail/RewardMail":
