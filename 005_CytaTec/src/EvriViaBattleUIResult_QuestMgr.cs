@@ -61,8 +61,7 @@ public class EvriViaBattleUIResult_QuestMgr : UnityEngine.MonoBehaviour
             ui.onHide -= ResultStep_4;
         }
 
-        // With no cleared result or no random box the chain stops here, and steps 5 and 6 do not
-        // run.
+        // With no cleared result the chain stops here; with no random box it goes on to step 5.
         if (Global.ResultCleared == null)
             return;
 
@@ -70,6 +69,7 @@ public class EvriViaBattleUIResult_QuestMgr : UnityEngine.MonoBehaviour
         int rewardHero = Global.ResultCleared.rewardHero;
         if (randombox.RandomBoxType == (int)DropType.None)
         {
+            ResultStep_5();
             return;
         }
 

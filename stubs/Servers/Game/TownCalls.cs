@@ -37,6 +37,8 @@ namespace Servers.Game
                 u.List("UdTownStructure").Add(structure);
                 town = new JObject { ["position"] = Arg(a, "position"), ["structureSeq"] = structure["structureSeq"], ["endBuildUpTime"] = Now(time), ["lastGainTime"] = Produces(Long(a, "structureId")) ? Now(time) : "", ["sno"] = u.SNo };
                 u.List("UdTown").Add(town);
+                if ((int)user["statusTutorial"] == 18)
+                    user["statusTutorial"] = 19;    // the tutorial's first building ends it, as the client counts it
                 return new JObject { ["udTown"] = town, ["udTownStructure"] = structure };
             }
             if (structure == null)
