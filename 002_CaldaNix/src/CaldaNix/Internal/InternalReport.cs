@@ -463,6 +463,9 @@ namespace CaldaNix.Internal
 
         public void SetLogDump(Dictionary<string, string> sendDataDic)
         {
+            // The folder may not exist yet; without it the write throws, and the report's profiling
+            // is never cleared, so the next sign-in fails.
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             using (StreamWriter writer = File.Exists(filePath) ? File.AppendText(filePath) : File.CreateText(filePath))
             {
                 // Once the file reaches 500 KB (the size is divided by 1024), new reports are

@@ -106,14 +106,12 @@ namespace EVDANO.Renrelia
 		}
 
 		/// <summary>
-		/// A live session is reported at once; otherwise the last provider signs in again.
+		/// The core keeps no session check but its sign-in: the last provider signs in again with
+		/// the launch server (the same member), so a resume fails while that server is unreachable.
 		/// </summary>
 		public void Resume(RENRELIAResumeCB callback)
 		{
-			if (orange.IsLoggedIn)
-				callback.OnLogin(ToResult(new OrangeResult(0)), true);
-			else
-				SignIn(loginType, callback.OnLogin);
+			SignIn(loginType, callback.OnLogin);
 		}
 
 		/// <summary>
