@@ -34,6 +34,17 @@ public class TutorialTests : IDisposable
         type.GetField("_load", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
     }
 
+    /// <summary>The scenarios' bundle as a login's download leaves it (blank: the scenarios are read from Resources).</summary>
+    static void ScenarioBundle()
+    {
+        var file = Path.Combine(EngineLoop.DataPath, "Scenario.bin");
+        File.WriteAllText(file, "{}");
+        var www = new WWW("file://" + file);
+        Until(() => www.isDone, "the bundle");
+        var bundles = (System.Collections.IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleDict", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        bundles["Scenario/Scenario"] = www.assetBundle;
+    }
+
     static bool Says(string path, string text) { return Shown(path) != null && Look(path) == text; }
 
     // Step 15: quest won, the result (after its rank-up popup) plays tutorial_10_battle_10102, whose Next sends the step.
@@ -42,6 +53,7 @@ public class TutorialTests : IDisposable
     {
         using (var game = SignedIn())
         {
+            ScenarioBundle();
             var user = game.Find(DataManager.instance.UdUserInfo.sNo);
             user.Info["statusTutorial"] = DataManager.instance.UdUserInfo.statusTutorial = 15;
             Start(GameMode.Quest, 100101);
@@ -61,6 +73,7 @@ public class TutorialTests : IDisposable
     {
         using (var game = SignedIn())
         {
+            ScenarioBundle();
             var user = game.Find(DataManager.instance.UdUserInfo.sNo);
             user.Info["statusTutorial"] = DataManager.instance.UdUserInfo.statusTutorial = 14;
             for (int i = 0; i < 2; i++)
@@ -68,7 +81,7 @@ public class TutorialTests : IDisposable
                 EvriViaScenarioUI.Show("tutorial_9_partyset_2", null, null);
                 Until(() => Says("Scenario/Frame/Script", "Choose your party before each quest."), "the party scenario");
                 Tap("Scenario/Next");
-                Until(() => !EvriViaScenarioUI.current.isShowing && DataManager.instance.UdUserInfo.statusTutorial == 15, "the scenario's end");
+                Until(() => Shown("Scenario/Next") == null && DataManager.instance.UdUserInfo.statusTutorial == 15, "the scenario's end");
             }
             Assert.Equal(15, (int)user.Info["statusTutorial"]);
             Assert.Single(game.Calls.FindAll(c => c == "User/ChangeStatusTutorial"));
