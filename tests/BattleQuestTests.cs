@@ -22,7 +22,7 @@ public class BattleQuestTests
     }
 
     // B1, B21: the quest won sends ClearedQuest; its gold and rank EXP are paid (10 EXP is rank 2 in GdUserRankExp),
-    // the answer is applied, the result screen shows the stage and its gauge opens the rank-up popup.
+    // the stamina filled on the rank-up, the answer is applied, the result screen shows the stage and its gauge opens the rank-up popup.
     [Fact]
     public void Quest_Cleared_PaysTheRewards_RaisesTheRank_AndTheResultShowsThem()
     {
@@ -35,6 +35,7 @@ public class BattleQuestTests
             Assert.Equal(100, (long)user.Info["userGold"]);
             Assert.Equal(2, (long)user.Info["userRank"]);
             Assert.Equal(2, DataManager.instance.UdUserInfo.userRank);
+            Assert.Equal(52, DataManager.instance.UdStaminaInfo.staminaPoint);     // the rank-up fills it to rank 2's max
             Assert.Equal("Gate Watch", Look("BattleResult/StageName"));
             Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
         }

@@ -189,6 +189,10 @@ namespace Servers.Game
             long userExp = (long)user["userExp"];
             user["userExp"] = userExp + (row == null ? 0 : (long?)row["rewardRankExp"] ?? 0);
             int rankUp = Raise(user, "userRank", "userExp", "GdUserRankExp");
+            // a rank-up fills the stamina to the new rank's max (the rank-up popup says so; the client takes UdStamina then)
+            JObject stamina = (JObject)u.Data["UdStamina"];
+            if (rankUp > 0)
+                stamina["staminaPoint"] = Math.Max((long)stamina["staminaPoint"], (long)Rows("GdStaminaMax").First(r => (long)r["id"] == (long)user["userRank"])["staminaMax"]);
             long unitExp = row == null ? 0 : (long?)row["rewardUnitExp"] ?? 0;
             JArray levelUps = new JArray();
             foreach (JObject unit in u.List("UdUnit"))
