@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -14,14 +13,9 @@ using static BattleModesTests;
 /// </summary>
 public class BattleCameraTests
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
     public BattleCameraTests()
     {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "battlecamera-tests-" + Guid.NewGuid().ToString("N"));
-        NewLaunch.Reset();
+        OnScreen.NewEngine("battlecamera");
     }
 
     /// <summary>Quest 1-1 started from the party screen, with the effects bundle the login downloads (the heroes' run
@@ -29,7 +23,7 @@ public class BattleCameraTests
     static EvriViaPlayManager Battle()
     {
         var texts = new JObject();
-        foreach (var file in Directory.GetFiles(Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "Effect")))
+        foreach (var file in Directory.GetFiles(Path.Combine(OnScreen.Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "Effect")))
             texts[Path.GetFileName(file)] = File.ReadAllText(file);
         var bundleFile = Path.GetTempFileName();
         File.WriteAllText(bundleFile, texts.ToString());
@@ -71,7 +65,7 @@ public class BattleCameraTests
         {
             // the skills the login reads from the CDN's SkillTriggerData bundle
             DataManager.instance.InitSkillTriggerData((System.Collections.Generic.Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
-                Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
+                Path.Combine(OnScreen.Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
             Battle();
             Until(() => Shown("Container/Auto") != null, "the auto button");
             Tap("Container/Auto");

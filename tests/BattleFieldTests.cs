@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 using static BattleModesTests;
@@ -13,14 +12,9 @@ using static BattleModesTests;
 /// </summary>
 public class BattleFieldTests
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
     public BattleFieldTests()
     {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "battlefield-tests-" + Guid.NewGuid().ToString("N"));
-        NewLaunch.Reset();
+        OnScreen.NewEngine("battlefield");
     }
 
     /// <summary>The Rampart Night quest started from the party screen, its battle built (stage, units, battle UI).</summary>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using Servers.Game;
 using UnityEngine;
@@ -14,13 +13,9 @@ using Xunit;
 /// </summary>
 public class BattleModesTests
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
     public BattleModesTests()
     {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "battlemodes-tests-" + Guid.NewGuid().ToString("N"));
+        OnScreen.NewEngine("battlemodes");
     }
 
     internal static GameObject Shown(string path)

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 using static BattleModesTests;
@@ -12,13 +11,9 @@ using static BattleModesTests;
 /// </summary>
 public class BattleQuestTests
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
     public BattleQuestTests()
     {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "battlequest-tests-" + Guid.NewGuid().ToString("N"));
+        OnScreen.NewEngine("battlequest");
     }
 
     // B1, B21: the quest won sends ClearedQuest; its gold and rank EXP are paid (10 EXP is rank 2 in GdUserRankExp),

@@ -16,6 +16,16 @@ static class OnScreen
 {
     public static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
 
+    /// <summary>The engine as a new launch of the app has it: the project's resources, a data folder of its own, the
+    /// game's static state reset.</summary>
+    public static void NewEngine(string name)
+    {
+        EngineLoop.Reset();
+        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), name + "-tests-" + Guid.NewGuid().ToString("N"));
+        NewLaunch.Reset();
+    }
+
     public static void Until(Func<bool> done, string what)
     {
         var clock = Stopwatch.StartNew();
@@ -61,9 +71,7 @@ public abstract class OnServers : IDisposable
 
     protected OnServers(string name, params string[] scenes)
     {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(OnScreen.Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), name + "-tests-" + Guid.NewGuid().ToString("N"));
+        OnScreen.NewEngine(name);
         try
         {
             game = GameServer.Start(EvriViaConfiguration.port);
@@ -76,7 +84,6 @@ public abstract class OnServers : IDisposable
             throw;
         }
         Global.LoginCheck = Global.RisemaraCheck = false;
-        NewLaunch.Reset();
         foreach (var scene in scenes)
             EngineLoop.RegisterScene(scene, () =>
             {

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -14,13 +13,9 @@ using Xunit;
 /// </summary>
 public class ScreensTests
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
     public ScreensTests()
     {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "screens-tests-" + Guid.NewGuid().ToString("N"));
+        OnScreen.NewEngine("screens");
         EngineLoop.RegisterScene("Town", () => new GameObject("UI Root").AddComponent<UIRoot>());
         UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
         EngineLoop.Step();

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using EVDANO.Renrelia;
 using Servers.Launching;
 using UnityEngine;
@@ -14,20 +13,15 @@ using static BattleModesTests;
 /// </summary>
 public class TutorialTests : IDisposable
 {
-    static string Root([CallerFilePath] string self = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(self), "..")); }
-
     public TutorialTests()
     {
-        EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
-        EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "tutorial-tests-" + Guid.NewGuid().ToString("N"));
-        NewLaunch.Reset();
+        OnScreen.NewEngine("tutorial");
     }
 
     public void Dispose()
     {
         EngineLoop.Reset();
-        EngineLoop.ResourcesRoot = Path.Combine(Root(), "005_CytaTec", "Resources");
+        EngineLoop.ResourcesRoot = Path.Combine(OnScreen.Root(), "005_CytaTec", "Resources");
         EvriViaAssetCache.RemoveCachedAsset(string.Empty, "Configuration");
         var type = typeof(EvriViaConfiguration);
         type.GetField("_form", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Activator.CreateInstance(type.GetNestedType("_Form", BindingFlags.NonPublic)));
