@@ -10,7 +10,7 @@
 //   type PATH TEXT    a UIInput's value as the keyboard gives it (onChange), then submitted (onSubmit)
 //   key NAME          a key (KeyCode name) down for one frame; Escape is the back button
 //   pause SECONDS     the app paused (OnApplicationPause true), the time passing, then resumed
-//   look [PATH]       prints the text of every active UILabel and UIInput under PATH, or under every shown view
+//   look [PATH]       (a path may hold spaces) prints the text of every active UILabel and UIInput under PATH, or under every shown view
 //                     (and, for a scene object that is not a widget, its position)
 //   wait SECONDS      game time passes
 // A line whose object does not show within 30 seconds (game time and wall-clock time both) ends the run: the line is printed and the exit is non-zero.
@@ -109,9 +109,9 @@ class Taps
                 Input.SetKey(_keyUp.Value, true);
                 return true;
             case "look":
-                if (a.Length > 0 && Shown(a[0]) == null) return false;
+                if (a.Length > 0 && Shown(string.Join(" ", a)) == null) return false;
                 Log(line);
-                Look(a.Length > 0 ? a[0] : null);
+                Look(a.Length > 0 ? string.Join(" ", a) : null);
                 return true;
             case "tap":
             {

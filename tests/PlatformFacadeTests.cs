@@ -41,7 +41,7 @@ public class PlatformFacadeTests : IDisposable
     /// The Configuration is read once and kept, its text cached too once the asset cache is on: this makes
     /// the next read take the file again.
     /// </summary>
-    static void ReloadConfiguration()
+    internal static void ReloadConfiguration()
     {
         EvriViaAssetCache.RemoveCachedAsset(string.Empty, "Configuration");
         var type = typeof(EvriViaConfiguration);

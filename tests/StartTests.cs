@@ -84,7 +84,7 @@ public class StartTests : IDisposable
     }
 
     /// <summary>Another user's chat client: raw frames through 004's serializer.</summary>
-    sealed class Peer : IDisposable
+    internal sealed class Peer : IDisposable
     {
         static readonly ChatMessageSerializer serializer = new ChatMessageSerializer();
         readonly TcpClient tcp = new TcpClient();

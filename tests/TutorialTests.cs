@@ -83,7 +83,7 @@ public class TutorialTests : IDisposable
     }
 
     /// <summary>A user past the tutorial signed in through the RENRELIA module (a HangameJP_* Configuration) and part 002.</summary>
-    static void SignedInThroughRenrelia(LaunchingServer launching)
+    internal static void SignedInThroughRenrelia(LaunchingServer launching)
     {
         string resources = Path.Combine(EngineLoop.DataPath, "Resources");
         Directory.CreateDirectory(resources);

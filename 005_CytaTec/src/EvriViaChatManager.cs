@@ -381,6 +381,8 @@ public class EvriViaChatManager : MonoBehaviour
 
           var ui = EvriViaUIManager.Inst.GetUI<EvriViaChatUI>(EvriViaUIManager.Kind.Chat);
           if (ui != null) { ui.AddChannelChatLog(msg); }
+          var debugUi = FindObjectOfType<ChattingUI>();
+          if (debugUi != null) { debugUi._ReceiveChatMessage(msg.chatChannel.nickname + " : " + msg.chatChannel.content); }
 
       		// new chat 알림
 					if (ui == null || !ui.isShowing) {

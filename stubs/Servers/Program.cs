@@ -13,7 +13,7 @@ namespace Servers
         /// </summary>
         static readonly Dictionary<string, Func<int, IDisposable>> Starters = new Dictionary<string, Func<int, IDisposable>>
         {
-            { "--launching", port => Launching.LaunchingServer.Start(port) },
+            { "--launching", port => { Launching.LaunchingServer server = Launching.LaunchingServer.Start(port); server.Log = Console.Out; return server; } },
             { "--chat", port => { Chat.ChatServer server = Chat.ChatServer.Start(port); server.Log = Console.Out; server.KickOutOnMaintenance(ServerFiles.Find("Game/Data")); return server; } },
             { "--game", port => { Game.GameServer server = Game.GameServer.Start(port); server.Log = Console.Out; return server; } },
             { "--cdn", port => Cdn.CdnServer.Start(port) },

@@ -173,7 +173,8 @@ namespace Servers.Chat
         /// <summary>The chat server started last: the game server tells it what the pushes tell of.</summary>
         public static ChatServer Current { get; private set; }
 
-        /// <summary>A channel is a number from 1 to MAX_CHANNEL; the move is answered, then the new channel is joined.</summary>
+        /// <summary>A channel is a number from 1 to MAX_CHANNEL; the new channel is joined, then the move is answered (the
+        /// debug chat window reads the new channel in the answer's handler).</summary>
         public const int MAX_CHANNEL = 999;
 
         void ChangeChannel(Session session, SendMessage msg)
@@ -186,8 +187,8 @@ namespace Servers.Chat
                 return;
             }
             session.channel = number.ToString();
-            Write(session, Reply(msg, 0));
             Write(session, new ReturnMessage { seq = 0, result = 0, method = Method.JOIN_CHAT_CHANNEL, sNo = session.sNo, chatChannelId = session.channel });
+            Write(session, Reply(msg, 0));
         }
 
         /// <summary>Tells the members of a user's channel (the user too) what it got: BROADCAST_CHAT_CHANNEL.</summary>

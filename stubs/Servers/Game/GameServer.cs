@@ -157,6 +157,12 @@ namespace Servers.Game
                     return ListGameData(Arg(args, "tableName"));
                 case "User/Login2":
                     return Login(Arg(args, "sNo"));
+                case "User/UserInfo":
+                {
+                    // another user's nickname and rank: the nonce the call carries is its caller's, not that user's
+                    User other = Find(Arg(args, "sNo"));
+                    return other == null ? Code("1101") : Fill(ResultType(api), other, new JObject(), false);
+                }
             }
 
             User user = Find(Arg(args, "sNo"));

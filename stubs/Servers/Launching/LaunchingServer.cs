@@ -1,7 +1,9 @@
 // Stands in for the platform SDK's launch and sign-in server (the peer of 002's OrangeLink): it
 // answers the SDK's XDR messages, posted over HTTP to http://127.0.0.1:PORT/lh, from members it
 // keeps in memory, collects the SDK's JSON login reports posted to /lh/collector and answers its ticket renewal
-// (a form posted to .../token/refresh under /lh/).
+// (a form posted to .../token/refresh under /lh/). It is also the platform's web sign-in (GET /lh/auth/tokenLogin.privilix):
+// an SNS access token for an access token of that SNS account, with which the SDK signs in; an account linked to no
+// member is linked to the member signed in that the sign-in names, else to a new member.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,11 +32,15 @@ namespace Servers.Launching
         private readonly object sync = new object();
         private readonly Dictionary<string, Member> membersByKey = new Dictionary<string, Member>();
         private readonly Dictionary<string, Member> sessions = new Dictionary<string, Member>();
+        private readonly Dictionary<string, string> snsAccounts = new Dictionary<string, string>();
         private readonly List<ReqHeartBeat2> heartbeats = new List<ReqHeartBeat2>();
         private readonly List<JObject> reports = new List<JObject>();
         private long lastMemberNo = 100000000;
 
         public int Port { get; private set; }
+
+        /// <summary>Where each SNS sign-in and link is written, if set.</summary>
+        public TextWriter Log { get; set; }
 
         /// <summary>
         /// When set, answers carry the transaction id before the request's, as an answer meant for
@@ -110,6 +116,10 @@ namespace Servers.Launching
                             reports.Add(JObject.Parse(Encoding.UTF8.GetString(body.ToArray())));
                             answer = new byte[0];
                         }
+                        else if (context.Request.Url.AbsolutePath == "/lh/auth/tokenLogin.privilix")
+                        {
+                            answer = TokenLogin(context.Request.QueryString["snsCd"], context.Request.QueryString["snsToken"]);
+                        }
                         else if (context.Request.Url.AbsolutePath.EndsWith("/token/refresh"))
                         {
                             answer = Refresh(Encoding.UTF8.GetString(body.ToArray()));
@@ -154,6 +164,7 @@ namespace Servers.Launching
                     // The client id, and where and what the SDK reports (its stability settings).
                     ans.ansInfo = new JObject(
                         new JProperty("clientId", "client-" + (int)JObject.Parse(req.reqInfo)["gameNo"]),
+                        new JProperty("toastAuthUrl", Address + "/auth"),
                         new JProperty("stabiliryServerurl", Address + "/collector"),
                         new JProperty("appKey", "launching-stand-in"),
                         new JProperty("logLevel", "DEBUG"),
@@ -179,6 +190,9 @@ namespace Servers.Launching
                 case ReqToastLoginByOAuth.nMsgID:
                 {
                     ReqToastLoginByOAuth req = Read<ReqToastLoginByOAuth>(request);
+                    string account;
+                    if (snsAccounts.TryGetValue(req.oAuthData.token ?? "", out account))
+                        return Write(SignIn(new AnsToastLoginByOAuth(), req.header, account, true));
                     return Write(SignIn(new AnsToastLoginByOAuth(), req.header, req.oAuthProvider + ":" + req.oAuthData.token));
                 }
                 case ReqNeoLogout.nMsgID:
@@ -199,18 +213,27 @@ namespace Servers.Launching
         }
 
         /// <summary>
-        /// One member per sign-in key (device UUID or provider token); each sign-in opens a new
-        /// session token.
+        /// One member per sign-in key (device UUID, provider token or SNS account); each sign-in opens a new
+        /// session token. An SNS account linked to no member is linked to the member the header names if it is
+        /// signed in.
         /// </summary>
-        private LoginAns SignIn(LoginAns ans, ReqHeader header, string key)
+        private LoginAns SignIn(LoginAns ans, ReqHeader header, string key, bool sns = false)
         {
             Member member;
             if (!membersByKey.TryGetValue(key, out member))
             {
-                member = new Member { MemberNo = ++lastMemberNo };
-                member.Nickname = "member" + member.MemberNo;
+                member = sns ? new List<Member>(sessions.Values).Find(m => m.MemberNo == header.memberNo) : null;
+                if (member == null)
+                {
+                    member = new Member { MemberNo = ++lastMemberNo };
+                    member.Nickname = "member" + member.MemberNo;
+                }
                 membersByKey.Add(key, member);
+                if (sns && Log != null)
+                    Log.WriteLine("launching: {0} linked to member {1}", key, member.MemberNo);
             }
+            if (sns && Log != null)
+                Log.WriteLine("launching: {0} signs in as member {1} (signed in: {2})", key, member.MemberNo, header.memberNo);
             member.Token = Guid.NewGuid().ToString("N");
             sessions[member.Token] = member;
             ans.header.transactionId = AnswerId(header.transactionId);
@@ -220,6 +243,19 @@ namespace Servers.Launching
             ans.memberData.thumbnailURL = "";
             ans.token = member.Token;
             return ans;
+        }
+
+        /// <summary>
+        /// The web sign-in: an SNS access token (which names its account) for a new access token of that account;
+        /// without an SNS or token, null (400).
+        /// </summary>
+        private byte[] TokenLogin(string sns, string snsToken)
+        {
+            if (string.IsNullOrEmpty(sns) || string.IsNullOrEmpty(snsToken))
+                return null;
+            string token = Guid.NewGuid().ToString("N");
+            snsAccounts[token] = sns + ":" + snsToken;
+            return Encoding.UTF8.GetBytes(new JObject(new JProperty("accessToken", token)).ToString());
         }
 
         private LogoutAns SignOut(LogoutAns ans, ReqHeader header, string token)

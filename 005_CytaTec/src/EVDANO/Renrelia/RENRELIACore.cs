@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using CaldaNix;
 using CaldaNix.Internal;
 using Talvovik;
@@ -47,6 +49,9 @@ namespace EVDANO.Renrelia
 		{
 			void OnIdpIDMap(RENRELIAResult result, long prevMemberNo);
 		}
+
+		/// <summary>The code of a mapping whose SNS account is linked to another member.</summary>
+		public const int ALREADY_MAPPED = 1310829;
 
 		private static RENRELIACore instance;
 
@@ -115,11 +120,13 @@ namespace EVDANO.Renrelia
 		}
 
 		/// <summary>
-		/// Only guest sign-in exists in the core; the SNS providers answer "not supported".
+		/// The core signs in guests (by the device) and Facebook accounts (by the SNS's access token, with the member
+		/// signed in now named, so that an account linked to no member is linked to it); Twitter and Google answer
+		/// "not supported".
 		/// </summary>
 		private void SignIn(HSPOAuthProviderType provider, Action<RENRELIAResult, bool> done)
 		{
-			if (provider != HSPOAuthProviderType.GUEST)
+			if (provider != HSPOAuthProviderType.GUEST && provider != HSPOAuthProviderType.FACEBOOK)
 			{
 				done(ToResult(new OrangeResult((int)ResultCode.RESULT_NOT_SUPPORT_DOMAIN)), false);
 				return;
@@ -127,11 +134,15 @@ namespace EVDANO.Renrelia
 
 			// The core's login reports carry timings, which it measures only once profiling is on.
 			orange.BeginProfiling();
-			orange.GetComponent<IAuth>().Login(LoginType.GUEST, null, delegate(OrangeResult result) {
+			OrangeDelegate signedIn = delegate(OrangeResult result) {
 				if (result.IsSuccess())
 					loginType = provider;
 				done(ToResult(result), result.IsSuccess());
-			});
+			};
+			if (provider == HSPOAuthProviderType.GUEST)
+				orange.GetComponent<IAuth>().Login(LoginType.GUEST, null, signedIn);
+			else
+				orange.GetComponent<IAuth>().Login(LoginType.FACEBOOK, new Dictionary<string, string> { { "accessToken", RENRELIASns.SignIn() } }, signedIn);
 		}
 
 		public void Logout(RENRELIALogoutCB callback)
@@ -142,11 +153,41 @@ namespace EVDANO.Renrelia
 		}
 
 		/// <summary>
-		/// Mapping needs an SNS account, which the core cannot sign in to: always "not supported".
+		/// Maps through a Facebook sign-in: the launch server links an account linked to no member to the one signed in.
+		/// An account that signs in as another member is linked to that one: ALREADY_MAPPED with its member number, once
+		/// the member signed in before is signed in again. Twitter, Google and an overwrite (which the core has no
+		/// request for) answer "not supported".
 		/// </summary>
 		public void RequestMappingToAccount(RENRELIAMappingType mappingType, bool overwrite, RENRELIAReMappingAndMemberNoCB callback)
 		{
-			callback.OnIdpIDMap(ToResult(new OrangeResult((int)ResultCode.RESULT_NOT_SUPPORT_DOMAIN)), 0);
+			if (mappingType != RENRELIAMappingType.FACEBOOK || overwrite)
+			{
+				callback.OnIdpIDMap(ToResult(new OrangeResult((int)ResultCode.RESULT_NOT_SUPPORT_DOMAIN)), 0);
+				return;
+			}
+			long memberNo = orange.MemberNo;
+			HSPOAuthProviderType signedInWith = loginType;
+			SignIn(HSPOAuthProviderType.FACEBOOK, delegate(RENRELIAResult result, bool success) {
+				if (!success || orange.MemberNo == memberNo)
+				{
+					callback.OnIdpIDMap(result, 0);
+					return;
+				}
+				long linkedMemberNo = orange.MemberNo;
+				OrangeObject.GetInstance().StartCoroutine(SignInAfterReport(signedInWith, delegate(RENRELIAResult back, bool signedInAgain) {
+					callback.OnIdpIDMap(signedInAgain ? new RENRELIAResult("The account is mapped to another member.", ALREADY_MAPPED, 0, null) : back, linkedMemberNo);
+				}));
+			});
+		}
+
+		/// <summary>
+		/// The core takes the next sign-in once the last one's login report has gone (its timings are then cleared).
+		/// </summary>
+		private IEnumerator SignInAfterReport(HSPOAuthProviderType provider, Action<RENRELIAResult, bool> done)
+		{
+			while (InternalReport.Instance.profiling.canProfiling)
+				yield return null;
+			SignIn(provider, done);
 		}
 
 		public string GetState()
