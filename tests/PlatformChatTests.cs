@@ -20,9 +20,6 @@ public class PlatformChatTests : IDisposable
     {
         NewEngine("platform-chat");
         Global.LoginCheck = Global.RisemaraCheck = false;
-        EngineLoop.RegisterScene("Town", () => new GameObject("UI Root").AddComponent<UIRoot>());
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
-        EngineLoop.Step();
     }
 
     public void Dispose()
@@ -44,39 +41,42 @@ public class PlatformChatTests : IDisposable
     [Fact]
     public void AccountLink_LinksAFreeFacebookAccount_AndOneLinkedElsewhereShowsTheMappingPopup()
     {
-        using (var game = GameServer.Start(EvriViaConfiguration.port))
         using (var launching = PlatformTests.StartServer())
         {
             TutorialTests.SignedInThroughRenrelia(launching);
-            Global.LoginCheck = true;
-            string first = EvriViaLoginManager.sNo;
-            var firstUser = game.SignUp(first);
-            firstUser.Info["nickname"] = "First";
-            firstUser.Info["userRank"] = 7;
-            LinkFacebook();
-            Until(() => Text("Grid/Btn_Facebook/Label") == LocalizationManager.GT_Etc("login_idp_mapped"), "the link");
-            Assert.Equal("FACEBOOK", EvriViaLoginManager.loginType);
-            PlatformTests.AwaitLoginReport(launching);
+            LocalizationManager.Init();
+            using (var game = GameServer.Start(EvriViaConfiguration.port))
+            {
+                Global.LoginCheck = true;
+                string first = EvriViaLoginManager.sNo;
+                var firstUser = game.SignUp(first);
+                firstUser.Info["nickname"] = "First";
+                firstUser.Info["userRank"] = 7;
+                LinkFacebook();
+                Until(() => Text("Grid/Btn_Facebook/Label") == LocalizationManager.GT_Etc("login_idp_mapped"), "the link");
+                Assert.Equal("FACEBOOK", EvriViaLoginManager.loginType);
+                PlatformTests.AwaitLoginReport(launching);
 
-            // a second device: its own guest member
-            bool signedOut = false, signedIn = false;
-            EvriViaLoginManager.RENRELIALogout(true, () => signedOut = true);
-            Until(() => signedOut, "the sign-out");
-            typeof(OrangeImpl).Assembly.GetType("CaldaNix.Internal.OrangeGameInfo").GetProperty("ClientUuid").SetValue(null, "second-device");
-            EvriViaLoginManager.RENRELIALogin("GUEST", (ok, code, msg) => signedIn = ok);
-            RENRELIAUtil.PendingJogaWebView.onResult(RENRELIAUtil.RENRELIAJogaResult.RENRELIA_JOGA_AGREED);
-            Until(() => signedIn, "the second guest");
-            string second = EvriViaLoginManager.sNo;
-            Assert.NotEqual(first, second);
-            DataManager.instance.UdUserInfo = new UdUser { sNo = second, nickname = "Second", userRank = 2 };
-            PlatformTests.AwaitLoginReport(launching);
+                // a second device: its own guest member
+                bool signedOut = false, signedIn = false;
+                EvriViaLoginManager.RENRELIALogout(true, () => signedOut = true);
+                Until(() => signedOut, "the sign-out");
+                typeof(OrangeImpl).Assembly.GetType("CaldaNix.Internal.OrangeGameInfo").GetProperty("ClientUuid").SetValue(null, "second-device");
+                EvriViaLoginManager.RENRELIALogin("GUEST", (ok, code, msg) => signedIn = ok);
+                RENRELIAUtil.PendingJogaWebView.onResult(RENRELIAUtil.RENRELIAJogaResult.RENRELIA_JOGA_AGREED);
+                Until(() => signedIn, "the second guest");
+                string second = EvriViaLoginManager.sNo;
+                Assert.NotEqual(first, second);
+                DataManager.instance.UdUserInfo = new UdUser { sNo = second, nickname = "Second", userRank = 2 };
+                PlatformTests.AwaitLoginReport(launching);
 
-            LinkFacebook();
-            Until(() => Shown("Popup_AccountMapping/Message") != null, "the mapping popup");
-            Assert.Contains("(First,Rank7)", Text("Popup_AccountMapping/Message"));
-            Assert.Equal(second, EvriViaLoginManager.sNo);
-            Assert.Equal(second, RENRELIACore.GetInstance().GetMemberNo().ToString());
-            Assert.Equal("GUEST", EvriViaLoginManager.loginType);
+                LinkFacebook();
+                Until(() => Shown("Popup_AccountMapping/Message") != null, "the mapping popup");
+                Assert.Contains("(First,Rank7)", Text("Popup_AccountMapping/Message"));
+                Assert.Equal(second, EvriViaLoginManager.sNo);
+                Assert.Equal(second, RENRELIACore.GetInstance().GetMemberNo().ToString());
+                Assert.Equal("GUEST", EvriViaLoginManager.loginType);
+            }
         }
     }
 
@@ -84,6 +84,10 @@ public class PlatformChatTests : IDisposable
     [Fact]
     public void DebugChatWindow_ShowsTheNewChannel_AndTheLinesSaidOnIt()
     {
+        EngineLoop.RegisterScene("Town", () => new GameObject("UI Root").AddComponent<UIRoot>());
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Town");
+        EngineLoop.Step();
+        Loom.Initialize();
         using (var chat = ChatServer.Start(EvriViaConfiguration.chatPort))
         {
             EvriViaLoginManager.Init();

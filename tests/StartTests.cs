@@ -220,7 +220,7 @@ public class StartTests : IDisposable
 
             Submit(ui, "Input_Channel", "5");
             Until(() => EvriViaChatManager.chatChannelId == "5");
-            Assert.StartsWith("Welcome to chat window!", ui.lblOutput.text);
+            Until(() => ui.lblOutput.text.StartsWith("Welcome to chat window!"));      // redrawn at the move's answer, after the JOIN
         }
     }
 
