@@ -84,7 +84,7 @@ public class StartTests : IDisposable
     }
 
     /// <summary>Another user's chat client: raw frames through 004's serializer.</summary>
-    sealed class Peer : IDisposable
+    internal sealed class Peer : IDisposable
     {
         static readonly ChatMessageSerializer serializer = new ChatMessageSerializer();
         readonly TcpClient tcp = new TcpClient();
@@ -220,7 +220,7 @@ public class StartTests : IDisposable
 
             Submit(ui, "Input_Channel", "5");
             Until(() => EvriViaChatManager.chatChannelId == "5");
-            Assert.StartsWith("Welcome to chat window!", ui.lblOutput.text);
+            Until(() => ui.lblOutput.text.StartsWith("Welcome to chat window!"));      // redrawn at the move's answer, after the JOIN
         }
     }
 
