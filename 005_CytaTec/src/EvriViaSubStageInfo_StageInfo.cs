@@ -481,7 +481,7 @@ public class EvriViaSubStageInfo_StageInfo : EvriViaUI
 				{
 					Go.removeTween(this._tweenPower);
 				}
-				// This tween runs "from" the combat force to the "0" set just above. An earlier
+				// This tween counts up from the "0" set just above to the combat force. An earlier
 				// tween is removed first so two tweens never write the label at once.
 				this._tweenPower = Go.to(this._labelEnemyPower, 0.3f, new GoTweenConfig().setIsFrom().stringIntProp("text", combatForce, true, false, false, false));
 				doGdNpcOut = true;

@@ -15,7 +15,7 @@ public partial class GoTweenConfig
 	/// useCommas : the number is written with thousands separators (N0).
 	/// startAtZero : the count begins at 0 whatever the text shows.
 	/// rapidZero : the count leaves its begin value quickly and slows towards the end.
-	/// setIsFrom swaps the ends as for every GoKit property.
+	/// setIsFrom counts the same way: the text set before the tween is where the count begins.
 	/// </summary>
 	public GoTweenConfig stringIntProp(string propertyName, int endValue, bool isRelative = false, bool useCommas = false, bool startAtZero = false, bool rapidZero = false)
 	{
@@ -75,9 +75,8 @@ public class StringIntTweenProperty : AbstractTweenProperty
 	public override void prepare(object target, bool isFrom)
 	{
 		_member = GoMember.find(target, _name);
-		int begin = _startAtZero ? 0 : ParseShown(_member.value as string);
-		_from = isFrom ? _endValue : begin;
-		_to = isFrom ? begin : _endValue;
+		_from = _startAtZero ? 0 : ParseShown(_member.value as string);
+		_to = _endValue;
 	}
 
 	public override void apply(object target, float t)
