@@ -153,7 +153,9 @@ class Taps
                 Log(line);
                 UICamera.Notify(from, "OnPress", true);
                 UICamera.Notify(from, "OnDragStart", null);
-                var delta = (Vector2)(to.transform.position - from.transform.position);
+                // NGUI's drag is in screen pixels: the move in the UI root's units over its pixel size
+                var root = NGUITools.FindInParents<UIRoot>(from);
+                var delta = (Vector2)(root != null ? root.transform.InverseTransformVector(to.transform.position - from.transform.position) / root.pixelSizeAdjustment : to.transform.position - from.transform.position);
                 UICamera.Notify(from, "OnDrag", delta);
                 UICamera.hoveredObject = to;
                 UICamera.Notify(to, "OnDrop", from);
