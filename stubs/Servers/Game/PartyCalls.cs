@@ -1,8 +1,8 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
-// (Quest/*, Formation/*, DailyDungeon/*, EventDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*, Intrusion/ListIntrusion and ContentIntrusion): stamina is taken at a start and a battle uuid handed out; a scenario stage's
+// (Quest/*, Formation/*, DailyDungeon/*, EventDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*, Intrusion/ListIntrusion and ContentIntrusion): stamina is taken at a start and a battle uuid handed out (and counted up at every call, as the client counts it); a scenario stage's
 // clear opens the next quest, stage and zone; lost quests bring the intrusion bosses (Data/GdIntrusion.json); a formation upgrade is paid in gold from Data/GdFormationSet.json.
-// The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon by their
-// boss score; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
+// The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon those of each
+// difficulty by their boss score there; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
 // match takes an arena point and faces another kept user (the user itself when alone).
 using System;
 using System.Collections.Generic;
@@ -137,16 +137,21 @@ namespace Servers.Game
                 }
                 case "Boss/ContentBoss":
                 {
-                    int rank = BossRanking().FindIndex(o => o == u) + 1;
-                    return new JObject { ["UdRaidInfo"] = new JObject { ["id"] = 1, ["bossId"] = 1, ["currentWeek"] = DateTime.Now.ToString("yyyyMMdd") },
-                        ["UdBoss"] = Boss(u).DeepClone(), ["difficultyType"] = 1, ["totalUserCountEasy"] = BossRanking().Count, ["userRankingEasy"] = rank,
-                        ["isReward"] = u.Data["rewarded1"] == null ? "Y" : "N" };
+                    // the week's boss, the user's difficulty, and each difficulty's ranking: its players and the user's place (0: not in it)
+                    JObject answer = new JObject { ["UdRaidInfo"] = new JObject { ["id"] = WeekBoss()["id"], ["bossId"] = WeekBoss()["id"], ["currentWeek"] = DateTime.Now.ToString("yyyyMMdd") },
+                        ["UdBoss"] = Boss(u).DeepClone(), ["difficultyType"] = BossDifficulty(u), ["isReward"] = u.Data["rewarded1"] == null ? "Y" : "N" };
+                    for (int d = 1; d <= 3; d++)
+                    {
+                        answer["totalUserCount" + Difficulty(d)] = BossRanking(d).Count;
+                        answer["userRanking" + Difficulty(d)] = BossRanking(d).IndexOf(u) + 1;
+                    }
+                    return answer;
                 }
                 case "Boss/RewardBoss":
-                    return RewardMail(u, 1, BossRanking().FindIndex(o => o == u) + 1);
+                    return RewardMail(u, 1, BossRanking(BossDifficulty(u)).IndexOf(u) + 1, BossDifficulty(u));
                 case "Boss/ListTop100Boss":
                 {
-                    JArray top = new JArray(BossRanking().Take(100).Select(o => { JObject row = (JObject)Boss(o).DeepClone(); row["nickname"] = o.Info["nickname"];
+                    JArray top = new JArray(BossRanking((int)Long(a, "difficultyType")).Take(100).Select(o => { JObject row = (JObject)Boss(o).DeepClone(); row["nickname"] = o.Info["nickname"];
                         row["unitId"] = (Row(o.List("UdUnit"), "unitSeq", (string)o.Info["userDelegateUnit"]) ?? new JObject { ["unitId"] = 0 })["unitId"]; return row; }));
                     return new JObject { ["listTop100"] = top, ["difficultyType"] = Long(a, "difficultyType") };
                 }
@@ -264,10 +269,27 @@ namespace Servers.Game
                 .ToDictionary(r => ((int)r["rank"]).ToString());
         }
 
-        /// <summary>The kept users by their easy boss score sum, best first.</summary>
-        private List<User> BossRanking()
+        /// <summary>The kept users of a boss difficulty (1 easy, 2 normal, 3 hard) by their score sum in it, best first.</summary>
+        private List<User> BossRanking(int difficulty)
         {
-            lock (sync) { return users.Values.OrderByDescending(o => (int?)Boss(o)["sumScoreEasyBoss"] ?? 0).ToList(); }
+            lock (sync) { return users.Values.Where(o => BossDifficulty(o) == difficulty).OrderByDescending(o => (int?)Boss(o)["sumScore" + Difficulty(difficulty) + "Boss"] ?? 0).ToList(); }
+        }
+
+        /// <summary>The week's boss: the rows of Data/GdBossDungeon.json in turn, one a week.</summary>
+        private JObject WeekBoss()
+        {
+            JArray rows = Rows("GdBossDungeon");
+            return (JObject)rows[(int)(DateTime.Now.Ticks / TimeSpan.TicksPerDay / 7 % rows.Count)];
+        }
+
+        /// <summary>The user's boss difficulty this week, as GdBossDungeon.GetDifficulty chooses it: the one it has played (easy,
+        /// normal, hard in turn), else the one whose rank range on the week's boss holds its rank, else easy.</summary>
+        private int BossDifficulty(User o)
+        {
+            JObject week = WeekBoss();
+            int rank = (int)o.Info["userRank"];
+            int played = Enumerable.Range(1, 3).FirstOrDefault(d => ((int?)Boss(o)["totalPlay" + Difficulty(d) + "Boss"] ?? 0) > 0);
+            return played > 0 ? played : Math.Max(1, Enumerable.Range(1, 3).FirstOrDefault(d => (int)week[Difficulty(d).ToLower() + "RankMin"] <= rank && rank <= (int)week[Difficulty(d).ToLower() + "RankMax"]));
         }
 
         private static JObject Boss(User u)
@@ -277,10 +299,11 @@ namespace Servers.Game
             return (JObject)u.Data["UdBoss"];
         }
 
-        /// <summary>A content's season reward (Data/GdRankingReward.json rows of its dungeonType holding the rank) sent by mail, once.</summary>
-        private JObject RewardMail(User u, int dungeonType, int rank)
+        /// <summary>A content's season reward (Data/GdRankingReward.json rows of its dungeonType and difficulty holding the rank) sent by mail, once.</summary>
+        private JObject RewardMail(User u, int dungeonType, int rank, int difficultyType = 0)
         {
-            JObject reward = Rows("GdRankingReward").OfType<JObject>().FirstOrDefault(r => (int)r["dungeonType"] == dungeonType && (int)r["rankValue1"] <= rank && rank <= (int)r["rankValue2"]);
+            JObject reward = Rows("GdRankingReward").OfType<JObject>().FirstOrDefault(r => (int)r["dungeonType"] == dungeonType && (int)r["difficultyType"] == difficultyType
+                && (int)r["rankValue1"] <= rank && rank <= (int)r["rankValue2"]);
             if (reward == null || u.Data["rewarded" + dungeonType] != null)
                 return Code("1257");
             u.Data["rewarded" + dungeonType] = true;
