@@ -162,6 +162,7 @@ namespace Servers.Game
             User user = Find(Arg(args, "sNo"));
             if (user == null)
                 return Code("8001");
+            Refill(user);
             string nonce;
             if (api != "User/ResetNonce" && args.ContainsKey("signature") && args.TryGetValue("nonce", out nonce) && nonce != user.Nonce)
                 return Code("6001");
@@ -181,6 +182,7 @@ namespace Servers.Game
             if (string.IsNullOrEmpty(sNo))
                 return Code("8001");
             User user = Find(sNo) ?? SignUp(sNo);
+            Refill(user);
             user.Nonce = NewNonce();
             JObject reply = Fill(ResultType("User/Login2"), user, new JObject(), true);
             reply["nonce"] = user.Nonce;

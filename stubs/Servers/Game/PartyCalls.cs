@@ -343,6 +343,18 @@ namespace Servers.Game
             return true;
         }
 
+        /// <summary>The stamina counted up as the client counts it (EvriViaUserPointManager): below the rank's max (Data/GdStaminaMax.json),
+        /// a point each 180 s past staminaTime (less the client's 2 s), staminaTime moved on by 180 s a point; at the max its clock starts over.</summary>
+        private void Refill(User u)
+        {
+            JObject stamina = (JObject)u.Data["UdStamina"];
+            long max = (long)Rows("GdStaminaMax").First(r => (long)r["id"] == (long)u.Info["userRank"])["staminaMax"];
+            DateTime time = (DateTime)stamina["staminaTime"];
+            long points = Math.Min(Math.Max(0, (long)((DateTime.Now - time).TotalSeconds - 2) / 180), max - (long)stamina["staminaPoint"]);
+            stamina["staminaPoint"] = (long)stamina["staminaPoint"] + Math.Max(0, points);
+            stamina["staminaTime"] = (long)stamina["staminaPoint"] >= max ? Now() : time.AddSeconds(180 * points).ToString("yyyy-MM-dd'T'HH:mm:ss");
+        }
+
         /// <summary>A battle start: the stamina is taken and a uuid handed out; null when the stamina is short.</summary>
         private JObject Start(User u, int needStamina)
         {
