@@ -59,6 +59,22 @@ static class OnScreen
         UICamera.Notify(go, "OnClick", null);
         EngineLoop.Step(1f / 30f);
     }
+
+    /// <summary>NGUI's drag and drop of one object onto another, the drag's move in screen pixels as the player's taps give it.</summary>
+    public static void Drag(string from, string to)
+    {
+        GameObject a = null, b = null;
+        Until(() => (a = Shown(from)) != null && (b = Shown(to)) != null, from + " and " + to);
+        var root = NGUITools.FindInParents<UIRoot>(a);
+        UICamera.Notify(a, "OnPress", true);
+        UICamera.Notify(a, "OnDragStart", null);
+        UICamera.Notify(a, "OnDrag", (Vector2)root.transform.InverseTransformVector(b.transform.position - a.transform.position) / root.pixelSizeAdjustment);
+        UICamera.hoveredObject = b;
+        UICamera.Notify(b, "OnDrop", a);
+        UICamera.Notify(a, "OnDragEnd", null);
+        UICamera.Notify(a, "OnPress", false);
+        UICamera.hoveredObject = null;
+    }
 }
 
 /// <summary>A test class's stand-in game, chat and CDN servers on the loopback ports the Configuration names, the
@@ -91,6 +107,36 @@ public abstract class OnServers : IDisposable
                 new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
                 if (scene == "Main") new GameObject("EvriViaMain").AddComponent<EvriViaMain>();
             });
+    }
+
+    /// <summary>A user past the tutorial, with the quest to stage 1-6 done and the town's equip lesson not (its login ends on
+    /// the world map), holding three starting units.</summary>
+    protected GameServer.User SignUpPastTutorial(string nickname)
+    {
+        var user = game.SignUp(SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", ""));
+        user.Info["nickname"] = nickname;
+        user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
+        user.Info["statusTutorial2"] = 1L << (int)TutorialFlags.Quest1_6;
+        for (int i = 1; i <= 3; i++)
+            user.List("UdUnit").Add(new Newtonsoft.Json.Linq.JObject { ["unitSeq"] = 500 + i, ["unitId"] = 101000 + i, ["unitGrade"] = 1, ["unitLevel"] = 1 });
+        user.Info["userDelegateUnit"] = user.Info["userLeaderUnit"] = 501;
+        return user;
+    }
+
+    /// <summary>The app started and the user logged in to the world map; a new device plays the prologue during its first
+    /// download: read through.</summary>
+    protected void LoginToWorldMap()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        OnScreen.Tap("Login/GameStart");
+        OnScreen.Tap("Popup/OK");
+        OnScreen.Until(() =>
+        {
+            var next = OnScreen.Shown("Scenario/Next");
+            if (next != null)
+                UICamera.Notify(next, "OnClick", null);
+            return OnScreen.Shown("StageIdx_1001") != null;
+        }, "the world map's stages");
     }
 
     public void Dispose()

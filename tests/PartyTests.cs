@@ -18,50 +18,17 @@ public class PartyTests : OnServers
 
     public PartyTests() : base("party", "Main", "Loading")
     {
-        // past the tutorial, with the quest to stage 1-6 done and the town's equip lesson not: the login ends on the world map
-        user = game.SignUp(SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", ""));
-        user.Info["nickname"] = "Party01";
-        user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
-        user.Info["statusTutorial2"] = 1L << (int)TutorialFlags.Quest1_6;
+        user = SignUpPastTutorial("Party01");
         user.Info["userGold"] = 3000;
-        for (int i = 1; i <= 3; i++)
-            user.List("UdUnit").Add(new JObject { ["unitSeq"] = 500 + i, ["unitId"] = 101000 + i, ["unitGrade"] = 1, ["unitLevel"] = 1 });
-        user.Info["userDelegateUnit"] = user.Info["userLeaderUnit"] = 501;
-
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
         try
         {
-            Tap("Login/GameStart");
-            Tap("Popup/OK");
-            // a new device plays the prologue during its first download: read through
-            Until(() =>
-            {
-                var next = Shown("Scenario/Next");
-                if (next != null)
-                    UICamera.Notify(next, "OnClick", null);
-                return Shown("StageIdx_1001") != null;
-            }, "the world map's stages");
+            LoginToWorldMap();
         }
         catch
         {
             Dispose();
             throw;
         }
-    }
-
-    /// <summary>NGUI's drag and drop of one object onto another.</summary>
-    static void Drag(string from, string to)
-    {
-        GameObject a = null, b = null;
-        Until(() => (a = Shown(from)) != null && (b = Shown(to)) != null, from + " and " + to);
-        UICamera.Notify(a, "OnPress", true);
-        UICamera.Notify(a, "OnDragStart", null);
-        UICamera.Notify(a, "OnDrag", Vector2.one);
-        UICamera.hoveredObject = b;
-        UICamera.Notify(b, "OnDrop", a);
-        UICamera.Notify(a, "OnDragEnd", null);
-        UICamera.Notify(a, "OnPress", false);
-        UICamera.hoveredObject = null;
     }
 
     void Wait(string api) { Until(() => game.Calls.Contains(api), api); }
