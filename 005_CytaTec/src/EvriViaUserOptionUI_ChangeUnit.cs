@@ -40,7 +40,7 @@ public class EvriViaUserOptionUI_ChangeUnit : EvriViaUI
         // from a longer earlier list are hidden.
         for(int i = 0, imax = Mathf.Max(units.Count, _slots.Count); i < imax; ++i) {
             if(i < units.Count) {
-                var udUnit = DataManager.instance.GetUdUnit(units[i].unitId);
+                var udUnit = DataManager.instance.GetUdUnit(units[i].unitSeq);
                 string thumbName = udUnit.GetIconName();
 				       
 				GameObject slot = null;
@@ -53,9 +53,9 @@ public class EvriViaUserOptionUI_ChangeUnit : EvriViaUI
 				}
                 
 				slot.SetActive (true);
-				// OK() parses the unit id back out of this name after the prefix, so the prefix
+				// OK() parses the unit seq back out of this name after the prefix, so the prefix
 				// and numeric suffix must stay in step with that parse.
-				slot.name = string.Format("{0}{1:00000}", T_PREFIX, units[i]);
+				slot.name = string.Format("{0}{1:00000}", T_PREFIX, units[i].unitSeq);
 
                 // SetupInfo 함수로는 커스텀 정보를 셋업할 수 없으니, 직접 컨트롤한다.
                 Transform transform = slot.transform;
@@ -78,7 +78,7 @@ public class EvriViaUserOptionUI_ChangeUnit : EvriViaUI
                     toggle.instantTween = backup;
 
 
-                    if(unitId == units[i].unitId) {
+                    if(unitId == units[i].unitSeq) {
                         activeToggle = toggle;
                     }
                 }
