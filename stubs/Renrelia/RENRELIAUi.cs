@@ -1,5 +1,5 @@
 // Stands in for the platform plugin's UI launcher (RENRELIAUiFactory, RENRELIAUiLauncher): no
-// view is shown; launched UIs are kept, in order.
+// view is shown; launched UIs are kept, in order, and logged with their parameters (a web view's "weburl").
 using System.Collections.Generic;
 
 public class RENRELIAUiUri
@@ -46,5 +46,6 @@ public class RENRELIAUiLauncher
 	public void Launch(RENRELIAUiUri uri)
 	{
 		Launched.Add(uri);
+		UnityEngine.Debug.Log("RENRELIAUiLauncher: " + uri.Name + " " + string.Join(" ", System.Linq.Enumerable.Select(uri.Parameters, p => p.Key + "=" + p.Value)));
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for unity-webview's WebViewObject (a native web view over the game): no page is shown here; it
-// keeps the callback, margins, visibility and URL it is given.
+// keeps the callback, margins, visibility and URL it is given, and logs the URL it is asked to open.
 using System;
 using UnityEngine;
 
@@ -22,5 +22,5 @@ public class WebViewObject : MonoBehaviour
 
     public void SetVisibility(bool v) { visibility = v; }
 
-    public void LoadURL(string url) { this.url = url; }
+    public void LoadURL(string url) { this.url = url; Debug.Log("WebViewObject: LoadURL " + url); }
 }
