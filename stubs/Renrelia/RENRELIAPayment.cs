@@ -1,7 +1,10 @@
 // Stands in for the platform plugin's billing (RENRELIAPayment, RENRELIAItemDelivery): the store
-// lists the products it is given, and a purchase ends unpaid unless Paid was set by a test's own
-// call. A paid purchase leaves one item delivery to collect.
+// lists the game's products (its store rows, GdStoreDia: the store's product id itemCode, the game's
+// item id and amount, the row's price in the device region's currency), and a purchase ends unpaid
+// unless Paid was set by a test's own call. A paid purchase leaves one item delivery to collect.
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 
 public class RENRELIAPaymentItemInfo
 {
@@ -87,11 +90,6 @@ public static class RENRELIAPayment
 	}
 
 	/// <summary>
-	/// The store's products; empty until given.
-	/// </summary>
-	public static readonly List<RENRELIAPaymentProductInfo> Products = new List<RENRELIAPaymentProductInfo>();
-
-	/// <summary>
 	/// Whether purchases are paid. False: only a test's own call sets it.
 	/// </summary>
 	public static bool Paid { get; set; }
@@ -100,9 +98,19 @@ public static class RENRELIAPayment
 
 	private static long lastTransactionId;
 
+	/// <summary>
+	/// The store's products: one for each of the game's store rows.
+	/// </summary>
+	static List<RENRELIAPaymentProductInfo> Products()
+	{
+		string currency = RegionInfo.CurrentRegion.ISOCurrencySymbol;
+		return (DataManager.instance.GdStoreDiaInfo.list ?? new GdStoreDia[0]).Select(row => new RENRELIAPaymentProductInfo(row.itemCode, currency, row.price,
+			new List<RENRELIAPaymentItemInfo> { new RENRELIAPaymentItemInfo(row.itemId, row.amount) })).ToList();
+	}
+
 	public static void LoadProductInfos(RENRELIAProductInfosCB callback)
 	{
-		callback.onProductInfos(new List<RENRELIAPaymentProductInfo>(Products), new RENRELIAResult("", 0, 0, null));
+		callback.onProductInfos(Products(), new RENRELIAResult("", 0, 0, null));
 	}
 
 	/// <summary>
@@ -113,7 +121,7 @@ public static class RENRELIAPayment
 		List<GoogleProductInfo> infos = new List<GoogleProductInfo>();
 		foreach (string productId in productIds)
 		{
-			RENRELIAPaymentProductInfo product = Products.Find(p => p.GetProductID() == productId);
+			RENRELIAPaymentProductInfo product = Products().Find(p => p.GetProductID() == productId);
 			if (product != null)
 				infos.Add(new GoogleProductInfo { mProductId = productId, mPrice = string.Format("{0} {1:0.##}", product.GetCurrency(), product.GetPrice()) });
 		}
