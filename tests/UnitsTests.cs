@@ -303,7 +303,7 @@ public class UnitsTests : IDisposable
         Assert.Equal(5000L - 900 - 1800, (long)user.Info["userGold"]);
     }
 
-    // The owned design crafted: its two runes and 500 gold spent, a new Iron Sword of 12-18 attack, the design gone.
+    // The owned design crafted: its two runes and 500 gold spent, a new Iron Sword of 12-18 attack, the design kept.
     [Fact]
     public void Craft_MakesThePieceFromTheDesign()
     {
@@ -314,7 +314,7 @@ public class UnitsTests : IDisposable
         var made = user.List("UdEquip").OfType<JObject>().Single(e => (int)e["equipId"] == 200101);
         Assert.InRange((int)made["itemValue"], 12, 18);
         Assert.Equal((8L, 4500L), (Items(100201), (long)user.Info["userGold"]));
-        Assert.Empty(user.List("UdScroll"));
+        Assert.Single(user.List("UdScroll"));
     }
 
     // The equipment tab's bulk sale: the sword and the bow checked and sold at their grade-1 price (2 x 100).

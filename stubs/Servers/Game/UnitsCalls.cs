@@ -146,7 +146,8 @@ namespace Servers.Game
                 }
                 case "Equip/ProductEquip":
                 {
-                    // the design (scroll) and GdEquipProduction's materials and gold are spent; the piece's value is rolled in its GdEquip range
+                    // GdEquipProduction's materials and gold are spent; the design (scroll) is kept, as the client keeps it (the answer
+                    // carries no scroll); the piece's value is rolled in its GdEquip range
                     JObject production = (JObject)Rows("GdEquipProduction").FirstOrDefault(r => (string)r["id"] == Arg(a, "designId"));
                     JObject scroll = Row(u.List("UdScroll"), "scrollId", Arg(a, "designId"));
                     if (production == null || scroll == null)
@@ -155,7 +156,6 @@ namespace Servers.Game
                         .Select(i => Tuple.Create((long?)production["material0" + i + "Id"] ?? 0, (long?)production["material0" + i + "Count"] ?? 0)).Where(t => t.Item1 != 0).ToArray());
                     if (items == null)
                         return Code("1006");
-                    scroll.Remove();
                     JObject kind = (JObject)Rows("GdEquip").First(r => (int)r["id"] == (int)production["equipId"]);
                     JObject equip = Seq(u, new JObject { ["equipId"] = kind["id"], ["equipName"] = kind["equipName"], ["grade"] = kind["equipGrade"], ["equipType"] = kind["equipType"],
                         ["valueType"] = kind["valueType"], ["itemValue"] = random.Next((int)kind["valueMin"], (int)kind["valueMax"] + 1), ["attr01Id"] = kind["fixedAttr01Id"] ?? 0,
