@@ -29,7 +29,8 @@ namespace Servers.Game
                 case "Store/UnitGamble":
                 case "Store/EquipGamble":
                 {
-                    // the store's price is paid (bonus dia first, then paid dia); each pull is drawn over its group's rates
+                    // the store's price is paid (bonus dia first, then paid dia); each pull is drawn over its group's rates, a piece's
+                    // value rolled in its GdEquip range
                     bool units = api == "Store/UnitGamble";
                     JObject store = (JObject)Rows(units ? "GdUnitStore" : "GdEquipStore").FirstOrDefault(r => (string)r["id"] == Arg(a, units ? "unitStoreId" : "equipStoreId"));
                     if (store == null)
@@ -51,7 +52,7 @@ namespace Servers.Game
                             ? Seq(u, new JObject { ["unitId"] = row["id"], ["evolutionId"] = 0, ["unitGrade"] = row["unitGrade"], ["unitLevel"] = 1, ["unitExp"] = 0,
                                 ["skill01Lv"] = 1, ["skill02Lv"] = 1, ["skill03Lv"] = 1, ["skill04Lv"] = 1 }, "unitSeq")
                             : Seq(u, new JObject { ["equipId"] = row["id"], ["unitSeq"] = 0, ["equipLevel"] = 1, ["grade"] = row["equipGrade"], ["equipType"] = row["equipType"],
-                                ["equipName"] = row["equipName"] }, "equipSeq");
+                                ["equipName"] = row["equipName"], ["valueType"] = row["valueType"], ["itemValue"] = random.Next((int)row["valueMin"], (int)row["valueMax"] + 1) }, "equipSeq");
                         u.List(units ? "UdUnit" : "UdEquip").Add(got);
                         pulled.Add(got);
                     }
