@@ -132,7 +132,9 @@ static class Program
         EngineLoop.RegisterScene("Town", () =>
         {
             var root = Make("UI Root", "UIRoot");
-            if (root != null) new GameObject("Camera").AddComponent<Camera>().transform.SetParent(root.transform, false);
+            // the UI camera as NGUI makes it: orthographic, a half screen height one unit (the root's scale), near plane -10
+            var uiCam = root != null ? new GameObject("Camera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>() : null;
+            if (uiCam != null) { uiCam.orthographic = true; uiCam.orthographicSize = 1f; uiCam.nearClipPlane = -10f; uiCam.transform.SetParent(root.transform, false); }
             // the UI sits away from the town, so that the UI camera's rays (TownMgr.GetPickGo) meet no building
             if (root != null) root.transform.position = new Vector3(0f, -1000f, 0f);
             var dummy = new GameObject("Camera Dummy");

@@ -9,9 +9,11 @@
 //                     frame (the game's Update sees the pointer on TO) On_DragEnd, On_TouchUp, each with FROM picked
 //   type PATH TEXT    a UIInput's value as the keyboard gives it (onChange), then submitted (onSubmit)
 //   key NAME          a key (KeyCode name) down for one frame; Escape is the back button
+//   mouse X,Y X2,Y2   the raw mouse (Input): the button pressed with the pointer on screen point X,Y, the pointer moved to
+//                     X2,Y2 the next frame and the button released the frame after (the same point twice: a click)
 //   pause SECONDS     the app paused (OnApplicationPause true), the time passing, then resumed
 //   look [PATH]       prints the text of every active UILabel and UIInput under PATH, or under every shown view
-//                     (and, for a scene object that is not a widget, its position)
+//                     (and, for a scene object that is not a widget, its position and rotation)
 //   wait SECONDS      game time passes
 // A line whose object does not show within 30 seconds (game time and wall-clock time both) ends the run: the line is printed and the exit is non-zero.
 // Blank lines and lines starting with # are skipped.
@@ -108,6 +110,15 @@ class Taps
                 _keyUp = (KeyCode)Enum.Parse(typeof(KeyCode), a[0], true);
                 Input.SetKey(_keyUp.Value, true);
                 return true;
+            case "mouse":
+            {
+                Log(line);
+                Func<string, Vector3> point = p => { var xy = p.Split(','); return new Vector3(Seconds(xy[0]), Seconds(xy[1]), 0f); };
+                Input.SetMousePosition(point(a[0]));
+                Input.SetKey(KeyCode.Mouse0, true);
+                _dragEnd = () => { Input.SetMousePosition(point(a[1])); _keyUp = KeyCode.Mouse0; };
+                return true;
+            }
             case "look":
                 if (a.Length > 0 && Shown(a[0]) == null) return false;
                 Log(line);
@@ -214,7 +225,7 @@ class Taps
             : UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null);
         foreach (var root in roots)
         {
-            if (path != null && root.GetComponent<UIRect>() == null) Console.WriteLine("look: " + PathOf(root.transform) + " at " + root.transform.position);
+            if (path != null && root.GetComponent<UIRect>() == null) Console.WriteLine("look: " + PathOf(root.transform) + " at " + root.transform.position + " turned " + root.transform.eulerAngles);
             foreach (var label in root.GetComponentsInChildren<UILabel>())
                 if (!string.IsNullOrEmpty(label.text)) Console.WriteLine("look: " + PathOf(label.transform) + ": " + label.text);
             foreach (var input in root.GetComponentsInChildren<UIInput>())
