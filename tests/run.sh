@@ -6,8 +6,11 @@ set -uo pipefail
 cd "$(dirname "$0")/.."
 dotnet build tests/Game.Tests.csproj -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
 passed=0; failed=0
-for class in $(grep -ho "^public class [A-Za-z]*Tests" tests/*.cs | awk '{print $3}' | sort -u); do
-  out=$(dotnet test tests/Game.Tests.csproj --no-build --nologo --blame-hang-timeout 180s --filter "FullyQualifiedName~$class." 2>&1)
+classes=$(grep -ho "^public class [A-Za-z]*Tests" tests/*.cs | awk '{print $3}' | sort -u)
+for class in $classes; do
+  # the filter matches a part of a name: a class whose name ends in this one's (ShopUnitsTests, UnitsTests) is left out
+  others=$(for o in $classes; do [[ "$o" != "$class" && "$o" == *"$class" ]] && printf '&FullyQualifiedName!~%s.' "$o"; done)
+  out=$(dotnet test tests/Game.Tests.csproj --no-build --nologo --blame-hang-timeout 180s --filter "FullyQualifiedName~$class.$others" 2>&1)
   line=$(echo "$out" | grep -E "^(Passed|Failed)!" | tail -1)
   echo "$out" | grep -E "^\s+Failed |Error Message|^   [A-Za-z]|aborted" | head -40
   p=$(echo "$line" | sed -nE 's/.*Passed: *([0-9]+).*/\1/p')
