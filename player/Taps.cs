@@ -1,6 +1,7 @@
 // The touch screen's stand-in: the player's `--taps FILE`. One touch a line, done in order, each once its object is
 // shown (active, and its collider enabled where it has one), each logged as "taps: LINE":
-//   tap PATH          a UI object by its path (or name) among the shown objects, the newest first: OnPress true,
+//   tap PATH          a UI object by its path (or name) among the shown objects, the newest first, once no touch
+//                     blocker covers it (UICamera.IsCovered): OnPress true,
 //                     OnPress false, OnClick, delivered through UICamera.Notify as NGUI's camera delivers a tap
 //   touch NAME        a scene object by its path (or name): EasyTouch's On_TouchStart, On_SimpleTap, On_TouchUp with it picked
 //   drag FROM TO      NGUI drag and drop of FROM onto TO: OnPress, OnDragStart, OnDrag, OnDrop (on TO), OnDragEnd, OnPress false
@@ -116,7 +117,7 @@ class Taps
             case "tap":
             {
                 var go = Shown(a[0]);
-                if (go == null) return false;
+                if (go == null || UICamera.IsCovered(go)) return false;
                 Log(line);
                 UICamera.Notify(go, "OnPress", true);
                 UICamera.Notify(go, "OnPress", false);

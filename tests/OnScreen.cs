@@ -49,11 +49,11 @@ static class OnScreen
 
     public static string Text(string path) { return Shown(path).GetComponent<UILabel>().text; }
 
-    /// <summary>A finger's tap, once the object shows: OnPress, OnClick as NGUI's camera delivers them.</summary>
+    /// <summary>A finger's tap, once the object shows and no touch blocker covers it: OnPress, OnClick as NGUI's camera delivers them.</summary>
     public static void Tap(string path)
     {
         GameObject go = null;
-        Until(() => (go = Shown(path)) != null, path);
+        Until(() => (go = Shown(path)) != null && !UICamera.IsCovered(go), path);
         UICamera.Notify(go, "OnPress", true);
         UICamera.Notify(go, "OnPress", false);
         UICamera.Notify(go, "OnClick", null);

@@ -1,6 +1,9 @@
 // Stand-in for NGUI's UICamera: the event system's state (current camera, touch, hovered object, last positions)
 // and Notify, which delivers an event (OnClick, OnPress, OnHover, OnDrag, ...) to an object as a message, the way
-// the buttons, toggles and UIEventListener receive it. There is no input device: whoever presses calls Notify.
+// the buttons, toggles and UIEventListener receive it. There is no input device: whoever presses calls Notify, and
+// asks IsCovered first: NGUI's raycast gives a touch to the top-most collider, so a screen-wide one in a panel above
+// (a touch blocker such as the common UI collider) takes the touches meant for what lies below it.
+using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -48,6 +51,16 @@ public class UICamera : MonoBehaviour
 		MouseOrTouch t;
 		if (mTouches.TryGetValue(id, out t) || !createIfMissing) return t;
 		return mTouches[id] = new MouseOrTouch();
+	}
+
+	/// <summary>Whether a touch on the object goes to a shown widget, with its collider on, that covers the screen from a
+	/// panel of greater depth.</summary>
+	public static bool IsCovered(GameObject go)
+	{
+		var panel = NGUITools.FindInParents<UIPanel>(go);
+		return Object.FindObjectsOfType<UIWidget>().Any(w => w.isVisible && w.width >= Screen.width && w.height >= Screen.height
+			&& w.GetComponent<Collider>() != null && w.GetComponent<Collider>().enabled && !go.transform.IsChildOf(w.transform)
+			&& w.panel != null && (panel == null || w.panel.depth > panel.depth));
 	}
 
 	/// <summary>Sends the event to the object as a message with the argument. Outside an input event (no current
