@@ -26,7 +26,7 @@ public class BattleQuestTests
             var user = game.Find(DataManager.instance.UdUserInfo.sNo);
             Start(GameMode.Quest, 100101);
             End(true);
-            Until(() => game.Calls.Contains("Quest/ClearedQuest") && Shown("BattleResult/Win/Btn_WorldMap") != null, "the clear and the win screen");
+            Until(() => game.Calls.Contains("Quest/ClearedQuest") && Shown("BattleResult/Btn_WorldMap") != null, "the clear and the win screen");
             Assert.Equal(100, (long)user.Info["userGold"]);
             Assert.Equal(2, (long)user.Info["userRank"]);
             Assert.Equal(2, DataManager.instance.UdUserInfo.userRank);

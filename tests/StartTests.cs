@@ -362,7 +362,7 @@ public class StartRankUpTests
             Assert.Equal("5", Look("BattleResult/UserInfo/Level"));
             Assert.NotNull(Shown("BattleResult/UserInfo/LevelUp"));
             Tap("Popup_RankUPPopup/Btn_OK");
-            Until(() => { Tap("BattleResult/Win/Btn_WorldMap"); return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main"; }, "the world");
+            Until(() => { Tap("BattleResult/Btn_WorldMap"); return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main"; }, "the world");
             Assert.True(GlobalFunc.GetInstance().ShowOpenContent());
             Assert.Equal(LocalizationManager.GT_Etc("open_content_open_chatting"), Look("Obj_PopupOpenContents/Title"));
             Tap("Obj_PopupOpenContents/Grid/Btn_Ok");
