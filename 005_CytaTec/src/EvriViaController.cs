@@ -413,17 +413,20 @@ public class EvriViaController : MonoBehaviour
 	{
 		if (Global.useDebugLog) Debug.Log("OnRoundClear - " + currentRound);
 
-		// Only rounds before the last one take statistics snapshots and clear downed units. This
-		// happens before listeners run, so handlers see the cleaned-up parties.
+		// Rounds before the last one clear the units' statistics; the last one takes the snapshot
+		// that the damage screen sums, so its shares are of the same round's damage. This happens
+		// before listeners run, so handlers see the cleaned-up parties.
 		if(currentRound != playManager.totalRound)
+		{
+			// 다음 라운드로 넘어갈 때 적 아군 중 쓰러져 있는 캐릭터 정리
+			EvriViaStatisticsManager.ClearPartyUnitData(playManager.myParty);
+			EvriViaStatisticsManager.ClearPartyUnitData(playManager.otherParty);
+		}
+		else
 		{
 			// 통계 스냅샷
 			EvriViaStatisticsManager.MakeSnapshot(currentRound, playManager.myParty);
 			EvriViaStatisticsManager.MakeSnapshot(currentRound, playManager.otherParty);
-			
-			// 다음 라운드로 넘어갈 때 적 아군 중 쓰러져 있는 캐릭터 정리
-			EvriViaStatisticsManager.ClearPartyUnitData(playManager.myParty);
-			EvriViaStatisticsManager.ClearPartyUnitData(playManager.otherParty);
 		}
 
 
