@@ -92,6 +92,8 @@ static class Program
             if (uiRoot != null) new GameObject("Camera", typeof(Camera), typeof(UICamera)).transform.SetParent(uiRoot.transform, false);
             var cam = Make("Main Camera", "UnityEngine.Camera");
             if (cam != null) cam.gameObject.tag = "MainCamera";
+            // the camera's zoom-in clip that a boss round without a boss's own camera clip plays
+            if (cam != null) cam.gameObject.AddComponent<Animation>().AddClip(new AnimationClip { name = "appearmob" }, "appearmob");
             Make("EvriViaController", "EvriViaController");
         };
         EngineLoop.RegisterScene("TutorialBattle", () => { battle(); TutorialHelper(); });
