@@ -4,7 +4,7 @@ using System.Reflection;
 
 /// <summary>The game's static state that a launch of the app starts without and that a test class before this one may
 /// have left: NetworkManager's call queue (a call in flight would hold every later one) and the resource manager's
-/// bundles, loaded or still loading.</summary>
+/// bundles, loaded or still loading; the unit markers of a battle left without its scene unloaded.</summary>
 static class NewLaunch
 {
     public static void Reset()
@@ -16,5 +16,6 @@ static class NewLaunch
         }
         EvriViaResourceManager.Cleanup();
         ((IDictionary)typeof(EvriViaResourceManager).GetField("_assetBundleLoadStates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        ((IList)typeof(EvriViaUnitSelectHUD).GetField("_list", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
     }
 }
