@@ -19,24 +19,31 @@ namespace Servers.Game
             {
                 case "EventDungeon/StartEventDungeon":
                 {
+                    // only a quest the user has opened (its own event row) is played; the row keeps the battle's uuid
                     JObject quest = TableRow("GdQuest", Arg(a, "dungeonId"));
-                    if (quest == null)
-                        return Code("1101");
+                    JObject played = Row(u.List("UdEventDungeon"), "dungeonId", Arg(a, "dungeonId"));
+                    if (quest == null || played == null)
+                        return Code("1001");
                     JObject start = Start(u, (int?)quest["needStamina"] ?? 0);
                     if (start == null)
                         return Code("1032");
-                    JObject played = new JObject { ["uuid"] = start["uuid"], ["scheduleId"] = Long(a, "scheduleId"), ["dungeonId"] = quest["id"], ["sNo"] = u.SNo, ["createDate"] = Now() };
-                    u.List("UdEventDungeon").Add(played);
+                    played["uuid"] = start["uuid"];
+                    played.Remove("ended");
                     return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = start["uuid"], ["questId"] = quest["id"] }), ["UdEventDungeon"] = played.DeepClone() };
                 }
                 case "EventDungeon/ClearedEventDungeon":
                 {
+                    // the clear is counted and the event's next quest (questNext) opened to the user
                     JObject played = Ended(u, "UdEventDungeon", Arg(a, "uuid"));
                     if (played == null)
                         return Code("1053");
                     played["clearCount"] = ((int?)played["clearCount"] ?? 0) + 1;
-                    JObject answer = Rewards(u, TableRow("GdQuest", Arg(a, "dungeonId")));
-                    answer["UdEventDungeon"] = new JArray(played.DeepClone());
+                    played["clearType"] = 3;
+                    JObject quest = TableRow("GdQuest", (string)played["dungeonId"]), next = TableRow("GdQuest", (string)quest["questNext"]);
+                    if (next != null && Row(u.List("UdEventDungeon"), "dungeonId", (string)next["id"]) == null)
+                        u.List("UdEventDungeon").Add(new JObject { ["sNo"] = u.SNo, ["scheduleId"] = played["scheduleId"], ["createDate"] = Now(), ["dungeonId"] = next["id"], ["clearType"] = 0, ["clearCount"] = 0 });
+                    JObject answer = Rewards(u, quest);
+                    answer["UdEventDungeon"] = u.List("UdEventDungeon").DeepClone();
                     return answer;
                 }
                 case "EventDungeon/FailedEventDungeon":
@@ -47,19 +54,22 @@ namespace Servers.Game
                 case "DailyDungeon/FailedDailyDungeon2":
                     return Ended(u, "UdDailyDungeonSchedule", Arg(a, "uuid")) == null ? Code("1053") : new JObject();
 
-                // the starts of the raid and the boss dungeon are the party calls' (PartyCalls.cs): only what their ends need is
-                // kept here (the raid list row, the boss played), and the call goes on to them
-                case "Raid/StartRaid":
-                    u.Data["raidListId"] = Arg(a, "raidListId");
-                    return null;
+                // the starts of the raid and the boss dungeon are the party calls' (PartyCalls.cs, which keep the raid under
+                // way); only what the boss's end needs is kept here (the boss played), and the call goes on to them
                 case "Raid/ClearedRaid":
+                case "Raid/FailedRaid":
                 {
-                    JObject answer = Rewards(u, TableRow("GdRaidDungeonList", (string)u.Data["raidListId"]));
-                    answer["UdRaid"] = new JObject { ["uuid"] = Arg(a, "uuid"), ["raidListId"] = u.Data["raidListId"] };
+                    // the raid of that uuid is ended; a clear pays its list row's rewards
+                    JObject raid = u.Data["UdRaid"] as JObject;
+                    if (raid == null || (string)raid["uuid"] != Arg(a, "uuid"))
+                        return Code("1053");
+                    u.Data.Remove("UdRaid");
+                    if (api == "Raid/FailedRaid")
+                        return new JObject();
+                    JObject answer = Rewards(u, TableRow("GdRaidDungeonList", (string)raid["raidListId"]));
+                    answer["UdRaid"] = raid;
                     return answer;
                 }
-                case "Raid/FailedRaid":
-                    return new JObject();
 
                 case "Boss/StartBoss":
                     u.Data["bossPlayed"] = Difficulty((int)Long(a, "difficultyType")) + "Boss0" + Long(a, "bossId");

@@ -3,7 +3,7 @@
 // clear opens the next quest, stage and zone; lost quests bring the intrusion bosses (Data/GdIntrusion.json); a formation upgrade is paid in gold from Data/GdFormationSet.json.
 // The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon by their
 // boss score; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
-// match takes an arena point and faces another kept user (the user itself when alone).
+// match takes an arena point and faces another kept user with an arena party (the user itself when there is none).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -133,7 +133,7 @@ namespace Servers.Game
                     if (raid == null)
                         return Code("1001");
                     JObject start = Start(u, (int?)raid["needStamina"] ?? 0);
-                    return start == null ? Code("1032") : new JObject { ["UdRaid"] = new JObject { ["uuid"] = start["uuid"], ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["startDate"] = Now() } };
+                    return start == null ? Code("1032") : new JObject { ["UdRaid"] = (u.Data["UdRaid"] = new JObject { ["uuid"] = start["uuid"], ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["startDate"] = Now() }).DeepClone() };
                 }
                 case "Boss/ContentBoss":
                 {
@@ -199,17 +199,6 @@ namespace Servers.Game
                             u.List("UdEventDungeon").Add(new JObject { ["sNo"] = u.SNo, ["scheduleId"] = schedule["id"], ["createDate"] = Now(),
                                 ["dungeonId"] = TableRow("GdStage", (string)schedule["dungeonInfo"])["questId"], ["clearType"] = 0, ["clearCount"] = 0 });
                     return new JObject();
-                case "EventDungeon/StartEventDungeon":
-                {
-                    JObject quest = TableRow("GdQuest", Arg(a, "dungeonId"));
-                    JObject own = Row(u.List("UdEventDungeon"), "dungeonId", Arg(a, "dungeonId"));
-                    if (quest == null || own == null)
-                        return Code("1001");
-                    JObject start = Start(u, (int?)quest["needStamina"] ?? 0);
-                    if (start == null)
-                        return Code("1032");
-                    return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = start["uuid"], ["questId"] = quest["id"] }), ["UdEventDungeon"] = own.DeepClone() };
-                }
                 case "Arena/ModifyArenaParty":
                 {
                     long[] values = (Arg(a, "party") ?? "").Split('_').Select(v => long.Parse(v)).ToArray();
@@ -239,7 +228,7 @@ namespace Servers.Game
                     else if (!Pay(u.Info, (long)TableRow("GdArena", "1")["costDia"]))
                         return Code("1006");
                     User target;
-                    lock (sync) { target = users.Values.FirstOrDefault(o => o != u) ?? u; }
+                    lock (sync) { target = users.Values.FirstOrDefault(o => o != u && o.Data["UdArenaParty"] != null) ?? u; }
                     JObject targetRank = ArenaRanking().Values.First(r => (string)r["sNo"] == target.SNo);
                     arena["uuid"] = Guid.NewGuid().ToString("N");
                     arena["targetSNo"] = target.SNo;
