@@ -87,9 +87,33 @@ namespace Servers.Game
                     return new JObject { ["UdBoss"] = state.DeepClone() };
                 }
 
+                case "Intrusion/AcceptIntrusion":
+                {
+                    // an invited user joins another user's running intrusion: it lists, fights and is rewarded for it as its own
+                    JObject intrusion;
+                    lock (sync) { intrusion = users.Values.Where(o => o != u).Select(o => Row(o.List("UdIntrusion"), "uuid", Arg(a, "uuid"))).FirstOrDefault(i => i != null); }
+                    if (intrusion == null || (string)intrusion["isClear"] != "N")
+                        return Code("1101");
+                    if (Row(u.List("IntrusionAccepted"), "uuid", Arg(a, "uuid")) == null)
+                        u.List("IntrusionAccepted").Add(new JObject { ["uuid"] = intrusion["uuid"] });
+                    return new JObject();
+                }
+                case "Intrusion/RewardIntrusion":
+                {
+                    // a cleared intrusion's reward (its dungeon row's gold) comes by mail to each user who fought it, once
+                    JObject intrusion = Intrusion(u, Arg(a, "uuid"));
+                    JObject[] fought = u.List("UdIntrusionMember").OfType<JObject>().Where(m => (string)m["uuid"] == Arg(a, "uuid")).ToArray();
+                    if (intrusion == null || (string)intrusion["isClear"] != "Y" || fought.Length == 0 || Row(u.List("IntrusionRewarded"), "uuid", Arg(a, "uuid")) != null)
+                        return Code("1101");
+                    u.List("IntrusionRewarded").Add(new JObject { ["uuid"] = intrusion["uuid"] });
+                    u.List("UdMail").Add(new JObject { ["uuid"] = "intrusion-" + intrusion["uuid"] + "-" + u.SNo, ["mailType"] = 1, ["mailSendNickname"] = "GM", ["mailTitle"] = "Intrusion reward",
+                        ["mailGold"] = TableRow("GdBossDungeonList", (string)intrusion["dungeonId"])?["rewardGold"] ?? 0, ["mailCreateDate"] = Now(), ["mailExpireDate"] = "2099-01-01T00:00:00" });
+                    return new JObject { ["UdIntrusionMember"] = new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = u.SNo, ["score"] = fought.Sum(m => (int)m["score"]) },
+                        ["rewardMailCount"] = 1 };
+                }
                 case "Intrusion/StartIntrusion":
                 {
-                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    JObject intrusion = Intrusion(u, Arg(a, "uuid"));
                     if (intrusion == null || (int)intrusion["currentHp"] <= 0)
                         return Code("1101");
                     JObject member = new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = u.SNo, ["score"] = 0, ["battleUuid"] = Guid.NewGuid().ToString("N"), ["startDate"] = Now() };
@@ -99,7 +123,7 @@ namespace Servers.Game
                 case "Intrusion/EndIntrusion":
                 {
                     // the damage dealt comes off the boss's shared HP; at 0 the intrusion is cleared
-                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    JObject intrusion = Intrusion(u, Arg(a, "uuid"));
                     JObject member = Row(u.List("UdIntrusionMember"), "battleUuid", Arg(a, "battleUuid"));
                     if (intrusion == null || member == null)
                         return Code("1053");
@@ -230,6 +254,22 @@ namespace Servers.Game
                 raised++;
             }
             return raised;
+        }
+
+        /// <summary>The intrusion of that uuid the user fights: its own, or another user's that it accepted; null when there is none.</summary>
+        private JObject Intrusion(User u, string uuid)
+        {
+            JObject own = Row(u.List("UdIntrusion"), "uuid", uuid);
+            if (own != null || Row(u.List("IntrusionAccepted"), "uuid", uuid) == null)
+                return own;
+            lock (sync) { return users.Values.Select(o => Row(o.List("UdIntrusion"), "uuid", uuid)).FirstOrDefault(i => i != null); }
+        }
+
+        /// <summary>ListIntrusion's answer: the user's own intrusions, then those it accepted, less those it has been rewarded for.</summary>
+        private JObject IntrusionsListed(User u)
+        {
+            return new JObject { ["UdIntrusion"] = new JArray(u.List("UdIntrusion").Concat(u.List("IntrusionAccepted").Select(i => Intrusion(u, (string)i["uuid"])))
+                .Where(i => i != null && Row(u.List("IntrusionRewarded"), "uuid", (string)i["uuid"]) == null).Select(i => i.DeepClone())) };
         }
 
         /// <summary>Easy, Normal or Hard, as UdBoss names its counters, from a difficultyType (1-3).</summary>

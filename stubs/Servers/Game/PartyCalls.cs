@@ -61,25 +61,25 @@ namespace Servers.Game
                     return new JObject();
                 case "Intrusion/ListIntrusion":
                 {
-                    // once the points reach the level's (Data/GdIntrusion.json; the first level's are 0), the level's boss
+                    // once the points reach the level's (Data/GdIntrusion.json), the level's boss
                     // intrudes for a day: the head of the dungeon's monster group, with that NPC's HP
                     JObject user = u.Info;
                     user["intrusionId"] = Math.Max(1, (int)user["intrusionId"]);
                     JObject level = TableRow("GdIntrusion", (string)user["intrusionId"]);
                     if (level == null || (int)user["intrusionPoint"] < (int)level["intrusionPoint"] || u.List("UdIntrusion").OfType<JObject>().Any(i => (string)i["isClear"] == "N"))
-                        return new JObject();
+                        return IntrusionsListed(u);
                     JObject dungeon = TableRow("GdBossDungeonList", (string)level["dungeonId"]), group = TableRow("GdMonsterGroup", (string)dungeon["monsterGroup"]);
                     JObject boss = TableRow("GdNpc", (string)group["npcId_0" + group["npcHead"]]);
                     string end = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd'T'HH:mm:ss");
                     u.List("UdIntrusion").Add(new JObject { ["uuid"] = Guid.NewGuid().ToString("N"), ["sNo"] = u.SNo, ["dungeonId"] = dungeon["id"], ["bossId"] = boss["id"],
                         ["intrusionId"] = level["id"], ["endDate"] = end, ["rewardDate"] = end, ["totalHp"] = boss["healthPoint"], ["currentHp"] = boss["healthPoint"], ["isClear"] = "N" });
                     user["intrusionPoint"] = 0;
-                    return new JObject();
+                    return IntrusionsListed(u);
                 }
                 case "Intrusion/ContentIntrusion":
                 {
                     // the intrusion and its members as the panel shows them (the user, its damage so far and delegate unit)
-                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    JObject intrusion = Intrusion(u, Arg(a, "uuid"));
                     if (intrusion == null)
                         return Code("1101");
                     JObject unit = Row(u.List("UdUnit"), "unitSeq", (string)u.Info["userDelegateUnit"]) ?? new JObject();
