@@ -114,7 +114,7 @@ public class BattleModesTests
         return result;
     }
 
-    static void Scenes()
+    internal static void Scenes(bool main = true)
     {
         EngineLoop.RegisterScene("Loading", () =>
         {
@@ -136,7 +136,7 @@ public class BattleModesTests
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             new GameObject("EvriViaController").AddComponent<EvriViaController>();
         });
-        EngineLoop.RegisterScene("Main", () => new GameObject("UI Root").AddComponent<UIRoot>());
+        if (main) EngineLoop.RegisterScene("Main", () => new GameObject("UI Root").AddComponent<UIRoot>());
     }
 
     /// <summary>A signed-in user past the tutorial grants, with the game tables and a party of its units.</summary>

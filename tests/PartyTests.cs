@@ -18,35 +18,48 @@ public class PartyTests : OnServers
 
     public PartyTests() : base("party", "Main", "Loading")
     {
-        // past the tutorial, with the quest to stage 1-6 done and the town's equip lesson not: the login ends on the world map
-        user = game.SignUp(SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", ""));
-        user.Info["nickname"] = "Party01";
-        user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
-        user.Info["statusTutorial2"] = 1L << (int)TutorialFlags.Quest1_6;
+        user = PastTheTutorial(game, "Party01");
         user.Info["userGold"] = 3000;
-        for (int i = 1; i <= 3; i++)
-            user.List("UdUnit").Add(new JObject { ["unitSeq"] = 500 + i, ["unitId"] = 101000 + i, ["unitGrade"] = 1, ["unitLevel"] = 1 });
-        user.Info["userDelegateUnit"] = user.Info["userLeaderUnit"] = 501;
-
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        user.Info["intrusionPoint"] = 1;    // a quest lost: the first level's boss intrudes at the world map's first list
         try
         {
-            Tap("Login/GameStart");
-            Tap("Popup/OK");
-            // a new device plays the prologue during its first download: read through
-            Until(() =>
-            {
-                var next = Shown("Scenario/Next");
-                if (next != null)
-                    UICamera.Notify(next, "OnClick", null);
-                return Shown("StageIdx_1001") != null;
-            }, "the world map's stages");
+            LogInToTheWorldMap();
         }
         catch
         {
             Dispose();
             throw;
         }
+    }
+
+    /// <summary>This device's user, past the tutorial with the quest to stage 1-6 done and the town's equip lesson not (the
+    /// login ends on the world map), with its three starting units.</summary>
+    internal static GameServer.User PastTheTutorial(GameServer game, string nickname)
+    {
+        var user = game.SignUp(SystemInfo.deviceUniqueIdentifier.ToLower().Replace("-", ""));
+        user.Info["nickname"] = nickname;
+        user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
+        user.Info["statusTutorial2"] = 1L << (int)TutorialFlags.Quest1_6;
+        for (int i = 1; i <= 3; i++)
+            user.List("UdUnit").Add(new JObject { ["unitSeq"] = 500 + i, ["unitId"] = 101000 + i, ["unitGrade"] = 1, ["unitLevel"] = 1 });
+        user.Info["userDelegateUnit"] = user.Info["userLeaderUnit"] = 501;
+        return user;
+    }
+
+    /// <summary>The login from the title, through to the world map's stages.</summary>
+    internal static void LogInToTheWorldMap()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+        Tap("Login/GameStart");
+        Tap("Popup/OK");
+        // a new device plays the prologue during its first download: read through
+        Until(() =>
+        {
+            var next = Shown("Scenario/Next");
+            if (next != null)
+                UICamera.Notify(next, "OnClick", null);
+            return Shown("StageIdx_1001") != null;
+        }, "the world map's stages");
     }
 
     /// <summary>NGUI's drag and drop of one object onto another.</summary>
@@ -73,7 +86,7 @@ public class PartyTests : OnServers
         Tap("Obj_QuestInfo/Btn_Enter");
     }
 
-    void PutInParty(string root, params int[] cells)
+    internal static void PutInParty(string root, params int[] cells)
     {
         for (int i = 0; i < cells.Length; i++)
             Drag(root + "/HeroList/ScrollView/Grid/Obj_HeroSlot_L_00" + cells[i], root + "/PartyManage/Obj_PartySlot" + (i + 1) + "/Sprite_IconFrame");
@@ -298,7 +311,7 @@ public class PartyTests : OnServers
     [Fact]
     public void Intrusion_TheButtonShowsTheBoss_OpensItsStageInfo_InvitesAndStarts()
     {
-        // the first level's boss (0 points) intrudes at the world map button's first list
+        // the first level's boss (its one point) intrudes at the world map button's first list
         Until(() => Shown("Obj_Intrusion/Label_Percent")?.GetComponent<UILabel>().text == "MAX", "the boss on the button");
         Tap("Grid_Content/Obj_Intrusion");
         Until(() => Shown("Obj_IntrusionInfo/Label_Percent") != null, "the intrusion's stage info");
