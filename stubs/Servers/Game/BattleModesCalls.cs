@@ -1,6 +1,7 @@
 // Stands in for the game server (see GameServer.cs): the battle modes other than the quest: the event dungeon's and the
-// intrusion's start (stamina taken, a battle uuid handed out), and each mode's clear, fail or end (event dungeon, daily
-// dungeon, raid, boss dungeon, intrusion, dimension, arena): rewards from the mode's table row, the kept state moved on.
+// intrusion's start (stamina taken, a battle uuid handed out), an intrusion invite accepted and a cleared one's reward,
+// and each mode's clear, fail or end (event dungeon, daily dungeon, raid, boss dungeon, intrusion, dimension, arena):
+// rewards from the mode's table row, the kept state moved on.
 // The other modes' starts are the party calls' (PartyCalls.cs). Also the battle friends offered before a battle.
 using System;
 using System.Collections.Generic;
