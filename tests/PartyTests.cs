@@ -20,6 +20,7 @@ public class PartyTests : OnServers
     {
         user = SignUpPastTutorial("Party01");
         user.Info["userGold"] = 3000;
+        user.Info["intrusionPoint"] = 1;    // a quest lost: the first level's boss intrudes at the world map's first list
         try
         {
             LoginToWorldMap();
@@ -40,7 +41,7 @@ public class PartyTests : OnServers
         Tap("Obj_QuestInfo/Btn_Enter");
     }
 
-    void PutInParty(string root, params int[] cells)
+    internal static void PutInParty(string root, params int[] cells)
     {
         for (int i = 0; i < cells.Length; i++)
             Drag(root + "/HeroList/ScrollView/Grid/Obj_HeroSlot_L_00" + cells[i], root + "/PartyManage/Obj_PartySlot" + (i + 1) + "/Sprite_IconFrame");
@@ -265,7 +266,7 @@ public class PartyTests : OnServers
     [Fact]
     public void Intrusion_TheButtonShowsTheBoss_OpensItsStageInfo_InvitesAndStarts()
     {
-        // the first level's boss (0 points) intrudes at the world map button's first list
+        // the first level's boss (its one point) intrudes at the world map button's first list
         Until(() => Shown("Obj_Intrusion/Label_Percent")?.GetComponent<UILabel>().text == "MAX", "the boss on the button");
         Tap("Grid_Content/Obj_Intrusion");
         Until(() => Shown("Obj_IntrusionInfo/Label_Percent") != null, "the intrusion's stage info");

@@ -1,6 +1,7 @@
 // Stands in for the game server (see GameServer.cs): the battle modes other than the quest: the event dungeon's and the
-// intrusion's start (stamina taken, a battle uuid handed out), and each mode's clear, fail or end (event dungeon, daily
-// dungeon, raid, boss dungeon, intrusion, dimension, arena): rewards from the mode's table row, the kept state moved on.
+// intrusion's start (stamina taken, a battle uuid handed out), an intrusion invite accepted and a cleared one's reward,
+// and each mode's clear, fail or end (event dungeon, daily dungeon, raid, boss dungeon, intrusion, dimension, arena):
+// rewards from the mode's table row, the kept state moved on.
 // The other modes' starts are the party calls' (PartyCalls.cs). Also the battle friends offered before a battle.
 using System;
 using System.Collections.Generic;
@@ -19,24 +20,31 @@ namespace Servers.Game
             {
                 case "EventDungeon/StartEventDungeon":
                 {
+                    // only a quest the user has opened (its own event row) is played; the row keeps the battle's uuid
                     JObject quest = TableRow("GdQuest", Arg(a, "dungeonId"));
-                    if (quest == null)
-                        return Code("1101");
+                    JObject played = Row(u.List("UdEventDungeon"), "dungeonId", Arg(a, "dungeonId"));
+                    if (quest == null || played == null)
+                        return Code("1001");
                     JObject start = Start(u, (int?)quest["needStamina"] ?? 0);
                     if (start == null)
                         return Code("1032");
-                    JObject played = new JObject { ["uuid"] = start["uuid"], ["scheduleId"] = Long(a, "scheduleId"), ["dungeonId"] = quest["id"], ["sNo"] = u.SNo, ["createDate"] = Now() };
-                    u.List("UdEventDungeon").Add(played);
+                    played["uuid"] = start["uuid"];
+                    played.Remove("ended");
                     return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = start["uuid"], ["questId"] = quest["id"] }), ["UdEventDungeon"] = played.DeepClone() };
                 }
                 case "EventDungeon/ClearedEventDungeon":
                 {
+                    // the clear is counted and the event's next quest (questNext) opened to the user
                     JObject played = Ended(u, "UdEventDungeon", Arg(a, "uuid"));
                     if (played == null)
                         return Code("1053");
                     played["clearCount"] = ((int?)played["clearCount"] ?? 0) + 1;
-                    JObject answer = Rewards(u, TableRow("GdQuest", Arg(a, "dungeonId")));
-                    answer["UdEventDungeon"] = new JArray(played.DeepClone());
+                    played["clearType"] = 3;
+                    JObject quest = TableRow("GdQuest", (string)played["dungeonId"]), next = TableRow("GdQuest", (string)quest["questNext"]);
+                    if (next != null && Row(u.List("UdEventDungeon"), "dungeonId", (string)next["id"]) == null)
+                        u.List("UdEventDungeon").Add(new JObject { ["sNo"] = u.SNo, ["scheduleId"] = played["scheduleId"], ["createDate"] = Now(), ["dungeonId"] = next["id"], ["clearType"] = 0, ["clearCount"] = 0 });
+                    JObject answer = Rewards(u, quest);
+                    answer["UdEventDungeon"] = u.List("UdEventDungeon").DeepClone();
                     return answer;
                 }
                 case "EventDungeon/FailedEventDungeon":
@@ -47,19 +55,22 @@ namespace Servers.Game
                 case "DailyDungeon/FailedDailyDungeon2":
                     return Ended(u, "UdDailyDungeonSchedule", Arg(a, "uuid")) == null ? Code("1053") : new JObject();
 
-                // the starts of the raid and the boss dungeon are the party calls' (PartyCalls.cs): only what their ends need is
-                // kept here (the raid list row, the boss played), and the call goes on to them
-                case "Raid/StartRaid":
-                    u.Data["raidListId"] = Arg(a, "raidListId");
-                    return null;
+                // the starts of the raid and the boss dungeon are the party calls' (PartyCalls.cs, which keep the raid under
+                // way); only what the boss's end needs is kept here (the boss played), and the call goes on to them
                 case "Raid/ClearedRaid":
+                case "Raid/FailedRaid":
                 {
-                    JObject answer = Rewards(u, TableRow("GdRaidDungeonList", (string)u.Data["raidListId"]));
-                    answer["UdRaid"] = new JObject { ["uuid"] = Arg(a, "uuid"), ["raidListId"] = u.Data["raidListId"] };
+                    // the raid of that uuid is ended; a clear pays its list row's rewards
+                    JObject raid = u.Data["UdRaid"] as JObject;
+                    if (raid == null || (string)raid["uuid"] != Arg(a, "uuid"))
+                        return Code("1053");
+                    u.Data.Remove("UdRaid");
+                    if (api == "Raid/FailedRaid")
+                        return new JObject();
+                    JObject answer = Rewards(u, TableRow("GdRaidDungeonList", (string)raid["raidListId"]));
+                    answer["UdRaid"] = raid;
                     return answer;
                 }
-                case "Raid/FailedRaid":
-                    return new JObject();
 
                 case "Boss/StartBoss":
                     u.Data["bossPlayed"] = Difficulty((int)Long(a, "difficultyType")) + "Boss0" + Long(a, "bossId");
@@ -77,9 +88,33 @@ namespace Servers.Game
                     return new JObject { ["UdBoss"] = state.DeepClone() };
                 }
 
+                case "Intrusion/AcceptIntrusion":
+                {
+                    // an invited user joins another user's running intrusion: it lists, fights and is rewarded for it as its own
+                    JObject intrusion;
+                    lock (sync) { intrusion = users.Values.Where(o => o != u).Select(o => Row(o.List("UdIntrusion"), "uuid", Arg(a, "uuid"))).FirstOrDefault(i => i != null); }
+                    if (intrusion == null || (string)intrusion["isClear"] != "N")
+                        return Code("1101");
+                    if (Row(u.List("IntrusionAccepted"), "uuid", Arg(a, "uuid")) == null)
+                        u.List("IntrusionAccepted").Add(new JObject { ["uuid"] = intrusion["uuid"] });
+                    return new JObject();
+                }
+                case "Intrusion/RewardIntrusion":
+                {
+                    // a cleared intrusion's reward (its dungeon row's gold) comes by mail to each user who fought it, once
+                    JObject intrusion = Intrusion(u, Arg(a, "uuid"));
+                    JObject[] fought = u.List("UdIntrusionMember").OfType<JObject>().Where(m => (string)m["uuid"] == Arg(a, "uuid")).ToArray();
+                    if (intrusion == null || (string)intrusion["isClear"] != "Y" || fought.Length == 0 || Row(u.List("IntrusionRewarded"), "uuid", Arg(a, "uuid")) != null)
+                        return Code("1101");
+                    u.List("IntrusionRewarded").Add(new JObject { ["uuid"] = intrusion["uuid"] });
+                    u.List("UdMail").Add(new JObject { ["uuid"] = "intrusion-" + intrusion["uuid"] + "-" + u.SNo, ["mailType"] = 1, ["mailSendNickname"] = "GM", ["mailTitle"] = "Intrusion reward",
+                        ["mailGold"] = TableRow("GdBossDungeonList", (string)intrusion["dungeonId"])?["rewardGold"] ?? 0, ["mailCreateDate"] = Now(), ["mailExpireDate"] = "2099-01-01T00:00:00" });
+                    return new JObject { ["UdIntrusionMember"] = new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = u.SNo, ["score"] = fought.Sum(m => (int)m["score"]) },
+                        ["rewardMailCount"] = 1 };
+                }
                 case "Intrusion/StartIntrusion":
                 {
-                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    JObject intrusion = Intrusion(u, Arg(a, "uuid"));
                     if (intrusion == null || (int)intrusion["currentHp"] <= 0)
                         return Code("1101");
                     JObject member = new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = u.SNo, ["score"] = 0, ["battleUuid"] = Guid.NewGuid().ToString("N"), ["startDate"] = Now() };
@@ -89,7 +124,7 @@ namespace Servers.Game
                 case "Intrusion/EndIntrusion":
                 {
                     // the damage dealt comes off the boss's shared HP; at 0 the intrusion is cleared
-                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    JObject intrusion = Intrusion(u, Arg(a, "uuid"));
                     JObject member = Row(u.List("UdIntrusionMember"), "battleUuid", Arg(a, "battleUuid"));
                     if (intrusion == null || member == null)
                         return Code("1053");
@@ -220,6 +255,22 @@ namespace Servers.Game
                 raised++;
             }
             return raised;
+        }
+
+        /// <summary>The intrusion of that uuid the user fights: its own, or another user's that it accepted; null when there is none.</summary>
+        private JObject Intrusion(User u, string uuid)
+        {
+            JObject own = Row(u.List("UdIntrusion"), "uuid", uuid);
+            if (own != null || Row(u.List("IntrusionAccepted"), "uuid", uuid) == null)
+                return own;
+            lock (sync) { return users.Values.Select(o => Row(o.List("UdIntrusion"), "uuid", uuid)).FirstOrDefault(i => i != null); }
+        }
+
+        /// <summary>ListIntrusion's answer: the user's own intrusions, then those it accepted, less those it has been rewarded for.</summary>
+        private JObject IntrusionsListed(User u)
+        {
+            return new JObject { ["UdIntrusion"] = new JArray(u.List("UdIntrusion").Concat(u.List("IntrusionAccepted").Select(i => Intrusion(u, (string)i["uuid"])))
+                .Where(i => i != null && Row(u.List("IntrusionRewarded"), "uuid", (string)i["uuid"]) == null).Select(i => i.DeepClone())) };
         }
 
         /// <summary>Easy, Normal or Hard, as UdBoss names its counters, from a difficultyType (1-3).</summary>

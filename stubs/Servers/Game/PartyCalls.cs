@@ -3,7 +3,7 @@
 // clear opens the next quest, stage and zone; lost quests bring the intrusion bosses (Data/GdIntrusion.json); a formation upgrade is paid in gold from Data/GdFormationSet.json.
 // The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon those of each
 // difficulty by their boss score there; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
-// match takes an arena point and faces another kept user (the user itself when alone).
+// match takes an arena point and faces another kept user with an arena party (the user itself when there is none).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,25 +61,25 @@ namespace Servers.Game
                     return new JObject();
                 case "Intrusion/ListIntrusion":
                 {
-                    // once the points reach the level's (Data/GdIntrusion.json; the first level's are 0), the level's boss
+                    // once the points reach the level's (Data/GdIntrusion.json), the level's boss
                     // intrudes for a day: the head of the dungeon's monster group, with that NPC's HP
                     JObject user = u.Info;
                     user["intrusionId"] = Math.Max(1, (int)user["intrusionId"]);
                     JObject level = TableRow("GdIntrusion", (string)user["intrusionId"]);
                     if (level == null || (int)user["intrusionPoint"] < (int)level["intrusionPoint"] || u.List("UdIntrusion").OfType<JObject>().Any(i => (string)i["isClear"] == "N"))
-                        return new JObject();
+                        return IntrusionsListed(u);
                     JObject dungeon = TableRow("GdBossDungeonList", (string)level["dungeonId"]), group = TableRow("GdMonsterGroup", (string)dungeon["monsterGroup"]);
                     JObject boss = TableRow("GdNpc", (string)group["npcId_0" + group["npcHead"]]);
                     string end = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd'T'HH:mm:ss");
                     u.List("UdIntrusion").Add(new JObject { ["uuid"] = Guid.NewGuid().ToString("N"), ["sNo"] = u.SNo, ["dungeonId"] = dungeon["id"], ["bossId"] = boss["id"],
                         ["intrusionId"] = level["id"], ["endDate"] = end, ["rewardDate"] = end, ["totalHp"] = boss["healthPoint"], ["currentHp"] = boss["healthPoint"], ["isClear"] = "N" });
                     user["intrusionPoint"] = 0;
-                    return new JObject();
+                    return IntrusionsListed(u);
                 }
                 case "Intrusion/ContentIntrusion":
                 {
                     // the intrusion and its members as the panel shows them (the user, its damage so far and delegate unit)
-                    JObject intrusion = Row(u.List("UdIntrusion"), "uuid", Arg(a, "uuid"));
+                    JObject intrusion = Intrusion(u, Arg(a, "uuid"));
                     if (intrusion == null)
                         return Code("1101");
                     JObject unit = Row(u.List("UdUnit"), "unitSeq", (string)u.Info["userDelegateUnit"]) ?? new JObject();
@@ -133,7 +133,7 @@ namespace Servers.Game
                     if (raid == null)
                         return Code("1001");
                     JObject start = Start(u, (int?)raid["needStamina"] ?? 0);
-                    return start == null ? Code("1032") : new JObject { ["UdRaid"] = new JObject { ["uuid"] = start["uuid"], ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["startDate"] = Now() } };
+                    return start == null ? Code("1032") : new JObject { ["UdRaid"] = (u.Data["UdRaid"] = new JObject { ["uuid"] = start["uuid"], ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["startDate"] = Now() }).DeepClone() };
                 }
                 case "Boss/ContentBoss":
                 {
@@ -204,17 +204,6 @@ namespace Servers.Game
                             u.List("UdEventDungeon").Add(new JObject { ["sNo"] = u.SNo, ["scheduleId"] = schedule["id"], ["createDate"] = Now(),
                                 ["dungeonId"] = TableRow("GdStage", (string)schedule["dungeonInfo"])["questId"], ["clearType"] = 0, ["clearCount"] = 0 });
                     return new JObject();
-                case "EventDungeon/StartEventDungeon":
-                {
-                    JObject quest = TableRow("GdQuest", Arg(a, "dungeonId"));
-                    JObject own = Row(u.List("UdEventDungeon"), "dungeonId", Arg(a, "dungeonId"));
-                    if (quest == null || own == null)
-                        return Code("1001");
-                    JObject start = Start(u, (int?)quest["needStamina"] ?? 0);
-                    if (start == null)
-                        return Code("1032");
-                    return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = start["uuid"], ["questId"] = quest["id"] }), ["UdEventDungeon"] = own.DeepClone() };
-                }
                 case "Arena/ModifyArenaParty":
                 {
                     long[] values = (Arg(a, "party") ?? "").Split('_').Select(v => long.Parse(v)).ToArray();
@@ -244,7 +233,7 @@ namespace Servers.Game
                     else if (!Pay(u.Info, (long)TableRow("GdArena", "1")["costDia"]))
                         return Code("1006");
                     User target;
-                    lock (sync) { target = users.Values.FirstOrDefault(o => o != u) ?? u; }
+                    lock (sync) { target = users.Values.FirstOrDefault(o => o != u && o.Data["UdArenaParty"] != null) ?? u; }
                     JObject targetRank = ArenaRanking().Values.First(r => (string)r["sNo"] == target.SNo);
                     arena["uuid"] = Guid.NewGuid().ToString("N");
                     arena["targetSNo"] = target.SNo;
