@@ -141,9 +141,16 @@ static class Program
             var cam = new GameObject("Main Camera") { tag = "MainCamera" };
             cam.AddComponent<Camera>();
             cam.transform.SetParent(holder.transform, false);
-            new GameObject("grid7x7").transform.SetParent(new GameObject("TownIsland").transform, false);
+            var island = new GameObject("TownIsland");
+            new GameObject("grid7x7").transform.SetParent(island.transform, false);
+            // the island's part that a level-2 town hall opens (TownMgr.TownHallLevel)
+            new GameObject("2").transform.SetParent(island.transform, false);
             if (root != null) new GameObject("ObjResource").transform.SetParent(root.transform, false);
-            new GameObject("NodesNew").transform.SetParent(Make("A_", "AstarPath").transform, false);
+            var nodes = new GameObject("NodesNew");
+            nodes.transform.SetParent(Make("A_", "AstarPath").transform, false);
+            // the roaming heroes' waypoints (EvriViaTownRoaming: more of them than the four heroes)
+            foreach (var p in new[] { new Vector3(0f, 0f, 0f), new Vector3(8f, 0f, 8f), new Vector3(16f, 0f, 0f), new Vector3(8f, 0f, -8f), new Vector3(0f, 0f, -16f), new Vector3(16f, 0f, -16f) })
+                new GameObject("Node") { transform = { parent = nodes.transform, localPosition = p } };
             var town = Make("TownMgr", "TownMgr");
             if (town == null) return;
             Blank(town, "_goBuildParent");

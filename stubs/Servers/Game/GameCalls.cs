@@ -48,8 +48,6 @@ namespace Servers.Game
                 case "User/AgreeStore":
                     user["isAgreeStore"] = "Y";
                     return null;
-                case "User/CheckAttention":
-                    return new JObject { ["isAttention"] = "N" };
                 case "Mail/CountMail":
                     return new JObject { ["count"] = u.List("UdMail").Count };
                 case "User/ChangeStatusTutorial":

@@ -2,6 +2,9 @@
 // price and take GdTownStructure.buildUpTime to build; a level-up takes GdTownLevelUp's gold, materials and time;
 // finishing early costs GdTownLevelUp.skipCostDia a started secPerSkip; a building produces
 // GdTownStructureAbility.secPerCount a second, up to maxResourceCount. isConstruct "0" = under construction.
+// Attendance: a login's first User/CheckAttention of a day answers Y and moves the user's calendar (UdAttention) on to
+// the next day (GdAttention's nextId; after the last day the first again), whose reward is mailed; a second check that
+// day answers N. User/ContentAttention answers the calendar as it is.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,10 +17,25 @@ namespace Servers.Game
         private JObject ApplyTownCalls(string api, User u, Dictionary<string, string> a)
         {
             if (api == "User/ContentAttention")
-            {
-                if (!(u.Data["UdAttention"] is JObject))
-                    u.Data["UdAttention"] = new JObject { ["sNo"] = u.SNo, ["attentionId"] = 1, ["attentionDate"] = Now(), ["createDate"] = Now() };
                 return new JObject();
+            if (api == "User/CheckAttention")
+            {
+                JObject seen = u.Data["UdAttention"] as JObject;
+                string today = DateTime.Now.ToString("yyyyMMdd");
+                if (seen != null && (string)seen["attentionDate"] == today)
+                    return new JObject { ["isAttention"] = "N" };
+                JObject last = seen == null ? null : TownRow("GdAttention", (long)seen["attentionId"]);
+                JObject day = TownRow("GdAttention", last == null ? 1 : (long?)last["nextId"] ?? 0) ?? TownRow("GdAttention", 1);
+                u.Data["UdAttention"] = new JObject { ["sNo"] = u.SNo, ["attentionId"] = day["id"], ["attentionDate"] = today, ["createDate"] = Now() };
+                // the reward (eREWARD_TYPE 3 dia, 4 gold, 7 stamina, 8 friendship points, else an item id) in the mail
+                // field and type the mailbox reads for it
+                long type = (long)day["itemType"];
+                string field = type == 3 ? "mailDiaBonus" : type == 4 ? "mailGold" : type == 7 ? "mailStamina" : type == 8 ? "mailFriendshipPoint" : "mailItem";
+                JObject mail = new JObject { ["uuid"] = "attention-" + today, ["mailType"] = type == 3 ? 3 : type == 4 ? 2 : type == 7 ? 8 : type == 8 ? 1 : 4,
+                    ["mailSendNickname"] = "GM", ["mailTitle"] = "Attendance " + day["id"], ["mailCreateDate"] = Now(), ["mailExpireDate"] = Now(30 * 86400L) };
+                mail[field] = field == "mailItem" ? type + ":" + day["count"] : day["count"];
+                u.List("UdMail").Add(mail);
+                return new JObject { ["isAttention"] = "Y" };
             }
             if (!api.StartsWith("Town/") || api == "Town/InitTownStructure" || api.StartsWith("Town/List"))
                 return null;
