@@ -1,5 +1,5 @@
-// Stands in for the game server (see GameServer.cs): the shop area's calls: the item store, gacha, mail, friends,
-// missions. Each applies its change to the user's rows and returns the answer fields not read from the user.
+// Stands in for the game server (see GameServer.cs): the shop area's calls: the item store, gacha, mail and friends.
+// Each applies its change to the user's rows and returns the answer fields not read from the user.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,25 +70,6 @@ namespace Servers.Game
                             items.Add(item);
                     return new JObject { ["TotalRewardList"] = new JArray(mails), ["SuccessCount"] = mails.Length, ["FailedCount"] = 0, ["UdItem"] = items };
                 }
-
-                case "Mission/RewardMissionGeneral":
-                {
-                    // a cleared mission's reward is the user's; the mission gives way to its next one
-                    JObject mission = Row(u.List("UdMissionGeneral"), "missionId", Arg(a, "missionId"));
-                    JObject row = (JObject)Rows("GdMissionGeneral").FirstOrDefault(r => (string)r["id"] == Arg(a, "missionId"));
-                    if (mission == null || row == null || (int)mission["isClear"] != 1)
-                        return Code("1801");
-                    string[] reward = { null, null, null, "userDiaBonus", "userGold", null, null, null, "friendshipPoint" };
-                    string field = reward[(int)row["rewardType"]];
-                    if (field != null)
-                        u.Info[field] = (long)u.Info[field] + (long)row["rewardCount"];
-                    JObject answer = new JObject { ["rewardUserGold"] = field == "userGold" ? row["rewardCount"] : 0, ["rewardUserDiaBonus"] = field == "userDiaBonus" ? row["rewardCount"] : 0 };
-                    mission.Remove();
-                    JObject next = (JObject)Rows("GdMissionGeneral").FirstOrDefault(r => (int)r["id"] == ((int?)row["nextMissionId01"] ?? 0));
-                    if (next != null)
-                        u.List("UdMissionGeneral").Add(new JObject { ["missionId"] = next["id"], ["missionType"] = next["missionType"], ["missionCount"] = 0, ["isClear"] = 0, ["tabType"] = next["tabType"] });
-                    return answer;
-                }
             }
             return null;
         }
@@ -100,7 +81,7 @@ namespace Servers.Game
                 if (Find(other[0]) == null)
                 {
                     User npc = SignUp(other[0]);
-                    npc.Info["shortSNo"] = other[1];
+                    npc.Info["shortSNo"] = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(other[1]));
                     npc.Info["nickname"] = other[2];
                     npc.Info["userRank"] = 5;
                 }
@@ -112,10 +93,12 @@ namespace Servers.Game
                 case "Friend/ListFriend":
                     return new JObject { ["UdFriendUnit"] = new JArray(), ["UdFriendEquip"] = new JArray() };
                 case "Friend/ListFriendInviteReceive":
-                    return new JObject { ["UdFriendDomain"] = u.List("FriendReceive").DeepClone() };
+                case "Friend/ListFriendInviteSend":
+                    return new JObject { ["UdFriendDomain"] = u.List(api.EndsWith("Send") ? "FriendSend" : "FriendReceive").DeepClone() };
                 case "Friend/InviteShortSNo":
                 case "Friend/InviteFriend":
-                    them = api == "Friend/InviteFriend" ? them : users.Values.FirstOrDefault(o => (string)o.Info["shortSNo"] == Arg(a, "shortSNo"));
+                    // a short id is typed as the game shows it: the user's shortSNo bytes (base64 in the JSON) as ASCII
+                    them = api == "Friend/InviteFriend" ? them : users.Values.FirstOrDefault(o => System.Text.Encoding.ASCII.GetString(Convert.FromBase64String((string)o.Info["shortSNo"])) == Arg(a, "shortSNo"));
                     if (them == null)
                         return Code("1181");
                     Invite(u, them);
