@@ -170,6 +170,7 @@ namespace Servers.Game
             JToken code;
             if (fields.TryGetValue("Code", out code))
                 return Code((string)code);
+            CountMissions(api, user, fields);
             JObject reply = Fill(ResultType(api), user, fields, IsListing(api));
             user.Nonce = NewNonce();
             reply["nonce"] = user.Nonce;
