@@ -35,6 +35,8 @@ public class ShopTests : OnServers
         user.Info["nickname"] = "Shop01";
         user.Info["statusTutorial"] = UdUser.TUTORIAL_COMPLETE;
         user.Info["userGold"] = 1000;
+        // attended today: the login's attendance check mails no reward
+        user.Data["UdAttention"] = new JObject { ["attentionId"] = 1, ["attentionDate"] = DateTime.Now.ToString("yyyyMMdd") };
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
         EvriViaLoginUI login = null;
         Until(() => (login = Shown<EvriViaLoginUI>()) != null && login.objGameStart.GetComponentsInChildren<Collider>().All(c => c.enabled), "the start button");
