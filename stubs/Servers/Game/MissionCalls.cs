@@ -13,13 +13,11 @@ namespace Servers.Game
 {
     public partial class GameServer
     {
-        /// <summary>The mission types each call counts: 101 and 103 quests cleared, 102 purchases in the shop.</summary>
+        /// <summary>The mission types each call counts: 101 and 103 quests cleared, 102 purchases in the item shop.</summary>
         static readonly Dictionary<string, int[]> Counted = new Dictionary<string, int[]>
         {
             { "Quest/ClearedQuest", new[] { 101, 103 } },
             { "Store/BuyItem", new[] { 102 } },
-            { "Store/UnitGamble", new[] { 102 } },
-            { "Store/EquipGamble", new[] { 102 } },
         };
 
         private JObject ApplyMissionCalls(string api, User u, Dictionary<string, string> a)

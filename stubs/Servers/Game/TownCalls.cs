@@ -4,8 +4,8 @@
 // GdTownStructureAbility.secPerCount a second, up to maxResourceCount. isConstruct "0" = under construction.
 // Attendance: a login's first User/CheckAttention of a day answers Y and moves the user's calendar (UdAttention) on to
 // the next day (GdAttention's nextId; after the last day the first again), whose reward is mailed; a second check that
-// day answers N, as does every check before the tutorial's end (19; its last step asks again:
-// TownMgr._Tutorial_TownBuild).
+// day answers N, as does every check before the tutorial's town step (18), whose end asks again
+// (TownMgr._Tutorial_TownBuild).
 // User/ContentAttention answers the calendar as it is.
 using System;
 using System.Collections.Generic;
@@ -24,7 +24,7 @@ namespace Servers.Game
             {
                 JObject seen = u.Data["UdAttention"] as JObject;
                 string today = DateTime.Now.ToString("yyyyMMdd");
-                if (seen != null && (string)seen["attentionDate"] == today || (int)u.Info["statusTutorial"] < 19)
+                if (seen != null && (string)seen["attentionDate"] == today || (int)u.Info["statusTutorial"] < 18)
                     return new JObject { ["isAttention"] = "N" };
                 JObject last = seen == null ? null : TownRow("GdAttention", (long)seen["attentionId"]);
                 JObject day = TownRow("GdAttention", last == null ? 1 : (long?)last["nextId"] ?? 0) ?? TownRow("GdAttention", 1);
