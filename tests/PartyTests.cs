@@ -89,10 +89,10 @@ public class PartyTests : OnServers
     [Fact]
     public void StageSelect_QuestAndParty_StartQuestTakesStaminaAndLoadsTheBattle()
     {
-        Assert.Equal("Holy Galatea", Text("Obj_WorldStageLabel/Label_Zone"));
-        Assert.Equal("1-1 Gateway", Text("StageIdx_1001/Sprite_Back/Label_StageNumber"));
+        Assert.Equal(LocalizationManager.GT_Stage("zone_1"), Text("Obj_WorldStageLabel/Label_Zone"));
+        Assert.Equal(LocalizationManager.GT_Stage("stage_1001"), Text("StageIdx_1001/Sprite_Back/Label_StageNumber"));
         OpenQuest("100101");
-        Assert.Equal("Gate Watch", Text("Panel_StageInfo/Label_Name"));
+        Assert.Equal(LocalizationManager.GT_Stage("quest_100101"), Text("Panel_StageInfo/Label_Name"));
         Assert.Equal("-5", Text("PartyManager/Btn_Start/Label_Stamina"));
         Tap("PartyManager/Btn_PartyEdit");
         PutInParty("PartyManager_PartyManagerEdit", 0);
@@ -173,7 +173,7 @@ public class PartyTests : OnServers
         Tap("SPDungeon/ScrollView/Grid/0_1");
         Assert.Equal("0/3", Text("0_1/Obj_Count/Label_Count"));
         Tap("SPDungeon/Btn_Enter");
-        Assert.Equal("Knight Trial", Text("Panel_StageInfo/Label_Name"));
+        Assert.Equal(LocalizationManager.GT_Stage("daily_10"), Text("Panel_StageInfo/Label_Name"));
         Tap("PartyManager/Btn_PartyEdit");
         PutInParty("PartyManager_PartyManagerEdit", 0);
         CloseEdit(1);
@@ -231,7 +231,7 @@ public class PartyTests : OnServers
     {
         Tap("Grid_Content/Btn_Dimension");
         Tap("Dimension/ScrollView/stage_01");
-        Assert.Equal("Rift I", Text("Dimension_StageInfo/Label_StageName"));
+        Assert.Equal(LocalizationManager.GT_Stage("dimension_1"), Text("Dimension_StageInfo/Label_StageName"));
         Assert.Equal("10", Text("Obj_Slot5/Obj_EnemySlot/Label_Level"));
         Tap("PartyManager/Btn_PartyEdit");
         PutInParty("PartyManager_PartyManagerEdit", 0);
@@ -265,10 +265,10 @@ public class PartyTests : OnServers
     {
         Tap("Grid_Content/Btn_EventDungeon");
         Tap("EventDungeonCategory/ScrollView/Grid/000");
-        Assert.Equal("Festival Raiders", Text("EventDungeon/ScrollView/Grid/000/Label_Title"));
+        Assert.Equal(LocalizationManager.GT_Stage("quest_300101"), Text("EventDungeon/ScrollView/Grid/000/Label_Title"));
         Tap("EventDungeon/ScrollView/Grid/000");
         Tap("EventDungeon/Btn_Enter");
-        Assert.Equal("Festival Raiders", Text("Panel_StageInfo/Label_Name"));
+        Assert.Equal(LocalizationManager.GT_Stage("quest_300101"), Text("Panel_StageInfo/Label_Name"));
         Tap("PartyManager/Btn_PartyEdit");
         PutInParty("PartyManager_PartyManagerEdit", 0);
         CloseEdit(1);
