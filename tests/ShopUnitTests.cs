@@ -89,7 +89,7 @@ public class ShopUnitTests : OnServers
         Tap("Gacha/PopUp/Btn_Draw");
         Called("Store/UnitGamble");
         Tap("Result/Btn_Open");
-        var drawn = user.List("UdUnit").Skip(3).Select(u => game.Rows("GdUnit").First(r => (int)r["id"] == (int)u["unitId"])["unitName"].ToString()).ToArray();
+        var drawn = user.List("UdUnit").Skip(3).Select(u => LocalizationManager.GT_Unit((int)u["unitId"], 0)).ToArray();
         Assert.Equal(drawn.OrderBy(n => n), UnityEngine.Object.FindObjectsOfType<UILabel>()
             .Where(l => l.gameObject.activeInHierarchy && l.name == "Label_Name" && PathOf(l.transform).Contains("Result/Multiple/Grid/")).Select(l => l.text).OrderBy(n => n));
         Tap("Result/Buttons/Btn_OK");
@@ -101,7 +101,7 @@ public class ShopUnitTests : OnServers
         var piece = (JObject)user.List("UdEquip").Last();
         Until(() => Labels("Result/Equip/Obj_EquipStat/AttackPower/Label_Value").SingleOrDefault() == (string)piece["itemValue"], "the piece's attack");
 
-        Assert.Equal((string)piece["equipName"], Labels("Result/Equip/Obj_EquipSlot/Label_Name").Single());
+        Assert.Equal(LocalizationManager.GT_Equip((string)piece["equipName"]), Labels("Result/Equip/Obj_EquipSlot/Label_Name").Single());
         Assert.Equal(20, (int)user.Info["userDiaBonus"]);
     }
 
