@@ -342,6 +342,8 @@ public class PartyTests : OnServers
     public void ScenarioStage_StartsAndClearsTheQuest_OpeningTheNextZone()
     {
         Tap("StageIdx_1002");
+        Tap("Scenario/Next");   // the stage's story (stage_1002), two lines
+        Tap("Scenario/Next");
         Wait("Quest/ClearedQuest");
         Until(() => DataManager.instance.UdMaxPlayedInfo.zoneId == 2, "the clear applied");
 
