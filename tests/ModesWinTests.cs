@@ -75,7 +75,7 @@ public class ModesWinTests : OnServers
         var play = Fought("DailyDungeon/ClearedDailyDungeon2");
         Assert.All(play.otherParty.members, m => Assert.False(m.isAlive));
         Until(() => Shown("Battle_Win/Label_StageName") != null, "the win screen");
-        Assert.Equal("Knight Trial", Text("Battle_Win/Label_StageName"));
+        Assert.Equal(LocalizationManager.GT_Stage("daily_10"), Text("Battle_Win/Label_StageName"));
         Assert.Equal(300, (long)user.Info["userGold"]);
     }
 
@@ -146,8 +146,9 @@ public class ModesWinTests : OnServers
         Tap("EventDungeon/ScrollView/Grid/000");
         Tap("EventDungeon/Btn_Enter");
         StartWithPartyOfThree();
+        Tap("Scenario/Next");   // the round's line (GdScenarioSetting) before the fight
         var play = Fought("EventDungeon/ClearedEventDungeon");
-        Assert.Equal(new[] { "Gate Goblin", "Gate Archer" }, play.otherParty.members.Select(m => DataManager.instance.GetGdNpcOfUnit(m).name));
+        Assert.Equal(new[] { 991001, 991002 }, play.otherParty.members.Select(m => DataManager.instance.GetGdNpcOfUnit(m).id));
         Until(() => Shown("Popup_CompleteReward/Label_Message") != null, "the complete popup");
         Assert.Equal("Festival Raiders" + LocalizationManager.GT_Etc("eventdungeon_complete"), Text("Popup_CompleteReward/Label_Message"));
         Tap("Popup_CompleteReward/Btn_OK");

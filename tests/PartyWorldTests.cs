@@ -26,7 +26,7 @@ public class PartyWorldTests : OnServers
         LoginToWorldMap();
         Tap("Grid_Content/Btn_Boss");
         Until(() => Shown("Panel_BossList/ScrollView/Grid/002/Label_Name") != null, "the boss list");
-        Assert.Equal(new[] { "Bastet", "Khan", "Thanatos" }, new[] { "000", "001", "002" }.Select(n => Text("Panel_BossList/ScrollView/Grid/" + n + "/Label_Name")));
+        Assert.Equal(new[] { 990191, 990192, 990193 }.Select(id => LocalizationManager.GT_Npc(id)), new[] { "000", "001", "002" }.Select(n => Text("Panel_BossList/ScrollView/Grid/" + n + "/Label_Name")));
 
         Tap("SpecialStage_BossDungeon/Tab_Ranking");
         Until(() => Shown("Panel_Ranking/ScrollView/Grid/0000000/Label_UserName") != null, "the easy top 100");
