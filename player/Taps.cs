@@ -3,7 +3,7 @@
 //   tap PATH          a UI object by its path (or name) among the shown objects, the newest first, once no touch
 //                     blocker covers it (UICamera.IsCovered): OnPress true,
 //                     OnPress false, OnClick, delivered through UICamera.Notify as NGUI's camera delivers a tap
-//   touch NAME        a scene object by its path (or name): EasyTouch's On_TouchStart, On_SimpleTap, On_TouchUp with it picked
+//   touch NAME        a scene object by its path (or name), on a unit's body: EasyTouch's On_TouchStart, On_SimpleTap, On_TouchUp with it picked
 //   drag FROM TO      NGUI drag and drop of FROM onto TO: OnPress, OnDragStart, OnDrag, OnDrop (on TO), OnDragEnd, OnPress false
 //   swipe FROM TO     a scene object dragged through EasyTouch to TO (a scene object, or a screen point X,Y): the pointer
 //                     (Input.mousePosition) on FROM, On_TouchStart, On_DragStart, the pointer on TO, On_Drag, then after a
@@ -151,7 +151,10 @@ class Taps
                 if (go == null) return false;
                 Log(line);
                 var cam = Camera.main;
-                var gesture = new Gesture { fingerIndex = 0, pickedObject = go, position = cam != null ? (Vector2)cam.WorldToScreenPoint(go.transform.position) : Vector2.zero };
+                // a finger on a unit's body (its capsule's centre), not at its feet, where the unit in front is hit first
+                var capsule = go.GetComponent<CapsuleCollider>();
+                var at = capsule != null ? go.transform.TransformPoint(capsule.center) : go.transform.position;
+                var gesture = new Gesture { fingerIndex = 0, pickedObject = go, position = cam != null ? (Vector2)cam.WorldToScreenPoint(at) : Vector2.zero };
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchStart, gesture);
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_SimpleTap, gesture);
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchUp, gesture);
