@@ -119,9 +119,10 @@ public static class RENRELIAPayment
 	public static void LoadGoogleIabProductInfos(List<string> productIds, RENRELIAGoogleProductInfoCB callback)
 	{
 		List<GoogleProductInfo> infos = new List<GoogleProductInfo>();
+		List<RENRELIAPaymentProductInfo> products = Products();
 		foreach (string productId in productIds)
 		{
-			RENRELIAPaymentProductInfo product = Products().Find(p => p.GetProductID() == productId);
+			RENRELIAPaymentProductInfo product = products.Find(p => p.GetProductID() == productId);
 			if (product != null)
 				infos.Add(new GoogleProductInfo { mProductId = productId, mPrice = string.Format("{0} {1:0.##}", product.GetCurrency(), product.GetPrice()) });
 		}

@@ -119,9 +119,7 @@ namespace Servers.Game
             if (type == 2 || type == 5)
             {
                 JObject row = TableRow(type == 2 ? "GdEquip" : "GdUnit", id.ToString());
-                JArray made = new JArray(Enumerable.Range(0, count).Select(i => type == 2
-                    ? Seq(u, new JObject { ["equipId"] = id, ["unitSeq"] = 0, ["equipLevel"] = 1, ["grade"] = row["equipGrade"], ["equipType"] = row["equipType"], ["equipName"] = row["equipName"] }, "equipSeq")
-                    : Seq(u, new JObject { ["unitId"] = id, ["evolutionId"] = 0, ["unitGrade"] = row["unitGrade"], ["unitLevel"] = 1, ["unitExp"] = 0, ["skill01Lv"] = 1, ["skill02Lv"] = 1, ["skill03Lv"] = 1, ["skill04Lv"] = 1 }, "unitSeq")));
+                JArray made = new JArray(Enumerable.Range(0, count).Select(i => type == 2 ? NewEquip(u, row) : NewUnit(u, row)));
                 foreach (JObject one in made)
                     u.List(type == 2 ? "UdEquip" : "UdUnit").Add(one);
                 answer[type == 2 ? "UdEquip" : "UdUnit"] = made.DeepClone();

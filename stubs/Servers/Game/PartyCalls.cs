@@ -138,17 +138,22 @@ namespace Servers.Game
                 case "Boss/ContentBoss":
                 {
                     // the week's boss, the user's difficulty, and each difficulty's ranking: its players and the user's place (0: not in it)
-                    JObject answer = new JObject { ["UdRaidInfo"] = new JObject { ["id"] = WeekBoss()["id"], ["bossId"] = WeekBoss()["id"], ["currentWeek"] = DateTime.Now.ToString("yyyyMMdd") },
+                    JToken bossId = WeekBoss()["id"];
+                    JObject answer = new JObject { ["UdRaidInfo"] = new JObject { ["id"] = bossId, ["bossId"] = bossId, ["currentWeek"] = DateTime.Now.ToString("yyyyMMdd") },
                         ["UdBoss"] = Boss(u).DeepClone(), ["difficultyType"] = BossDifficulty(u), ["isReward"] = u.Data["rewarded1"] == null ? "Y" : "N" };
                     for (int d = 1; d <= 3; d++)
                     {
-                        answer["totalUserCount" + Difficulty(d)] = BossRanking(d).Count;
-                        answer["userRanking" + Difficulty(d)] = BossRanking(d).IndexOf(u) + 1;
+                        List<User> ranking = BossRanking(d);
+                        answer["totalUserCount" + Difficulty(d)] = ranking.Count;
+                        answer["userRanking" + Difficulty(d)] = ranking.IndexOf(u) + 1;
                     }
                     return answer;
                 }
                 case "Boss/RewardBoss":
-                    return RewardMail(u, 1, BossRanking(BossDifficulty(u)).IndexOf(u) + 1, BossDifficulty(u));
+                {
+                    int difficulty = BossDifficulty(u);
+                    return RewardMail(u, 1, BossRanking(difficulty).IndexOf(u) + 1, difficulty);
+                }
                 case "Boss/ListTop100Boss":
                 {
                     JArray top = new JArray(BossRanking((int)Long(a, "difficultyType")).Take(100).Select(o => { JObject row = (JObject)Boss(o).DeepClone(); row["nickname"] = o.Info["nickname"];

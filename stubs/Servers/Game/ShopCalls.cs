@@ -48,11 +48,12 @@ namespace Servers.Game
                         JObject pick = group.First(r => (roll -= (int)r[units ? "unitProb" : "equipProb"]) < 0);
                         string id = (string)pick[units ? "unitId" : "equipId"];
                         JObject row = (JObject)Rows(units ? "GdUnit" : "GdEquip").First(r => (string)r["id"] == id);
-                        JObject got = units
-                            ? Seq(u, new JObject { ["unitId"] = row["id"], ["evolutionId"] = 0, ["unitGrade"] = row["unitGrade"], ["unitLevel"] = 1, ["unitExp"] = 0,
-                                ["skill01Lv"] = 1, ["skill02Lv"] = 1, ["skill03Lv"] = 1, ["skill04Lv"] = 1 }, "unitSeq")
-                            : Seq(u, new JObject { ["equipId"] = row["id"], ["unitSeq"] = 0, ["equipLevel"] = 1, ["grade"] = row["equipGrade"], ["equipType"] = row["equipType"],
-                                ["equipName"] = row["equipName"], ["valueType"] = row["valueType"], ["itemValue"] = random.Next((int)row["valueMin"], (int)row["valueMax"] + 1) }, "equipSeq");
+                        JObject got = units ? NewUnit(u, row) : NewEquip(u, row);
+                        if (!units)
+                        {
+                            got["valueType"] = row["valueType"];
+                            got["itemValue"] = random.Next((int)row["valueMin"], (int)row["valueMax"] + 1);
+                        }
                         u.List(units ? "UdUnit" : "UdEquip").Add(got);
                         pulled.Add(got);
                     }
@@ -73,6 +74,20 @@ namespace Servers.Game
                 }
             }
             return null;
+        }
+
+        /// <summary>A new unit of a GdUnit row, at level 1, under the user's next seq (not yet kept).</summary>
+        private static JObject NewUnit(User u, JObject row)
+        {
+            return Seq(u, new JObject { ["unitId"] = row["id"], ["evolutionId"] = 0, ["unitGrade"] = row["unitGrade"], ["unitLevel"] = 1, ["unitExp"] = 0,
+                ["skill01Lv"] = 1, ["skill02Lv"] = 1, ["skill03Lv"] = 1, ["skill04Lv"] = 1 }, "unitSeq");
+        }
+
+        /// <summary>A new piece of a GdEquip row, at level 1 and worn by no unit, under the user's next seq (not yet kept).</summary>
+        private static JObject NewEquip(User u, JObject row)
+        {
+            return Seq(u, new JObject { ["equipId"] = row["id"], ["unitSeq"] = 0, ["equipLevel"] = 1, ["grade"] = row["equipGrade"], ["equipType"] = row["equipType"],
+                ["equipName"] = row["equipName"] }, "equipSeq");
         }
     
         /// <summary>Friends: each user keeps "UdFriend" (friends), "FriendReceive" and "FriendSend" (invitations) as UdFriend rows.</summary>
