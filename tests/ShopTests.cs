@@ -107,24 +107,33 @@ public class ShopTests : OnServers
         Assert.Equal((1, 3), (DataManager.instance.GetUdItem(100002).itemCount, DataManager.instance.GetUdItem(100003).itemCount));
     }
 
-    // T28: the mailbox lists the user's mail; one is claimed (its rewards in the popup), then the rest of the tab at
-    // once after the confirmation; the gold, dia and item attached are the user's and the box is empty.
+    // T28: the mailbox lists the user's mail; one of the gold tab is claimed (its rewards in the popup), then the rest
+    // of the tab at once after the confirmation, then the friendship, dia and item tabs' one mail each; the gold, dia
+    // and item attached are the user's and the box is empty.
     [Fact]
     public void Mail_ClaimsOneThenAll()
     {
         EnterTown();
         EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Post);
         Called("Mail/ListMail");
-        Assert.Equal("3/3", Look("Panel_Post/Label_Count"));
+        Tap("Panel_Post/Tabs/Tab3");
+        Assert.Equal("2/5", Look("Panel_Post/Label_Count"));
         Tap("Obj_GoButton");
         Called("Mail/RewardMail");
         Tap("Post_PopUp/Btn_Close");
-        Assert.Equal("2/2", Look("Panel_Post/Label_Count"));
+        Assert.Equal("1/4", Look("Panel_Post/Label_Count"));
         Tap("Panel_Post/Btn_TotalReward");
         PopupOk();
         Called("Mail/TotalRewardMailTab");
         Tap("Post_PopUp/Btn_Close");
         Called("Mail/ListMail");
+        foreach (var tab in new[] { "Tab1", "Tab4", "Tab5" })
+        {
+            Tap("Panel_Post/Tabs/" + tab);
+            Tap("Obj_GoButton");
+            Called("Mail/RewardMail");
+            Tap("Post_PopUp/Btn_Close");
+        }
 
         Assert.Empty(user.List("UdMail"));
         Assert.Equal((2500, 120, 10), ((int)user.Info["userGold"], (int)user.Info["userDiaBonus"], (int)user.Info["friendshipPoint"]));
