@@ -107,7 +107,7 @@ namespace Servers.Game
                     if (intrusion == null || (string)intrusion["isClear"] != "Y" || fought.Length == 0 || Row(u.List("IntrusionRewarded"), "uuid", Arg(a, "uuid")) != null)
                         return Code("1101");
                     u.List("IntrusionRewarded").Add(new JObject { ["uuid"] = intrusion["uuid"] });
-                    u.List("UdMail").Add(new JObject { ["uuid"] = "intrusion-" + intrusion["uuid"] + "-" + u.SNo, ["mailType"] = 2, ["mailSendNickname"] = "GM", ["mailTitle"] = "Intrusion reward",
+                    u.List("UdMail").Add(new JObject { ["uuid"] = "intrusion-" + intrusion["uuid"] + "-" + u.SNo, ["mailType"] = 2, ["mailSendNickname"] = "運営", ["mailTitle"] = "侵入ボスの報酬",
                         ["mailGold"] = TableRow("GdBossDungeonList", (string)intrusion["dungeonId"])?["rewardGold"] ?? 0, ["mailCreateDate"] = Now(), ["mailExpireDate"] = "2099-01-01T00:00:00" });
                     return new JObject { ["UdIntrusionMember"] = new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = u.SNo, ["score"] = fought.Sum(m => (int)m["score"]) },
                         ["rewardMailCount"] = 1 };

@@ -301,7 +301,7 @@ namespace Servers.Game
             if (reward == null || u.Data["rewarded" + dungeonType] != null)
                 return Code("1257");
             u.Data["rewarded" + dungeonType] = true;
-            u.List("UdMail").Add(new JObject { ["uuid"] = "reward" + dungeonType + "-" + u.SNo, ["mailType"] = 2, ["mailSendNickname"] = "GM", ["mailTitle"] = "Ranking reward",
+            u.List("UdMail").Add(new JObject { ["uuid"] = "reward" + dungeonType + "-" + u.SNo, ["mailType"] = 2, ["mailSendNickname"] = "運営", ["mailTitle"] = "ランキング報酬",
                 ["mailGold"] = reward["reward1count"], ["mailCreateDate"] = Now(), ["mailExpireDate"] = "2099-01-01T00:00:00" });
             return new JObject { ["SendMail"] = "Y" };
         }

@@ -34,7 +34,7 @@ namespace Servers.Game
                 long type = (long)day["itemType"];
                 string field = type == 3 ? "mailDiaBonus" : type == 4 ? "mailGold" : type == 7 ? "mailStamina" : type == 8 ? "mailFriendshipPoint" : "mailItem";
                 JObject mail = new JObject { ["uuid"] = "attention-" + today, ["mailType"] = type == 3 ? 3 : type == 4 ? 2 : type == 7 ? 8 : type == 8 ? 1 : 4,
-                    ["mailSendNickname"] = "GM", ["mailTitle"] = "Attendance " + day["id"], ["mailCreateDate"] = Now(), ["mailExpireDate"] = Now(30 * 86400L) };
+                    ["mailSendNickname"] = "運営", ["mailTitle"] = day["id"] + "日目の報酬", ["mailCreateDate"] = Now(), ["mailExpireDate"] = Now(30 * 86400L) };
                 mail[field] = field == "mailItem" ? type + ":" + day["count"] : day["count"];
                 u.List("UdMail").Add(mail);
                 return new JObject { ["isAttention"] = "Y" };
