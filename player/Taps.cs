@@ -5,7 +5,7 @@
 //                     OnPress false, OnClick, delivered through UICamera.Notify as NGUI's camera delivers a tap
 //   touch NAME        a scene object by its path (or name), on a unit's body: EasyTouch's On_TouchStart, On_SimpleTap, On_TouchUp with it picked
 //   drag FROM TO      NGUI drag and drop of FROM onto TO: OnPress, OnDragStart, OnDrag, OnDrop (on TO), OnDragEnd, OnPress false
-//   swipe FROM TO     a scene object dragged through EasyTouch to TO (a scene object, or a screen point X,Y): the pointer
+//   swipe FROM TO     a scene object (a unit by its body) dragged through EasyTouch to TO (a scene object, or a screen point X,Y): the pointer
 //                     (Input.mousePosition) on FROM, On_TouchStart, On_DragStart, the pointer on TO, On_Drag, then after a
 //                     frame (the game's Update sees the pointer on TO) On_DragEnd, On_TouchUp, each with FROM picked
 //   type PATH TEXT    a UIInput's value as the keyboard gives it (onChange), then submitted (onSubmit)
@@ -151,10 +151,7 @@ class Taps
                 if (go == null) return false;
                 Log(line);
                 var cam = Camera.main;
-                // a finger on a unit's body (its capsule's centre), not at its feet, where the unit in front is hit first
-                var capsule = go.GetComponent<CapsuleCollider>();
-                var at = capsule != null ? go.transform.TransformPoint(capsule.center) : go.transform.position;
-                var gesture = new Gesture { fingerIndex = 0, pickedObject = go, position = cam != null ? (Vector2)cam.WorldToScreenPoint(at) : Vector2.zero };
+                var gesture = new Gesture { fingerIndex = 0, pickedObject = go, position = cam != null ? (Vector2)cam.WorldToScreenPoint(Body(go)) : Vector2.zero };
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchStart, gesture);
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_SimpleTap, gesture);
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchUp, gesture);
@@ -187,7 +184,7 @@ class Taps
                 if (from == null || (to == null && point.Length != 2)) return false;
                 Log(line);
                 var cam = Camera.main;
-                var gesture = new Gesture { fingerIndex = 0, pickedObject = from, position = cam.WorldToScreenPoint(from.transform.position) };
+                var gesture = new Gesture { fingerIndex = 0, pickedObject = from, position = cam.WorldToScreenPoint(Body(from)) };
                 Input.SetMousePosition(gesture.position);
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_TouchStart, gesture);
                 EasyTouch.RaiseEvent(EasyTouch.EvtType.On_DragStart, gesture);
@@ -204,6 +201,22 @@ class Taps
     }
 
     static void Log(Line line) { Console.WriteLine("taps: " + line.Text); }
+
+    /// <summary>Where a finger touches a unit: its body (its capsule from the centre up), not its feet, at the first point
+    /// where no unit in front covers it, as the finger goes where the unit shows.</summary>
+    static Vector3 Body(GameObject go)
+    {
+        var capsule = go.GetComponent<CapsuleCollider>();
+        if (capsule == null) return go.transform.position;
+        var cam = Camera.main;
+        for (float up = 0; cam != null && up < capsule.height / 2; up += capsule.height / 8)
+        {
+            var at = go.transform.TransformPoint(capsule.center + Vector3.up * up);
+            RaycastHit hit;
+            if (!Physics.Raycast(cam.ScreenPointToRay(cam.WorldToScreenPoint(at)), out hit, float.PositiveInfinity, 24576) || hit.collider.gameObject == go) return at;
+        }
+        return go.transform.TransformPoint(capsule.center);
+    }
 
     static float Seconds(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
