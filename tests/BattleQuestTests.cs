@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using static BattleModesTests;
@@ -33,6 +34,25 @@ public class BattleQuestTests
             Assert.Equal(52, DataManager.instance.UdStaminaInfo.staminaPoint);     // the rank-up fills it to rank 2's max
             Assert.Equal("Gate Watch", Look("BattleResult/StageName"));
             Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
+        }
+    }
+
+    // T24: the EXP booster used (UseBoosterItem: x2 for an hour) doubles the clear's rank and unit EXP: 20 EXP is rank 3.
+    [Fact]
+    public void Quest_ClearedWhileTheExpBoosterRuns_PaysDoubleExp()
+    {
+        using (var game = SignedIn())
+        {
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            user.List("UdParty").Add(new JObject { ["partyId"] = 1, ["unitSeq01"] = user.List("UdUnit")[0]["unitSeq"] });
+            bool used = false;
+            NetworkManager.UseBoosterItem(user.SNo, 100401, (q, r) => used = true);
+            Until(() => used, "the booster");
+            Start(GameMode.Quest, 100101);
+            End(true);
+            Until(() => game.Calls.Contains("Quest/ClearedQuest") && Shown("BattleResult/Btn_WorldMap") != null, "the clear and the win screen");
+            Assert.Equal((20L, 100L, 100L), ((long)user.Info["userExp"], (long)user.Info["userGold"], (long)user.List("UdUnit")[0]["unitExp"]));
+            Assert.Equal(3, DataManager.instance.UdUserInfo.userRank);
         }
     }
 

@@ -215,20 +215,20 @@ namespace Servers.Game
         }
 
         /// <summary>A clear's rewards from the mode's row (rewardGold, rewardRankExp, rewardUnitExp), given to the user and
-        /// the party's units, in the fields of ClearedQuestResult.</summary>
+        /// the party's units, each times a running booster's rate, in the fields of ClearedQuestResult.</summary>
         private JObject Rewards(User u, JObject row)
         {
-            long gold = row == null ? 0 : (long?)row["rewardGold"] ?? 0;
+            long gold = (row == null ? 0 : (long?)row["rewardGold"] ?? 0) * Boost(u, "gold") / 10000;
             JObject user = u.Info;
             AddGold(user, gold);
             long userExp = (long)user["userExp"];
-            user["userExp"] = userExp + (row == null ? 0 : (long?)row["rewardRankExp"] ?? 0);
+            user["userExp"] = userExp + (row == null ? 0 : (long?)row["rewardRankExp"] ?? 0) * Boost(u, "exp") / 10000;
             int rankUp = Raise(user, "userRank", "userExp", "GdUserRankExp");
             // a rank-up fills the stamina to the new rank's max (the rank-up popup says so; the client takes UdStamina then)
             JObject stamina = (JObject)u.Data["UdStamina"];
             if (rankUp > 0)
                 stamina["staminaPoint"] = Math.Max((long)stamina["staminaPoint"], (long)Rows("GdStaminaMax").First(r => (long)r["id"] == (long)user["userRank"])["staminaMax"]);
-            long unitExp = row == null ? 0 : (long?)row["rewardUnitExp"] ?? 0;
+            long unitExp = (row == null ? 0 : (long?)row["rewardUnitExp"] ?? 0) * Boost(u, "exp") / 10000;
             JArray levelUps = new JArray();
             foreach (JObject unit in u.List("UdUnit"))
             {
@@ -240,6 +240,14 @@ namespace Servers.Game
             return new JObject { ["appendGold"] = gold, ["rewardUserGold"] = gold, ["UdUnit"] = u.List("UdUnit").DeepClone(), ["UnitLevelUp"] = levelUps,
                 ["UserRankUp"] = new JObject { ["userRank"] = user["userRank"], ["userExp"] = user["userExp"], ["userPrevExp"] = userExp, ["rankUp"] = rankUp },
                 ["RandomBox"] = new JObject { ["RandomBoxType"] = 0 }, ["rewardItem"] = new JObject(), ["rewardEquip"] = new JObject(), ["rewardScroll"] = new JObject() };
+        }
+
+        /// <summary>The rate of the user's exp or gold booster (UdBooster, in ten-thousandths: 20000 is the x2 the booster screen
+        /// shows) while it runs, else 10000.</summary>
+        private static long Boost(User u, string kind)
+        {
+            JObject booster = u.Data["UdBooster"] as JObject;
+            return booster != null && (long?)booster[kind + "Booster"] > 0 && (DateTime)booster[kind + "BoosterTime"] > DateTime.Now ? (long)booster[kind + "Booster"] : 10000;
         }
 
         /// <summary>Raises the row's level while its EXP reaches the table's needExpSum for that level (and the table has the next); the levels raised.</summary>
