@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -53,6 +54,22 @@ public class BattleQuestTests
             Until(() => game.Calls.Contains("Quest/ClearedQuest") && Shown("BattleResult/Btn_WorldMap") != null, "the clear and the win screen");
             Assert.Equal((20L, 100L, 100L), ((long)user.Info["userExp"], (long)user.Info["userGold"], (long)user.List("UdUnit")[0]["unitExp"]));
             Assert.Equal(3, DataManager.instance.UdUserInfo.userRank);
+        }
+    }
+
+    // A clear's unit EXP goes to the party the start named (party 1: the first four of the user's six units), not to the others.
+    [Fact]
+    public void Quest_Cleared_GivesUnitExpToThePartysUnitsOnly()
+    {
+        using (var game = SignedIn())
+        {
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            var units = user.List("UdUnit");
+            user.List("UdParty").Add(new JObject(new JProperty("partyId", 1), Enumerable.Range(0, 4).Select(i => new JProperty("unitSeq0" + (i + 1), units[i]["unitSeq"]))));
+            Start(GameMode.Quest, 100101);
+            End(true);
+            Until(() => game.Calls.Contains("Quest/ClearedQuest"), "the clear");
+            Assert.Equal(new[] { 50L, 50L, 50L, 50L, 0L, 0L }, units.Select(unit => (long)unit["unitExp"]));
         }
     }
 
@@ -118,6 +135,8 @@ public class BattleQuestTests
             Tap("Popup/OK");
             Until(() => game.Calls.Contains("Store/BuyItem") && DataManager.instance.UdStaminaInfo.staminaPoint == 130, "the stamina bought");
             Assert.Equal(70, (long)user.Info["userDiaBonus"]);
+            // the purchase's mission lists answered: a call left under way would hold the next test's calls
+            Until(() => game.Calls.Contains("Mission/ListMissionPeriod") && typeof(NetworkManager).GetField("_nowAPICall", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null, "the mission lists");
         }
     }
 }

@@ -30,6 +30,7 @@ namespace Servers.Game
                         return Code("1032");
                     played["uuid"] = start["uuid"];
                     played.Remove("ended");
+                    u.Data["battleUnits"] = PartyUnits(u, Arg(a, "partyId"));
                     return new JObject { ["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = start["uuid"], ["questId"] = quest["id"] }), ["UdEventDungeon"] = played.DeepClone() };
                 }
                 case "EventDungeon/ClearedEventDungeon":
@@ -215,7 +216,7 @@ namespace Servers.Game
         }
 
         /// <summary>A clear's rewards from the mode's row (rewardGold, rewardRankExp, rewardUnitExp), given to the user and
-        /// the party's units, each times a running booster's rate, in the fields of ClearedQuestResult.</summary>
+        /// the party's units (those its start kept), each times a running booster's rate, in the fields of ClearedQuestResult.</summary>
         private JObject Rewards(User u, JObject row)
         {
             long gold = (row == null ? 0 : (long?)row["rewardGold"] ?? 0) * Boost(u, "gold") / 10000;
@@ -230,7 +231,8 @@ namespace Servers.Game
                 stamina["staminaPoint"] = Math.Max((long)stamina["staminaPoint"], (long)Rows("GdStaminaMax").First(r => (long)r["id"] == (long)user["userRank"])["staminaMax"]);
             long unitExp = (row == null ? 0 : (long?)row["rewardUnitExp"] ?? 0) * Boost(u, "exp") / 10000;
             JArray levelUps = new JArray();
-            foreach (JObject unit in u.List("UdUnit"))
+            string[] party = ((string)u.Data["battleUnits"] ?? "").Split(',');
+            foreach (JObject unit in u.List("UdUnit").Where(o => party.Contains((string)o["unitSeq"])))
             {
                 long before = (long?)unit["unitExp"] ?? 0;
                 unit["unitExp"] = before + unitExp;

@@ -1,5 +1,5 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
-// (Quest/*, Formation/*, DailyDungeon/*, EventDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*, Intrusion/ListIntrusion and ContentIntrusion): stamina is taken at a start and a battle uuid handed out (and counted up at every call, as the client counts it); a scenario stage's
+// (Quest/*, Formation/*, DailyDungeon/*, EventDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*, Intrusion/ListIntrusion and ContentIntrusion): stamina is taken at a start, a battle uuid handed out and the party's units kept for the clear's unit EXP (and counted up at every call, as the client counts it); a scenario stage's
 // clear opens the next quest, stage and zone; lost quests bring the intrusion bosses (Data/GdIntrusion.json); a formation upgrade is paid in gold from Data/GdFormationSet.json.
 // The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon those of each
 // difficulty by their boss score there; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
@@ -25,6 +25,7 @@ namespace Servers.Game
                     JObject start = Start(u, (int?)quest["needStamina"] ?? 0);
                     if (start != null)
                         start["UdQuestTemporary"] = new JArray(new JObject { ["uuid"] = start["uuid"], ["questId"] = quest["id"] });
+                    u.Data["battleUnits"] = PartyUnits(u, Arg(a, "partyId"));
                     return start ?? Code("1032");
                 }
                 case "Quest/ClearedQuest":
@@ -133,6 +134,7 @@ namespace Servers.Game
                     if (raid == null)
                         return Code("1001");
                     JObject start = Start(u, (int?)raid["needStamina"] ?? 0);
+                    u.Data["battleUnits"] = Arg(a, "unitSeq");
                     return start == null ? Code("1032") : new JObject { ["UdRaid"] = (u.Data["UdRaid"] = new JObject { ["uuid"] = start["uuid"], ["raidId"] = Long(a, "raidId"), ["raidListId"] = raid["id"], ["startDate"] = Now() }).DeepClone() };
                 }
                 case "Boss/ContentBoss":
@@ -357,6 +359,14 @@ namespace Servers.Game
                 return null;
             stamina["staminaPoint"] = (long)stamina["staminaPoint"] - needStamina;
             return new JObject { ["uuid"] = Guid.NewGuid().ToString("N") };
+        }
+
+        /// <summary>The unit seqs of the user's party partyId (UdParty) as the raid's start names its units ("1,10"): a start keeps
+        /// them as the units its clear gives EXP.</summary>
+        private static string PartyUnits(User u, string partyId)
+        {
+            JObject party = Row(u.List("UdParty"), "partyId", partyId);
+            return party == null ? "" : string.Join(",", party.Properties().Where(p => p.Name.StartsWith("unitSeq")).Select(p => (string)p.Value));
         }
 
         /// <summary>The user's row for a quest or stage (made, not yet cleared, if the user has none).</summary>
