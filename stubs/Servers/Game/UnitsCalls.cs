@@ -117,11 +117,11 @@ namespace Servers.Game
                 }
                 case "Item/UseBoosterItem":
                 {
-                    // one booster item (GdItem type 41 EXP, 42 gold) sets that rate (personalValue02) for personalValue01 seconds; one at a time
+                    // one booster item (GdItem type 41 EXP, 42 gold) sets that rate (personalValue02) for personalValue01 seconds; one at a time, a new one once the last has ended
                     JObject item = Row(u.List("UdItem"), "itemId", Arg(a, "itemId"));
                     JToken kind = Rows("GdItem").FirstOrDefault(r => (string)r["id"] == Arg(a, "itemId"));
                     JObject booster = u.Data["UdBooster"] as JObject ?? new JObject { ["expBooster"] = 0, ["goldBooster"] = 0 };
-                    if ((int?)booster["expBooster"] > 0 || (int?)booster["goldBooster"] > 0)
+                    if (Boost(u, "exp") > 10000 || Boost(u, "gold") > 10000)
                         return Code("1128");
                     if (item == null || kind == null || (long)item["itemCount"] < 1 || ((int)kind["itemType"] != 41 && (int)kind["itemType"] != 42))
                         return Code("1401");
