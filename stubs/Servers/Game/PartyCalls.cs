@@ -78,15 +78,20 @@ namespace Servers.Game
                 }
                 case "Intrusion/ContentIntrusion":
                 {
-                    // the intrusion and its members as the panel shows them (the user, its damage so far and delegate unit)
+                    // the intrusion and its members as the panel shows them (the user and each other user who has fought it,
+                    // with its damage so far and delegate unit)
                     JObject intrusion = Intrusion(u, Arg(a, "uuid"));
                     if (intrusion == null)
                         return Code("1101");
-                    JObject unit = Row(u.List("UdUnit"), "unitSeq", (string)u.Info["userDelegateUnit"]) ?? new JObject();
-                    JObject member = new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = u.SNo, ["nickname"] = u.Info["nickname"], ["userRank"] = u.Info["userRank"],
-                        ["score"] = u.List("UdIntrusionMember").Where(m => (string)m["uuid"] == (string)intrusion["uuid"]).Sum(m => (int)m["score"]),
-                        ["userDelegateUnit"] = u.Info["userDelegateUnit"], ["unitId"] = unit["unitId"], ["unitLevel"] = unit["unitLevel"], ["unitGrade"] = unit["unitGrade"] };
-                    return new JObject { ["UdIntrusion"] = intrusion.DeepClone(), ["UdIntrusionMemberDomain"] = new JArray(member) };
+                    List<User> members;
+                    lock (sync) { members = users.Values.Where(o => o == u || o.List("UdIntrusionMember").Any(m => (string)m["uuid"] == (string)intrusion["uuid"])).ToList(); }
+                    return new JObject { ["UdIntrusion"] = intrusion.DeepClone(), ["UdIntrusionMemberDomain"] = new JArray(members.Select(o =>
+                    {
+                        JObject unit = Row(o.List("UdUnit"), "unitSeq", (string)o.Info["userDelegateUnit"]) ?? new JObject();
+                        return new JObject { ["uuid"] = intrusion["uuid"], ["sNo"] = o.SNo, ["nickname"] = o.Info["nickname"], ["userRank"] = o.Info["userRank"],
+                            ["score"] = o.List("UdIntrusionMember").Where(m => (string)m["uuid"] == (string)intrusion["uuid"]).Sum(m => (int)m["score"]),
+                            ["userDelegateUnit"] = o.Info["userDelegateUnit"], ["unitId"] = unit["unitId"], ["unitLevel"] = unit["unitLevel"], ["unitGrade"] = unit["unitGrade"] };
+                    })) };
                 }
                 case "Formation/UpgradeFormation":
                 {
