@@ -1,7 +1,7 @@
 // Stands in for the game server (see GameServer.cs): the party, formation, world map and battle-start calls
 // (Quest/*, Formation/*, DailyDungeon/*, EventDungeon/*, Raid/*, Boss/*, Dimension/*, Arena/*, Intrusion/ListIntrusion and ContentIntrusion): stamina is taken at a start and a battle uuid handed out (and counted up at every call, as the client counts it); a scenario stage's
 // clear opens the next quest, stage and zone; lost quests bring the intrusion bosses (Data/GdIntrusion.json); a formation upgrade is paid in gold from Data/GdFormationSet.json.
-// The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), the boss dungeon those of each
+// The arena ranks the kept users by their arena score (the user's "arenaScore", 0 at first), and the user with its friends apart, the boss dungeon those of each
 // difficulty by their boss score there; each season reward (Data/GdRankingReward.json by dungeonType and rank) comes by mail, once; an arena
 // match takes an arena point and faces another kept user with an arena party (the user itself when there is none).
 using System;
@@ -227,7 +227,7 @@ namespace Servers.Game
                 {
                     Dictionary<string, JObject> ranking = ArenaRanking();
                     JObject own = ranking.Values.First(r => (string)r["sNo"] == u.SNo);
-                    return new JObject { ["ArenaRankingMap"] = JObject.FromObject(ranking), ["ArenaFriendRankingMap"] = new JObject(), ["ArenaBeforeRankingMap"] = new JObject(),
+                    return new JObject { ["ArenaRankingMap"] = JObject.FromObject(ranking), ["ArenaFriendRankingMap"] = JObject.FromObject(ArenaRanking(u)), ["ArenaBeforeRankingMap"] = new JObject(),
                         ["UdArena"] = Arena(u), ["UdParty"] = u.Data["UdArenaParty"] ?? new JObject { ["partyId"] = 6 },
                         ["userArenaRanking"] = own["rank"], ["userArenaScore"] = own["score"], ["isReward"] = u.Data["rewarded2"] == null ? "Y" : "N" };
                 }
@@ -258,11 +258,12 @@ namespace Servers.Game
             return null;
         }
 
-        /// <summary>The kept users by arena score, best first, keyed by rank.</summary>
-        private Dictionary<string, JObject> ArenaRanking()
+        /// <summary>The kept users (or the user and its friends) by arena score, best first, keyed by rank.</summary>
+        private Dictionary<string, JObject> ArenaRanking(User friendsOf = null)
         {
             List<User> all;
-            lock (sync) { all = users.Values.OrderByDescending(o => (int?)o.Data["arenaScore"] ?? 0).ToList(); }
+            lock (sync) { all = users.Values.Where(o => friendsOf == null || o == friendsOf || Row(friendsOf.List("UdFriend"), "friendSNo", o.SNo) != null)
+                .OrderByDescending(o => (int?)o.Data["arenaScore"] ?? 0).ToList(); }
             return all.Select((o, i) => new JObject { ["Index"] = i, ["sNo"] = o.SNo, ["rank"] = i + 1, ["score"] = (int?)o.Data["arenaScore"] ?? 0,
                 ["nickname"] = o.Info["nickname"], ["delegateUnitId"] = (int?)(Row(o.List("UdUnit"), "unitSeq", (string)o.Info["userDelegateUnit"]) ?? new JObject())["unitId"] ?? 0 })
                 .ToDictionary(r => ((int)r["rank"]).ToString());
