@@ -48,6 +48,7 @@ public class StageDataTests
 
     static EvriViaPlayManager Play() { return EvriViaController.sharedInstance.playManager; }
 
+    // The lines as the screen shows them: in Korean, the language kept until a start (EvriViaMain) sets the user's.
     static bool Says(string text) { return Shown("Scenario/Frame/Script") != null && Look("Scenario/Frame/Script") == text; }
 
     /// <summary>The quest started from the party screen, its battle built.</summary>
@@ -76,11 +77,11 @@ public class StageDataTests
         {
             game.Find(DataManager.instance.UdUserInfo.sNo).Info["statusTutorial"] = DataManager.instance.UdUserInfo.statusTutorial = 13;
             Quest(game, 100101);
-            Until(() => Says("Tap a hero to take control of it."), "the round's line");
+            Until(() => Says("유닛을 탭하면 그 유닛을 조작할 수 있습니다."), "the round's line");
             Tap("Scenario/Next");
             Until(() => EvriViaScenarioUI.current?.currentScript?.type == "focus", "the focus on the hero");
             Touch(Play().myParty.members[0].gameObject);
-            Until(() => Says("A skill is ready when its gauge is full."), "the next line");
+            Until(() => Says("게이지가 가득 차면 스킬을 쓸 수 있습니다."), "the next line");
             Tap("Scenario/Next");
             Until(() => Shown("Scenario/Next") == null, "the lines closed");
         }
@@ -94,13 +95,13 @@ public class StageDataTests
         using (var game = Ready())
         {
             Quest(game, 100102);
-            Until(() => Says("No one passes the gate while I stand."), "the Warden's line");
+            Until(() => Says("내가 서 있는 한, 누구도 이 문을 지나갈 수 없다."), "the Warden's line");
             var warden = Play().otherParty.members.Single(u => u.infoId == 991003);
             Assert.Equal((true, 1, CytaTec.NPCType.Boss), (Play().isBossRound, Play().totalRound, warden.npcType));
             Tap("Scenario/Next");
             Until(() => Play().inBattle, "the fight");
             warden.Damage(Play().myParty.members[0], warden.totalHP * 2);
-            Until(() => Says("The Warden has fallen. The gate is ours!"), "the line at his fall");
+            Until(() => Says("수문장이 쓰러졌다. 성문은 우리 것이다!"), "the line at his fall");
         }
     }
 
@@ -141,7 +142,7 @@ public class StageDataTests
             Start(GameMode.Quest, 100102);
             Until(() => Shown("Popup/OK") != null, "the stamina error");
             Tap("Popup/OK");
-            Until(() => Says("Your stamina is too low for this quest. It comes back as time passes."), "the party screen's line");
+            Until(() => Says("이 퀘스트에 필요한 스태미나가 부족해. 스태미나는 시간이 지나면 회복돼."), "the party screen's line");
         }
     }
 }

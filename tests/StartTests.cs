@@ -254,7 +254,7 @@ public class StartTests : IDisposable
         go.SetActive(true);
         EvriViaScenarioUI scenario = null;
         Until(() => (scenario = EvriViaScenarioUI.current) != null && scenario.isPlaying);
-        Assert.Equal("Long ago, the gate between the worlds was sealed.", scenario.scriptLabel.text);
+        Assert.Equal("遠い昔、世界と世界をつなぐ門は封じられた。", scenario.scriptLabel.text);
         Assert.True(prologue.SM1.activeSelf);
         Tap(scenario, "Next");
         Tap(scenario, "Next");

@@ -39,6 +39,7 @@ public class TutorialTests : IDisposable
         bundles["Scenario/Scenario"] = www.assetBundle;
     }
 
+    // The lines as the screen shows them: in Korean, the language kept until a start (EvriViaMain) sets the user's.
     static bool Says(string path, string text) { return Shown(path) != null && Look(path) == text; }
 
     // Step 15: quest won, the result (after its rank-up popup) plays tutorial_10_battle_10102, whose Next sends the step.
@@ -54,7 +55,7 @@ public class TutorialTests : IDisposable
             End(true);
             Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
             Tap("Popup_RankUPPopup/Btn_OK");
-            Until(() => Says("Scenario/Frame/Script", "Well fought! The next quest waits on the map."), "the result's tutorial");
+            Until(() => Says("Scenario/Frame/Script", "잘 싸웠어! 다음 퀘스트가 월드맵에서 기다리고 있어."), "the result's tutorial");
             Tap("Scenario/Next");
             Until(() => DataManager.instance.UdUserInfo.statusTutorial == 16, "step 16");
             Assert.Equal(16, (int)user.Info["statusTutorial"]);
@@ -73,7 +74,7 @@ public class TutorialTests : IDisposable
             for (int i = 0; i < 2; i++)
             {
                 EvriViaScenarioUI.Show("tutorial_9_partyset_2", null, null);
-                Until(() => Says("Scenario/Frame/Script", "Choose your party before each quest."), "the party scenario");
+                Until(() => Says("Scenario/Frame/Script", "퀘스트 전에 파티를 골라 두자."), "the party scenario");
                 Tap("Scenario/Next");
                 Until(() => Shown("Scenario/Next") == null && DataManager.instance.UdUserInfo.statusTutorial == 15, "the scenario's end");
             }
