@@ -155,7 +155,7 @@ public class UnitsTests : IDisposable
             Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
         ((EvriViaUnitInfo)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.HeroInfo, false)).Set(2);
         Tap("Obj_HeroInfo/Btn_Leader");
-        Assert.Equal(("Vanguard", "Eagle Eye"), (Label("Before/Obj_LeaderSkill/Label_SkillName"), Label("After/Obj_LeaderSkill/Label_SkillName")));
+        Assert.Equal(("선봉", "매의 눈"), (Label("Before/Obj_LeaderSkill/Label_SkillName"), Label("After/Obj_LeaderSkill/Label_SkillName")));
         Tap("Obj_Leader/Btn_Ok");
         Called("User/ModifyUserLeaderUnit");
         Assert.Equal((2L, 2L), ((long)user.Info["userLeaderUnit"], DataManager.instance.UdUserInfo.userLeaderUnit));
