@@ -150,7 +150,7 @@ public class ModesWinTests : OnServers
         var play = Fought("EventDungeon/ClearedEventDungeon");
         Assert.Equal(new[] { 991001, 991002 }, play.otherParty.members.Select(m => DataManager.instance.GetGdNpcOfUnit(m).id));
         Until(() => Shown("Popup_CompleteReward/Label_Message") != null, "the complete popup");
-        Assert.Equal("Festival Raiders" + LocalizationManager.GT_Etc("eventdungeon_complete"), Text("Popup_CompleteReward/Label_Message"));
+        Assert.Equal("祭りを襲う者たち" + LocalizationManager.GT_Etc("eventdungeon_complete"), Text("Popup_CompleteReward/Label_Message"));
         Tap("Popup_CompleteReward/Btn_OK");
         ToWorldMap();
         Tap("Grid_Content/Btn_EventDungeon");

@@ -257,7 +257,7 @@ public class PartyTests : OnServers
         Tap("Scenario/Next");
         Until(() => Shown("Popup_CompleteReward/Label_Message") != null, "the complete popup");
 
-        Assert.Equal("Lantern Night" + LocalizationManager.GT_Etc("eventdungeon_complete"), Text("Popup_CompleteReward/Label_Message"));
+        Assert.Equal("灯籠の夜" + LocalizationManager.GT_Etc("eventdungeon_complete"), Text("Popup_CompleteReward/Label_Message"));
         Assert.Equal(new[] { "EventDungeon/StartEventDungeon", "EventDungeon/ClearedEventDungeon" }, game.Calls.Where(c => c.StartsWith("EventDungeon/") && c != "EventDungeon/ContentEventDungeon"));
         Tap("Popup_CompleteReward/Btn_OK");
         Until(() => Shown("Popup_CompleteReward/Label_Message") == null, "the popup closed");
