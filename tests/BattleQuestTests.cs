@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -136,7 +135,7 @@ public class BattleQuestTests
             Until(() => game.Calls.Contains("Store/BuyItem") && DataManager.instance.UdStaminaInfo.staminaPoint == 130, "the stamina bought");
             Assert.Equal(70, (long)user.Info["userDiaBonus"]);
             // the purchase's mission lists answered: a call left under way would hold the next test's calls
-            Until(() => game.Calls.Contains("Mission/ListMissionPeriod") && typeof(NetworkManager).GetField("_nowAPICall", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null, "the mission lists");
+            Until(() => game.Calls.Contains("Mission/ListMissionPeriod") && UnitsTests.NetworkManagerIdle(), "the mission lists");
         }
     }
 }

@@ -94,7 +94,7 @@ public class UnitsTests : IDisposable
 
     void Called(string api) { Until(() => game.Calls.Contains(api) && NetworkManagerIdle(), api); }
 
-    static bool NetworkManagerIdle()
+    internal static bool NetworkManagerIdle()
     {
         return typeof(NetworkManager).GetField("_nowAPICall", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null;
     }
