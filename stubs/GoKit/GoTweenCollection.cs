@@ -87,8 +87,9 @@ public abstract class AbstractGoTweenCollection : AbstractGoTween
         {
             var tween = item.tween;
             if (tween == null || tween.state == GoTweenState.Destroyed) continue;
+            // at the collection's end every step completes, whatever float rounding leaves of local - start
             if (local >= item.start)
-                tween.goTo(Math.Min(local - item.start, tween.totalDuration));
+                tween.goTo(local >= duration ? tween.totalDuration : Math.Min(local - item.start, tween.totalDuration));
         }
     }
 }
