@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using EVDANO.Renrelia;
+using Servers.Game;
 using Servers.Launching;
 using UnityEngine;
 using Xunit;
@@ -9,7 +10,8 @@ using static BattleModesTests;
 
 /// <summary>
 /// The tutorial after its gacha (the scenarios that move statusTutorial on, step 12 to 19) and the resume after a pause
-/// (NetworkManager's resume-retry and back-to-title popups), through the game's code against the stand-in servers.
+/// (NetworkManager's resume-retry and back-to-title popups), a screen's guide played once, through the game's code against
+/// the stand-in servers.
 /// </summary>
 public class TutorialTests : IDisposable
 {
@@ -80,6 +82,37 @@ public class TutorialTests : IDisposable
             }
             Assert.Equal(15, (int)user.Info["statusTutorial"]);
             Assert.Single(game.Calls.FindAll(c => c == "User/ChangeStatusTutorial"));
+        }
+    }
+
+    /// <summary>The stand-in servers and the player's scenes (Main holding EvriViaMain, whose start hooks the guides to the screens).</summary>
+    sealed class Started : OnServers
+    {
+        public Started() : base("tutorial-guides", "Main", "Loading") { }
+        public GameServer.User User(string nickname) { return SignUpPastTutorial(nickname); }
+        public void Login() { LoginToWorldMap(); }
+    }
+
+    // A screen's guide: the daily screen's first open plays tutorial_31_special2, whose last step saves the SPDungeon flag
+    // on the server; the second open plays none.
+    [Fact]
+    public void DailyScreen_FirstOpenPlaysItsGuide_AndSavesItsFlag_TheSecondPlaysNone()
+    {
+        using (var start = new Started())
+        {
+            var user = start.User("Guide01");
+            start.Login();
+            OnScreen.Tap("Grid_Content/Btn_Special");
+            OnScreen.Until(() => Says("Scenario/Frame/Script", "今日開いているスペシャルダンジョンだよ。タブからダンジョンを選んで挑戦しよう。"), "the daily screen's guide");
+            OnScreen.Tap("Scenario/Next");
+            long flag = 1L << (int)TutorialFlags.SPDungeon;
+            OnScreen.Until(() => ((long)user.Info["statusTutorial2"] & flag) != 0 && DataManager.instance.UdUserInfo.IsCompletedConditionalTutorial(TutorialFlags.SPDungeon), "the flag saved");
+            OnScreen.Tap("SPDungeon/Btn_Close");
+            OnScreen.Until(() => OnScreen.Shown("SPDungeon/Btn_Close") == null, "the daily screen closed");
+            OnScreen.Tap("Grid_Content/Btn_Special");
+            OnScreen.Until(() => OnScreen.Shown("SPDungeon/Btn_Close") != null, "the daily screen again");
+            EngineLoop.Run(30);
+            Assert.Null(OnScreen.Shown("Scenario/Next"));
         }
     }
 
