@@ -42,16 +42,24 @@ public class ModesWinTests : OnServers
         Tap("PartyManager/Btn_Start");
     }
 
-    /// <summary>The win screen's world map button, tapped until it answers (once the screen's animation has ended).</summary>
+    /// <summary>The win screen's world map button, tapped until it answers (once the screen's animation has ended), and the
+    /// map's guide to Town read.</summary>
     static void ToWorldMap()
     {
+        bool guide = false;
         Until(() =>
         {
             var button = Shown("Battle_Win/Btn_WorldMap");
             if (button != null)
                 UICamera.Notify(button, "OnClick", null);
-            return Shown("Grid_Content/Obj_Intrusion") != null;
-        }, "the world map");
+            var next = Shown("Scenario/Next");
+            if (next != null && Shown("Grid_Content/Obj_Intrusion") != null)
+            {
+                UICamera.Notify(next, "OnClick", null);
+                guide = true;
+            }
+            return guide;
+        }, "the world map and its guide");
     }
 
     /// <summary>The battle's own fight, until the mode's end call reaches the server.</summary>

@@ -130,13 +130,17 @@ public abstract class OnServers : IDisposable
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
         OnScreen.Tap("Login/GameStart");
         OnScreen.Tap("Popup/OK");
+        bool guide = false;   // the world map's guide to Town (tutorial_19_gotown2), read on the map while TownEquip is open
         OnScreen.Until(() =>
         {
             var next = OnScreen.Shown("Scenario/Next");
             if (next != null)
+            {
+                guide = OnScreen.Shown("StageIdx_1001") != null;
                 UICamera.Notify(next, "OnClick", null);
-            return OnScreen.Shown("StageIdx_1001") != null;
-        }, "the world map's stages");
+            }
+            return guide;
+        }, "the world map's stages and its guide");
     }
 
     public void Dispose()
