@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using BravelyChronicle;
+using Newtonsoft.Json.Linq;
 using ProtoBuf;
 using Servers.Chat;
 using Servers.Game;
@@ -367,6 +368,33 @@ public class StartRankUpTests
             Assert.Equal(LocalizationManager.GT_Etc("open_content_open_chatting"), Look("Obj_PopupOpenContents/Title"));
             Tap("Obj_PopupOpenContents/Grid/Btn_Ok");
             Assert.Null(Shown("Obj_PopupOpenContents/Title"));
+        }
+    }
+
+    // The daily dungeons' limit raised to rank 11 in the test's copy of the table: a clear from rank 10 into 11, then the
+    // world map's buttons fetch the content toggle list, by which the daily dungeons' unlock popup is queued.
+    [Fact]
+    public void QuestClear_PastARaisedDailyLimit_TheToggleListLetsTheDailyUnlockPopupShow()
+    {
+        using (var game = SignedIn())
+        {
+            var rows = JArray.Parse(File.ReadAllText(Path.Combine(game.DataDir, "GdSpecialDungeonSchedule.json")));
+            rows[0]["limitedRank"] = 11;
+            DataManager.instance.SaveFileGameData(new JObject { ["list"] = rows }.ToString(), "", "GdSpecialDungeonSchedule");
+            DataManager.instance.InitGameData("GdSpecialDungeonSchedule");
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            user.Info["userRank"] = DataManager.instance.UdUserInfo.userRank = 10;
+            user.Info["userExp"] = DataManager.instance.UdUserInfo.userExp = 489;
+            Global.openContents = 0;
+            Start(GameMode.Quest, 100101);
+            End(true);
+            Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
+            Tap("Popup_RankUPPopup/Btn_OK");
+            Until(() => { Tap("BattleResult/Btn_WorldMap"); return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main"; }, "the world");
+            EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Obj_WorldButton);
+            Until(() => DataManager.instance.openContentButton != null, "the content toggle list");
+            Assert.True(GlobalFunc.GetInstance().ShowOpenContent());
+            Assert.Equal(LocalizationManager.GT_Etc("special_dungeon"), Look("Obj_PopupOpenContents/Title"));
         }
     }
 }

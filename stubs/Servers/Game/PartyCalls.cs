@@ -215,7 +215,9 @@ namespace Servers.Game
                         if (Row(u.List("UdEventDungeon"), "scheduleId", (string)schedule["id"]) == null)
                             u.List("UdEventDungeon").Add(new JObject { ["sNo"] = u.SNo, ["scheduleId"] = schedule["id"], ["createDate"] = Now(),
                                 ["dungeonId"] = TableRow("GdStage", (string)schedule["dungeonInfo"])["questId"], ["clearType"] = 0, ["clearCount"] = 0 });
-                    return new JObject();
+                    // the world map's content buttons and the unlock popups (DataManager.CheckOpenContent), all switched on
+                    return new JObject { ["ToggleButtonList"] = new JArray(new[] { "arena", "boss", "dailydungeon", "dimension", "raid" }
+                        .Select((name, i) => new JObject { ["id"] = i + 1, ["contentName"] = name, ["isOpen"] = "Y" })) };
                 case "Arena/ModifyArenaParty":
                 {
                     long[] values = (Arg(a, "party") ?? "").Split('_').Select(v => long.Parse(v)).ToArray();
