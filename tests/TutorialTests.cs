@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using EVDANO.Renrelia;
 using Servers.Game;
@@ -28,6 +29,9 @@ public class TutorialTests : IDisposable
         var type = typeof(EvriViaConfiguration);
         type.GetField("_form", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Activator.CreateInstance(type.GetNestedType("_Form", BindingFlags.NonPublic)));
         type.GetField("_load", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        // the language as a launch has it (Korean), until the next start loads the tables and sets the user's
+        typeof(LocalizationManager).GetField("bLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        LocalizationManager.currentLanguage = "Kr";
     }
 
     /// <summary>The scenarios' bundle as a login's download leaves it (blank: the scenarios are read from Resources).</summary>
@@ -113,6 +117,26 @@ public class TutorialTests : IDisposable
             OnScreen.Until(() => OnScreen.Shown("SPDungeon/Btn_Close") != null, "the daily screen again");
             EngineLoop.Run(30);
             Assert.Null(OnScreen.Shown("Scenario/Next"));
+        }
+    }
+
+    // The crafting screen's rune tapped (after the screen's own guide): its tooltip names it in the user's language and shows
+    // its GdShortCut row's shortcuts (1 the class dungeon, 6 the store).
+    [Fact]
+    public void CraftMaterial_TapShowsItsTooltip_WithItsNameAndShortcuts()
+    {
+        using (var start = new Started())
+        {
+            start.User("Guide02");
+            start.Login();
+            EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Inventory_InvenSide);
+            OnScreen.Tap("Inventory_InvenSide/Btn_Make");
+            OnScreen.Tap("Scenario/Next");
+            OnScreen.Tap("Obj_EquipInfo/Grid_Material/100201");
+            var tooltip = EvriViaUIManager.Inst.GetUI<EvriViaTooltipMaterial>(EvriViaUIManager.Kind.ToolTip_Material);
+            OnScreen.Until(() => tooltip.goButton.Any(b => b.activeSelf), "the shortcuts");
+            Assert.Equal("ルーン", OnScreen.Text("ToolTip_Material/Label_ItemName"));
+            Assert.Equal(new[] { "Btn_ClassDungeon", "Btn_Store" }, tooltip.goButton.Where(b => b.activeSelf).Select(b => b.name));
         }
     }
 
