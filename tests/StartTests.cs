@@ -348,18 +348,24 @@ public class StartRankUpTests
         EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "start-rankup-tests-" + Guid.NewGuid().ToString("N"));
     }
 
+    /// <summary>Quest 1-1 won by the user at the given rank and EXP, up to the result's rank-up popup.</summary>
+    static void QuestClearFrom(GameServer game, int rank, int exp)
+    {
+        var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+        user.Info["userRank"] = DataManager.instance.UdUserInfo.userRank = rank;
+        user.Info["userExp"] = DataManager.instance.UdUserInfo.userExp = exp;
+        Global.openContents = 0;
+        Start(GameMode.Quest, 100101);
+        End(true);
+        Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
+    }
+
     [Fact]
     public void QuestClear_IntoRank5_LevelsUpTheGauge_AndBackInTheWorldTheChatUnlockPopupShows()
     {
         using (var game = SignedIn())
         {
-            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
-            user.Info["userRank"] = DataManager.instance.UdUserInfo.userRank = 4;
-            user.Info["userExp"] = DataManager.instance.UdUserInfo.userExp = 30;
-            Global.openContents = 0;
-            Start(GameMode.Quest, 100101);
-            End(true);
-            Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
+            QuestClearFrom(game, 4, 30);
             Assert.Equal("5", Look("BattleResult/UserInfo/Level"));
             Assert.NotNull(Shown("BattleResult/UserInfo/LevelUp"));
             Tap("Popup_RankUPPopup/Btn_OK");
@@ -382,13 +388,7 @@ public class StartRankUpTests
             rows[0]["limitedRank"] = 11;
             DataManager.instance.SaveFileGameData(new JObject { ["list"] = rows }.ToString(), "", "GdSpecialDungeonSchedule");
             DataManager.instance.InitGameData("GdSpecialDungeonSchedule");
-            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
-            user.Info["userRank"] = DataManager.instance.UdUserInfo.userRank = 10;
-            user.Info["userExp"] = DataManager.instance.UdUserInfo.userExp = 489;
-            Global.openContents = 0;
-            Start(GameMode.Quest, 100101);
-            End(true);
-            Until(() => Shown("Popup_RankUPPopup/Btn_OK") != null, "the rank-up popup");
+            QuestClearFrom(game, 10, 489);
             Tap("Popup_RankUPPopup/Btn_OK");
             Until(() => { Tap("BattleResult/Btn_WorldMap"); return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main"; }, "the world");
             EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Obj_WorldButton);
