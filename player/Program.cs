@@ -347,6 +347,16 @@ static class Program
         });
         foreach (var name in new[] { "GameDataLoadTest", "MapNameTest", "SecureValueTest", "LowFPSTest" })
             EngineLoop.RegisterScene(name, () => Make(name, name));
+        // the UDT echo server at the address UdtClientTest connects to (UdtClientTest2's address form is IMGUI, which the
+        // engine stand-in neither draws nor takes input for, so it is not in the table)
+        EngineLoop.RegisterScene("UdtServerTest", () =>
+        {
+            var server = Make("UdtServerTest", "UdtServerTest");
+            Set(server, "af", UdtUnity.UDTAddressFamily.UDT_AF_INET);
+            Set(server, "domain", "127.0.0.1");
+            Set(server, "port", 9988);
+        });
+        EngineLoop.RegisterScene("UdtClientTest", () => Make("UdtClientTest", "UdtClientTest"));
         EngineLoop.RegisterScene("TestSpwanObj", () =>
         {
             var heal = new GameObject("Heal");

@@ -3,11 +3,13 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using GALDATRA.FX;
+using UdtUnity;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// 005's small components on the engine stand-in: the noise-map preview, the FPS counter, the letterbox and one FX script.
+/// 005's small components on the engine stand-in: the noise-map preview, the FPS counter, the letterbox, one FX script and
+/// the UDT test scenes.
 /// </summary>
 public class RemainingTests : IDisposable
 {
@@ -118,5 +120,35 @@ public class RemainingTests : IDisposable
         float scale = go.transform.localScale.x;
         EngineLoop.Run(4, 0.25f);
         Assert.Equal(scale, go.transform.localScale.x);
+    }
+
+    // The UDT test scenes' components, made as the player's table makes them: the client's greeting goes through the
+    // wrapper and the native stand-in (stubs/udt) to the echo server, and comes back.
+    [Fact]
+    public void UdtScenes_TheServerEchoesTheClientsGreeting()
+    {
+        var log = new StringWriter();
+        TextWriter console = Console.Out, sync = TextWriter.Synchronized(log);
+        Func<string, bool> logged = line => { lock (sync) return log.ToString().Contains(line); };
+        Console.SetOut(sync);
+        try
+        {
+            var server = new GameObject("UdtServerTest").AddComponent<UdtServerTest>();
+            server.af = UDTAddressFamily.UDT_AF_INET;
+            server.domain = "127.0.0.1";
+            server.port = 9988;
+            OnScreen.Until(() => logged("server listen : 0"), "the server's listen");
+            var client = new GameObject("UdtClientTest").AddComponent<UdtClientTest>();
+            OnScreen.Until(() => logged("client read : 젤나가 맙소사 이거싀 UDT란 말잉가"), "the greeting echoed");
+            Assert.True(logged("server read : 256"));
+
+            UnityEngine.Object.Destroy(client.gameObject);
+            UnityEngine.Object.Destroy(server.gameObject);
+            OnScreen.Until(() => logged("server close :"), "the server's end");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
     }
 }
