@@ -26,11 +26,10 @@ namespace CaldaNix.Internal
         {
             long handle = CallbackHandler.AddCallback(callback);
             // Only one sign-in may be in flight. A second call while waiting gets code 7 through
-            // OnLogin, and OnLogin also sets the state to completed. So a rejected call lets the
-            // next call through even though the first request is still running.
+            // its callback, and the waiting state of the first request is left untouched.
             if (loginState == ProcessStatus.STATE_WAIT)
             {
-                this.OnLogin(handle, new OrangeResult(7, null, 0));
+                this.RejectLogin(handle, new OrangeResult(7, null, 0));
                 return;
             }
             // The state is set to waiting before any coroutine starts. It goes back to completed
@@ -66,7 +65,7 @@ namespace CaldaNix.Internal
             long handle = CallbackHandler.AddCallback(callback);
             if (loginState == ProcessStatus.STATE_WAIT)
             {
-                this.OnLogin(handle, new OrangeResult(7, null, 0));
+                this.RejectLogin(handle, new OrangeResult(7, null, 0));
                 return;
             }
             loginState = ProcessStatus.STATE_WAIT;
@@ -76,9 +75,8 @@ namespace CaldaNix.Internal
             String appId = null;
             String appSecret = null;
             String token = null;
-            // A missing token fails with code 3 before any LOGIN_START report. A missing
-            // "gameInfoString" on the standalone portal path is not checked and throws from the
-            // indexer.
+            // A missing token, or a missing "gameInfoString" on the standalone portal path, fails
+            // with code 3 before any LOGIN_START report.
             if (!datas.TryGetValue("accessToken", out token))
             {
                 OnLogin(handle, new OrangeResult(3, null, 0));
@@ -104,8 +102,14 @@ namespace CaldaNix.Internal
                         // with no web auth exchange first.
                         if (OrangeGameInfo.Platform == Platform.Standalone)
                         {
+                            String gameInfoString;
+                            if (!datas.TryGetValue("gameInfoString", out gameInfoString))
+                            {
+                                OnLogin(handle, new OrangeResult(3, null, 0));
+                                return;
+                            }
                             BeginLogin(handle);
-                            OrangeGameInfo.GameInfoString = datas["gameInfoString"];
+                            OrangeGameInfo.GameInfoString = gameInfoString;
                             OrangeObject.GetInstance().StartCoroutine(RequestToastLogin(handle, token));
                             return;
                         }
@@ -404,6 +408,16 @@ namespace CaldaNix.Internal
 
             // The callback is called after all state updates, so it sees the final sign-in state.
             // The handle is removed only when the callback is an OrangeDelegate.
+            OrangeDelegate callback = CallbackHandler.GetCallback(handle) as OrangeDelegate;
+            if (callback != null)
+            {
+                callback(result);
+                CallbackHandler.RemoveCallback(handle);
+            }
+        }
+
+        private void RejectLogin(long handle, OrangeResult result)
+        {
             OrangeDelegate callback = CallbackHandler.GetCallback(handle) as OrangeDelegate;
             if (callback != null)
             {
