@@ -48,8 +48,6 @@ namespace CamMove
             }
 
             var gp = new GoSpline(paths);
-            // Closing the path makes the spline return toward the first point.
-            gp.closePath();
 
             // camSpeed is the flight duration in seconds, not a speed.
             _tween = Go.to(transform, camSpeed, new GoTweenConfig().vector3PathProp("localPosition", gp).setEaseType(GoEaseType.QuartOut));
