@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -45,7 +46,11 @@ public class CameraAnimFileManager : MonoBehaviour
     void Start()
     {
         // Any extra instance removes its own GameObject, so only the shared instance stays active.
-        if ( _sharedInstance != this )
+        if ( _sharedInstance == null )
+        {
+            _sharedInstance = this;
+        }
+        else if ( _sharedInstance != this )
         {
             Destroy( this.gameObject );
         }
@@ -185,36 +190,36 @@ public class CameraAnimFileManager : MonoBehaviour
                                 // RemoveEmptyEntries collapses ",," so later values shift down one
                                 // place. For example "(1,,3)" fills x=1 and y=3.
                                 string[] values = letters.Split( separator, StringSplitOptions.RemoveEmptyEntries );
-                                // Parsing here and formatting in Save both use the current
-                                // culture. The "," separator only round-trips under a culture
-                                // whose decimal separator is not a comma.
-                                if ( values.Length > 0 )  float.TryParse( values[ 0 ].ToString(), out newSnapshot.position.x );
-                                if ( values.Length > 1 )  float.TryParse( values[ 1 ].ToString(), out newSnapshot.position.y );
-                                if ( values.Length > 2 )  float.TryParse( values[ 2 ].ToString(), out newSnapshot.position.z );
+                                // Parsing here and formatting in Save both use the invariant
+                                // culture, so the "," separator round-trips under any
+                                // current culture.
+                                if ( values.Length > 0 )  float.TryParse( values[ 0 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.position.x );
+                                if ( values.Length > 1 )  float.TryParse( values[ 1 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.position.y );
+                                if ( values.Length > 2 )  float.TryParse( values[ 2 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.position.z );
                             }
                             if ( snapshot.ContainsKey( "local_pos" ) && snapshot[ "local_pos" ] != null )
                             {
                                 string letters = snapshot[ "local_pos" ].ToString().Replace( "(", string.Empty ).Replace( ")", string.Empty );
                                 string[] values = letters.Split( separator, StringSplitOptions.RemoveEmptyEntries );
-                                if ( values.Length > 0 )  float.TryParse( values[ 0 ].ToString(), out newSnapshot.localPosition.x );
-                                if ( values.Length > 1 )  float.TryParse( values[ 1 ].ToString(), out newSnapshot.localPosition.y );
-                                if ( values.Length > 2 )  float.TryParse( values[ 2 ].ToString(), out newSnapshot.localPosition.z );
+                                if ( values.Length > 0 )  float.TryParse( values[ 0 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.localPosition.x );
+                                if ( values.Length > 1 )  float.TryParse( values[ 1 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.localPosition.y );
+                                if ( values.Length > 2 )  float.TryParse( values[ 2 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.localPosition.z );
                             }
                             if ( snapshot.ContainsKey( "angle" ) && snapshot[ "angle" ] != null )
                             {
                                 string letters = snapshot[ "angle" ].ToString().Replace( "(", string.Empty ).Replace( ")", string.Empty );
                                 string[] values = letters.Split( separator, StringSplitOptions.RemoveEmptyEntries );
-                                if ( values.Length > 0 )  float.TryParse( values[ 0 ].ToString(), out newSnapshot.angles.x );
-                                if ( values.Length > 1 )  float.TryParse( values[ 1 ].ToString(), out newSnapshot.angles.y );
-                                if ( values.Length > 2 )  float.TryParse( values[ 2 ].ToString(), out newSnapshot.angles.z );
+                                if ( values.Length > 0 )  float.TryParse( values[ 0 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.angles.x );
+                                if ( values.Length > 1 )  float.TryParse( values[ 1 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.angles.y );
+                                if ( values.Length > 2 )  float.TryParse( values[ 2 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.angles.z );
                             }
                             if ( snapshot.ContainsKey( "local_angle" ) && snapshot[ "local_angle" ] != null )
                             {
                                 string letters = snapshot[ "local_angle" ].ToString().Replace( "(", string.Empty ).Replace( ")", string.Empty );
                                 string[] values = letters.Split( separator, StringSplitOptions.RemoveEmptyEntries );
-                                if ( values.Length > 0 )  float.TryParse( values[ 0 ].ToString(), out newSnapshot.localAngles.x );
-                                if ( values.Length > 1 )  float.TryParse( values[ 1 ].ToString(), out newSnapshot.localAngles.y );
-                                if ( values.Length > 2 )  float.TryParse( values[ 2 ].ToString(), out newSnapshot.localAngles.z );
+                                if ( values.Length > 0 )  float.TryParse( values[ 0 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.localAngles.x );
+                                if ( values.Length > 1 )  float.TryParse( values[ 1 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.localAngles.y );
+                                if ( values.Length > 2 )  float.TryParse( values[ 2 ].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out newSnapshot.localAngles.z );
                             }
                         }
 
@@ -345,10 +350,10 @@ public class CameraAnimFileManager : MonoBehaviour
                     data[ "id" ] = snapshot.id;
                     data[ "name" ] = snapshot.name;
                     // This writes the same "(x,y,z)" text layout that _ParseSnapshots reads back.
-                    data[ "pos" ] = string.Format( "({0},{1},{2})", snapshot.position.x, snapshot.position.y, snapshot.position.z );
-                    data[ "local_pos" ] = string.Format( "({0},{1},{2})", snapshot.localPosition.x, snapshot.localPosition.y, snapshot.localPosition.z );
-                    data[ "angle" ] = string.Format( "({0},{1},{2})", snapshot.angles.x, snapshot.angles.y, snapshot.angles.z );
-                    data[ "local_angle" ] = string.Format( "({0},{1},{2})", snapshot.localAngles.x, snapshot.localAngles.y, snapshot.localAngles.z );
+                    data[ "pos" ] = string.Format( CultureInfo.InvariantCulture, "({0},{1},{2})", snapshot.position.x, snapshot.position.y, snapshot.position.z );
+                    data[ "local_pos" ] = string.Format( CultureInfo.InvariantCulture, "({0},{1},{2})", snapshot.localPosition.x, snapshot.localPosition.y, snapshot.localPosition.z );
+                    data[ "angle" ] = string.Format( CultureInfo.InvariantCulture, "({0},{1},{2})", snapshot.angles.x, snapshot.angles.y, snapshot.angles.z );
+                    data[ "local_angle" ] = string.Format( CultureInfo.InvariantCulture, "({0},{1},{2})", snapshot.localAngles.x, snapshot.localAngles.y, snapshot.localAngles.z );
                     data[ "fov" ] = snapshot.FOV;
                 }
                 snapshotList.Add( data );
@@ -389,7 +394,7 @@ public class CameraAnimFileManager : MonoBehaviour
                 string json = JsonConvert.SerializeObject( fileObj, Formatting.Indented );
                 // This path is relative to the process working directory, not to the Resources
                 // folder.
-                string filePath = string.Format( "CameraAnims/{0}.txt", file.fileName );
+                string filePath = file.fileName.StartsWith( "CameraAnims/" ) ? file.fileName : string.Format( "CameraAnims/{0}.txt", file.fileName );
 
                 if ( file.directory == CameraAnimFile.Directory.Resources )
                 {
