@@ -175,7 +175,7 @@ public class CameraAnimSnapshot
                 // space and follows the parent's rotation and scale. For example, a parent scaled
                 // by 2 doubles it.
                 trans.position = parent.TransformPoint(localPosition + offset);
-                trans.rotation = parent.rotation * Quaternion.Euler(angles);
+                trans.rotation = parent.rotation * Quaternion.Euler(localAngles);
             }
             else
             {
