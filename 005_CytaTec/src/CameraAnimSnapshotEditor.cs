@@ -156,7 +156,7 @@ public class CameraAnimSnapshotEditor:MonoBehaviour
 			}
 			else
 			{
-				snapshot = new CameraAnimSnapshot(_nextSnapshotId++);
+				snapshot = new CameraAnimSnapshot(_nextSnapshotId++, name);
 			}
 		}
 		else
