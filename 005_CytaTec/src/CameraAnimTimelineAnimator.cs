@@ -203,11 +203,12 @@ public class CameraAnimTimelineAnimator : MonoBehaviour
                 _timeline = new CameraAnimTimeline(newTimeline.id, newTimeline.name);
 
                 // Node order, graph type and duration are copied. The snapshot objects are shared
-                // with the source timeline, not duplicated.
+                // with the source timeline, not duplicated, except that first-state snapshots use
+                // this animation's own first-state snapshot.
                 for (int i = 0, iend = newTimeline.nodeCount; i < iend; ++i)
                 {
                     CameraAnimTimeline.Node node = newTimeline.GetNode(i);
-                    CameraAnimTimeline.Node newNode = _timeline.AddNode(node.snapshot);
+                    CameraAnimTimeline.Node newNode = _timeline.AddNode(node.snapshot.id == CameraAnimSnapshot.kSnapshotIDFirst ? _firstStateSnapshot : node.snapshot);
                     newNode.graphType = node.graphType;
                     newNode.duration = node.duration;
                 }
@@ -305,8 +306,8 @@ public class CameraAnimTimelineAnimator : MonoBehaviour
                 if (snapshot.id == -1)
                 {
                     // An id of -1 equals kSnapshotIDFirst and stands for the camera's pose when
-                    // play began. The captured pose is written into that shared snapshot object
-                    // itself.
+                    // play began. Such nodes already hold this animation's own first-state
+                    // snapshot.
                     snapshot.CopyFrom(_firstStateSnapshot);                   
                 }
                 
@@ -399,7 +400,7 @@ public class CameraAnimTimelineAnimator : MonoBehaviour
                 _animatedSnapshot.localAngles = Quaternion.Slerp(Quaternion.Euler(beginTrans.localAngles), Quaternion.Euler(endTrans.localAngles), animatedTime).eulerAngles;
                 _animatedSnapshot.FOV = Mathf.Lerp(beginTrans.FOV, endTrans.FOV, animatedTime);
 
-                _animatedSnapshot.Apply(_target, properties.parent, properties.offset);
+                _animatedSnapshot.Apply(_target, properties.parent, Vector3.zero);
 
 
                 //  [Note] Accumulate time elapsed.
@@ -417,13 +418,13 @@ public class CameraAnimTimelineAnimator : MonoBehaviour
                 // the animation.
                 CameraAnimSnapshot curSnapshot = _timeline.GetNode(_timeline.nodeCount - 1).snapshot;
 
-                _animatedSnapshot.position = curSnapshot.position;
-                _animatedSnapshot.localPosition = curSnapshot.localPosition;
+                _animatedSnapshot.position = curSnapshot.position + properties.offset;
+                _animatedSnapshot.localPosition = curSnapshot.localPosition + properties.offset;
                 _animatedSnapshot.angles = curSnapshot.angles;
                 _animatedSnapshot.localAngles = curSnapshot.localAngles;
                 _animatedSnapshot.FOV = curSnapshot.FOV;
 
-                _animatedSnapshot.Apply(_target, properties.parent, properties.offset);
+                _animatedSnapshot.Apply(_target, properties.parent, Vector3.zero);
             }
         }
 
@@ -542,7 +543,11 @@ public class CameraAnimTimelineAnimator : MonoBehaviour
     /// </summary>
     public void Start()
     {
-        if (_sharedInstance != this)
+        if (_sharedInstance == null)
+        {
+            _sharedInstance = this;
+        }
+        else if (_sharedInstance != this)
         {
             // Only the component is removed from a second animator; its GameObject stays.
             Destroy(this);
