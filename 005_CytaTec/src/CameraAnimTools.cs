@@ -28,8 +28,9 @@ public class CameraAnimTools : EvriViaUI
 	private bool				_moveTop				= false;
 	private bool				_moveBottom				= false;
 	private bool				_moveFrontOrBack		= false;
-	private int					_rotationXYTouchId		= 0;
-	private int					_rotationZTouchId		= 0;
+	private const int			kNoTouch				= int.MinValue;
+	private int					_rotationXYTouchId		= kNoTouch;
+	private int					_rotationZTouchId		= kNoTouch;
 	
 	private Vector3				_prevRotationXYTouchPos	= Vector3.zero;
 	private Vector3				_rotationZCenterPos		= Vector3.zero;
@@ -59,9 +60,9 @@ public class CameraAnimTools : EvriViaUI
 												}	}
 	public	bool				isMoving		{	get { return this._moveLeft || this._moveRight || this._moveTop || this._moveBottom || this._moveFrontOrBack; }	}
 	/// <summary>
-	/// A touch id of 0 means no touch is held.
+	/// A touch id of kNoTouch means no touch is held.
 	/// </summary>
-	public	bool				isRotating		{	get { return this._rotationXYTouchId != 0 || this._rotationZTouchId != 0; }	}
+	public	bool				isRotating		{	get { return this._rotationXYTouchId != kNoTouch || this._rotationZTouchId != kNoTouch; }	}
 	
 	public override EvriViaUI.Layer layer { get { return EvriViaUI.Layer.Common; } }
 	
@@ -218,7 +219,7 @@ public class CameraAnimTools : EvriViaUI
 	
 	private	void	_RotateCamera()
 	{
-		if ( this._rotationXYTouchId != 0 )
+		if ( this._rotationXYTouchId != kNoTouch )
 		{
 			var det = UICamera.GetTouch(this._rotationXYTouchId, false);
 			var pos = (Vector3) det.pos;
@@ -234,7 +235,7 @@ public class CameraAnimTools : EvriViaUI
 			this._prevRotationXYTouchPos = pos;
 		}
 		
-		if ( this._rotationZTouchId != 0 )
+		if ( this._rotationZTouchId != kNoTouch )
 		{
 			var det = UICamera.GetTouch(this._rotationZTouchId, false);
 			var pos = (Vector3) det.pos;
@@ -331,7 +332,7 @@ public class CameraAnimTools : EvriViaUI
 	
 	public	void	ReleasedRotateCameraXYArea()
 	{
-		this._rotationXYTouchId = 0;
+		this._rotationXYTouchId = kNoTouch;
 	}
 	
 	public	void	PressedRotateCameraZArea()
@@ -344,7 +345,7 @@ public class CameraAnimTools : EvriViaUI
 	
 	public	void	ReleasedRotateCameraZArea()
 	{
-		this._rotationZTouchId = 0;
+		this._rotationZTouchId = kNoTouch;
 	}
 	
 	public	void	ChangeFOV()
@@ -355,8 +356,8 @@ public class CameraAnimTools : EvriViaUI
 	
 	public	void	RevertToFirstCameraState()
 	{
-		// Requires snapshotEditor to be set.
-		this.snapshotEditor.SetToSnapshot(this.snapshotEditor.firstCameraStateSnapshot);
+		// Does nothing when snapshotEditor is not set.
+		if ( this.snapshotEditor != null ) { this.snapshotEditor.SetToSnapshot(this.snapshotEditor.firstCameraStateSnapshot); }
 	}
 	
 	public	void	Focus()
