@@ -61,9 +61,9 @@ namespace CytaTec {
 			get { return _buffs; }
 			set {
 				if (value == null) throw new System.NullReferenceException("given value is null.");
-				// The value given here is written into the inputs, replacing them, while the buffs
-				// buffer stays the same, so the getter never returns what was set.
-				_inputs.CopyFrom(value);
+				// The value given here is copied into the buffs buffer, while the inputs stay the
+				// same, so the getter returns what was set.
+				_buffs.CopyFrom(value);
 				Calculate();
 			}
 		}
