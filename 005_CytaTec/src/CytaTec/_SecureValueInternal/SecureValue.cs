@@ -184,8 +184,8 @@ namespace CytaTec
         {
             get 
             {
-                int i = (_seed & 0x4C) >> 4;
-                int m = i << 7;
+                int i = (_seed & 0x4C) >> 6;
+                int m = i << 1;
                 _intBuffer[m] ^= _seed;
                 _intBuffer[m + 1] ^= _seed;
                 long retValue = _longBuffer[i];
@@ -200,8 +200,8 @@ namespace CytaTec
                 long d;
                 int m, i;
                 _longBuffer.value2 = _longBuffer.value1 = d = value;
-                i = (_seed & 0x4C) >> 4;
-                m = i << 7;
+                i = (_seed & 0x4C) >> 6;
+                m = i << 1;
                 _intBuffer[m] ^= _seed;
                 _intBuffer[m + 1] ^= _seed;
             }
