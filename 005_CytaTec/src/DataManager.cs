@@ -448,7 +448,7 @@ public class DataManager : MonoBehaviour {
 	private void _LoadGameData<T>(string tableName, GdDataCollection<T> dict) where T : struct, GdBase {
 		string json = LoadFileGameData("GameData/", tableName, "bin");
 		var container = JsonConvert.DeserializeObject<NetworkManager.ListGameDataResult<T>>(json, _jsonSerializerSettings);
-		dict.Set(container.list);
+		dict.Set(container != null ? container.list : null);
 	}
 	
 	/// <summary>
