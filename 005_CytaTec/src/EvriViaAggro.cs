@@ -240,7 +240,7 @@ public class EvriViaAggro
                     // With an empty table, the closest unit is seeded in. By the first-entry rule
                     // in _CheckUnitInAggroList, it becomes the target at 200.
                     EvriViaUnit ru = unit.GetCloseTarget();
-                    _SetAggro(ru, 0);
+                    _CheckUnitInAggroList(ru);
                 }
 
                 if (_aggroList.Count == 1)
