@@ -205,7 +205,9 @@ public class EvriViaAggroUnit
         foreach (KeyValuePair<int, int> item in _aggroList)
         {
             // A null include list means every entry is a candidate; an empty array excludes them
-            // all. The exclude list is not consulted.
+            // all. Entries in the exclude list are skipped.
+            if (excludeId != null && excludeId.Contains(item.Key)) continue;
+
             if (includeId != null)
             {
                 bool hasId = false;
