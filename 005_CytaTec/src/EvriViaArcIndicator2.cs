@@ -184,7 +184,10 @@ public class EvriViaArcIndicator2 : EvriViaAreaIndicator {
             uvs[i] = new Vector2((vertices[i].x + radius) / radius * 0.5f, (vertices[i].z + radius) / radius * 0.5f);
         }
 
-        // The previous _meshArc is not destroyed before it is replaced on each Set.
+        // The previous _meshArc is destroyed before it is replaced on each Set.
+        if (_meshArc != null) {
+            DestroyImmediate(_meshArc);
+        }
         _meshArc = new Mesh();
         _meshArc.name = "arc_indicator_2_arc";
         _meshArc.vertices = vertices;
@@ -247,6 +250,9 @@ public class EvriViaArcIndicator2 : EvriViaAreaIndicator {
             triangles[i + 2] = triangles[i + 1] + 1;
         }
 
+        if (_meshSide != null) {
+            DestroyImmediate(_meshSide);
+        }
         _meshSide = new Mesh();
         _meshSide.name = "arc_indicator_2_side";
         _meshSide.vertices = vertices;
