@@ -65,7 +65,7 @@ public class EvriViaBattleFriendList : EvriViaUI {
 			questInfo.gameObject.SetActive(false);
 	    // Assumes the stage has at least one quest; an empty array throws here, after the quest
 	    // panel was already hidden.
-	    _SetQuestData(_gdQuests[0].stageId);
+	    _SetQuestData(_gdQuests[0].id);
 
 		if (scrollView != null)
 			scrollView.gameObject.SetActive(DataManager.instance.UdUserInfo.statusTutorial >= 16);
@@ -108,6 +108,7 @@ public class EvriViaBattleFriendList : EvriViaUI {
 				NGUITools.Destroy(item.Value.gameObject);
 			}
 		}
+		_forExperienceFriend = null;
 
 		if (cell != null)
 		{
@@ -126,8 +127,8 @@ public class EvriViaBattleFriendList : EvriViaUI {
 				// on Add.
 				_cells.Add(tempCell.sNo, tempCell);
 
-				// Only the first cell with friendType 1 is remembered, and it is kept across
-				// refreshes even after its object is destroyed.
+				// Only the first cell with friendType 1 is remembered, and it is cleared
+				// whenever the list is rebuilt.
 				if (_forExperienceFriend == null)
 				{
 					if (item.Value.friendType == 1)
