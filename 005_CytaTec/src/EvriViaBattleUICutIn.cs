@@ -73,14 +73,14 @@ public class EvriViaBattleUICutIn : MonoBehaviour
         if (animator != null)
         {
             // The clip is played as lasting 1.5 s: a shorter time speeds it up, e.g. 0.75 s gives
-            // speed 2; anything longer stays at 1.5. A time of 0 gives an infinite speed.
+            // speed 2; anything longer plays at normal speed. A time of 0 gives an infinite speed.
             if (time < 1.5f)
             {
                 animator.speed = 1.5f / (float)time;
             }
             else
             {
-                animator.speed = 1.5f;
+                animator.speed = 1f;
             }
         }        
     }
