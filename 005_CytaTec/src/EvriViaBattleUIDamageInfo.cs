@@ -184,18 +184,18 @@ public class EvriViaBattleUIDamageInfo : EvriViaUI
 
 		for(int i = 0; i < npcParty.Length; i++)
 		{
-			// Empty NPC entries (id 0) are skipped, yet slots stay indexed by i, so a skipped
-			// index leaves that slot untouched.
+			// Empty NPC entries (id 0) are skipped and spawn no unit; slots and units are indexed
+			// by the count of shown enemies.
 			if(npcParty[i].id == 0)
 				continue;
 
 			EvriViaBattleUIDamageInfoHeroSlot slot = null;
-			var unit = otherParty.members[i];
+			var unit = otherParty.members[numEnemy];
 			var unitData = EvriViaStatisticsManager.GetUnitData(unit.id);
 
-			if(_enemySlots.Count > i)
+			if(_enemySlots.Count > numEnemy)
 			{
-				slot = _enemySlots[i];
+				slot = _enemySlots[numEnemy];
 			}
 			else
 			{
@@ -278,19 +278,20 @@ public class EvriViaBattleUIDamageInfo : EvriViaUI
 		var playManager = EvriViaController.sharedInstance.playManager;
 		var otherParty = playManager.otherParty;
 		var numEnemy = playManager.enemyCount;
+		int numSlot = 0;
 
 		for(int i = 0; i < numEnemy; i++)
 		{
 			var gdNpc = DataManager.instance.GetGdNpcOfUnit(otherParty.members[i]);
 
-			// Entries with no NPC data get no slot; the returned count is still numEnemy.
+			// Entries with no NPC data get no slot; the returned count is the number of slots shown.
 			if(gdNpc.id != 0)
 			{
 				EvriViaBattleUIDamageInfoHeroSlot slot = null;
 				var unitData = EvriViaStatisticsManager.GetUnitData(otherParty.members[i].id);
-				if(_enemySlots.Count > i)
+				if(_enemySlots.Count > numSlot)
 				{
-					slot = _enemySlots[i];
+					slot = _enemySlots[numSlot];
 				}
 				else
 				{
@@ -309,10 +310,11 @@ public class EvriViaBattleUIDamageInfo : EvriViaUI
 				slot.damage = (float)unitData.damageDealt;
 				slot.order = i;
 				slot.Set(gdNpc, otherParty.members[i].level);
+				++numSlot;
 			}
 		}
 
-		return numEnemy;
+		return numSlot;
 	}
 
 	private void _ShowTweens()
