@@ -391,7 +391,7 @@ public class EvriViaBattleUIManager : EvriViaUI
 		this._init = true;
 		// Arena forces auto skill and auto attack on and locks both toggles. Hold-move is cleared
 		// to match.
-		this.isArena = (this.gameController.gameMode == GameMode.Arena);
+		this.isArena = (((this.gameController != null) ? this.gameController.gameMode : Global.gameMode) == GameMode.Arena);
 		if (this.isArena)
 		{
 			if (this.speed2xToggle != null)
@@ -593,7 +593,7 @@ public class EvriViaBattleUIManager : EvriViaUI
 				evriViaBattleUIUnitSlot.transform.localRotation = Quaternion.identity;
 				evriViaBattleUIUnitSlot.transform.localScale = Vector3.one;
 			}
-			else if (k < this._unitSlots.Count)
+			else if (k < this._unitSlots.Count && this._MoveFreeUnitSlot(k, list.Count, dictionary))
 			{
 				evriViaBattleUIUnitSlot = this._unitSlots[k];
 				evriViaBattleUIUnitSlot.transform.parent = this.unitSlotPos[k].transform;
@@ -604,7 +604,7 @@ public class EvriViaBattleUIManager : EvriViaUI
 			else
 			{
 				evriViaBattleUIUnitSlot = NGUITools.AddChild(this.unitSlotPos[k], original.gameObject).GetComponent<EvriViaBattleUIUnitSlot>();
-				this._unitSlots.Add(evriViaBattleUIUnitSlot);
+				this._unitSlots.Insert(k, evriViaBattleUIUnitSlot);
 			}
 			if (k < list.Count)
 			{
@@ -617,6 +617,21 @@ public class EvriViaBattleUIManager : EvriViaUI
 			}
 			k++;
 		}
+	}
+
+	private bool _MoveFreeUnitSlot(int k, int listCount, Dictionary<EvriViaUnit, EvriViaBattleUIUnitSlot> reserved)
+	{
+		for (int j = k; j < this._unitSlots.Count; j++)
+		{
+			EvriViaBattleUIUnitSlot slot = this._unitSlots[j];
+			if (k >= listCount || !reserved.ContainsValue(slot))
+			{
+				this._unitSlots.RemoveAt(j);
+				this._unitSlots.Insert(k, slot);
+				return true;
+			}
+		}
+		return false;
 	}
 
 	public void InitUnitStateHUD()
@@ -1360,7 +1375,10 @@ public class EvriViaBattleUIManager : EvriViaUI
 		Global.speed2x = ((this.speed2xToggle != null) ? this.speed2xToggle.value : false);
 		EvriViaUserSettings.speed2x = Global.speed2x;
 		// The faster setting gives a 1.5 time scale, not 2.
-		this.gamePlayManager.preferredTimeScale = ((!this.speed2xToggle.value) ? 1f : 1.5f);
+		if (this.gamePlayManager != null)
+		{
+			this.gamePlayManager.preferredTimeScale = ((!this.speed2xToggle.value) ? 1f : 1.5f);
+		}
 	}
 
 	public void ToggleCallFreind()
