@@ -44,6 +44,8 @@ public class EvriViaBattleUIResultHeroEXPIcon : MonoBehaviour
     }
     if (this._expBarTween == null)
       return;
+    if (this._expBarTween.state == GoTweenState.Running)
+      this.OnComplete(this._expBarTween);
     Go.removeTween(this._expBarTween);
     this._expBarTween = (AbstractGoTween) null;
   }
@@ -97,6 +99,8 @@ public class EvriViaBattleUIResultHeroEXPIcon : MonoBehaviour
     this.spriteElement.spriteName = string.Format("Ui_Nb_Elemental_{0:00}", (object) udUnit.elementType);
     if (this._expBarTween != null)
     {
+      if (this._expBarTween.state == GoTweenState.Running)
+        this.OnComplete(this._expBarTween);
       Go.removeTween(this._expBarTween);
       this._expBarTween = (AbstractGoTween) null;
     }
