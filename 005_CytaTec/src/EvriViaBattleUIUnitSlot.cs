@@ -42,6 +42,12 @@ public class EvriViaBattleUIUnitSlot : MonoBehaviour
         if (unit != null)
         {
             unit.SetSlot(null);
+            unit.onStartCC -= this._OnStartCC;
+            unit.onEndCC -= this._OnEndCC;
+            unit.onStartSkill -= this._OnStartSkill;
+            unit.onEndSkill -= this._OnEndSkill;
+            unit.onRevive -= this._OnRevive;
+            unit.onDie -= this._OnDie;
         }
 
         this.unit = newUnit;
