@@ -193,8 +193,8 @@ public class EvriViaBossDungeon_BossList : EvriViaUI
                 _dateOpenTime = date;
             else
             {
-                // _dateOpenTime keeps the latest start time seen among the windows checked.
-                if (_dateOpenTime < date)
+                // _dateOpenTime keeps the next upcoming start time seen, or the earliest one when all have passed today.
+                if ((date > dateNow) != (_dateOpenTime > dateNow) ? date > dateNow : date < _dateOpenTime)
                     _dateOpenTime = date;
             }
 
