@@ -120,9 +120,9 @@ public class EvriViaBossKhan : MonoBehaviour
 
         EvriViaController.sharedInstance.triggerManager.AddSkillTrigger(999999, 1, khan.id);
 
-        // Only the left arm gets a break handler; the right arm's death triggers no animation or
-        // regrowth.
+        // Each arm gets a break handler that plays its break animation and schedules regrowth.
         leftArm.onDie += _LeftArmBroken;
+        rightArm.onDie += _RigthArmBroken;
     }
 
     public void PositionReset()
