@@ -584,7 +584,7 @@ public class EvriViaBuff
 				                       true);
 
 				// An effect on this bone is rotated so it lines up with the bone's axes.
-				if (effectDummy.Equals("Bip001"))
+				if ("Bip001".Equals(effectDummy))
 				{
 					effect.transform.localEulerAngles = new Vector3(0.0f, 90.0f, 90.0f);
 				}
