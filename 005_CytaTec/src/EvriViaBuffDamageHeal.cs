@@ -562,12 +562,13 @@ public abstract class EvriViaBuffRepeatable : EvriViaBuffComponent
 	public override bool Update(float deltaTime)
 	{
 		// Performs periodically.
-		while (_currentIteration - 1 < Mathf.FloorToInt(currentTime / _tickTime))
+		while ((_iterationCount <= 0 || _currentIteration < _iterationCount)
+		       && _currentIteration - 1 < Mathf.FloorToInt(currentTime / _tickTime))
 		{
 			Tick(++_currentIteration);
 		}
-		// Never ends the buff itself; the tick count does not stop ticking, only the buff's
-		// duration or another component does.
+		// Never ends the buff itself; ticking stops once the tick count is reached, and the buff
+		// ends by its duration or another component.
 		return true;
 	}
 
