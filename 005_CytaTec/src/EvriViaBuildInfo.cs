@@ -223,7 +223,7 @@ public class EvriViaBuildInfo : EvriViaUI
 
 		tm = go.transform.FindChild("Label_Status02/Label_Percent");
 		label = tm.GetComponent<UILabel>();
-		label.text = resource.ToString("N0");
+		label.text = string.Format("{0} / {1}", gainCount.ToString("N0"), resource.ToString("N0"));
 	}
 	#endregion
 
