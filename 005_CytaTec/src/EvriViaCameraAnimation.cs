@@ -65,14 +65,14 @@ public class EvriViaCameraAnimation {
         if (_isRun)
         {
             _time += dt;
-            // A zero duration gives infinity (or NaN when dt is also 0); infinity ends the run on
+            // A zero duration counts as complete, which ends the run on
             // the first step.
-            _progress = _time / _duration;
+            _progress = _duration > 0f ? Mathf.Min(_time / _duration, 1f) : 1f;
 
             if (_progress >= 1f)
             {
-                // Stops at the end so later calls return 0, while GetProgress keeps the last,
-                // possibly overshot, value.
+                // Stops at the end so later calls return 0, while GetProgress keeps the last
+                // value, clamped to 1.
                 _isRun = false;
                 return 1f;
             }
