@@ -93,6 +93,12 @@ public class EvriViaChatClientUDT
 			}
 
 			_workerThread = null;
+			isConnecting = false;
+
+			if (handler != null)
+			{
+				Loom.QueueOnMainThread(()=>{ handler(false); });
+			}
 		}
 	}
 
@@ -178,9 +184,17 @@ public class EvriViaChatClientUDT
 			return;
 		}
 
+		Thread worker;
 		lock(_lock)
 		{
+			worker = _workerThread;
 			_workerThread = null;
+			connected = false;
+		}
+
+		if (worker != null && worker != Thread.CurrentThread)
+		{
+			worker.Join();
 		}
 
 		if (broken == false)
@@ -219,7 +233,7 @@ public class EvriViaChatClientUDT
 				int byteLength = 0;
 				int packetLength = GetBase128VariantLength(_waitingReceived, out byteLength);
 
-				if (packetLength > 0)
+				if (packetLength > 0 || (byteLength > 0 && (_waitingReceived[byteLength - 1] & 0x80) == 0))
 				{
 					if (_waitingReceived.Count >= (packetLength + byteLength))
 					{
@@ -338,11 +352,19 @@ public class EvriViaChatClientUDT
 
 	private void _Send()
 	{
-		int loop = Math.Min(_waitingSends.Count, 3);
+		int loop;
+		lock(_lock)
+		{
+			loop = Math.Min(_waitingSends.Count, 3);
+		}
 
 		for (int i=0; i<loop; ++i)
 		{
-			_PacketInfo packetInfo = _waitingSends.Peek();
+			_PacketInfo packetInfo;
+			lock(_lock)
+			{
+				packetInfo = _waitingSends.Peek();
+			}
 
 			byte[] bytes = packetInfo.bytes;
 
