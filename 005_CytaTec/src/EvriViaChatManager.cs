@@ -259,8 +259,19 @@ public class EvriViaChatManager : MonoBehaviour
       if (_sharedInstance != null) {
         _sharedInstance._client.Send(bytes, delegate(int errCode) {
           // A failed write reports through the same handler with a null reply, the same signal
-          // _Cleanup gives. The stored entry is not removed here.
-          if (errCode != 0 && handler != null) { handler(msg, null); }
+          // _Cleanup gives. The stored entry is removed first, so the handler is called only once.
+          if (errCode != 0 && handler != null) {
+            bool pending;
+            lock (_lock) {
+              SendHandler stored;
+              pending = _handlerDict.TryGetValue(msg.seq, out stored) && stored == handler;
+              if (pending) {
+                _handlerDict.Remove(msg.seq);
+                _sendMsgDict.Remove(msg.seq);
+              }
+            }
+            if (pending) { handler(msg, null); }
+          }
         });
       }
       Debug.Log(String.Format("ChatManager<-{0} {1}", msg.method, msg.seq));
