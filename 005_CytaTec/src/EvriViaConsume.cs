@@ -269,6 +269,11 @@ public class EvriViaConsume : EvriViaUI
             return;
         }
 
+        if (_nowItemAmount <= 0)
+        {
+            return;
+        }
+
         stExpInfo infoTemp = _dicExpInfo[heroIdx];
         bool isOver = true;
         long expBack = DataManager.instance.GdUnitLevelExpInfo[infoTemp.destLevel].needExpSum;
@@ -297,14 +302,14 @@ public class EvriViaConsume : EvriViaUI
             infoTemp.destLevel++;
             expBack += DataManager.instance.GdUnitLevelExpInfo[infoTemp.destLevel].needExp;
 
-            // Passing the user rank or 60 sets the target level to the user rank with exp at the
-            // threshold and stops.
+            // Passing the user rank or 60 sets the target level to the lower of the two with exp at
+            // that level's threshold and stops.
             if(infoTemp.destLevel > DataManager.instance.UdUserInfo.userRank ||
 				infoTemp.destLevel > 60)
             {
                 isOver = false;
-                infoTemp.destLevel = DataManager.instance.UdUserInfo.userRank;
-                infoTemp.destExp = expBack;
+                infoTemp.destLevel = DataManager.instance.UdUserInfo.userRank > 60 ? 60 : DataManager.instance.UdUserInfo.userRank;
+                infoTemp.destExp = DataManager.instance.GdUnitLevelExpInfo[infoTemp.destLevel].needExpSum;
                 break;
             }
         }
