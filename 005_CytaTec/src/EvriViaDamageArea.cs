@@ -27,7 +27,7 @@ public class EvriViaDamageArea : MonoBehaviour
 	private CytaTec.ElementType _elementType;
 	private CytaTec.AttackType _attackType;
 
-	private int _buffId = -1;
+	private int _buffId = 0;
 	private int _buffLevel = 1;
 
 	private float _tick = 1f;
@@ -281,7 +281,7 @@ public class EvriViaDamageArea : MonoBehaviour
 			}
 			
 			// The zone stops once every tick has fired and its life has passed.
-			if( _count > _maxCount && _currentTime > _life)
+			if( _count >= _maxCount && _currentTime > _life)
 			{
 				_life = 0f;
 				
@@ -332,13 +332,13 @@ public class EvriViaDamageArea : MonoBehaviour
 		
 		_life = duration;
 		
-		// The stored tick keeps the value passed in; only the local copy used for the count is
-		// replaced. A tick of 0 gives a count of about one.
-		_tick = tick;
+		// A tick of 0 is replaced in both the stored tick and the local copy used for the count,
+		// which gives a count of about one.
 		if(tick == 0)
 		{
 			tick = float.MaxValue;
 		}
+		_tick = tick;
 		
 		_delay = delay;
 		
@@ -434,7 +434,7 @@ public class EvriViaDamageArea : MonoBehaviour
 				collider.isTrigger = true;
 				collider.size = new Vector3(attackInfo.targetArea.sizeValue1 / _scale, 1f, attackInfo.targetArea.sizeValue2 / _scale);
 				// The box starts at the zone's origin and runs forward along z.
-				collider.center = new Vector3(0f, 0.5f, attackInfo.targetArea.sizeValue2 / 2f);
+				collider.center = new Vector3(0f, 0.5f, attackInfo.targetArea.sizeValue2 / 2f / _scale);
 			}
 			else if(attackInfo.targetArea.area == EvriViaUnit.TargetAreaInfo.Area.All)
 			{
