@@ -221,9 +221,13 @@ public class EvriViaDimensionUIStageInfo : EvriViaUI
 		EvriViaObjectMaker.MakeEnemyAsync(gdNpc, (go) =>
         {
             // If the panel went inactive before the async load finished, the handler is not
-            // called, so the load chain stops there.
+            // called, so the load chain stops there and the loading indicator is hidden; the next
+            // Show refreshes and starts the chain again.
             if (gameObject.activeInHierarchy == false)
+            {
+                EvriViaUIManager.Inst.HideLoadingIndicator();
                 return;
+            }
 
             GameObject obj = go;
             if (obj != null)
