@@ -529,7 +529,7 @@ public class EvriViaDirector : MonoBehaviour
 		if (!_cameraRotateAnimation.IsRun() || forced)
 		{
 			// The delta is negated when passed in, so a positive angle turns the other way from
-			// cameraMove's Y angle; CameraRotateTo relies on this by passing target minus current.
+			// cameraMove's Y angle; CameraRotateTo relies on this by passing current minus target.
 			_cameraRotateAnimation.Init(cameraMove.angle.y, -angle, duration, graphType, ignoresTimeScale);
 			_cameraRotateAnimation.Start();
 		}
@@ -543,7 +543,7 @@ public class EvriViaDirector : MonoBehaviour
 	/// <param name="graphType">애니메이션 종류</param>
 	public void CameraRotateTo(float targetAngle, float duration, CameraAnimGraphType graphType = CameraAnimGraphType.Linear, bool forced = true, bool ignoresTimeScale = false)
 	{
-		CameraRotateBy(targetAngle - cameraMove.angle.y, duration, graphType, forced, ignoresTimeScale);
+		CameraRotateBy(cameraMove.angle.y - targetAngle, duration, graphType, forced, ignoresTimeScale);
 	}
 
 	/// <summary>
