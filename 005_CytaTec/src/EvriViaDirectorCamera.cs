@@ -213,6 +213,10 @@ public partial class EvriViaDirectorCamera : MonoBehaviour, ICameraAnimTimelineA
     private void _ProcessAutoFocusBattle(float dt) {
         if (autoFocusBattle == true && focus == null) {
             EvriViaController controller = EvriViaController.sharedInstance;
+            if (controller == null) {
+                _ProcessAutoFocusBattleForTest(dt);
+                return;
+            }
             EvriViaStageManager stageManager = controller.stageManager;
             float camBattleDist = stageManager.camBattleDist;
 
