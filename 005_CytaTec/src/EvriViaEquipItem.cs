@@ -501,11 +501,10 @@ public class EvriViaEquipItem : EvriViaUI
                     if( DataManager.instance.UdEquipInfo.TryGetValue( _equipItemInfo._equipSlot[i].userItemId, out myUdEquip) )
                     {
                         // Forced value = base + base * rate / 10000 * force; e.g. base 100, rate
-                        // 500, force 3 gives 100 + 15 = 115. Both sides use the grade rate fetched
-                        // for the candidate item, and that rate is only refreshed when the
-                        // candidate has force.
+                        // 500, force 3 gives 100 + 15 = 115. Each side uses the grade rate of its
+                        // own item.
                         float lvNew = udEquip.itemValue + udEquip.itemValue * gdEquipGrade.forceValueRate/10000f * udEquip.equipForce;
-                        float lvTemp = myUdEquip.itemValue + myUdEquip.itemValue * gdEquipGrade.forceValueRate/10000f * myUdEquip.equipForce;
+                        float lvTemp = myUdEquip.itemValue + myUdEquip.itemValue * DataManager.instance.GdEquipGradeInfo[ (int)myUdEquip.CallItemEquipData.equipGrade ].forceValueRate/10000f * myUdEquip.equipForce;
                         int tempLv = Mathf.RoundToInt( lvNew-lvTemp );
 
                         trsElement = obj.transform.FindChild( "Obj_ItemStatus/Label_AttackPower/Label_AddValue" );
