@@ -85,15 +85,17 @@ public class EvriViaEquipItem_Info : EvriViaUI
 			}
 		}
 
-		// Grade gates override the slot visibility set above: the higher threshold unlocks both
-		// accessory slots, the lower only slot index 2.
+		// Grade gates hide locked accessory slots; unlocked ones keep the visibility set above.
+		// The higher threshold unlocks both accessory slots, the lower only slot index 2.
+		bool hasAcc1 = _equipSlot[2].gameObject.activeSelf;
+		bool hasAcc2 = _equipSlot[3].gameObject.activeSelf;
 		if (udUnit.unitGrade >= Global.UNIT_ACC_OPEN_GRADE[1]){
-			_equipSlot[2].gameObject.SetActive(true);
-			_equipSlot[3].gameObject.SetActive(true);
+			_equipSlot[2].gameObject.SetActive(hasAcc1);
+			_equipSlot[3].gameObject.SetActive(hasAcc2);
 			_goEquipLock[0].SetActive(false);
 			_goEquipLock[1].SetActive(false);
 		}else if (udUnit.unitGrade >= Global.UNIT_ACC_OPEN_GRADE[0]){
-			_equipSlot[2].gameObject.SetActive(true);
+			_equipSlot[2].gameObject.SetActive(hasAcc1);
 			_equipSlot[3].gameObject.SetActive(false);
 			_goEquipLock[0].SetActive(false);
 			_goEquipLock[1].SetActive(true);
