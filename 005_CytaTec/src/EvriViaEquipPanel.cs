@@ -258,7 +258,7 @@ public class EvriViaEquipPanel : EvriViaUI
             goGuide.SetActive(_isGuideBtn);
 
         Init();
-        SetActiveGuide(false);
+        if (goGuide != null) SetActiveGuide(false);
     }
 
     /// <summary>
@@ -426,7 +426,7 @@ public class EvriViaEquipPanel : EvriViaUI
 
 	void InitEquipUpgradeBtn()
 	{
-		UdEquip udEquip = DataManager.instance.UdEquipInfo[_equipSeq];
+		UdEquip udEquip = _udEquip;
 		GdEquipGrade gradeData = DataManager.instance.GdEquipGradeInfo[udEquip.grade];
 		UISprite spr = null;
 
@@ -450,7 +450,7 @@ public class EvriViaEquipPanel : EvriViaUI
         UILabel label = null;
         UISprite spr = null;
 
-        UdEquip udEquip = DataManager.instance.UdEquipInfo[ _equipSeq ];
+        UdEquip udEquip = _udEquip;
         // The cost row is looked up for the next grade (grade + 1).
         GdEquipTemperCost temperCost = GdEquipTemperCost.GetEquipTemperCost( udEquip.grade + 1 );
         
