@@ -94,8 +94,7 @@ public class EvriViaEventDungeonInfo : EvriViaUI
 		DeleteCell();
 		DeleteItem();
 		DeleteEpisodeItem();
-		// listUnitSlotEpisode is not cleared here or in DeleteEpisodeItem, so episode unit slots
-		// stay in their list across selections.
+		// DeleteEpisodeItem also returns the episode unit slots to the pool.
 		DeleteUnitSlot();
 		
 		// Dropped because the selected cell is now in the pool and may be reused for another
@@ -203,6 +202,14 @@ public class EvriViaEventDungeonInfo : EvriViaUI
 		}
 
 		listItemEpisode.Clear();
+
+		for (int i = 0; i < listUnitSlotEpisode.Count; i++)
+		{
+			listUnitSlotEpisode[i].gameObject.SetActive(false);
+			listUnitSlotTemp.Add(listUnitSlotEpisode[i]);
+		}
+
+		listUnitSlotEpisode.Clear();
 	}
 	
 	// get slot object
