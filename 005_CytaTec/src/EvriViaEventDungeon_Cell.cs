@@ -115,14 +115,22 @@ public class EvriViaEventDungeon_Cell : MonoBehaviour {
 		{
 			spriteOpenGauge.color = colorClose;
 			date2 = startDate;
+			if (date2 < EvriViaUserPointManager.dateTime.Date)
+			{
+				date2 = EvriViaUserPointManager.dateTime.Date;
+			}
 			date2 = date2.AddHours(startTime.Hour);
 			date2 = date2.AddMinutes(startTime.Minute);
 			date2 = date2.AddSeconds(startTime.Second);			
 
+			if (date2 < EvriViaUserPointManager.dateTime)
+			{
+				date2 = date2.AddDays(1);
+			}
 			stateText = LocalizationManager.GT_Etc("bossdungeon_close_text");
 
 			// 끝까지 종료되었으면, 안보이도록 함
-			if (endDate < EvriViaUserPointManager.dateTime)
+			if (startDate != endDate && endDate < EvriViaUserPointManager.dateTime.Date)
 			{
 				this.gameObject.SetActive(false);
 
