@@ -104,10 +104,10 @@ public class EvriViaGachaResult : MonoBehaviour {
                         }
                     }
                 }
-                // The rune color is set from equips[i] for the last grid cell, which needs equips
-                // to have at least as many entries as the grid has children.
+                // The rune color is set at the last grid cell from equips[i], or from the last
+                // entry of equips when it is shorter than the grid.
                 if (i == grid.childCount - 1) {
-                    _SetSpellRuneColor(new UdUnit(), equips[i]);
+                    _SetSpellRuneColor(new UdUnit(), equips.Length > i ? equips[i] : (equips.Length > 0 ? equips[equips.Length - 1] : new UdEquip()));
                 }
             }
             StartCoroutine(_ShowGachaList());
