@@ -234,6 +234,7 @@ public class EvriViaHeroSlot : MonoBehaviour
     {
         // unitSeq 0 makes Refresh take the friend branch.
         unitSeq = 0;
+        _udUnit = new UdUnit();
         _friendUnit = unit;
         black = !enable;
 
@@ -243,6 +244,7 @@ public class EvriViaHeroSlot : MonoBehaviour
     public void SetFriendUnit(UdFriend friend, bool enable = true)
     {
         unitSeq = 0;
+        _udUnit = new UdUnit();
         _friendUnit = new UdUnit();
         _friendUnit.unitId = friend.unitId;
         _friendUnit.unitLevel = friend.unitLevel;
