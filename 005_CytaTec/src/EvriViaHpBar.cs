@@ -165,6 +165,8 @@ public class EvriViaHpBar : MonoBehaviour
 
     void _SetValue(float val)
     {
+        // Runs setup when value is set before Start; it only runs once.
+        _Init();
         if (count == 1)
         {
             spriteFront.fillAmount = val;
@@ -185,8 +187,6 @@ public class EvriViaHpBar : MonoBehaviour
                 _GetCurrentIndex();
             }
         }
-        // Runs setup when value is set before Start; it only runs once.
-        _Init();
     }
 
     int _GetCurrentIndex()
@@ -210,8 +210,9 @@ public class EvriViaHpBar : MonoBehaviour
                 }
                 else
                 {
-                    // At index == count (value 0) the behind layer takes colors[count].
-                    spriteBehind.color = colors[count];
+                    // At index == count (value 0) the behind layer takes colors[count], wrapped to
+                    // the number of colours.
+                    spriteBehind.color = colors[count % colors.Length];
                 }
             }
 			
