@@ -145,14 +145,19 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 				case "GOOGLE":
 					mapping = RENRELIACore.RENRELIAMappingType.GOOGLE;
 					break;
-				// Unsupported types such as GAMECENTER return without calling the handler, while
-				// mappingType stays set.
+				// Unsupported types such as GAMECENTER clear mappingType and report a failure.
 				default:
+					mappingType = string.Empty;
+					if (handler != null) handler(false, null);
 					return;
 				}
 
 				UnityEngine.Debug.Log("RENRELIA IDP 매핑 시작!");
 				RENRELIACore.GetInstance().RequestMappingToAccount(mapping, overwrite, this);
+			}
+			else if (handler != null)
+			{
+				handler(false, null);
 			}
 		}
 		else if(handler != null)
