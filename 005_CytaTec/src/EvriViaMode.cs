@@ -1239,12 +1239,12 @@ public class EvriViaMode : MonoBehaviour
 		if (tableType == CytaTec.TableType.Unit) 
 		{
 			var udUnit = DataManager.instance.GetUdUnit(seq);
-			CreateUnit(udUnit, partyType);
+			CreateUnitAsync(udUnit, partyType, handler);
 		}
 		else if (tableType == CytaTec.TableType.Npc)
 		{
 			var npcUnit = DataManager.instance.GdNpcInfo[(int)seq];
-			CreateUnit(npcUnit, level, partyType);
+			CreateUnitAsync(npcUnit, level, partyType, handler);
 		}
 	}
 
@@ -1628,7 +1628,10 @@ public class EvriViaMode : MonoBehaviour
 		}
 
 		// formation 체크
-		AddFormationBuffs(new[] { unit.unitSeq }, new List<EvriViaUnit>(){ unit });
+		if (unit != null)
+		{
+			AddFormationBuffs(new[] { unit.unitSeq }, new List<EvriViaUnit>(){ unit });
+		}
 
 		// 카운트만 증가 (프리뷰 될때 카운트는 추가됨)
 		if (gamePlayManager.heroCount == 4)
