@@ -161,10 +161,9 @@ public class EvriViaModeDaily : EvriViaMode
 
                     if (npc.npcType == 4)
                     {
-                        // Gimmicks sit after the NPCs in the list. The offset i minus the gimmick
-                        // count matches the gimmick's own index only when both lists have the same
-                        // length.
-                        int gimmickFormationId = groupInfo.GetGimmickFormationId(i - groupInfo.gimmickList.Count);
+                        // Gimmicks sit after the NPCs in the list. The offset i minus the NPC
+                        // count is the gimmick's own index.
+                        int gimmickFormationId = groupInfo.GetGimmickFormationId(i - groupInfo.gdNpcList.Count);
                         worldPosition = (gameStageManager.GetGimmickPosition(gimmickFormationId));
                     }
                     else
