@@ -8,6 +8,7 @@ public class EvriViaModeDimension : EvriViaMode
 	public int dimensionId = 0;
 	public UdDimension.UnitInfo[] npcParty = null;
 	bool _isWin = false;
+	Dictionary<EvriViaUnit, int> _enemyNpcSlots = new Dictionary<EvriViaUnit, int>();
 	
 	public EvriViaModeDimension()
 		: base()
@@ -165,6 +166,7 @@ public class EvriViaModeDimension : EvriViaMode
 	{
 		UdDimension dimension = DataManager.instance.UdDimensionInfo;
 		npcParty = dimension.GetAliveParty();
+		_enemyNpcSlots.Clear();
 		
 		// The arrays are only reallocated when the enemy count changes, so stored slots are reused
 		// between rounds.
@@ -211,6 +213,7 @@ public class EvriViaModeDimension : EvriViaMode
 				enemyUnit.onRevive += OnEnemyUnitRevive;
 				
 				AddUnit(enemyUnit, EvriViaParty.Type.Other);
+				_enemyNpcSlots[enemyUnit] = i;
 			}
 			
 		}
@@ -319,7 +322,9 @@ public class EvriViaModeDimension : EvriViaMode
 			for(int i = 0; i < gamePlayManager.enemyCount; ++i)
 			{
 				EvriViaUnit unit = otherParty[i];
-				UdDimension.UnitInfo info = npcParty[i];
+				int slot;
+				if(!_enemyNpcSlots.TryGetValue(unit, out slot)) continue;
+				UdDimension.UnitInfo info = npcParty[slot];
 				
 				// The updated info is written only into infoArray, by index.
 				info.isAlive = unit.isAlive;
