@@ -196,7 +196,7 @@ public class EvriViaModeEventDungeon : EvriViaMode
 			{
 				// Gimmicks follow the regular NPCs in gdNpcList, so the offset from the list index
 				// is subtracted before asking for the gimmick formation slot.
-				int gimmickFormationID = monsterGroup.GetGimmickFormationId(i-monsterGroup.gimmickList.Count);
+				int gimmickFormationID = monsterGroup.GetGimmickFormationId(i-monsterGroup.gdNpcList.Count);
 				position = gameStageManager.GetGimmickPosition(gimmickFormationID);
 			}
 			else
