@@ -196,9 +196,9 @@ public class EvriViaModeQuest : EvriViaMode
                     if (npcData.npcType == 4)
                     {
                         // Gimmicks are appended after the regular NPCs in the list, so their
-                        // formation index is the position minus the gimmick count; this relies on
+                        // formation index is the position minus the regular NPC count; this relies on
                         // the two lists lining up as the monster group defines them.
-                        int gimmickFormationId = gdMonsterGroup.GetGimmickFormationId(i - gdMonsterGroup.gimmickList.Count);
+                        int gimmickFormationId = gdMonsterGroup.GetGimmickFormationId(i - gdMonsterGroup.gdNpcList.Count);
                         gimmickPosition = gameStageManager.GetGimmickPosition(gimmickFormationId);
                     }
                     else
