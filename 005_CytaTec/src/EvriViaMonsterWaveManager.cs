@@ -24,6 +24,7 @@ public class EvriViaMonsterWaveManager : MonoBehaviour {
 	
 	private List<Vector3> _genPoints;
 	private int _appearedCount;
+	private int _requestedCount;
 	private Condition _condition = Condition.TimeLimit;
 	private int _wave;
 	private float _nextTime;
@@ -87,6 +88,7 @@ public class EvriViaMonsterWaveManager : MonoBehaviour {
 		_totalCount = totalCount;
 		_clearCondition = clearCondition;
 		_appearedCount = 0;
+		_requestedCount = 0;
 		
 		_Reset();
 
@@ -163,6 +165,7 @@ public class EvriViaMonsterWaveManager : MonoBehaviour {
 
 		GdNpc data = DataManager.instance.GdNpcInfo[id];
 		if (data.id > 0) {
+			_requestedCount++;
 			EvriViaObjectMaker.MakeNPCUnitAsync(data, level, (unit) => {
 				// Runs when the async load finishes, so _appearedCount rises later than the
 				// _GenMonster call that requested it.
@@ -209,9 +212,9 @@ public class EvriViaMonsterWaveManager : MonoBehaviour {
 			}, null);
 		}
 
-		// Because spawning is async, this check sees only units already spawned, so the total can
-		// be passed before the reset.
-		if (_totalCount > 0 && _appearedCount >= _totalCount)
+		// Because spawning is async, this check counts requested spawns so the reset happens as
+		// soon as the total has been requested.
+		if (_totalCount > 0 && _requestedCount >= _totalCount)
 			_Reset();
 		
 	}
