@@ -241,6 +241,8 @@ public class EvriViaPanelEquipList : EvriViaUI
 		for (int i = 0; i < _list.Count; ++i)
 		{
 			go = _list[i].GetComponent<EvriViaHeroSlot>();
+			if (go == null)
+				continue;
 			DataManager.instance.UdUnitInfo.TryGetValue(go.unitSeq, out udUnit);
 			gdUnit = DataManager.instance.GdUnitInfo[udUnit.unitId];
 			isActivity = (udUnit.unitId == 0 ? false : true);
