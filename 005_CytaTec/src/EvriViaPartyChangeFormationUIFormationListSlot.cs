@@ -57,9 +57,9 @@ public class EvriViaPartyChangeFormationUIFormationListSlot : MonoBehaviour
             nameLabel.text = LocalizationManager.GT_Etc(gdFormation.formationKey);
 
             int maxLevel = GdFormationSet.GetMaxLevel(formationId);
-            // The max check reads the dictionary directly and so expects the formation to be
-            // owned, unlike the TryGetValue above.
-            if(DataManager.instance.UdFormationInfo[formationId].formationLevel >= maxLevel)
+            // The max check uses the level read above, which is the default for a formation
+            // that is not owned.
+            if(udFormation.formationLevel >= maxLevel)
             {
                 lvlLabel.text = "Max";
             }
