@@ -449,7 +449,8 @@ public class EvriViaPartyManagementUIPartyManage : EvriViaPartyManagementUI.SubV
         // bounds.
         long[] newParty = new long[4];
 
-        EvriViaUnitFormation.EvriViaFormation newTargetFormation = Global.playerFormations[currentFormationId];
+        int formationType = DataManager.instance.GdFormationInfo[currentFormationId].formationType;
+        EvriViaUnitFormation.EvriViaFormation newTargetFormation = Global.playerFormations[formationType];
         List<int> posList = newTargetFormation.slotType;
 
         List<SortData> originDef = new List<SortData>(this._defList);
