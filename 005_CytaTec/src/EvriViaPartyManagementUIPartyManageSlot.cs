@@ -169,15 +169,10 @@ public class EvriViaPartyManagementUIPartyManageSlot : MonoBehaviour
         }
         protected override void OnDragDropRelease(GameObject surface)
         {
-            if (surface == null)
-            {
-                base.OnDragDropRelease(surface);
-                return;
-            }
             UICamera.Notify(this.gameObject, "OnPress", false);
             // Target slot number is read from the parent name after "Obj_PartySlot", so slot
             // objects must keep that naming.
-            if (surface.transform.parent != null && surface.transform.parent.name.StartsWith("Obj_PartySlot"))
+            if (surface != null && surface.transform.parent != null && surface.transform.parent.name.StartsWith("Obj_PartySlot"))
             {
                 bool isBg = surface.name.Equals("Sprite_IconFrame");
                 int toParentNum;
