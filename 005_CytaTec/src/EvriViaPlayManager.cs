@@ -1651,7 +1651,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                         // Unit colliders are skipped. A later hit replaces the chosen one only
                         // while the chosen one is on the layer tested here.
                         if(hit.collider != null && hit.collider.GetComponent<EvriViaUnit>() == null) {
-                            if(_hit.collider == null || _hit.collider.gameObject.layer == 1024)
+                            if(_hit.collider == null || _hit.collider.gameObject.layer == 10)
                                 _hit = hit;
                         }
                     }
