@@ -189,9 +189,8 @@ public class EvriViaPopupCompleteReward : EvriViaUI
 		else {
 			if (goEnemySlotResource == null)
 				goEnemySlotResource = EvriViaResourceManager.Load<GameObject> ("UI/Battle/Obj_EnemySlot");
-			// Unit slots are cloned from slotPrefab, and goEnemySlotResource is loaded but not
-			// used for the clone.
-			slot = NGUITools.AddChild( grid.gameObject, slotPrefab.gameObject ).GetComponent< EvriViaUnitSlot >();
+			// Unit slots are cloned from goEnemySlotResource.
+			slot = NGUITools.AddChild( grid.gameObject, goEnemySlotResource ).GetComponent< EvriViaUnitSlot >();
 			_list.Add( slot );
 		}
 		NGUITools.SetActive( slot.gameObject, true );
