@@ -494,7 +494,7 @@ public class EvriViaPost_PostCell : UIReuseScrollViewCell
 			
 				if (LabelCount != null)
 				{
-					LabelCount.text = string.Empty ;
+					LabelCount.text = string.Format("{0:#,##0}", value) ;
 				}
 			}
 		}
