@@ -169,8 +169,7 @@ public class EvriViaProjectile : MonoBehaviour
 
 			if(duration > 0f)
 			{
-				// Mover also adds deltaTime, so a timed projectile's clock advances twice per
-				// frame and expires in about half of duration.
+				// Advances the timed projectile's clock once per frame.
 				_currentTime += Time.deltaTime;
 
 				if(_currentTime >= duration)
@@ -471,9 +470,10 @@ public class EvriViaProjectile : MonoBehaviour
 			for(int i = 0; i < targets.Count; i++)
 			{
 				EvriViaUnit arrivedTarget = targets[i];
+				if(arrivedTarget == null)
+					continue;
 
-				// The target is read before the null check below, so a null entry in targets
-				// throws here.
+				// Null or destroyed entries in targets are skipped before the target is read.
 				Vector3 destPos = arrivedTarget.hitPoint.position + arrivedTarget.hitPointOffset;
 
 				Vector3 origin = _cachedTransform.position;
@@ -496,7 +496,7 @@ public class EvriViaProjectile : MonoBehaviour
 					}
 					else if(buffId > 0 && to != null)
 					{
-						to.AddBuff(buffId, buffLevel, arrivedTarget, 1);
+						arrivedTarget.AddBuff(buffId, buffLevel, from, 1);
 					}
 					if(onHit != null)
 					{
@@ -569,8 +569,6 @@ public class EvriViaProjectile : MonoBehaviour
 		}
 
 
-		// This adds to the same timer that LateUpdate advances.
-		_currentTime += Time.deltaTime;
 	}
 
 	void _Airborne()
