@@ -98,9 +98,9 @@ public class EvriViaRaidNew_EquipInfo : EvriViaUI {
 		Vector3 vPos = Vector3.zero;
 		if(_parentEquip.transform.childCount != 0)
 		{
-			// Rows of three icons at 85 each, plus 55 for the header. For example, 7 icons give 7
-			// / 3 = 2 rows: 170 + 55 = 225. Integer division drops a partial row.
-			gridHeight = (int)_parentEquip.childCount / 3 * 85;
+			// Rows of three icons at 85 each, plus 55 for the header. For example, 7 icons give
+			// 3 rows: 255 + 55 = 310. A partial row counts as a full row.
+			gridHeight = ((int)_parentEquip.childCount + 2) / 3 * 85;
 			gridHeight += 55;
 		}
 
@@ -122,12 +122,12 @@ public class EvriViaRaidNew_EquipInfo : EvriViaUI {
 		gridHeight = 0;
 		if(_parentMaterial.childCount != 0)
 		{
-			gridHeight = (int)_parentMaterial.childCount / 3 * 85;
+			gridHeight = ((int)_parentMaterial.childCount + 2) / 3 * 85;
 			gridHeight += 55;
 		}
 		else if(_parentEquip.childCount != 0)
 		{
-			gridHeight = (int)_parentEquip.childCount / 3 * 85;
+			gridHeight = ((int)_parentEquip.childCount + 2) / 3 * 85;
 			gridHeight += 55;
 		}
 
