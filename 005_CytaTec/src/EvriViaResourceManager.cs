@@ -1910,13 +1910,13 @@ public class EvriViaResourceManager : MonoBehaviour
             // [Effect]
             // - DRAG_eff02_A05_02 (X)
             // - DRAG_eff_A05_02_01 (O)
-            if (Regex.IsMatch(path, @"(e|E)ff[0-9]?_[a-zA-Z0-9_]+$"))
-            {
-                abName = "Gameplay/Effect";                
-            }
-            else if (Regex.IsMatch(path, @"(e|E)ff_[a-zA-Z0-9]+_(Attack|attack_[0-9]{2})$"))
+            if (Regex.IsMatch(path, @"(e|E)ff_[a-zA-Z0-9]+_(Attack|attack_[0-9]{2})$"))
             {
                 abName = "Gameplay/EffectAttack";
+            }
+            else if (Regex.IsMatch(path, @"(e|E)ff[0-9]?_[a-zA-Z0-9_]+$"))
+            {
+                abName = "Gameplay/Effect";                
             }
         }
         else if (path.StartsWith("I") && path.Length > 2)
@@ -2354,6 +2354,9 @@ public class EvriViaResourceManager : MonoBehaviour
 
                 // With streaming on, this callback fires once per fragment batch, so each batch is
                 // appended and the file is finished only when streaming ends.
+                if (rp == null || rp.StatusCode / 100 != 2)
+                    throw new IOException(string.Format("Asset bundle download failed : {0}", abName));
+
                 System.Collections.Generic.List<byte[]> fragments = rp.GetStreamedFragments();
                 if (fragments != null)
                 {
@@ -2685,7 +2688,7 @@ public class EvriViaResourceManager : MonoBehaviour
             }                     
         }
         else if (Global.gameMode == GameMode.Quest || Global.gameMode == GameMode.Daily || 
-                 Global.gameMode == GameMode.Suppress || Global.gameMode == GameMode.Raid || Global.gameMode == GameMode.EventDungeon)
+                 Global.gameMode == GameMode.Suppress || Global.gameMode == GameMode.Intrusion || Global.gameMode == GameMode.Raid || Global.gameMode == GameMode.EventDungeon)
         {
             GdQuestBase questBase = null;
             if (Global.gameMode == GameMode.Quest || Global.gameMode == GameMode.EventDungeon)
