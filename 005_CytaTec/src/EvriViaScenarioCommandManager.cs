@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public static partial class EvriViaScenarioCommandManager
 {
@@ -100,6 +101,7 @@ public static partial class EvriViaScenarioCommandManager
 			controller.onRoundClear -= _OnRoundClear;
 			controller.onTapUnit -= _OnTapUnit;
 			controller.onDragEndUnit -= _OnDragEndUnit;
+			controller.onStartSkill -= _OnUnitStartSkill;
 			controller.onEndSkill -= _OnUnitEndSkill;
 			controller.onEndUnitControl -= _OnEndUnitControl;
 			controller.onAddFriendUnit -= _OnAddFriendUnit;
@@ -257,9 +259,9 @@ public static partial class EvriViaScenarioCommandManager
 						List<EvriViaUnit> fromTargets = GetTargetUnits(arguments[1]);
 						Vector3 toPosParam = Vector3.zero;
 						// A coordinate that fails to parse stays 0 rather than rejecting the step.
-						float.TryParse(arguments[2], out toPosParam.x);
-						float.TryParse(arguments[3], out toPosParam.y);
-						float.TryParse(arguments[4], out toPosParam.z);
+						float.TryParse(arguments[2], NumberStyles.Float, CultureInfo.InvariantCulture, out toPosParam.x);
+						float.TryParse(arguments[3], NumberStyles.Float, CultureInfo.InvariantCulture, out toPosParam.y);
+						float.TryParse(arguments[4], NumberStyles.Float, CultureInfo.InvariantCulture, out toPosParam.z);
 
 						// Default tolerance in world units. With limitsMoveDragEndPos set, it
 						// becomes the play manager's drag offset plus 0.1, so an offset of 0.5
@@ -838,16 +840,16 @@ public static partial class EvriViaScenarioCommandManager
 				{
 					// Once one component fails, later TryParse calls are skipped by
 					// short-circuiting and those components stay 0.
-					bResult = bResult && float.TryParse(tokens[0], out v.x);
+					bResult = bResult && float.TryParse(tokens[0], NumberStyles.Float, CultureInfo.InvariantCulture, out v.x);
 				}
 				if(tokens.Length > 1)
 				{
-					bResult = bResult && float.TryParse(tokens[1], out v.y);
+					bResult = bResult && float.TryParse(tokens[1], NumberStyles.Float, CultureInfo.InvariantCulture, out v.y);
 				}
 
 				if(tokens.Length > 2)
 				{
-					bResult = bResult && float.TryParse(tokens[2], out v.z);
+					bResult = bResult && float.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out v.z);
 				}
 			}
 		}
@@ -886,19 +888,19 @@ public static partial class EvriViaScenarioCommandManager
 			{
 				if(tokens.Length > 0)
 				{
-					float.TryParse(tokens[0], out v.x);
+					float.TryParse(tokens[0], NumberStyles.Float, CultureInfo.InvariantCulture, out v.x);
 				}
 				if(tokens.Length > 1)
 				{
-					float.TryParse(tokens[1], out v.y);
+					float.TryParse(tokens[1], NumberStyles.Float, CultureInfo.InvariantCulture, out v.y);
 				}
 				if(tokens.Length > 2)
 				{
-					float.TryParse(tokens[2], out v.z);
+					float.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out v.z);
 				}
 				if(tokens.Length > 3)
 				{
-					float.TryParse(tokens[3], out v.w);
+					float.TryParse(tokens[3], NumberStyles.Float, CultureInfo.InvariantCulture, out v.w);
 				}
 			}
 			return true;
