@@ -135,10 +135,10 @@ public class EvriViaScenarioScript : EvriViaScenarioEvent
                 this.nameJp = dict["nameJp"].ToString();
 
             if (dict.ContainsKey("script") && dict["script"] != null)
-                this.script = dict["script"].ToString();
+                this.script = dict["script"].ToString().Replace("\\n", "\n");
 
             if (dict.ContainsKey("scriptJp") && dict["scriptJp"] != null)
-                this.scriptJp = dict["scriptJp"].ToString();
+                this.scriptJp = dict["scriptJp"].ToString().Replace("\\n", "\n");
 
             if (dict.ContainsKey("portraitName") && dict["portraitName"] != null)
                 this.portraitName = dict["portraitName"].ToString();
