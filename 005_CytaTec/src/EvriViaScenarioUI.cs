@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using UnityEngine;
 
 public class EvriViaScenarioUI : EvriViaUI
@@ -574,6 +575,11 @@ public class EvriViaScenarioUI : EvriViaUI
 			// Voices
 			if (voices.Count > 0)
 			{
+				if (!isTutorialScript)
+				{
+					EvriViaUIManager.Inst.RequestShowBlurEffect();
+				}
+
 				if (loadFromAb)
 				{
 					// 보이스 사운드도 AB
@@ -611,7 +617,7 @@ public class EvriViaScenarioUI : EvriViaUI
 			}
 			else
 			{
-                // The blur is requested only on the path with no voice lines.
+                // The blur is requested for every non-tutorial scenario, with or without voice lines.
                 if (!isTutorialScript)
                 {
                     EvriViaUIManager.Inst.RequestShowBlurEffect();
@@ -914,7 +920,7 @@ public class EvriViaScenarioUI : EvriViaUI
 				string paramsStr;
 				EvriViaScenarioCommandManager.SplitFuncNameAndParameters(currentScript.next, out name, out paramsStr);
 				float sec = 0.0f;
-				if (float.TryParse(paramsStr, out sec))
+				if (float.TryParse(paramsStr, NumberStyles.Float, CultureInfo.InvariantCulture, out sec))
 				{
 					_waitsecCoroutine = StartCoroutine(_WaitSecAndNext(sec));
 				}
