@@ -183,9 +183,9 @@ public class EvriViaSkillBase : TriggerBase
         if (_unit != null) _otherSide = _unit.IsOtherParty();
         _dynamicVariables = new Dictionary<string, object>();
 
-        // unit is dereferenced here without a null check, so data.characterIdx must resolve to a
-        // unit.
-        _isBoss = unit.npcType == CytaTec.NPCType.Boss || unit.npcType == CytaTec.NPCType.Raid;
+        // A skill whose data.characterIdx does not resolve to a unit is not treated as a boss
+        // skill.
+        _isBoss = unit != null && (unit.npcType == CytaTec.NPCType.Boss || unit.npcType == CytaTec.NPCType.Raid);
 
         Init(data);
 
