@@ -479,9 +479,9 @@ public static class EvriViaStatisticsManager
         string path = System.IO.Path.GetFullPath(".");
         string fileName, filePath;
 
-        // The timestamp uses a 12-hour clock with no AM/PM, so a morning and an evening save at
-        // the same clock time pick the same name and the later overwrites the earlier.
-        string dateString = DateTime.Now.ToString("yyyyMMddhhmm");
+        // The timestamp uses a 24-hour clock, so a morning and an evening save at the same
+        // clock time get different names.
+        string dateString = DateTime.Now.ToString("yyyyMMddHHmm");
 
         try
         {
