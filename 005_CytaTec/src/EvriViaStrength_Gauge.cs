@@ -193,7 +193,7 @@ public class EvriViaStrength_Gauge : EvriViaUI {
 		if (tempValue < 0)
 		{
 			tempValue += _remainExp;
-			if (value >= 0)
+			if (tempValue >= 0)
 			{
 				_remainExp += value;
 				return true;
@@ -218,8 +218,9 @@ public class EvriViaStrength_Gauge : EvriViaUI {
 						lenth = _gdEquipGrade.GetNeedExp(_nowForceTemp);
 						_destGauge.exp -= lenth;
 						_nowForceTemp++;
+						lenth = _gdEquipGrade.GetNeedExp(_nowForceTemp);
+						continue;
 					}
-					continue;
 				}
 				catch
 				{
