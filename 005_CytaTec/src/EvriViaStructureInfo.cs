@@ -283,6 +283,9 @@ public class EvriViaStructureInfo : EvriViaUI
                     }
                     else
                     {
+                        this._uiBtn[structureIdx].InitData();
+                        this._uiBtn[structureIdx].Show();
+                        this._uiBtn[structureIdx].transform.localScale = Vector3.zero;
                         this.ShowBtnEff(true);
                     }
                     break;
