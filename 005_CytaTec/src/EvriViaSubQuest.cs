@@ -70,9 +70,9 @@ public class EvriViaSubQuest
 				}							
 				break;
 			default:
-				if (DataManager.instance.UdQuestSubInfo.ContainsKey(stageKey))
+				if (DataManager.instance.UdQuestInfo.ContainsKey(stageKey))
 				{
-					currentValue = DataManager.instance.UdQuestInfo[id].clearCount;
+					currentValue = DataManager.instance.UdQuestInfo[stageKey].clearCount;
 				}
 				break;
 			}
