@@ -225,9 +225,8 @@ public class EvriViaTooltipMaterial : EvriViaUI
 	{
         SoundManager.PlaySFX("Click");
 
-		// Dimension checks lock 2 and Suppress checks lock 3, the reverse of how InitData sets up
-		// locks 2 and 3.
-		if (goLock[2].activeSelf == true) {
+		// Dimension checks lock 3, which InitData sets up from the dimension rank.
+		if (goLock[3].activeSelf == true) {
 			EvriViaUIManager.Inst.ShowPopup (LocalizationManager.GT_Etc ("error_code_1100"));
 			return;
 		}
@@ -247,7 +246,7 @@ public class EvriViaTooltipMaterial : EvriViaUI
 	{
         SoundManager.PlaySFX("Click");
 
-		if (goLock[3].activeSelf == true) {
+		if (goLock[2].activeSelf == true) {
 			EvriViaUIManager.Inst.ShowPopup (LocalizationManager.GT_Etc ("error_code_1100"));
 			return;
 		}
