@@ -218,7 +218,7 @@ public class EvriViaTornado : MonoBehaviour
         // Ticks fall at _delay, _delay + _tick, _delay + 2*_tick and so on. For example, with
         // delay 1 and tick 0.5 they come at 1.0, 1.5 and 2.0 seconds. With _tick 0 every frame is
         // a tick.
-        if (_currentTime >= (_count * _tick) + _delay)
+        if (_currentTime >= (_count * _tick))
         {
             _count++;
 
@@ -378,6 +378,7 @@ public class EvriViaTornado : MonoBehaviour
         }
         else
         {
+            StopCoroutine("_ActionSequence");
             _SetActive(false);
         }
     }
