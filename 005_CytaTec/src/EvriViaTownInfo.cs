@@ -150,6 +150,6 @@ public class EvriViaTownInfo : EvriViaUI
 		}
 
 		selectToggle = toggle;
-		((EvriViaTownInfo_Stat)_uiPanel[(int)_nowTab]).OnChangeValue(toggle);
+		((EvriViaTownInfo_Stat)_uiPanel[(int)TAB.Stat]).OnChangeValue(toggle);
 	}
 }
