@@ -220,7 +220,7 @@ public class EvriViaTownMgr : EvriViaUI
             int idx = i;
             GdUnit gdu = new GdUnit();
             UdUnit udUnit = new UdUnit();
-            if (parties.Length > i && parties != null && parties[i] > 0)
+            if (parties != null && parties.Length > i && parties[i] > 0)
             {
                 udUnit = DataManager.instance.UdUnitInfo[parties[i]];
                 gdu = DataManager.instance.GdUnitInfo[udUnit.unitId];
