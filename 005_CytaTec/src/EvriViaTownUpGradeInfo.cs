@@ -436,6 +436,7 @@ public class EvriViaTownUpGradeInfo : EvriViaUI
         Transform t = gameObject.transform.FindChild("Obj_UPGradeButton");
         t = t.FindChild("Sprite_Button");
         sprite = t.GetComponent<UISprite>();
+        UIEventListener.Get(t.gameObject).onClick = null;
         // Checked in order: rank, then town hall level, then gold, then materials. Only the first
         // two attach a click that explains the block.
         if (gdTownLevelUp.levelUpLimitRank > DataManager.instance.UdUserInfo.userRank)
