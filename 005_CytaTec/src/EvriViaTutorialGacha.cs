@@ -59,8 +59,9 @@ public class EvriViaTutorialGacha : MonoBehaviour {
 
                             // The main camera is off while the summon screen shows and is turned
                             // back on by onHide. Fog is not restored here.
-                            if (Camera.main != null) {
-                                Camera.main.enabled = false;
+                            Camera mainCamera = Camera.main;
+                            if (mainCamera != null) {
+                                mainCamera.enabled = false;
                             }
                             RenderSettings.fog = false;
 
@@ -69,8 +70,8 @@ public class EvriViaTutorialGacha : MonoBehaviour {
                             EvriViaGacha gacha = (EvriViaGacha)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Gacha, true);
                             gacha.gachaEvent = _gachaEvent;
                             gacha.onHide += delegate {
-                                if (Camera.main != null) {
-                                    Camera.main.enabled = true;
+                                if (mainCamera != null) {
+                                    mainCamera.enabled = true;
                                 }
                             };
 
@@ -84,6 +85,8 @@ public class EvriViaTutorialGacha : MonoBehaviour {
                             gacha.SetData(data, () => {
                                 _StartGacha();
                             });
+                        } else {
+                            EvriViaUIManager.Inst.HideLoadingIndicator();
                         }
 
                         // Runs whether or not the bundle loaded, so the scenario advances either
