@@ -53,6 +53,7 @@ public class EvriViaTutorialPrologue : MonoBehaviour
         SM1.SetActive(false);
         SM2.SetActive(false);
         SM3.SetActive(false);
+        S5.SetActive(false);
 
         StartCoroutine(_Start());
     }
