@@ -42,8 +42,8 @@ public class EvriViaUI : MonoBehaviour {
 
 	public virtual void Show()
 	{
-		// Captured before the manager call so Fade only runs when the screen was hidden; a repeat
-		// Show on a visible screen does not restart the fade.
+		// Captured before the manager call so Fade only runs when the screen was hidden or fading
+		// out; a repeat Show on a visible screen does not restart the fade.
 		var prevShowing = isShowing;
 		EvriViaUIManager.Inst.Show(this);
 		switch(showEff)
@@ -54,7 +54,8 @@ public class EvriViaUI : MonoBehaviour {
 
 			case ShowEffect.Fade:
 				{
-					if(prevShowing == false) {
+					var fadeTween = GetComponent<TweenAlpha>();
+					if(prevShowing == false || (fadeTween != null && fadeTween.enabled && fadeTween.to < 1f)) {
 						// FadeScale does nothing here; its scale-in is ShowEffectScale, which
 						// callers run separately.
 						FadeInOut(true, 0.166f);
