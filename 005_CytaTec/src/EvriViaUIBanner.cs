@@ -263,7 +263,7 @@ public class EvriViaUIBanner : MonoBehaviour
         }
         else
         {
-            float item_value = (float)1 / (_pageCount-1 * value);
+            float item_value = (float)1 / ((_pageCount-1) * value);
             float set_value = scrollBar.value + item_value;
 
             // Snaps the target to the nearest page step, and past the last page it wraps to 0.
@@ -292,7 +292,7 @@ public class EvriViaUIBanner : MonoBehaviour
             }
                 
             GoTweenConfig conf = new GoTweenConfig();
-            conf.setIsFrom().floatProp("value", set_value, false);
+            conf.floatProp("value", set_value, false);
             conf.setEaseType(GoEaseType.QuadOut);
             this.tween = Go.to(scrollBar, autoScrollTime, conf);
 
