@@ -766,6 +766,7 @@ public class EvriViaUIManager : MonoBehaviour
                 }
                 else
                 {
+                    HideLoadingIndicator();
                     if (Global.useDebugLog == true)
                     {
                         Debug.LogWarning("Could not load UI \"" + kind + "\"!");
