@@ -187,6 +187,7 @@ public class EvriViaUIMissionCleared : EvriViaUI
 		}
 		else
 		{
+			_count			+= count;
 			NetworkManager.ListMissionGeneral( DataManager.instance.UdUserInfo.sNo, _ListMissionGeneralResponse );
 		}
 	}
@@ -233,7 +234,7 @@ public class EvriViaUIMissionCleared : EvriViaUI
 			DataManager.instance.UdMissionPeriodInfo = udMissionPeriod;
 			
 			
-			CheckNewMission( _missionId, _missionType, _count, _showImmediately );
+			CheckNewMission( _missionId, _missionType, 0, _showImmediately );
 		}
 		else
 		{
