@@ -42,8 +42,7 @@ public class EvriViaUIStageSkillInfo : MonoBehaviour
                 bossSkillIds = npc.skillId.Split( new[]{'|'} );
             }
             
-            // Boss rows are destroyed and rebuilt on every call; hero cells are added without
-            // clearing earlier ones.
+            // Boss rows and hero cells are destroyed and rebuilt on every call.
             if(_cells != null) {
                 foreach(GameObject g in _cells) {
                     g.SetActive(false);
@@ -143,6 +142,11 @@ public class EvriViaUIStageSkillInfo : MonoBehaviour
             // null skillId throws at Split.
             skillIds = npc.skillId.Split(new[]{','});
             heroSkillCell.SetActive(false);
+            foreach(GameObject g in _cells) {
+                g.SetActive(false);
+                Destroy(g);
+            }
+            _cells.Clear();
             
             for(int i=0;i<skillIds.Length;i++) {
                 if(skillIds[i] == "0") {
@@ -158,6 +162,7 @@ public class EvriViaUIStageSkillInfo : MonoBehaviour
                 isValid = true;
 
                 obj = NGUITools.AddChild(gridHero.gameObject, heroSkillCell);
+                _cells.Add( obj );
                 obj.SetActive(true);
                 obj.name = string.Format("Obj_{0}", skillIds[i]);
                 
