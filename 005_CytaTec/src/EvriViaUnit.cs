@@ -2324,8 +2324,8 @@ public class EvriViaUnit : MonoBehaviour
         {
             if (_deadTime < 1.5f)
             {
-                float a = Mathf.Clamp(_deadTime - 0.5f, 0, 1);
-                float b = Mathf.Clamp(_deadTime + Time.deltaTime - 0.5f, 0, 1);
+                float a = 0;
+                float b = Mathf.Clamp(_deadTime - 0.5f, 0, 1);
 
                 if (b - a > 0)
                 {
@@ -2602,13 +2602,14 @@ public class EvriViaUnit : MonoBehaviour
             }
             else
             {
-                _HitEnd(tracingTarget, 0, 0);
+                EvriViaUnit hitTarget = tracingTarget;
+                _HitEnd(hitTarget, 0, 0);
 
                 if (_attackProjectileInfo != null && _attackProjectileInfo.burstEffectPrefab != null)
                 {
                     GameObject burstEffect = (GameObject)GameObject.Instantiate(_attackProjectileInfo.burstEffectPrefab);
 
-                    Transform burstPoint = tracingTarget.hitPoint;
+                    Transform burstPoint = hitTarget.hitPoint;
 
                     if (burstPoint == null)
                     {
@@ -2617,7 +2618,7 @@ public class EvriViaUnit : MonoBehaviour
 
                     if (burstPoint == cachedTransform)
                     {
-                        burstPoint = tracingTarget.cachedTransform;
+                        burstPoint = hitTarget.cachedTransform;
                     }
 
                     burstEffect.transform.parent = EvriViaProjectile.burstParent;
@@ -4171,10 +4172,13 @@ public class EvriViaUnit : MonoBehaviour
                 if (candidates[random].dispelType == EvriViaBuff.DispelType.Enable)
                 {
                     RemoveBuff(candidates[random].id);
+                    candidates.RemoveAt(random);
+                    i--;
                 }
                 else
                 {
-                    candidates.RemoveAt(i--);
+                    candidates.RemoveAt(random);
+                    i--;
                 }
             }
         }
