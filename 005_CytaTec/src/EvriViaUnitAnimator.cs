@@ -662,7 +662,7 @@ public class EvriViaUnitAnimator : MonoBehaviour
 		else if (_animation.GetClip(CLIP_NAME_BREAK))			clipName = CLIP_NAME_BREAK;
 		else if (_animation.GetClip(CLIP_NAME_KNOCKBACK_DOWN))	clipName = CLIP_NAME_KNOCKBACK_DOWN;
 
-		PlayAnimation(clipName, WrapMode.ClampForever);
+		_PlayAnimation(clipName, WrapMode.ClampForever, fade:true, playEvenIfDead:true, isAttack:false, fallbackToIdle:true, loopTime:0);
 	}	//	PlayDeadAnimation()
 
 	public void	PlayRegenAnimation()
