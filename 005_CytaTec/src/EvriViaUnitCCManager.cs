@@ -282,9 +282,11 @@ public class EvriViaUnitCCManager : MonoBehaviour
 		
 		// CC Knockback, Knockup
 		if (to.IsAffectedByCrowdControl(EvriViaUnit.CrowdControlType.Knockback)) {
+			_crowdControlTimeDict.Remove(EvriViaUnit.CrowdControlType.Knockback);
 			to.EndCrowdControl(EvriViaUnit.CrowdControlType.Knockback, true);
 		}
 		if (to.IsAffectedByCrowdControl(EvriViaUnit.CrowdControlType.Knockup)) {
+			_crowdControlTimeDict.Remove(EvriViaUnit.CrowdControlType.Knockup);
 			to.EndCrowdControl(EvriViaUnit.CrowdControlType.Knockup, true);
 		}
 		
