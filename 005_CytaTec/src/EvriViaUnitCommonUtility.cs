@@ -182,7 +182,7 @@ public class EvriViaUnitCommonUtility : MonoBehaviour
 					}
 				}
 				
-				if (Mathf.Abs(top.t-ft) < 0.01f) {
+				if (Mathf.Abs(top.t-ft) < 0.01f && _backPoints.Count > 0) {
 					top = _backPoints[0];
 				}
 			
