@@ -205,6 +205,8 @@ public class EvriViaUnitDamageEffect : MonoBehaviour
 
 	private void _Set(float hitValue)
 	{
+		int index = 0;
+
 		for(int j = 0; j < _renderers.Length; ++j)
 		{
             Renderer renderer = _renderers[j];
@@ -216,7 +218,8 @@ public class EvriViaUnitDamageEffect : MonoBehaviour
                 for(int i = 0; i < materials.Length; ++i)
                 {
                     Material material = materials[i];
-                    Material orgMaterial = _originalMaterials != null && _originalMaterials.Length > i ? _originalMaterials[i] : null;
+                    Material orgMaterial = _originalMaterials != null && _originalMaterials.Length > index ? _originalMaterials[index] : null;
+                    index++;
 
                     if(material.HasProperty("_Hit_Value"))
                     {
