@@ -292,6 +292,16 @@ public static class EvriViaUnitExtension
 				// The callback is stored per minion so the same delegate instance can later be
 				// unsubscribed from the summoner's onDie.
 				_minionDieEventDict[minion] = callback;
+				EvriViaUnit.DieEventDelegate minionCallback = null;
+				minionCallback = delegate (EvriViaUnit me3, EvriViaUnit from3) {
+					minion.onDie -= minionCallback;
+					if (_minionDieEventDict.ContainsKey(minion))
+					{
+						me.onDie -= _minionDieEventDict[minion];
+						_minionDieEventDict.Remove(minion);
+					}
+				};
+				minion.onDie += minionCallback;
 			}
 		}
 	}
