@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -238,11 +239,11 @@ public class EvriViaUnitFormation : MonoBehaviour
                 string[] conv = value.ToString().Replace("(", string.Empty).Replace(")", string.Empty).Replace(" ", string.Empty).Split(',');
                 Vector3 temp = Vector3.zero;
                 if (conv.Length > 0)
-                    float.TryParse(conv[0], out temp.x);
+                    float.TryParse(conv[0], NumberStyles.Float, CultureInfo.InvariantCulture, out temp.x);
                 if (conv.Length > 1)
-                    float.TryParse(conv[1], out temp.y);
+                    float.TryParse(conv[1], NumberStyles.Float, CultureInfo.InvariantCulture, out temp.y);
                 if (conv.Length > 2)
-                    float.TryParse(conv[2], out temp.z);
+                    float.TryParse(conv[2], NumberStyles.Float, CultureInfo.InvariantCulture, out temp.z);
                 return temp;
             }
             return Vector3.zero;
