@@ -96,6 +96,14 @@ public class EvriViaUnitHPBarHUD : MonoBehaviour
     {
         if (gameUnit == null)
         {
+            _RemoveAllBuffIcons();
+
+            if (this.gameUnit != null)
+            {
+                this.gameUnit.onAddBuff -= _OnAddBuff;
+                this.gameUnit.onBuffOverlap -= _OnBuffOverlap;
+                this.gameUnit.onEndBuff -= _OnEndBuff;
+            }
             this.gameUnit = null;
 
             _Hide();
@@ -192,7 +200,7 @@ public class EvriViaUnitHPBarHUD : MonoBehaviour
 
                     default:
                         {
-                            container.SetAnchor(gameUnit.hudPoint.gameObject, 10, 0, 0, 10);
+                            container.SetAnchor(gameUnit.cachedGameObject, 5, 120, 15, 130);
                         }
                         break;
                 }
