@@ -66,7 +66,7 @@ public class EvriViaUnitHUD : MonoBehaviour
 		{
 			EvriViaUnit			gameUnit= myParty.members[i];
 			int					unitId	= gameUnit.id;
-			if ( _myUnitHPBars.ContainsKey(unitId) )
+			if ( _myUnitHPBars.ContainsKey(unitId) && _myUnitHPBars[unitId] != null )
 			{
 				EvriViaUnitHPBarHUD	hp	= _myUnitHPBars[unitId];
 						
@@ -227,7 +227,7 @@ public class EvriViaUnitHUD : MonoBehaviour
 		for ( int i=0; i<keys.Count; ++i )
 		{
 			int	key	= keys[i];
-			if ( !visibleIds.Contains(key) )
+			if ( !visibleIds.Contains(key) && _myUnitHPBars[key] != null )
 			{
 				_myUnitHPBars[key].Hide();
 			}
