@@ -163,9 +163,10 @@ public class EvriViaUnitInfo_Leader : EvriViaUI
 				{
 					unitInfoUI.RefreshUnit(DataManager.instance.UdUserInfo.userLeaderUnit, beforeLeaderUnit);
 				}
-				// Runs without a null check on the hero info UI, although the refresh just above
-				// checks it.
-				EvriViaUIManager.Inst.GetUI(EvriViaUIManager.Kind.HeroInfo).Back();
+				// Closes the hero info UI only when it is open, like the refresh just above.
+				EvriViaUI heroInfoUI = EvriViaUIManager.Inst.GetUI(EvriViaUIManager.Kind.HeroInfo);
+				if(heroInfoUI != null)
+					heroInfoUI.Back();
 
 				EvriViaUserInfoUI userInfoUI = EvriViaUIManager.Inst.GetUI<EvriViaUserInfoUI>(EvriViaUIManager.Kind.Common_UserInfo);
 
