@@ -100,9 +100,12 @@ public class EvriViaUnitList_CellReuse : UIReuseScrollViewCell {
 
         if( isLarge ) {
             // The large card loads a cut-in asynchronously, with the id padded to five digits.
-            // Because of that, a recycled cell can receive an earlier unit's image after
-            // rebinding.
+            // Because of that, a result is ignored once the cell has been rebound to another unit.
+            Int64 requestSeq = currentUnitSeq;
             EvriViaResourceManager.LoadAsync<Sprite>( string.Format( "Scenario/HeroListCut:HeroCut_In_{0:00000}", gdUnit.id ), ( tex ) => {
+                if( currentUnitSeq != requestSeq ) {
+                    return;
+                }
                 faceSprite.sprite2D = tex;
                 faceSprite.depth = 14;
             } );
