@@ -154,13 +154,16 @@ public class EvriViaUnitSelectHUD : MonoBehaviour
 
 		_list.Remove(this);
 
-		// When any marker is destroyed the shared camera cache is cleared, and the next assignment
+		// When the last marker is destroyed the shared camera cache is cleared, and the next assignment
 		// or enable reads the camera again.
-		_init = false;
-		_mainCam = null;
-		_mainCamTf = null;
-		_mainCamPos = Vector3.zero;
-		_mainCamRot = Quaternion.identity;
+		if (_list.Count == 0)
+		{
+			_init = false;
+			_mainCam = null;
+			_mainCamTf = null;
+			_mainCamPos = Vector3.zero;
+			_mainCamRot = Quaternion.identity;
+		}
 	}
 
 	public void Update()
