@@ -92,7 +92,7 @@ public class EvriViaUnitSkill : EvriViaUI
         EvriViaUnitInfo info = EvriViaUIManager.Inst.GetUI<EvriViaUnitInfo>(EvriViaUIManager.Kind.HeroInfo);
         // Refreshes the unit info screen with the selected unit, since skill levels may have
         // changed.
-        if (info != null && info.gameObject.activeSelf == true)
+        if (info != null && info.gameObject.activeSelf == true && _selectedSlot != null)
         {
             // Needs a selected slot; with none chosen, _selectedSlot is null here.
             info.RefreshUnit(_selectedSlot.unitSeq);
