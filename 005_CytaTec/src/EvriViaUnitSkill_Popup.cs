@@ -52,9 +52,10 @@ public class EvriViaUnitSkill_Popup : EvriViaUI
 		_labelSkillLv.text = string.Format ("Lv.{0}/{1}", _skillNowLv, skillMaxLv);
 		_labelSkillBook.text = skillCost.needSkillBook.ToString ("N0");
 		_labelGoldCost.text = skillCost.GetNeedGold (_skillType).ToString ("N0");
-		// Only PASSIVE_SKILL2 counts as passive here; every other type, PASSIVE_SKILL included, is
+		// PASSIVE_SKILL and PASSIVE_SKILL2 count as passive here; every other type is
 		// labelled active and shown in red.
-		_labelSkillType.text = _skillType == (int)G_SKILL_CATEGORY.PASSIVE_SKILL2 ? LocalizationManager.GT_Etc ("skill_name_passive") : LocalizationManager.GT_Etc ("skill_name_active");
-		_labelSkillType.color = _skillType == (int)G_SKILL_CATEGORY.PASSIVE_SKILL2 ? new Color (38f / 255f, 170f / 255f, 246f / 255f) : new Color (246f / 255f, 38 / 255f, 38 / 255f);
+		bool isPassive = _skillType == (int)G_SKILL_CATEGORY.PASSIVE_SKILL || _skillType == (int)G_SKILL_CATEGORY.PASSIVE_SKILL2;
+		_labelSkillType.text = isPassive ? LocalizationManager.GT_Etc ("skill_name_passive") : LocalizationManager.GT_Etc ("skill_name_active");
+		_labelSkillType.color = isPassive ? new Color (38f / 255f, 170f / 255f, 246f / 255f) : new Color (246f / 255f, 38 / 255f, 38 / 255f);
 	}
 }
