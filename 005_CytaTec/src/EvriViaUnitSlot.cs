@@ -96,9 +96,9 @@ public class EvriViaUnitSlot : MonoBehaviour
         showsGrade = true;
         elementColor = Color.white;
         faceName = unit.iconName;
-        // UI_Base is loaded again when the atlas is missing or already named UI_Base, undoing any
+        // UI_Base is loaded when the atlas is missing or not named UI_Base, undoing any
         // World Atlas set for an NPC.
-        if (classSprite.atlas == null || classSprite.atlas.name.Equals("UI_Base"))
+        if (classSprite.atlas == null || !classSprite.atlas.name.Equals("UI_Base"))
         {
             classSprite.atlas = EvriViaResourceManager.Load<UIAtlas>("UI_Base");
         }
@@ -116,7 +116,7 @@ public class EvriViaUnitSlot : MonoBehaviour
         showsGrade = newGrade > 0;
         elementColor = Color.white;
         faceName = unit.iconName;
-        if (classSprite.atlas == null || classSprite.atlas.name.Equals("UI_Base"))
+        if (classSprite.atlas == null || !classSprite.atlas.name.Equals("UI_Base"))
         {
             classSprite.atlas = EvriViaResourceManager.Load<UIAtlas>("UI_Base");
         }
