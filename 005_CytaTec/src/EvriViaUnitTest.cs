@@ -73,12 +73,11 @@ public class EvriViaUnitTest : MonoBehaviour
         var stat = new CytaTec.StatInfo(desc, buf);
         
         {
-            EvriViaUnit unit;
             foreach (var myUnit in myUnits)
             {
                 // Copied into a local inside the loop so each onDamage lambda captures the unit it
                 // was attached to.
-                unit = myUnit;
+                EvriViaUnit unit = myUnit;
 
                 unit.statInfo = stat;
                 unit.party = myParty;
