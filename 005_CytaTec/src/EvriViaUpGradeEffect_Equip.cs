@@ -81,7 +81,7 @@ public class EvriViaUpGradeEffect_Equip : EvriViaUI
                 var tempObj = NGUITools.AddChild(goMaterialParent[i], go);
                 materialSlot[i] = tempObj.GetComponent<InventoryItemSlot>();
             }
-            materialSlot[i].SetItem(DataManager.instance.UdEquipInfo[(int)materialSeq[i]].CallItemEquipData);
+            materialSlot[i].SetItem(DataManager.instance.UdEquipInfo[materialSeq[i]].CallItemEquipData);
         }
 
         if (itemIdx != null)
