@@ -235,7 +235,7 @@ public class EvriViaUserPointManager : MonoBehaviour
 		System.Globalization.CultureInfo ciCurr = System.Threading.Thread.CurrentThread.CurrentCulture;
 		DayOfWeek firstDay = ciCurr.DateTimeFormat.FirstDayOfWeek;
 		DayOfWeek currentDay = ciCurr.Calendar.GetDayOfWeek (tmpTime);
-		int diff = ((int)currentDay - (int)firstDay);
+		int diff = ((int)currentDay - (int)firstDay + 7) % 7;
 
 		// Example with Sunday as first day, now Wednesday 10th 15:00. Yesterday is Tuesday 9th and
 		// diff is 2, so the week start is Sunday 7th, todayDate Monday 8th and weekendDate Sunday
