@@ -252,13 +252,13 @@ public static class EvriViaUserSettings
 							{
 								object o = list[i];
 								
-								int x = 0;
+								long x = 0;
 								
 								if( o != null )
 								{
-									// Entries that do not parse as int stay 0, which the rest of
+									// Entries that do not parse as long stay 0, which the rest of
 									// the class treats as an empty slot.
-									int.TryParse( o.ToString(), out x );
+									long.TryParse( o.ToString(), out x );
 								}
 								
 								party[i] = x;
