@@ -121,14 +121,15 @@ public class EvriViaUserTimer : MonoBehaviour
 		}
 		else if(type == TimerType.Raid)
 		{
-			// Raid never refreshes _remainTime here, so it keeps its last value and onEnd fires
-			// every frame once it reaches zero.
+			// Raid counts down to _endTime and calls onEnd once when it reaches zero.
+			_remainTime = _endTime - EvriViaUserPointManager.currentDate;
 			if (_remainTime > 0f)
 			{
 				label.text = GlobalFunc.GetInstance().getHourTime((int)_remainTime);
 			}
 			else
 			{
+				run = false;
 				if(_onEnd != null)
 					_onEnd();
 			}
