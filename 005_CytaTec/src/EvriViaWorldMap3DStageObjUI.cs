@@ -602,7 +602,7 @@ public class EvriViaWorldMap3DStageObjUI : EvriViaUI {
 			{
 				// The load is async; the callback destroys any hero created meanwhile so only one
 				// hero object exists, then places it at _goLastZone as read when the callback
-				// runs.
+				// runs, or hides it when there is none.
 				EvriViaObjectMaker.MakeHeroAsync( DataManager.instance.UdUnitInfo[unitSeq], (go) => {
 
 					if(_goNowHero != null)
@@ -620,7 +620,10 @@ public class EvriViaWorldMap3DStageObjUI : EvriViaUI {
 					// rather than the world map.
 					NGUITools.SetLayer(_goNowHero, 8);
 
-					SetBasicUnit( _goLastZone );
+					if( _goLastZone != null )
+						SetBasicUnit( _goLastZone );
+					else
+						_goNowHero.SetActive(false);
 					
 				});
 			}
