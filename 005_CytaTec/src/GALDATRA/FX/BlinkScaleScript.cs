@@ -95,6 +95,7 @@ public class BlinkScaleScript : MonoBehaviour {
 			speedValue = 0f;
 			fadeColorValue = 0f;
 			speedValue = 0f;
+			if(!isFadeMat) uDel -= JustScaleUpdate;
 			uDel -= OneTimeUpdate;
 		}
 	}
