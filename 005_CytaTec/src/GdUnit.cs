@@ -240,8 +240,8 @@ public struct GdUnit : GdBase
     {
         get
         {
-            // Reads mainWeaponShowType, so the sub weapon shows exactly when the main one does.
-            if (mainWeaponShowType > 0) return true;
+            // Reads subWeaponShowType, independent of the main weapon setting.
+            if (subWeaponShowType > 0) return true;
             else return false;
         }
     }
