@@ -162,6 +162,11 @@ public class InventoryItemSlot : MonoBehaviour {
         //-- スプライト指定
         if( !string.IsNullOrEmpty( this._iconSpriteName ) ) {
             this._SetSprite( this.iconSprite, this._iconSpriteName );
+        } else {
+            this.iconSprite.sprite2D = null;
+            if( spriteStar != null ) {
+                spriteStar.enabled = false;
+            }
         }
 
         {
@@ -422,6 +427,9 @@ public class InventoryItemSlot : MonoBehaviour {
         this._amount = -1;
         this.itemId = dropSetId;
         this.userItemId = 0;
+        this.force = 0;
+        this.isNewItem = false;
+        this.isUseEquip = false;
         this.needLevel = 0;
         this.grade = 0;
         this.unlock = false;
@@ -442,6 +450,9 @@ public class InventoryItemSlot : MonoBehaviour {
         this._amount = amount;
         this.itemId = 0;
         this.userItemId = 0;
+        this.force = 0;
+        this.isNewItem = false;
+        this.isUseEquip = false;
         this.needLevel = 0;
         this.grade = 0;
         this.unlock = false;
