@@ -272,6 +272,9 @@ public class Inventory_Consumable : EvriViaUI {
     {        
         // A tap uses one potion immediately. A press held for 0.5 seconds starts the repeating use
         // scheduled in OnPressIcon.
+        if (_isEat) {
+            return;
+        }
         SetItemConsume ();
     }
 
