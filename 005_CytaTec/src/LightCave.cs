@@ -40,6 +40,9 @@ public class LightCave : MonoBehaviour {
 
 	IEnumerator OnStart(){
 
+		if (_audio != null) {
+			_audio.Stop();
+		}
 		_audio = SoundManager.PlaySFX("Snd_SE_Eff_Gatcha_Wormhole", true);
 
 		// Clears balls from a previous run so child index i always maps to the ball created in
