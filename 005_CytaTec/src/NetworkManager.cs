@@ -288,7 +288,7 @@ public partial class NetworkManager : MonoBehaviour
                 try
                 {
                     jsonSettings.NullValueHandling = NullValueHandling.Ignore;
-                    val = JsonConvert.DeserializeObject<T>(data, jsonSettings);
+                    val = JsonConvert.DeserializeObject<T>(data, jsonSettings) ?? new T();
                 }
                 catch (Exception e)
                 {
@@ -629,7 +629,7 @@ public partial class NetworkManager : MonoBehaviour
         // Signature mismatch. The nonce is reset and this same call is replayed afterwards. This
         // response never reaches the caller's handler, and the slot stays taken until the replay
         // finishes.
-        if (apiResult.Code.Equals("6000"))
+        if ("6000".Equals(apiResult.Code))
         {
             if (Global.useDebugLog)
                 Debug.Log(string.Format("$$$ Signature mismatch detected...({0})", req.API));
@@ -637,7 +637,7 @@ public partial class NetworkManager : MonoBehaviour
             return;
         }
 
-        if (apiResult.Code.Equals("6001"))
+        if ("6001".Equals(apiResult.Code))
         {
             if (Global.useDebugLog)
                 Debug.Log(string.Format("$$$ Nonce mismatch detected...({0})", req.API));
@@ -647,7 +647,7 @@ public partial class NetworkManager : MonoBehaviour
 
         // Code 8001 triggers a reset for every call except ResetNonce itself. A failing reset
         // therefore reaches its own handler and does not start another reset on its own.
-        if (apiResult.Code.Equals("8001") && req.API.Equals("User/ResetNonce") == false)
+        if ("8001".Equals(apiResult.Code) && req.API.Equals("User/ResetNonce") == false)
         {
             if (Global.useDebugLog)
                 Debug.Log(string.Format("$$$ RENRELIA authentication error detected...({0})", req.API));
@@ -736,24 +736,36 @@ public partial class NetworkManager : MonoBehaviour
 
         _APICall resetNonceCall = new _APICall(resetNonceReq, (rnReq, rnRes) =>
         {
+            if (!apiCall.apiRequest.deferred)
+            {
+                lock (_threadLock)
+                {
+                    if (_nowAPICall != null && _nowAPICall.apiRequest == rnReq)
+                    {
+                        _nowAPICall = null;
+                        if (_queue.Count > 0)
+                            _API(_queue.Dequeue());
+                    }
+                }
+            }
             ResetNonceResult rnr = rnRes.GetData<ResetNonceResult>();
             // Code "0" replays the original call. The replay goes through _API again, so it picks
             // up the new nonce and is signed again.
-            if (rnr.Code.Equals("0"))
+            if ("0".Equals(rnr.Code))
             {
                 _API(apiCall);
             }
-            else if (rnr.Code.Equals("1244"))
+            else if ("1244".Equals(rnr.Code))
             {
                 // Codes 1244 and 8002 end the app, and 8001 starts the reset again. Any other code
                 // shows the error, drops the original call, and moves the queue on.
                 APIError(rnr.Code, string.Empty, () => Application.Quit(), LocalizationManager.GT_Etc("Quit"));
             }
-            else if (rnr.Code.Equals("8001"))
+            else if ("8001".Equals(rnr.Code))
             {
                 APIError(rnr.Code, string.Empty, () => _ResetNonce(apiCall), LocalizationManager.GT_Etc("Retry"));
             }
-            else if (rnr.Code.Equals("8002"))
+            else if ("8002".Equals(rnr.Code))
             {
                 APIError(rnr.Code, string.Empty, () => Application.Quit(), LocalizationManager.GT_Etc("Quit"));
             }
