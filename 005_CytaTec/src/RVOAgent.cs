@@ -149,7 +149,7 @@ public class RVOAgent : MonoBehaviour
         while (iter <= range)
         {
             wp--;
-            Vector3 a = origin + (pos - origin) * iter;
+            Vector3 a = origin + (pos - origin).normalized * iter;
             do
             {
                 wp++;
@@ -235,6 +235,7 @@ public class RVOAgent : MonoBehaviour
             // beyond the target, at most three times before clearing.
             if (checkTime > 0.5f || offsetBufferIdx == offsetBuffer.Length)
             {
+                checkTime = 0f;
                 if (offsetBufferIdx == offsetBuffer.Length)
                 {
                     offsetBufferIdx = 0;
