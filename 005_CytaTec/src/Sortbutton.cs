@@ -150,7 +150,7 @@ public class Sortbutton : MonoBehaviour
                 if(_basicOrder)
                     result = string.Format("{0}_{1:000}", dCreateDate, unitId);
                 else
-                    result = string.Format("{0}_{1:000}", (double.MaxValue - dCreateDate), unitId);
+                    result = string.Format("{0}_{1:000}", ((DateTime.MaxValue - DateTime.MinValue).TotalSeconds - dCreateDate), unitId);
                 break;
             case SortOption.Level:
                 // Descending order puts 255 minus the value first, e.g. level 40 gives "215",
