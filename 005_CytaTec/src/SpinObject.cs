@@ -115,8 +115,19 @@ public class SpinObject : MonoBehaviour {
         if (_time + _clickTime < Time.realtimeSinceStartup)
             yield break;
 
-        // This raycast uses the UI camera whatever _camType is, unlike OnClickDown.
-        Ray ray = UiCam.ScreenPointToRay(_touchPosition);
+        // This raycast picks its camera from _camType, like OnClickDown.
+        Camera clickCamera = null;
+        if (_camType.Equals(CameraType.MainCamera))
+            clickCamera = Camera.main;
+        else if (_camType.Equals(CameraType.UICamera))
+            clickCamera = UiCam;
+        else if (_camType.Equals(CameraType.CharacterCamera))
+            clickCamera = characterCam;
+
+        if (null == clickCamera)
+            yield break;
+
+        Ray ray = clickCamera.ScreenPointToRay(_touchPosition);
         RaycastHit hit = new RaycastHit();
         GameObject goPick = null;
         if (Physics.Raycast(ray, out hit, 1000))
