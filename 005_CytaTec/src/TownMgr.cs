@@ -2325,6 +2325,10 @@ public class TownMgr : MonoBehaviour
         _zoomValue = _buildZoominValue;
         _isBuild = true;
 
+        if (_goNowObj != null && _goNowObj.GetComponent<TownBuildingInfo>() != null)
+        {
+            MoveCancel();
+        }
         InitVariables();
         _goMakeBtn.SetActive(true);
 
