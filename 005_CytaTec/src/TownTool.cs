@@ -94,6 +94,7 @@ public class TownTool : MonoBehaviour
                 _goTemp.name = string.Format("{0:000}{1:000}", i, j);
             }
         }
+        GameObject.Destroy(_clone);
     }
 
     /// <summary>
