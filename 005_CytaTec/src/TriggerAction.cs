@@ -20,6 +20,8 @@ public class TriggerAction : TriggerUtility {
 
 	private static AudioSource ruinBreathSFX = null;
 
+	private Dictionary<EvriViaSkillBase, Coroutine> checkInRangeCoroutines = new Dictionary<EvriViaSkillBase, Coroutine>();
+
 	private static Vector3[] firePosition = new Vector3[] {
 		new Vector3( 3f,  0f, -9f),
 		new Vector3( 9.5f,  0f, -14.5f),
@@ -227,11 +229,13 @@ public class TriggerAction : TriggerUtility {
 			}
 
 			bool setTransform = bool.Parse( param[15].ToString() );
+			Coroutine checkInRange = null;
 			if (setTransform) {
 				// With the range check on, the channel is cancelled once the caster's melee state
 				// changes to match param 14.
-				unit.StartCoroutine(_CheckInRange(skill, bool.Parse( param[14].ToString() ), param[4].ToString() ));
+				checkInRange = unit.StartCoroutine(_CheckInRange(skill, bool.Parse( param[14].ToString() ), param[4].ToString() ));
 			}
+			checkInRangeCoroutines[skill] = checkInRange;
 		
 		} else if (function.step == 4) {
 			// Caster Animation
@@ -270,9 +274,11 @@ public class TriggerAction : TriggerUtility {
 					if (go != null) {
 						GameObject.Destroy(go, 1f);
 					}
-					// Stopping by name affects only coroutines started by name. The range check
-					// here was started from an enumerator.
-					unit.StopCoroutine("_CheckInRange");
+					// The range check is stopped through the handle stored when it started.
+					Coroutine checkInRange;
+					if (checkInRangeCoroutines.TryGetValue(skill, out checkInRange) && checkInRange != null) {
+						unit.StopCoroutine(checkInRange);
+					}
 				};
 			} else {
 				float term = ObjectToFloat( param[5] );
@@ -292,7 +298,10 @@ public class TriggerAction : TriggerUtility {
 					if (coroutine != null) {
 						unit.StopCoroutine(coroutine);
 					}
-					unit.StopCoroutine("_CheckInRange");
+					Coroutine checkInRange;
+					if (checkInRangeCoroutines.TryGetValue(skill, out checkInRange) && checkInRange != null) {
+						unit.StopCoroutine(checkInRange);
+					}
 
 					EvriViaDamageArea damageArea = null;
 					GameObject go = GameObject.Find(effect);
@@ -676,10 +685,10 @@ public class TriggerAction : TriggerUtility {
 				effectDamageArea.stopImmediately = true;
 				if (!effectDamageArea.isSetDamage) {
 					// The damage from param 7 is written to a local copy. SetDamage is then given
-					// skill.baseAttackInfo.
+					// that copy.
 					EvriViaUnit.SkillAttackInfo attackInfo = skill.baseAttackInfo;
 					attackInfo.damage = ObjectToFloat( param[7] );
-					effectDamageArea.SetDamage (skill.unit, skill.baseAttackInfo, 0, 0, 0, null, null);
+					effectDamageArea.SetDamage (skill.unit, attackInfo, 0, 0, 0, null, null);
 				}
 				// Damage runs for 90% of the clip minus 0.4 s, starting after 0.4 s. For a 2 s
 				// clip that is 1.4 s of damage from 0.4 s to 1.8 s.
