@@ -304,7 +304,7 @@ public class TriggerCondition : TriggerUtility
         float targetHealth = ObjectToFloat(param[1]);
         // param[2] may be either the ratio flag or the operator, depending on how the operator was
         // given; a string operator plus a bool param[2] reads it as the flag.
-        bool isRatio = param.Length > 2 ? (bool)param[2] : true;
+        bool isRatio = param.Length > 2 && param[2] is bool ? (bool)param[2] : true;
 
         int comparisonOperator = 0;
         // The operator comes either as an enum name string in param[0] or as a number in param[2].
