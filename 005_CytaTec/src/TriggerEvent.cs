@@ -237,8 +237,8 @@ public class TriggerEvent : TriggerUtility
                         skill.AddCoolTimeAddon(skill.startCooldown);
                     }
                 };
-                // Returns before runOnce is set, so this boss path may run again and stack
-                // phase-change handlers.
+                // Sets runOnce before returning, so the phase-change handler is added only once.
+                function.runOnce = true;
                 return false;
             }
         }
