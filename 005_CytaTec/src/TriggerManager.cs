@@ -49,10 +49,14 @@ public class TriggerManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A MonoBehaviour constructor runs outside the normal Unity lifecycle, so Init here reaches
-	/// EvriViaController.sharedInstance before Start.
+	/// A MonoBehaviour constructor runs outside the normal Unity lifecycle, so Init runs in Awake
+	/// instead, where EvriViaController.sharedInstance can be reached.
 	/// </summary>
 	public TriggerManager()
+	{
+	}
+
+	private void Awake()
 	{
 		Init();
 	}
