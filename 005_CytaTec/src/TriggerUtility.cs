@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -141,7 +142,7 @@ public class TriggerUtility : MonoBehaviour {
         }
         // Linear step per level. With min 10, max 100 and maxLevel 10, avg is 10, so level 4 gives
         // 40.
-        float avg = (max - min) / (maxLevel - 1);
+        float avg = maxLevel > 1 ? (max - min) / (maxLevel - 1) : 0;
         return min + (avg * (level - 1));
     } public static float CalculateCurrentLevelValue(float min, float max, float level, float maxLevel) {
         level = Mathf.Clamp(level, 1, maxLevel == 0 ? 1 : 100);//공식에서 레벨은 1이 최소값
@@ -149,7 +150,7 @@ public class TriggerUtility : MonoBehaviour {
         if (max == 0) {
             return min;
         }
-        float avg = (max - min) / (maxLevel - 1);
+        float avg = maxLevel > 1 ? (max - min) / (maxLevel - 1) : 0;
         return min + (avg * (level - 1));
     }
 
@@ -167,7 +168,7 @@ public class TriggerUtility : MonoBehaviour {
     public static Vector3[] ObjectToVector3List(EvriViaUnit unit, EvriViaUnit.TargetAreaInfo area, object[] obj) {
         List<Vector3> posList = new List<Vector3>();
         int option = ObjectToInt(obj[0]);
-        Vector3 pos = new Vector3 (ObjectToInt(obj[1]), ObjectToInt(obj[2]), ObjectToInt(obj[3]));
+        Vector3 pos = new Vector3 (ObjectToFloat(obj[1]), ObjectToFloat(obj[2]), ObjectToFloat(obj[3]));
         bool local = false, unit2 = false, target = false;
         ParsePositionPointOptions(obj, out local, out unit2, out target);
 
@@ -196,7 +197,7 @@ public class TriggerUtility : MonoBehaviour {
     //레벨에 따른 파라미터 계산하기
     public static float ObjectToFloat(object obj, float level, float maxLevel) {
         float min = 0, max=0;
-        if (DivideByTilde(obj.ToString(), out min, out max)) {
+        if (DivideByTilde(System.Convert.ToString(obj, CultureInfo.InvariantCulture), out min, out max)) {
             return CalculateCurrentLevelValue(min, max, level, maxLevel);
         }
         return min;
@@ -204,15 +205,15 @@ public class TriggerUtility : MonoBehaviour {
     //레벨에 상관없이 숫자만 변환하기
     public static float ObjectToFloat(object obj) {
         float v = 0f;
-        string str = obj.ToString();
+        string str = System.Convert.ToString(obj, CultureInfo.InvariantCulture);
         
         // "25%" becomes 0.25. Text that does not parse becomes 0.
         if (str.Contains("%")) {
             str= str.Replace("%", string.Empty);
-            v = float.TryParse(str, out v) ? v : 0f;
+            v = float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0f;
             v /= 100;
         } else {
-            v = float.TryParse(str, out v) ? v : 0f;
+            v = float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0f;
         }
         
         return v;
@@ -388,6 +389,13 @@ public class TriggerUtility : MonoBehaviour {
         float y1 = from.z;
         float x2 = to.x;
         float y2 = to.z;
+
+        if (x2 == x1 && y2 != y1) {
+            float zRoot = Mathf.Sqrt((radius * radius) - (x1 * x1));
+            Vector3 vPos = from;
+            vPos.z = (y2 - y1) < 0f ? -zRoot : zRoot;
+            return vPos;
+        }
 
         //기울기
         float grad = x2 != x1 ? (y2 - y1) / (x2 - x1) : 0;
