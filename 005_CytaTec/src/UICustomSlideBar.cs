@@ -43,7 +43,8 @@ public class UICustomSlideBar : MonoBehaviour {
         {
             GameObject go = NGUITools.AddChild(tabGrid.gameObject, buttonOriginal);
         }
-        // Toggles are appended to the list on every call.
+        // The list is rebuilt from the grid children on every call.
+        this.buttons.Clear();
         foreach (Transform button in tabGrid.GetChildList())
         {
             this.buttons.Add(button.GetComponent<UIToggle>());
