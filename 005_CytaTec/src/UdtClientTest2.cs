@@ -87,7 +87,12 @@ public class UdtClientTest2 : MonoBehaviour
                 }
                 _msg = string.Empty;
             }
-            GUILayout.TextArea (sb.ToString());
+            string log;
+            lock(objLock)
+            {
+                log = sb.ToString();
+            }
+            GUILayout.TextArea (log);
             GUILayout.EndVertical();
         }
     }
@@ -172,8 +177,11 @@ public class UdtClientTest2 : MonoBehaviour
                     {
                         continue;
                     }
-                    sb.AppendFormat ("write error : {0} {1} \n", 
-                        UDT.getlasterror_code (), UDT.getlasterror_desc ());
+                    lock(objLock)
+                    {
+                        sb.AppendFormat ("write error : {0} {1} \n", 
+                            UDT.getlasterror_code (), UDT.getlasterror_desc ());
+                    }
                     if(!alive)
                     {
                         break;
@@ -196,12 +204,19 @@ public class UdtClientTest2 : MonoBehaviour
                 {
                     continue;
                 }
-                sb.AppendFormat("read error : {0} {1} \n", 
-                    UDT.getlasterror_code(), UDT.getlasterror_desc());
+                lock(objLock)
+                {
+                    sb.AppendFormat("read error : {0} {1} \n", 
+                        UDT.getlasterror_code(), UDT.getlasterror_desc());
+                }
+                break;
             }
             if (chk > 0)
             {
-                sb.AppendFormat("recv : {0}\n", System.Text.Encoding.UTF8.GetString(read_chunk));
+                lock(objLock)
+                {
+                    sb.AppendFormat("recv : {0}\n", System.Text.Encoding.UTF8.GetString(read_chunk));
+                }
                 chk = 0;
             }
             if(!alive)
