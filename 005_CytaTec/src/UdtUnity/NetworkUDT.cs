@@ -62,7 +62,9 @@ namespace UdtUnity
         [DllImport(UDT_DLL)]
         static extern int udt_epoll_create();
         [DllImport(UDT_DLL)]
-        static extern int udt_epoll_add_usock(int eid, int u, ref Nullable<int> events);
+        static extern int udt_epoll_add_usock(int eid, int u, ref int events);
+        [DllImport(UDT_DLL)]
+        static extern int udt_epoll_add_usock(int eid, int u, IntPtr events);
         [DllImport(UDT_DLL)]
         static extern int udt_epoll_remove_usock(int eid, int u);
         [DllImport(UDT_DLL)]
@@ -351,13 +353,19 @@ namespace UdtUnity
         /// </summary>
         public static int epoll_add_usock(int eid, int u)
         {
-            Nullable<int> events = null;
-            return udt_epoll_add_usock(eid, u, ref events);
+            return udt_epoll_add_usock(eid, u, IntPtr.Zero);
         }
 
         public static int epoll_add_usock(int eid, int u, ref Nullable<int> events)
         {
-            return udt_epoll_add_usock(eid, u, ref events);
+            if (events.HasValue)
+            {
+                int tmpEvents = events.Value;
+                int result = udt_epoll_add_usock(eid, u, ref tmpEvents);
+                events = tmpEvents;
+                return result;
+            }
+            return udt_epoll_add_usock(eid, u, IntPtr.Zero);
         }
 
         public static int epoll_remove_usock(int eid, int u)
