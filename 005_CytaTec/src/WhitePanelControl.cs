@@ -97,7 +97,7 @@ public class WhitePanelControl : MonoBehaviour {
 
 			// spend time更新
 			_pingPongTime = Mathf.PingPong(_spendTime, _speed)/_speed;
-			_panelColor = Color.Lerp(endColor, startColor, _pingPongTime);
+			_panelColor = Color.Lerp(startColor, endColor, _pingPongTime);
 			if (_panelMat != null) {
 				_panelMat.SetColor (changingVariName, _panelColor);
 			}
