@@ -66,6 +66,8 @@ internal class stExpInfo2
             if (nowLevel > destLevel)
             {
                 IsOver();
+                expBack = DataManager.instance.GdUnitLevelExpInfo[nowLevel - 1].needExpSum;
+                nowDataExp = DataManager.instance.GdUnitLevelExpInfo[nowLevel];
                 SetSprite(expBack);
                 return false;
             }
