@@ -264,6 +264,30 @@ public class UnitsTests : IDisposable
         Assert.Equal(4900L, (long)user.Info["userGold"]);
     }
 
+    // The first skill is the unit's passive: its upgrade popup labels it passive.
+    [Fact]
+    public void Skill_ThePassivesPopupSaysPassive()
+    {
+        DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
+            Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
+        Hub(EvriViaUIManager.Kind.HeroSide);
+        Tap("HeroSide/Btn_SkillUpgrade");
+        Tap("Obj_SkillInfo/Grid/Skill0/Obj_ButtonUpgrade");
+        Assert.Equal(LocalizationManager.GT_Etc("skill_name_passive"), Label("Obj_SkillPopup/Label_SkillType"));
+    }
+
+    // An icon that showed a +3 worn piece, then set to stamina, shows neither the +3 nor the worn badge.
+    [Fact]
+    public void ItemIcon_SetToStamina_DropsTheWornPiecesBadges()
+    {
+        var slot = NGUITools.AddChild(new GameObject("Icons"), Resources.Load("UI/Icon/Obj_AllIcon") as GameObject).GetComponent<InventoryItemSlot>();
+        var piece = DataManager.instance.UdEquipInfo[502];
+        piece.equipForce = 3;
+        slot.SetItem(piece, false, true, true);
+        slot.SetStamina(5);
+        Assert.Equal((false, false), (slot.gradeLabel.gameObject.activeSelf, slot.useIcon.gameObject.activeSelf));
+    }
+
     // Upgrade with nothing picked sends nothing; two 40 and two 120 stones take the long sword to +1 with 120 EXP over, for 4 x 10 gold.
     [Fact]
     public void Strengthen_NeedsAMaterial_AndStonesRaiseTheStrength()
