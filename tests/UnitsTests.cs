@@ -288,6 +288,16 @@ public class UnitsTests : IDisposable
         Assert.Equal((false, false), (slot.gradeLabel.gameObject.activeSelf, slot.useIcon.gameObject.activeSelf));
     }
 
+    // A hero slot that showed the archer, then given a friend's level-7 mage, shows the mage's level.
+    [Fact]
+    public void HeroSlot_GivenAFriendsUnit_ShowsIt()
+    {
+        var slot = NGUITools.AddChild(new GameObject("Slots"), Resources.Load("UI/Icon/Obj_HeroSlot_L") as GameObject).GetComponent<EvriViaHeroSlot>();
+        slot.Set(2);
+        slot.SetFriendUnit(new UdUnit { unitId = 101003, unitLevel = 7, unitGrade = 1 });
+        Assert.Equal("Lv7", slot.levelLabel.text);
+    }
+
     // Upgrade with nothing picked sends nothing; two 40 and two 120 stones take the long sword to +1 with 120 EXP over, for 4 x 10 gold.
     [Fact]
     public void Strengthen_NeedsAMaterial_AndStonesRaiseTheStrength()
