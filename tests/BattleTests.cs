@@ -175,6 +175,14 @@ public class BattleTests
         Assert.True(fn.Run(0.2f));
     }
 
+    // A skill of one level takes its level-1 value, from a "10~100" parameter as from a min and max pair.
+    [Fact]
+    public void Trigger_SingleLevelSkillTakesItsFirstValue()
+    {
+        Assert.Equal(new object[] { 10f }, TriggerUtility.GetLevelParameter(new object[] { "10~100" }, 1, 1));
+        Assert.Equal(10f, TriggerUtility.CalculateCurrentLevelValue(new object[] { "10", "100" }, 1, 1));
+    }
+
     [Fact]
     public void Scenario_FileParsedAndParametersSplit()
     {
