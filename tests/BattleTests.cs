@@ -256,6 +256,26 @@ public class BattleTests
         }
     }
 
+    // Under a culture whose decimal separator is a comma, a saved snapshot loads back at the same position.
+    [Fact]
+    public void CameraAnim_SavedUnderACommaCulture_LoadsBackTheSamePosition()
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        string fileName = "battle_tests_" + Guid.NewGuid().ToString("N");
+        try
+        {
+            var a = new CameraAnimSnapshot(1, "a") { position = new Vector3(1.5f, 2.25f, -3f) };
+            CameraAnimFileManager.Save(new CameraAnimFile(fileName, CameraAnimFile.Directory.Application, new List<CameraAnimSnapshot> { a }, new List<CameraAnimTimeline>()));
+            Assert.Equal(new Vector3(1.5f, 2.25f, -3f), CameraAnimFileManager.Load(fileName, CameraAnimFile.Directory.Application).snapshots[0].position);
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            File.Delete(Path.Combine("CameraAnims", fileName + ".txt"));
+        }
+    }
+
     // The stage's map object and settings load from Resources; the spawn points sit on the settings' start
     // points and the way points come through in order.
     [Fact]
