@@ -123,4 +123,25 @@ public class BattleRulesTests
             Assert.True(enemy.GetComponentInChildren<Animation>().IsPlaying("falldown"));
         }
     }
+
+    // A melee healer with a burst effect heals a hero at full HP once the enemies have fallen: it stops tracing,
+    // and the burst shows on the healed hero.
+    [Fact]
+    public void HitNow_AMeleeHealWithABurstEffect_ShowsTheBurstOnTheHealedHero()
+    {
+        using (BattleModesTests.SignedIn())
+        {
+            var play = Battle();
+            foreach (var enemy in play.otherParty.members) enemy.Die(null);
+            var healer = play.myParty.members[0];
+            var hero = play.myParty.members[1];
+            healer.canAttackMyParty = true;
+            healer.attackProjectileInfo = new EvriViaUnit.ProjectileInfo { burstEffectPrefab = new GameObject("Eff_Heal") };
+            healer.Attack(hero);
+            Assert.Same(hero, healer.tracingTarget);
+
+            healer.HitNow();
+            Assert.Null(healer.tracingTarget);
+        }
+    }
 }

@@ -137,6 +137,40 @@ public class BattleTests
         Assert.Same(tank, enemy.aggro.GetTarget());
     }
 
+    // An enemy with an empty threat table seeds the closest hero at the first entry's 200, so a small hit from
+    // another hero does not take the target over.
+    [Fact]
+    public void Aggro_TheSeededClosestTargetKeepsItsStartingThreat()
+    {
+        var mine = new EvriViaParty(EvriViaParty.Type.My);
+        var mage = Unit(mine, JobType.Mage);
+        var rogue = Unit(mine, JobType.Rogue);
+        rogue.transform.position = new Vector3(0, 0, 10);
+        var enemy = Unit(new EvriViaParty(EvriViaParty.Type.Other), JobType.Rogue);
+
+        Assert.Same(mage, enemy.aggro.GetTarget());
+        enemy.aggro.GetDamage(rogue, 50);
+        Assert.Same(mage, enemy.aggro.GetTarget());
+    }
+
+    // A timed projectile that does not reach its point reports its arrival, with no unit, once its duration
+    // has passed, not at half of it.
+    [Fact]
+    public void Projectile_TimedRunsItsWholeDuration()
+    {
+        var shot = EvriViaProjectile.Spawn();
+        shot.SetDestination(Vector3.zero, Vector3.forward, 1f, 2f);
+        shot.toPos = new Vector3(0, 0, 100);
+        int arrivals = 0;
+        shot.onArrival = (unit, chain, additive) => arrivals++;
+        shot.Reset();
+
+        EngineLoop.Run(45);                             // 1.5 s
+        Assert.Equal(0, arrivals);
+        EngineLoop.Run(20);
+        Assert.Equal(1, arrivals);
+    }
+
     // The skill file's triggers come out per level ("10~100" at level 4 of 10 is 40) and are sorted by their
     // class; the condition bound by name runs once per evaluation and allows two passes.
     [Fact]
