@@ -317,7 +317,7 @@ public class EvriViaChatClient
 				int byteLength = 0;
 				int packetLength = GetBase128VariantLength(_waitingReceived, out byteLength);
 
-				if (packetLength > 0)
+				if (packetLength > 0 || (byteLength > 0 && (_waitingReceived[byteLength - 1] & 0x80) == 0))
 				{
 					if (_waitingReceived.Count >= (packetLength + byteLength))
 					{
