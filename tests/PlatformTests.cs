@@ -164,6 +164,29 @@ public class PlatformTests : IDisposable
     }
 
     [Fact]
+    public void Login_WhileOneIsWaiting_IsRefusedWithCode7_AsIsTheNextCall()
+    {
+        var sdk = Init();
+        IAuth auth = sdk.GetComponent<IAuth>();
+        OrangeResult first = null, second = null, third = null;
+
+        sdk.BeginProfiling();
+        auth.Login(LoginType.GUEST, null, r => first = r);
+        sdk.BeginProfiling();
+        auth.Login(LoginType.GUEST, null, r => second = r);
+        sdk.BeginProfiling();
+        auth.Login(LoginType.GUEST, null, r => third = r);
+
+        Assert.Equal(7, second.Code);
+        Assert.NotNull(third);
+        Assert.Equal(7, third.Code);
+        Assert.True(RunUntil(() => first != null));
+        Assert.True(first.IsSuccess());
+        AwaitLoginReport(server);
+        Assert.Equal(new[] { "LOGIN_START", "LOGIN_COMPLETE" }, server.Reports.ConvertAll(r => (string)r["body"]));
+    }
+
+    [Fact]
     public void Login_AnswerForAnotherTransaction_IsRefusedWithCode5()
     {
         var sdk = Init();
