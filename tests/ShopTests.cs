@@ -142,6 +142,20 @@ public class ShopTests : OnServers
         Until(() => Look("CommonTop/Label_Gold") == "2,500", "the gold shown");
     }
 
+    // T28b: each mail of the gold tab shows the gold it carries beside its icon.
+    [Fact]
+    public void Mail_GoldTabShowsEachMailsGold()
+    {
+        EnterTown();
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Post);
+        Called("Mail/ListMail");
+        Tap("Panel_Post/Tabs/Tab3");
+        Until(() => Look("Panel_Post/Label_Count") == "2/5", "the gold tab");
+        EngineLoop.Step(1f / 30f);
+        var shown = UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.gameObject.activeInHierarchy && l.name == "Label_Many").Select(l => l.text).OrderBy(t => t).ToArray();
+        Assert.Equal(new[] { "1,000", "500" }, shown);
+    }
+
     static void Type(string path, string text)
     {
         UIInput input = null;
