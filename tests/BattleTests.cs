@@ -254,6 +254,20 @@ public class BattleTests
         Assert.Equal(expected, EvriViaScenarioCommandManager.CheckCondition(condition));
     }
 
+    // A scenario's command manager stopped and started again on the same battle controller listens to a skill's
+    // start once, so one skill start advances the scenario one step.
+    [Fact]
+    public void Scenario_CommandsRestartedListenToASkillStartOnce()
+    {
+        var controller = new GameObject("Controller").AddComponent<EvriViaController>();
+        EvriViaScenarioCommandManager.Start();
+        EvriViaScenarioCommandManager.Stop();
+        EvriViaScenarioCommandManager.Start();
+        var handlers = (Delegate)typeof(EvriViaController).GetField("onStartSkill", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(controller);
+        EvriViaScenarioCommandManager.Stop();
+        Assert.Single(handlers.GetInvocationList());
+    }
+
     // A file saved and loaded back keeps its snapshots and timeline; playing the timeline eases the field of
     // view: half-way through an ease-out node it is at sin(pi/4) of the way.
     [Fact]
