@@ -260,6 +260,31 @@ public class BattleModesTests
         }
     }
 
+    // A dimension whose enemy list has an empty second slot, lost: each enemy's state goes back to its own slot (the
+    // fifth enemy still alive with its HP), the empty slot none.
+    [Fact]
+    public void Dimension_LostWithAnEmptySlot_ReportsEachEnemyInItsOwnSlot()
+    {
+        using (var game = SignedIn())
+        {
+            var user = game.Find(DataManager.instance.UdUserInfo.sNo);
+            var list = "[{\"id\": 1, \"unitId1\": 991001, \"unitId2\": 0, \"unitId3\": 991001, \"unitId4\": 991002, \"unitId5\": 991001}]";
+            DataManager.instance.SaveFileGameData(new JObject { ["list"] = JArray.Parse(list) }.ToString(), "", "GdDimensionUnitList");
+            DataManager.instance.InitGameData("GdDimensionUnitList");
+            Start(GameMode.Dimension, 1);
+            Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
+            EngineLoop.Run(60);
+            var play = EvriViaController.sharedInstance.playManager;
+            var enemies = play.otherParty.members.ToList();
+            foreach (var hero in play.myParty.members.ToList()) hero.Die(null);   // every hero fallen: the loss goes to the server
+            play.mode.Lose();
+            Until(() => game.Calls.Contains("Dimension/FailedDimension"), "the loss");
+            var dimension = user.Data["UdDimension"];
+            Assert.Equal("N", (string)dimension["unit2IsAlive"]);
+            Assert.Equal(enemies.Select(e => "Y:" + (int)e.currentHP), new[] { 1, 3, 4, 5 }.Select(i => (string)dimension["unit" + i + "IsAlive"] + ":" + (int)dimension["unit" + i + "Hp"]));
+        }
+    }
+
     // B6: the boss dungeon's end sends the damage dealt as the score; the server keeps the boss's best and the suppress
     // result screen shows the score.
     [Fact]
