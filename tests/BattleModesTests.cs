@@ -285,6 +285,32 @@ public class BattleModesTests
         }
     }
 
+    // A dimension whose enemy list has an empty second slot, won: the result's damage screen lists each of the four
+    // enemies once, with the damage it dealt.
+    [Fact]
+    public void Dimension_WonWithAnEmptySlot_TheDamageScreenListsEachEnemyOnce()
+    {
+        using (var game = SignedIn())
+        {
+            var list = "[{\"id\": 1, \"unitId1\": 991001, \"unitId2\": 0, \"unitId3\": 991001, \"unitId4\": 991002, \"unitId5\": 991001}]";
+            DataManager.instance.SaveFileGameData(new JObject { ["list"] = JArray.Parse(list) }.ToString(), "", "GdDimensionUnitList");
+            DataManager.instance.InitGameData("GdDimensionUnitList");
+            Start(GameMode.Dimension, 1);
+            Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
+            EngineLoop.Run(60);
+            var play = EvriViaController.sharedInstance.playManager;
+            var enemies = play.otherParty.members.ToList();
+            play.inBattle = true;   // the round's fight on, where hits count
+            play.myParty.members[0].Damage(enemies[3], 5f);
+            play.mode.Win();
+            Until(() => game.Calls.Contains("Dimension/ClearedDimension") && Shown("Battle_Win/Btn_BattleInfo") != null, "the win screen");
+            Until(() => { Tap("Battle_Win/Btn_BattleInfo"); return Shown("Battle_DamageInfo/Enemies") != null; }, "the damage screen");
+            EngineLoop.Run(90);
+            var shown = Shown("Battle_DamageInfo/Enemies").GetComponentsInChildren<EvriViaBattleUIDamageInfoHeroSlot>();
+            Assert.Equal(new[] { "0", "0", "0", "5" }, shown.Select(slot => slot.damageLabel.text).OrderBy(t => t));
+        }
+    }
+
     // B6: the boss dungeon's end sends the damage dealt as the score; the server keeps the boss's best and the suppress
     // result screen shows the score.
     [Fact]
