@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.IO;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
@@ -320,17 +321,17 @@ public class EvriViaStageManager : MonoBehaviour {
 			lightmapSettings.fogInfo.fog = true;
 			// A colour string with fewer than four comma-separated parts throws here and is
 			// reported as a FogDatas parse error.
-			lightmapSettings.fogInfo.r = Convert.ToSingle(arrFogColors[0]);
-			lightmapSettings.fogInfo.g = Convert.ToSingle(arrFogColors[1]);
-			lightmapSettings.fogInfo.b = Convert.ToSingle(arrFogColors[2]);
-			lightmapSettings.fogInfo.a = Convert.ToSingle(arrFogColors[3]);
+			lightmapSettings.fogInfo.r = Convert.ToSingle(arrFogColors[0], CultureInfo.InvariantCulture);
+			lightmapSettings.fogInfo.g = Convert.ToSingle(arrFogColors[1], CultureInfo.InvariantCulture);
+			lightmapSettings.fogInfo.b = Convert.ToSingle(arrFogColors[2], CultureInfo.InvariantCulture);
+			lightmapSettings.fogInfo.a = Convert.ToSingle(arrFogColors[3], CultureInfo.InvariantCulture);
 			lightmapSettings.fogInfo.fogMode = FogMode.Linear;
 			if( fogDatas.ContainsKey("fogDensity") )
-				lightmapSettings.fogInfo.fogDensity = Convert.ToSingle(fogDatas["fogDensity"]);
+				lightmapSettings.fogInfo.fogDensity = Convert.ToSingle(fogDatas["fogDensity"], CultureInfo.InvariantCulture);
 			if( fogDatas.ContainsKey("fogStartDistance") )
-				lightmapSettings.fogInfo.fogStartDistance = Convert.ToSingle(fogDatas["fogStartDistance"]);
+				lightmapSettings.fogInfo.fogStartDistance = Convert.ToSingle(fogDatas["fogStartDistance"], CultureInfo.InvariantCulture);
 			if( fogDatas.ContainsKey("fogEndDistance") )
-				lightmapSettings.fogInfo.fogEndDistance = Convert.ToSingle(fogDatas["fogEndDistance"]);			
+				lightmapSettings.fogInfo.fogEndDistance = Convert.ToSingle(fogDatas["fogEndDistance"], CultureInfo.InvariantCulture);			
 		} 
 		catch {
 			throw new StageLoadException(string.Format(LocalizationManager.GT_Etc("battle_error_init_mapsettings"), mapName, "Parse:FogDatas"));
@@ -532,10 +533,10 @@ public class EvriViaStageManager : MonoBehaviour {
 			}
 			if( mapDatas.ContainsKey( "BattleCamDistance" ) ) {
 				// TryParse writes 0 when it fails, so a bad value gives a distance or FOV of 0.
-				float.TryParse( mapDatas["BattleCamDistance"].ToString(), out battleCam.dist );
+				float.TryParse( mapDatas["BattleCamDistance"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out battleCam.dist );
 			}
 			if( mapDatas.ContainsKey( "BattleCamFov" ) ) {
-				float.TryParse( mapDatas["BattleCamFov"].ToString(), out battleCam.fov );
+				float.TryParse( mapDatas["BattleCamFov"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out battleCam.fov );
 			}
 
 			// Only battleCam is resolved; CamSettings.Resolve has nothing to do in the struct form.
@@ -554,10 +555,10 @@ public class EvriViaStageManager : MonoBehaviour {
 				startCam.rot = _StringToVector3( mapDatas["StartCamRot"] );
 			}
 			if( mapDatas.ContainsKey( "StartCamDistance" ) ) {
-				float.TryParse( mapDatas["StartCamDistance"].ToString(), out startCam.dist );
+				float.TryParse( mapDatas["StartCamDistance"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out startCam.dist );
 			}
 			if( mapDatas.ContainsKey( "StartCamFov" ) ) {
-				float.TryParse( mapDatas["StartCamFov"].ToString(), out startCam.fov );
+				float.TryParse( mapDatas["StartCamFov"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out startCam.fov );
 			}
 			this.startCam = startCam;
 		}
@@ -626,13 +627,13 @@ public class EvriViaStageManager : MonoBehaviour {
 
 			Vector3 calculateValue = Vector3.zero;
 			if( tempVector.Length > 0 ) {
-				float.TryParse( tempVector[0], out calculateValue.x );
+				float.TryParse( tempVector[0], NumberStyles.Float, CultureInfo.InvariantCulture, out calculateValue.x );
 			}
 			if( tempVector.Length > 1 ) {
-				float.TryParse( tempVector[1], out calculateValue.y );
+				float.TryParse( tempVector[1], NumberStyles.Float, CultureInfo.InvariantCulture, out calculateValue.y );
 			}
 			if( tempVector.Length > 2 ) {
-				float.TryParse( tempVector[2], out calculateValue.z );
+				float.TryParse( tempVector[2], NumberStyles.Float, CultureInfo.InvariantCulture, out calculateValue.z );
 			}
 
 			return calculateValue;
