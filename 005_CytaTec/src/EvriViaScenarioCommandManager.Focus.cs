@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public static partial class EvriViaScenarioCommandManager
 {
@@ -79,8 +80,8 @@ public static partial class EvriViaScenarioCommandManager
 
 		if (args.Length > 2)
 		{
-			float.TryParse(args[1], out size.x);
-			float.TryParse(args[2], out size.y);
+			float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out size.x);
+			float.TryParse(args[2], NumberStyles.Float, CultureInfo.InvariantCulture, out size.y);
 		}
 
 		focusType = type;
