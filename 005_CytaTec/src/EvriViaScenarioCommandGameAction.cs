@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -178,7 +179,7 @@ public class EvriViaScenarioCommandGameAction : EvriViaScenarioEvent
         }
 
         float dist;
-        if (float.TryParse(elems[elems.Length - 1].Trim(), out dist))
+        if (float.TryParse(elems[elems.Length - 1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out dist))
         {
             foreach (var target in targetUnits)
             {
@@ -529,7 +530,7 @@ public class EvriViaScenarioCommandGameAction : EvriViaScenarioEvent
     {
         float offset = 0;
 
-        if (float.TryParse(parameterStr.Trim(), out offset))
+        if (float.TryParse(parameterStr.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out offset))
         {
             if (EvriViaController.sharedInstance != null)
             {
@@ -698,12 +699,12 @@ public class EvriViaScenarioCommandGameAction : EvriViaScenarioEvent
                 bool waits = true;
                 bool forbidsAutoFixCamera = false;
 
-                if (!float.TryParse(elems[0], out rate))
+                if (!float.TryParse(elems[0], NumberStyles.Float, CultureInfo.InvariantCulture, out rate))
                 {
                     Debug.LogError(string.Format("camerazoomby() : invalid argument ({0}). usage: camerazoomby([float],[float],[string](,[bool],[bool]))", elems[0]));
                     return;
                 }
-                if (!float.TryParse(elems[1], out duration))
+                if (!float.TryParse(elems[1], NumberStyles.Float, CultureInfo.InvariantCulture, out duration))
                 {
                     Debug.LogError(string.Format("camerazoomby() : invalid argument ({0}). usage: camerazoomby([float],[float],[string](,[bool],[bool]))", elems[1]));
                     return;
