@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using BravelyChronicle;
 
@@ -363,7 +364,7 @@ public class GlobalFunc
 		float y = 0.0f;
 		float z = 0.0f;
 
-		if (result.Length == 3 && float.TryParse(result[0], out x) && float.TryParse(result[1], out y) && float.TryParse(result[2], out z))
+		if (result.Length == 3 && float.TryParse(result[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(result[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y) && float.TryParse(result[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
 		{
 			ret = new Vector3(x, y ,z);
 		}
