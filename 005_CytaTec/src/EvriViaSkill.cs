@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class EvriViaSkill
 {
@@ -260,7 +261,7 @@ public class EvriViaSkill
     {
         float stopTimeValue = 0f;
 
-        if (float.TryParse(value.ToString(), out stopTimeValue))
+        if (float.TryParse(System.Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out stopTimeValue))
             stopTime = stopTimeValue;
         else
             stopTime = 0f;
@@ -564,7 +565,7 @@ public class EvriViaSkill
         if (skill.ContainsKey("aggro"))
         {
             if (!string.IsNullOrEmpty(skill["aggro"].ToString()))
-                tempSkill.aggro = float.Parse(skill["aggro"].ToString());
+                tempSkill.aggro = System.Convert.ToSingle(skill["aggro"], CultureInfo.InvariantCulture);
             else
                 tempSkill.aggro = 0f;
         }
@@ -572,7 +573,7 @@ public class EvriViaSkill
         if (skill.ContainsKey("movable"))
         {
             if (!string.IsNullOrEmpty(skill["movable"].ToString()))
-                tempSkill.movable = float.Parse(skill["movable"].ToString());
+                tempSkill.movable = System.Convert.ToSingle(skill["movable"], CultureInfo.InvariantCulture);
             else
                 tempSkill.movable = 0f;
         }
@@ -700,7 +701,7 @@ public class EvriViaSkill
         {
             float devidedValue = 0f;
 
-            if (float.TryParse(original, out devidedValue))
+            if (float.TryParse(original, NumberStyles.Float, CultureInfo.InvariantCulture, out devidedValue))
             {
                 if (devidedValue * 10f % 10f > 0f)
                     return string.Format("{0:F1}", devidedValue);
