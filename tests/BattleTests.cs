@@ -324,6 +324,24 @@ public class BattleTests
         }
     }
 
+    // Under a culture whose decimal separator is a comma, the stage's fog colour reads as written (0.6, not 6).
+    [Fact]
+    public void StageFog_UnderACommaCulture_ReadsAsWritten()
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var stage = new GameObject("stage").AddComponent<EvriViaStageManager>();
+            stage.Load("St_01_HeroTestGateway", 1);
+            Assert.Equal((0.6f, 0.7f, 0.8f), (stage.lightmapSettings.fogInfo.r, stage.lightmapSettings.fogInfo.g, stage.lightmapSettings.fogInfo.b));
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+        }
+    }
+
     // The stage's map object and settings load from Resources; the spawn points sit on the settings' start
     // points and the way points come through in order.
     [Fact]
