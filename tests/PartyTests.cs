@@ -111,6 +111,38 @@ public class PartyTests : OnServers
     }
 
     [Fact]
+    public void Formation_ListWithAFormationNotOwned_StillOpensTheOwnedOnesUpgrade()
+    {
+        DataManager.instance.UdFormationInfo.Remove(2);
+        OpenQuest("100101");
+        Tap("PartyManager/Btn_PartyEdit");
+        Tap("PartyManage/Btn_Formation");
+        Tap("Grid/#0000001/Btn_Upgrade");
+
+        Assert.Equal("2", Text("UpgradePopup/Obj_After/Label_FormationLevel/Label_Value"));
+    }
+
+    [Fact]
+    public void PartyEdit_HeroDraggedOutAndDroppedOnNothing_LeavesTheParty()
+    {
+        OpenQuest("100101");
+        Tap("PartyManager/Btn_PartyEdit");
+        PutInParty("PartyManager_PartyManagerEdit", 0, 1);
+        EngineLoop.Step(1f / 30f);
+        var hero = UnityEngine.Object.FindObjectsOfType<EvriViaPartyManagementUIPartyManageSlot>()
+            .Single(s => s.gameObject.activeInHierarchy && s.slotNumber == 1 && PathOf(s.transform).Contains("PartyManager_PartyManagerEdit")).gameObject;
+        UICamera.Notify(hero, "OnPress", true);
+        UICamera.Notify(hero, "OnDragStart", null);
+        UICamera.Notify(hero, "OnDrag", new Vector2(0f, -400f));
+        UICamera.hoveredObject = null;
+        UICamera.Notify(hero, "OnDragEnd", null);
+        UICamera.Notify(hero, "OnPress", false);
+        CloseEdit(1);
+
+        Assert.Equal(0L, EvriViaUserSettings.GetParty(1)[0]);
+    }
+
+    [Fact]
     public void Arena_ShowsTheRanking_ClaimsTheRewardOnce_AndStartsAMatch()
     {
         Tap("Grid_Content/Btn_Arena");
