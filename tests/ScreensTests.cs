@@ -59,6 +59,21 @@ public class ScreensTests
     // scrolling 320 down moves the cells of rows 0-2 to rows 4-6 with those rows' data, row 3's cell stays;
     // removing row 4 moves row 5 up into its place.
     [Fact]
+    public void FadeScreen_ShownAgainWhileItFadesOut_StaysShown()
+    {
+        var label = Child<UIPanel>(GameObject.Find("UI Root"), "Obj_WorldStageLabel").gameObject.AddComponent<EvriViaWorldMap3DLabelUI>();
+        label.Show();
+        for (int i = 0; i < 10; i++) EngineLoop.Step(1f / 30f);
+        label.Hide();
+        EngineLoop.Step(1f / 30f);
+        label.Show();
+        for (int i = 0; i < 20; i++) EngineLoop.Step(1f / 30f);
+
+        Assert.True(label.gameObject.activeSelf);
+        Assert.Equal(1f, label.GetComponent<UIPanel>().alpha);
+    }
+
+    [Fact]
     public void ReuseGrid_ShowsRecyclesAndRebindsCells_AndRemoveShiftsTheRest()
     {
         var svObject = new GameObject("ScrollView");
