@@ -154,6 +154,22 @@ public class TownTests : IDisposable
     }
 
     [Fact]
+    public void Build_TheServerSaysNotYetDone_TheGaugeAsksAgainUntilItIs()
+    {
+        Tap("TownMainBtn/Bot/Btn_Build");
+        Tap("1020001/Obj_ButtonConstruction1");
+        Touch("Sprite_OK");
+        Until(() => game.Calls.Contains("Town/BuyTownStructure"), "the purchase");
+        var seq = (long)user.List("UdTownStructure").OfType<JObject>().Single(s => (int)s["structureSeq"] > 1000)["structureSeq"];
+        Until(() => DataManager.instance.UdTownInfo.ContainsKey(seq), "the building");
+
+        // the server's end is 3 s later than the one the client counts to
+        Row(user.List("UdTown"), seq)["endBuildUpTime"] = DateTime.Now.AddSeconds(8).ToString("yyyy-MM-dd'T'HH:mm:ss");
+        Until(() => DataManager.instance.udTownStructureInfo[seq].isConstruct == "1", "the finished building");
+        Assert.True(game.Calls.Count(c => c == "Town/CompleteBuildUpTownStructure") > 1);
+    }
+
+    [Fact]
     public void Build_WithTooLittleGold_IsRefusedWithItsPopup_AndNothingIsBuilt()
     {
         Tap("TownMainBtn/Bot/Btn_Build");
