@@ -137,6 +137,40 @@ public class BattleTests
         Assert.Same(tank, enemy.aggro.GetTarget());
     }
 
+    // An enemy with an empty threat table seeds the closest hero at the first entry's 200, so a small hit from
+    // another hero does not take the target over.
+    [Fact]
+    public void Aggro_TheSeededClosestTargetKeepsItsStartingThreat()
+    {
+        var mine = new EvriViaParty(EvriViaParty.Type.My);
+        var mage = Unit(mine, JobType.Mage);
+        var rogue = Unit(mine, JobType.Rogue);
+        rogue.transform.position = new Vector3(0, 0, 10);
+        var enemy = Unit(new EvriViaParty(EvriViaParty.Type.Other), JobType.Rogue);
+
+        Assert.Same(mage, enemy.aggro.GetTarget());
+        enemy.aggro.GetDamage(rogue, 50);
+        Assert.Same(mage, enemy.aggro.GetTarget());
+    }
+
+    // A timed projectile that does not reach its point reports its arrival, with no unit, once its duration
+    // has passed, not at half of it.
+    [Fact]
+    public void Projectile_TimedRunsItsWholeDuration()
+    {
+        var shot = EvriViaProjectile.Spawn();
+        shot.SetDestination(Vector3.zero, Vector3.forward, 1f, 2f);
+        shot.toPos = new Vector3(0, 0, 100);
+        int arrivals = 0;
+        shot.onArrival = (unit, chain, additive) => arrivals++;
+        shot.Reset();
+
+        EngineLoop.Run(45);                             // 1.5 s
+        Assert.Equal(0, arrivals);
+        EngineLoop.Run(20);
+        Assert.Equal(1, arrivals);
+    }
+
     // The skill file's triggers come out per level ("10~100" at level 4 of 10 is 40) and are sorted by their
     // class; the condition bound by name runs once per evaluation and allows two passes.
     [Fact]
@@ -173,6 +207,14 @@ public class BattleTests
         Assert.False(fn.Run(0.2f));                   // 0.6 s: the timer moves it on
         Assert.Equal(2, fn.step);
         Assert.True(fn.Run(0.2f));
+    }
+
+    // A skill of one level takes its level-1 value, from a "10~100" parameter as from a min and max pair.
+    [Fact]
+    public void Trigger_SingleLevelSkillTakesItsFirstValue()
+    {
+        Assert.Equal(new object[] { 10f }, TriggerUtility.GetLevelParameter(new object[] { "10~100" }, 1, 1));
+        Assert.Equal(10f, TriggerUtility.CalculateCurrentLevelValue(new object[] { "10", "100" }, 1, 1));
     }
 
     [Fact]
@@ -212,6 +254,20 @@ public class BattleTests
         Assert.Equal(expected, EvriViaScenarioCommandManager.CheckCondition(condition));
     }
 
+    // A scenario's command manager stopped and started again on the same battle controller listens to a skill's
+    // start once, so one skill start advances the scenario one step.
+    [Fact]
+    public void Scenario_CommandsRestartedListenToASkillStartOnce()
+    {
+        var controller = new GameObject("Controller").AddComponent<EvriViaController>();
+        EvriViaScenarioCommandManager.Start();
+        EvriViaScenarioCommandManager.Stop();
+        EvriViaScenarioCommandManager.Start();
+        var handlers = (Delegate)typeof(EvriViaController).GetField("onStartSkill", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(controller);
+        EvriViaScenarioCommandManager.Stop();
+        Assert.Single(handlers.GetInvocationList());
+    }
+
     // A file saved and loaded back keeps its snapshots and timeline; playing the timeline eases the field of
     // view: half-way through an ease-out node it is at sin(pi/4) of the way.
     [Fact]
@@ -245,6 +301,44 @@ public class BattleTests
         finally
         {
             File.Delete(Path.Combine("CameraAnims", fileName + ".txt"));
+        }
+    }
+
+    // Under a culture whose decimal separator is a comma, a saved snapshot loads back at the same position.
+    [Fact]
+    public void CameraAnim_SavedUnderACommaCulture_LoadsBackTheSamePosition()
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        string fileName = "battle_tests_" + Guid.NewGuid().ToString("N");
+        try
+        {
+            var a = new CameraAnimSnapshot(1, "a") { position = new Vector3(1.5f, 2.25f, -3f) };
+            CameraAnimFileManager.Save(new CameraAnimFile(fileName, CameraAnimFile.Directory.Application, new List<CameraAnimSnapshot> { a }, new List<CameraAnimTimeline>()));
+            Assert.Equal(new Vector3(1.5f, 2.25f, -3f), CameraAnimFileManager.Load(fileName, CameraAnimFile.Directory.Application).snapshots[0].position);
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            File.Delete(Path.Combine("CameraAnims", fileName + ".txt"));
+        }
+    }
+
+    // Under a culture whose decimal separator is a comma, the stage's fog colour reads as written (0.6, not 6).
+    [Fact]
+    public void StageFog_UnderACommaCulture_ReadsAsWritten()
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var stage = new GameObject("stage").AddComponent<EvriViaStageManager>();
+            stage.Load("St_01_HeroTestGateway", 1);
+            Assert.Equal((0.6f, 0.7f, 0.8f), (stage.lightmapSettings.fogInfo.r, stage.lightmapSettings.fogInfo.g, stage.lightmapSettings.fogInfo.b));
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
         }
     }
 
