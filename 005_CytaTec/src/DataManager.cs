@@ -1866,16 +1866,16 @@ public class DataManager : MonoBehaviour {
 						if(nextQuestId == 0) {
 							break;
 						}
-						// Despite the names, these step forward along questNext and read the stage
+						// These step forward along questNext and read the stage
 						// of that next quest; the first quest whose stage differs from the current
 						// one gives the stage that follows.
-						int prevQuestId = GdQuestInfo[nextQuestId].questNext;
-						int prevStageId = GdQuestInfo[prevQuestId].stageId;
-						if(prevStageId != nextId) {
-							questId = prevStageId;
+						int followingQuestId = GdQuestInfo[nextQuestId].questNext;
+						int followingStageId = GdQuestInfo[followingQuestId].stageId;
+						if(followingStageId != nextId) {
+							questId = followingStageId;
 							break;
 						}
-						nextQuestId = prevQuestId;
+						nextQuestId = followingQuestId;
 					}
 					
 					// When no differing stage was found, questId stays 0 and the lookup returns

@@ -304,10 +304,9 @@ public class EvriViaCommonTopUI : EvriViaUI
     {
         if(newChat != null)
         {
-            // Despite its name, this flag is true when chat is still locked, so the new-chat dot
-            // shows only for unlocked users with a pending chat.
-            bool chatAvailable = DataManager.instance.UdUserInfo.userRank < 5;
-            newChat.SetActive(!chatAvailable && NewChat);
+            // The new-chat dot shows only for unlocked users with a pending chat.
+            bool chatLocked = DataManager.instance.UdUserInfo.userRank < 5;
+            newChat.SetActive(!chatLocked && NewChat);
         }
     }
 

@@ -768,16 +768,15 @@ public class EvriViaModeQuest : EvriViaMode
         if (gdNPCId == 0 || string.IsNullOrEmpty(npcDeadScenario) || gdNPCId != infoId)
             return;
         
-        // Despite the name, this counts the units with that id that are still alive; the scenario
-        // plays only once the last one has died.
-        int deadCount = 0;
+        // The scenario plays only once the last unit with that id has died.
+        int aliveCount = 0;
         for (int i = 0; i < otherParty.Count; ++i)
         {
             if (otherParty[i].infoId == infoId && otherParty[i].isAlive)
-                ++deadCount;
+                ++aliveCount;
         }
 
-        if (deadCount == 0)
+        if (aliveCount == 0)
         {
             // The battle is paused and input is blocked while the scenario plays; both the load
             // failure and completion paths resume it.

@@ -2286,9 +2286,8 @@ public class EvriViaUnit : MonoBehaviour
     /// </summary>
     public virtual void Regen(float newHP = 0f)
     {
-        // Despite the name, this is true when the unit was dead before this call, which marks a
-        // revive.
-        bool previouslyAlive = !isAlive;
+        // True when the unit was dead before this call, which marks a revive.
+        bool wasDead = !isAlive;
         
         // 체력 재생 및 속성 초기화
         if (newHP <= 0)
@@ -2373,7 +2372,7 @@ public class EvriViaUnit : MonoBehaviour
 
         if (_initialized)
         {
-            if (previouslyAlive)
+            if (wasDead)
             {
                 _InitRVOAgent();
                 animator.PlayRegenAnimation();
