@@ -334,7 +334,7 @@ public class EvriViaUnitInfo : EvriViaUI
     public void ShowLeaderPopup(long unitBefore, long unitAfter)
     {
         _infoLeader.BeforeUnitId = unitBefore;
-        _infoLeader.AfterUnitId = unitAfter;
+        _infoLeader.AfterUnitSeq = unitAfter;
         _infoLeader.InitData();
         _infoLeader.Show();
     }

@@ -14,9 +14,9 @@ public class EvriViaUnitInfo_Leader : EvriViaUI
 
 	long _afterUnitSeq;
 	/// <summary>
-	/// Despite its name, this holds a unit sequence, and Init looks it up in the owned-unit table.
+	/// Init looks this unit sequence up in the owned-unit table.
 	/// </summary>
-	public long AfterUnitId
+	public long AfterUnitSeq
 	{
 		get { return _afterUnitSeq; }
 		set { _afterUnitSeq = value; }
