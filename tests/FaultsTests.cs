@@ -14,7 +14,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules issue 24's faults broke: the stand-in's tables as the client reads them (stat rows, stamina maximum), the
+/// The rules that a job rests on: the stand-in's tables as the client reads them (stat rows, stamina maximum), the
 /// device id kept with the data folder, and the engine's quit destroying the objects (the chat logout that rests on it).
 /// </summary>
 public class FaultsTests : IDisposable

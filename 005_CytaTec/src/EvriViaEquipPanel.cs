@@ -350,10 +350,10 @@ public class EvriViaEquipPanel : EvriViaUI
 
 
 
-        InitEquipView(gdEquip, _udEquip);   // #22213, #22253
+        InitEquipView(gdEquip, _udEquip);
 
         InitEquipIcon( _udEquip );
-        InitEquipStatus( gdEquip, _udEquip );   // #22186, #22195, #22196
+        InitEquipStatus( gdEquip, _udEquip );
 
 
         InitNoticeType();
@@ -541,9 +541,6 @@ public class EvriViaEquipPanel : EvriViaUI
 
 
 
-    /// <summary>
-    /// #22186, #22195, #22114
-    /// </summary>
     /// <param name="gdEquip"></param>
     /// <param name="udEquip"></param>
     void InitEquipStatus(GdEquip gdEquip, UdEquip udEquip)
@@ -637,7 +634,6 @@ public class EvriViaEquipPanel : EvriViaUI
     }
 
 
-    // #22213, #22253
     void InitEquipView(GdEquip gdEquip, UdEquip udEquip)
     {
         string itemName = string.Empty;
@@ -770,7 +766,6 @@ public class EvriViaEquipPanel : EvriViaUI
     }
 
 
-    // #20547
     public void OnUnmountEquip()
     {
         EvriViaUIManager.Inst.GetUI<EvriViaEquipItem>(EvriViaUIManager.Kind.Obj_EquipItem).OnUnmountEquip(EquipSeq);

@@ -615,7 +615,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                 director.Emphasize_End(last, killer); // 마지막 죽은 유닛과 죽인 영웅 우상단 켕춰 출력
             }
 
-            // (Issue #25670) 월드보스 승덩 연출 시 카메라 회전 확인 및 수정
+            // 월드보스 승덩 연출 시 카메라 회전 확인 및 수정
             var lookRotation = new Vector3(last.cachedTransform.forward.x, 0, last.cachedTransform.forward.z);
             var cameraRotation = new Vector3(cameraMove.transform.forward.x, 0, cameraMove.transform.forward.z);
             float angle = Vector3.Angle(lookRotation, cameraRotation);
@@ -1941,7 +1941,7 @@ public class EvriViaPlayManager : MonoBehaviour {
                         _ShowSelectIndicator(to, true);
                     }
                     else {
-                        // 공격불가면 적과 간격두기가 유지되도록 (Issue #13586)
+                        // 공격불가면 적과 간격두기가 유지되도록
                         Vector3 direction = (from.cachedTransform.position - to.cachedTransform.position);
                         // A unit that cannot be attacked is approached to 1.25 units on the
                         // dragger's side instead of being walked through.
