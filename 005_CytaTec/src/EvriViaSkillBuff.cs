@@ -368,7 +368,7 @@ public class EvriViaSkillBuff
     public float GetDelay(int level)
     {
         // Delay scales linearly between its two values by level against maxLevel.
-        return TriggerUtility.CalculateCurrentLevelValue(_minDelay, _maxDelay, (float)level, (float)_maxLevel);
+        return TriggerUtility.CalculateCurrentLevelValue(_minDelay, _maxDelay, level, _maxLevel);
     }
 
     public void SetDelay(object value)
@@ -439,11 +439,11 @@ public class EvriViaSkillBuff
     {
         EvriViaBuff buff = new EvriViaBuff(id);
 
-        float durationMin = TriggerUtility.CalculateCurrentLevelValue(_minDurationMin, _maxDurationMIn, (float)level, (float)_maxLevel);
-        float durationMax = TriggerUtility.CalculateCurrentLevelValue(_minDurationMax, _maxDurationMax, (float)level, (float)_maxLevel);
+        float durationMin = TriggerUtility.CalculateCurrentLevelValue(_minDurationMin, _maxDurationMIn, level, _maxLevel);
+        float durationMax = TriggerUtility.CalculateCurrentLevelValue(_minDurationMax, _maxDurationMax, level, _maxLevel);
         buff.SetDuration(durationMin, durationMax);
 
-        buff.delay = TriggerUtility.CalculateCurrentLevelValue(_minDelay, _maxDelay, (float)level, (float)_maxLevel);
+        buff.delay = TriggerUtility.CalculateCurrentLevelValue(_minDelay, _maxDelay, level, _maxLevel);
         buff.duplicateOption = duplicate;
         buff.effectName = _effectName;
         buff.effectDummy = _effectDummy;
@@ -572,11 +572,11 @@ public class EvriViaSkillBuff
             {
                 if (stat.coefficent)
                 {
-                    status.coefficientBuffer[stat.statType] = TriggerUtility.CalculateCurrentLevelValue(stat.minValue, stat.maxValue, (float)level, (float)_maxLevel);
+                    status.coefficientBuffer[stat.statType] = TriggerUtility.CalculateCurrentLevelValue(stat.minValue, stat.maxValue, level, _maxLevel);
                 }
                 else
                 {
-                    status.constantBuffer[stat.statType] = TriggerUtility.CalculateCurrentLevelValue(stat.minValue, stat.maxValue, (float)level, (float)_maxLevel);
+                    status.constantBuffer[stat.statType] = TriggerUtility.CalculateCurrentLevelValue(stat.minValue, stat.maxValue, level, _maxLevel);
                 }
             }
 
@@ -591,7 +591,7 @@ public class EvriViaSkillBuff
     {
         EvriViaAura buff = new EvriViaAura(id);
 
-        buff.duration = TriggerUtility.CalculateCurrentLevelValue(_minDurationMin, _maxDurationMIn, (float)level, (float)_maxLevel);
+        buff.duration = TriggerUtility.CalculateCurrentLevelValue(_minDurationMin, _maxDurationMIn, level, _maxLevel);
 
         // Delay is set to float.MaxValue here instead of the table delay.
         buff.delay = float.MaxValue;
@@ -601,7 +601,7 @@ public class EvriViaSkillBuff
         {
             EvriViaBuffDamageHeal bdh = new EvriViaBuffDamageHeal();
             // Unlike the buff path, the aura's damage tick gets no radius or proportional flag.
-            bdh.tickDamage = TriggerUtility.CalculateCurrentLevelValue(damageOnTime.minDamage, damageOnTime.maxDamage, (float)level, (float)_maxLevel);
+            bdh.tickDamage = TriggerUtility.CalculateCurrentLevelValue(damageOnTime.minDamage, damageOnTime.maxDamage, level, _maxLevel);
             bdh.tickTime = damageOnTime.tickTime;
             buff.AddComponent(bdh);
         }
@@ -613,11 +613,11 @@ public class EvriViaSkillBuff
             {
                 if (stat.coefficent)
                 {
-                    status.coefficientBuffer[stat.statType] = TriggerUtility.CalculateCurrentLevelValue(stat.minValue, stat.maxValue, (float)level, (float)_maxLevel);
+                    status.coefficientBuffer[stat.statType] = TriggerUtility.CalculateCurrentLevelValue(stat.minValue, stat.maxValue, level, _maxLevel);
                 }
                 else
                 {
-                    status.constantBuffer[stat.statType] = TriggerUtility.CalculateCurrentLevelValue(stat.minValue, stat.maxValue, (float)level, (float)_maxLevel);
+                    status.constantBuffer[stat.statType] = TriggerUtility.CalculateCurrentLevelValue(stat.minValue, stat.maxValue, level, _maxLevel);
                 }
             }
 

@@ -63,8 +63,6 @@ public class TriggerManager : MonoBehaviour
 
 	public void Init()
 	{
-		var local = new EvriViaSkill();
-
 		_dynamicVariables = new Dictionary<string, object>();
 
 		_triggerEvent = new TriggerEvent();
@@ -91,7 +89,7 @@ public class TriggerManager : MonoBehaviour
 	/// </summary>
 	public void AddSkillTrigger( int id, int level, int unitId )
 	{
-		var skill = new EvriViaSkill();
+		EvriViaSkill skill;
 		if(Global.skillTriggerData.TryGetValue(id, out skill))
 		{
 			if(skill.GetActionTriggerData(level).Count <= 0)
