@@ -96,12 +96,12 @@ public class EvriViaBossRanking_CommonTop : EvriViaUI
         {
             // Chat is locked below user rank 5. The same threshold appears in OpenChat and in the
             // lock message.
-            goChatLock.SetActive(5 > DataManager.instance.UdUserInfo.userRank);
+            goChatLock.SetActive(Global.MIN_CHAT_RANK > DataManager.instance.UdUserInfo.userRank);
         }
 
         if (labelChatLockMsg != null)
         {
-            labelChatLockMsg.text = string.Format("{0}{1}", LocalizationManager.GT_Etc("rank"), 5);
+            labelChatLockMsg.text = string.Format("{0}{1}", LocalizationManager.GT_Etc("rank"), Global.MIN_CHAT_RANK);
         }
     }
 
@@ -250,9 +250,9 @@ public class EvriViaBossRanking_CommonTop : EvriViaUI
 
         SoundManager.PlaySFX("Click");
 
-        if (DataManager.instance.UdUserInfo.userRank < 5)
+        if (DataManager.instance.UdUserInfo.userRank < Global.MIN_CHAT_RANK)
         {
-            EvriViaUIManager.Inst.ShowPopup(string.Format(LocalizationManager.GT_Etc("1040"), 5), null);
+            EvriViaUIManager.Inst.ShowPopup(string.Format(LocalizationManager.GT_Etc("1040"), Global.MIN_CHAT_RANK), null);
         }
         else
         {

@@ -188,13 +188,13 @@ public class EvriViaCommonTopUI : EvriViaUI
         {
             // Chat unlocks at rank 5; the same threshold is used in OpenChat and OnNewChat and
             // must stay in step.
-            goChatLock.SetActive(5 > DataManager.instance.UdUserInfo.userRank);
+            goChatLock.SetActive(Global.MIN_CHAT_RANK > DataManager.instance.UdUserInfo.userRank);
         }
 
         if (labelChatLockMsg != null)
         {
             // Localization
-            labelChatLockMsg.text = string.Format("{0}{1}", LocalizationManager.GT_Etc("rank"), 5);
+            labelChatLockMsg.text = string.Format("{0}{1}", LocalizationManager.GT_Etc("rank"), Global.MIN_CHAT_RANK);
         }
 
         OnNewMail(Global.NewMail);
@@ -290,9 +290,9 @@ public class EvriViaCommonTopUI : EvriViaUI
 
         SoundManager.PlaySFX("Click");
 
-        if (DataManager.instance.UdUserInfo.userRank < 5)
+        if (DataManager.instance.UdUserInfo.userRank < Global.MIN_CHAT_RANK)
         {
-            string filterMsg = string.Format(LocalizationManager.GT_Etc("1040"), 5);
+            string filterMsg = string.Format(LocalizationManager.GT_Etc("1040"), Global.MIN_CHAT_RANK);
             EvriViaUIManager.Inst.ShowPopup(filterMsg);
             return;
         }
@@ -305,7 +305,7 @@ public class EvriViaCommonTopUI : EvriViaUI
         if(newChat != null)
         {
             // The new-chat dot shows only for unlocked users with a pending chat.
-            bool chatLocked = DataManager.instance.UdUserInfo.userRank < 5;
+            bool chatLocked = DataManager.instance.UdUserInfo.userRank < Global.MIN_CHAT_RANK;
             newChat.SetActive(!chatLocked && NewChat);
         }
     }

@@ -287,7 +287,7 @@ public class EvriViaConsume : EvriViaUI
         }
 
         if (expBack <= infoTemp.destExp &&
-            infoTemp.destLevel >= 60)
+            infoTemp.destLevel >= Global.MAX_UNIT_LEVEL)
         {
             EvriViaUIManager.Inst.ShowPopup(LocalizationManager.GT_Etc("inven_expitem_error"));
             return;
@@ -305,10 +305,10 @@ public class EvriViaConsume : EvriViaUI
             // Passing the user rank or 60 sets the target level to the lower of the two with exp at
             // that level's threshold and stops.
             if(infoTemp.destLevel > DataManager.instance.UdUserInfo.userRank ||
-				infoTemp.destLevel > 60)
+				infoTemp.destLevel > Global.MAX_UNIT_LEVEL)
             {
                 isOver = false;
-                infoTemp.destLevel = DataManager.instance.UdUserInfo.userRank > 60 ? 60 : DataManager.instance.UdUserInfo.userRank;
+                infoTemp.destLevel = DataManager.instance.UdUserInfo.userRank > Global.MAX_UNIT_LEVEL ? Global.MAX_UNIT_LEVEL : DataManager.instance.UdUserInfo.userRank;
                 infoTemp.destExp = DataManager.instance.GdUnitLevelExpInfo[infoTemp.destLevel].needExpSum;
                 break;
             }

@@ -342,7 +342,7 @@ public class EvriViaUnitInfo_ConsumePopup : EvriViaUI
         }
 
         // 강화도 상승이 필요한 동료 or 최대 레벨에 도달 했을 경우 실행 하지 않음
-        if (nowAllExp <= info.destExp && info.destLevel >= 60)
+        if (nowAllExp <= info.destExp && info.destLevel >= Global.MAX_UNIT_LEVEL)
         {
             EvriViaUIManager.Inst.ShowPopup(LocalizationManager.GT_Etc("inven_expitem_error"));
             return false;
@@ -364,10 +364,10 @@ public class EvriViaUnitInfo_ConsumePopup : EvriViaUI
 
                 // Beyond 60, the level is held at 60 and experience is set to that level's total,
                 // so any excess from the last item is dropped.
-                if (info.destLevel > 60)
+                if (info.destLevel > Global.MAX_UNIT_LEVEL)
                 {
                     _isPress = false;
-                    info.destLevel = 60;
+                    info.destLevel = Global.MAX_UNIT_LEVEL;
                     info.destExp = nowAllExp;
                     break;
                 }

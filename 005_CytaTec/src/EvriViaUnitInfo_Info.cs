@@ -369,13 +369,13 @@ public class EvriViaUnitInfo_Info : EvriViaUI
 		int unitMaxLvAfterGrade = Math.Max(udUnit.unitGrade, gdUnit.unitGrade);
 
         // The level cap is fixed at 60 here, not read from the table.
-        if (udUnit.unitLevel == 60)
+        if (udUnit.unitLevel == Global.MAX_UNIT_LEVEL)
         {
             _labelMaxLv.text = "MAX";
         }
         else
         {
-            _labelMaxLv.text = string.Format("{0}/{1}", udUnit.unitLevel, 60);
+            _labelMaxLv.text = string.Format("{0}/{1}", udUnit.unitLevel, Global.MAX_UNIT_LEVEL);
         }
 
 		// Stars from an earlier init are shrunk and their running tween is destroyed before the

@@ -34,7 +34,7 @@ public class EvriViaUserInfoUI : EvriViaUI
 			faceSprite.sprite2D = EvriViaResourceManager.LoadSpriteFromAtlasCH(faceName);
 
             // Rank 60 and up shows a full gauge and MAX without reading the exp table.
-            if(user.userRank >= 60) {
+            if(user.userRank >= Global.MAX_USER_RANK) {
                 expGuage.fillAmount = 1;
                 expLabel.text = "MAX";
             } else {

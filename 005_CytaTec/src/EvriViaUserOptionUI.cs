@@ -59,7 +59,7 @@ public class EvriViaUserOptionUI : EvriViaUI
 
 		{
 			// At rank 60 or above, the bar is shown full and no next-rank entry is looked up.
-			if(info.userRank >= 60)
+			if(info.userRank >= Global.MAX_USER_RANK)
 			{
 				expLabel.text = "MAX";
 				expSlider.fillAmount = 1f;

@@ -367,7 +367,7 @@ public class Inventory_Consumable : EvriViaUI {
             EvriViaUIManager.Inst.ShowPopup (LocalizationManager.GT_Etc ("inven_expitem_error"), null, null);
             return;
         }
-        else if( totalExp <= expInfo.destExp && expInfo.destLevel >= 60 ){
+        else if( totalExp <= expInfo.destExp && expInfo.destLevel >= Global.MAX_UNIT_LEVEL ){
             //경험치가 더 오를수 없을때 사용 시
             EvriViaUIManager.Inst.ShowPopup (LocalizationManager.GT_Etc ("inven_expitem_error"), null, null);
             return;
@@ -385,9 +385,9 @@ public class Inventory_Consumable : EvriViaUI {
 
                 // Past level 60, the level is capped at 60, the experience is set to that level's
                 // total, and holding stops.
-                if( expInfo.destLevel > 60 ){
+                if( expInfo.destLevel > Global.MAX_UNIT_LEVEL ){
                     _isPress = false;
-                    expInfo.destLevel = 60;
+                    expInfo.destLevel = Global.MAX_UNIT_LEVEL;
                     expInfo.destExp = totalExp;
                     break;
                 }
