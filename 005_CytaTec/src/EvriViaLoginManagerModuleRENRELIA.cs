@@ -210,7 +210,7 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 	}
 
 	/// <summary>
-	/// HSPs the login delayed.
+	/// Handles the login delayed.
 	/// </summary>
 	IEnumerator _RENRELIALoginDelayed()
 	{
@@ -286,7 +286,7 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 	/* RENRELIACore.RENRELIAReMappingAndMemberNoCB */
 
 	/// <summary>
-	/// HSPs the load remapping and member no callback.
+	/// Handles the load remapping and member no callback.
 	/// </summary>
 	/// <param name="result">Result.</param>
 	/// <param name="prevMemberNo">Previous SNO.</param>
@@ -382,7 +382,7 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 	/* RENRELIACore.Login/ResumeCB */
 
 	/// <summary>
-	/// HSPs the login callback.
+	/// Handles the login callback.
 	/// </summary>
 	/// <param name="result">Result.</param>
 	/// <param name="isPlayable">If set to <c>true</c> is playable.</param>
@@ -488,7 +488,7 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 	/* RENRELIACore.RENRELIALogoutCB */
 
 	/// <summary>
-	/// HSPs the logout callback.
+	/// Handles the logout callback.
 	/// </summary>
 	/// <param name="result">Result.</param>
 	public void OnLogout(RENRELIAResult result)
@@ -506,7 +506,7 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 	/* RENRELIAAlertViewWithAgeRequirementCB */
 
 	/// <summary>
-	/// HSPs the callback from Android.
+	/// Handles the callback from Android.
 	/// </summary>
 	/// <param name="ageRequirement">Age requirement.</param>
 	public void OnCheckResult(RENRELIAUtil.RENRELIAAgeRequirement ageRequirement)
@@ -569,7 +569,7 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 	/* RENRELIAAlertViewWithToastTermsCB */
 	
 	/// <summary>
-	/// HSPs the Toast terms callback from Android.
+	/// Handles the Toast terms callback from Android.
 	/// </summary>
 	public void onCheckResult(bool isAgree)
 	{
@@ -601,7 +601,7 @@ public class EvriViaLoginManagerModuleRENRELIA : EvriViaLoginManagerModule, RENR
 	/* RENRELIAServiceProperties.RENRELIALoadServicePropertiesCB */
 	
 	/// <summary>
-	/// HSPs the service properties callback.
+	/// Handles the service properties callback.
 	/// </summary>
 	public void OnServicePropertiesLoad(RENRELIAResult result)
 	{
