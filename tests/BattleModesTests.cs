@@ -260,6 +260,19 @@ public class BattleModesTests
         }
     }
 
+    // Dimension 1 started with its enemy list's second slot empty (the client's GdDimensionUnitList reloaded so), its
+    // battle begun.
+    EvriViaPlayManager StartDimensionWithAnEmptySecondSlot()
+    {
+        var list = "[{\"id\": 1, \"unitId1\": 991001, \"unitId2\": 0, \"unitId3\": 991001, \"unitId4\": 991002, \"unitId5\": 991001}]";
+        DataManager.instance.SaveFileGameData(new JObject { ["list"] = JArray.Parse(list) }.ToString(), "", "GdDimensionUnitList");
+        DataManager.instance.InitGameData("GdDimensionUnitList");
+        Start(GameMode.Dimension, 1);
+        Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
+        EngineLoop.Run(60);
+        return EvriViaController.sharedInstance.playManager;
+    }
+
     // A dimension whose enemy list has an empty second slot, lost: each enemy's state goes back to its own slot (the
     // fifth enemy still alive with its HP), the empty slot none.
     [Fact]
@@ -268,13 +281,7 @@ public class BattleModesTests
         using (var game = SignedIn())
         {
             var user = game.Find(DataManager.instance.UdUserInfo.sNo);
-            var list = "[{\"id\": 1, \"unitId1\": 991001, \"unitId2\": 0, \"unitId3\": 991001, \"unitId4\": 991002, \"unitId5\": 991001}]";
-            DataManager.instance.SaveFileGameData(new JObject { ["list"] = JArray.Parse(list) }.ToString(), "", "GdDimensionUnitList");
-            DataManager.instance.InitGameData("GdDimensionUnitList");
-            Start(GameMode.Dimension, 1);
-            Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
-            EngineLoop.Run(60);
-            var play = EvriViaController.sharedInstance.playManager;
+            var play = StartDimensionWithAnEmptySecondSlot();
             var enemies = play.otherParty.members.ToList();
             foreach (var hero in play.myParty.members.ToList()) hero.Die(null);   // every hero fallen: the loss goes to the server
             play.mode.Lose();
@@ -292,13 +299,7 @@ public class BattleModesTests
     {
         using (var game = SignedIn())
         {
-            var list = "[{\"id\": 1, \"unitId1\": 991001, \"unitId2\": 0, \"unitId3\": 991001, \"unitId4\": 991002, \"unitId5\": 991001}]";
-            DataManager.instance.SaveFileGameData(new JObject { ["list"] = JArray.Parse(list) }.ToString(), "", "GdDimensionUnitList");
-            DataManager.instance.InitGameData("GdDimensionUnitList");
-            Start(GameMode.Dimension, 1);
-            Until(() => EvriViaController.sharedInstance != null && EvriViaController.sharedInstance.playManager.mode != null, "the battle");
-            EngineLoop.Run(60);
-            var play = EvriViaController.sharedInstance.playManager;
+            var play = StartDimensionWithAnEmptySecondSlot();
             var enemies = play.otherParty.members.ToList();
             play.inBattle = true;   // the round's fight on, where hits count
             play.myParty.members[0].Damage(enemies[3], 5f);

@@ -248,16 +248,21 @@ public class UnitsTests : IDisposable
 
     long Items(int id) { return (long)user.List("UdItem").OfType<JObject>().First(i => (int)i["itemId"] == id)["itemCount"]; }
 
-    // The first skill's upgrade button and the confirmation's OK (its unit and skill type bound from the popup): level 2 for 100 gold.
-    [Fact]
-    public void Skill_LevelsUpForItsGold()
+    // The skills the login reads from the CDN's SkillTriggerData bundle, then the hero screen's first skill's upgrade popup.
+    void OpenFirstSkillsUpgrade()
     {
-        // the skills the login reads from the CDN's SkillTriggerData bundle
         DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
             Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
         Hub(EvriViaUIManager.Kind.HeroSide);
         Tap("HeroSide/Btn_SkillUpgrade");
         Tap("Obj_SkillInfo/Grid/Skill0/Obj_ButtonUpgrade");
+    }
+
+    // The first skill's upgrade button and the confirmation's OK (its unit and skill type bound from the popup): level 2 for 100 gold.
+    [Fact]
+    public void Skill_LevelsUpForItsGold()
+    {
+        OpenFirstSkillsUpgrade();
         Tap("Obj_SkillPopup/Btn_Ok");
         Called("Unit/LevelUpUnitSkill");
         Assert.Equal("Lv.2/5", Label("Obj_SkillInfo/Grid/Skill0/Label_SkillLv"));
@@ -268,11 +273,7 @@ public class UnitsTests : IDisposable
     [Fact]
     public void Skill_ThePassivesPopupSaysPassive()
     {
-        DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(
-            Path.Combine(Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"))));
-        Hub(EvriViaUIManager.Kind.HeroSide);
-        Tap("HeroSide/Btn_SkillUpgrade");
-        Tap("Obj_SkillInfo/Grid/Skill0/Obj_ButtonUpgrade");
+        OpenFirstSkillsUpgrade();
         Assert.Equal(LocalizationManager.GT_Etc("skill_name_passive"), Label("Obj_SkillPopup/Label_SkillType"));
     }
 
