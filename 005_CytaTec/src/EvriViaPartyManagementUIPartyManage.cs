@@ -296,13 +296,13 @@ public class EvriViaPartyManagementUIPartyManage : EvriViaPartyManagementUI.SubV
         }
     }
 
-    public void AddUnitAtSlot(int slotNumber, int unitId)
+    public void AddUnitAtSlot(int slotNumber, long unitSeq)
     {
         if (slotNumber < 1 || slotNumber > 5)
         {
             return;
         }
-        if (unitId == 0)
+        if (unitSeq == 0)
         {
             return;
         }
@@ -315,8 +315,7 @@ public class EvriViaPartyManagementUIPartyManage : EvriViaPartyManagementUI.SubV
         }
 
         long[] party = parentUI.GetPartyMembers(partyNumber);
-        // Stores unitId in a slot array that elsewhere holds unit sequence numbers.
-        party[slotNumber-1] = unitId;
+        party[slotNumber-1] = unitSeq;
         parentUI.SetPartyMembers(partyNumber, party);
     }
 
