@@ -131,6 +131,23 @@ public class UnitsTests : IDisposable
         Assert.Equal("Lv.4 ch_Ar_Archer01", Label("HeroInfo/Obj_HeroInfo/Label_Name"));
     }
 
+    // A level-60 unit 100 EXP short of its cap given the 500 EXP potion, in a table that runs on to level 61: the preview stops at level 60's total.
+    [Fact]
+    public void Potions_PastLevel60_ThePreviewStopsAtLevel60sTotal()
+    {
+        var levels = DataManager.instance.GdUnitLevelExpInfo;
+        levels.Set(levels.list.Concat(new[] { new GdUnitLevelExp { id = 61, nextLevel = 62, needExp = 6100, needExpSum = 189100 } }).ToArray());
+        var unit = DataManager.instance.UdUnitInfo[2];
+        unit.unitLevel = 60;
+        unit.unitExp = 182900;
+        DataManager.instance.UdUnitInfo[2] = unit;
+        ((EvriViaUnitInfo)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.HeroInfo, false)).Set(2);
+        Tap("Obj_HeroInfo/Btn_ItemUse");
+        Tap("Grid_Item/100102/Obj_AllIcon/Obj_Icon");
+        for (int i = 0; i < 150; i++) EngineLoop.Step(1f / 30f);
+        Assert.Equal(("Lv60", "100%"), (Label("Grid_Unit/Obj_HeroSlot_L/Label_Level"), Label("Grid_Unit/Obj_HeroSlot_L/Obj_Gauge/Label_Percent")));
+    }
+
     // From the inventory: the 100 EXP potion's info, its use button, two taps on the mage and the popup closed: sent, level 2.
     [Fact]
     public void Potions_FromTheInventory_LevelTheTappedUnit()

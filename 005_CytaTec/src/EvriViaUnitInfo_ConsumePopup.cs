@@ -360,7 +360,6 @@ public class EvriViaUnitInfo_ConsumePopup : EvriViaUI
             if (nowAllExp <= info.destExp)
             {
                 info.destLevel++;
-                nowAllExp += DataManager.instance.GdUnitLevelExpInfo[info.destLevel].needExp;
 
                 // Beyond 60, the level is held at 60 and experience is set to that level's total,
                 // so any excess from the last item is dropped.
@@ -371,6 +370,7 @@ public class EvriViaUnitInfo_ConsumePopup : EvriViaUI
                     info.destExp = nowAllExp;
                     break;
                 }
+                nowAllExp += DataManager.instance.GdUnitLevelExpInfo[info.destLevel].needExp;
             }
             else { break; }
         }

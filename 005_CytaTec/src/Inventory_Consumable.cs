@@ -381,7 +381,6 @@ public class Inventory_Consumable : EvriViaUI {
         while (true) {
             if (totalExp <= expInfo.destExp) {
                 expInfo.destLevel++;
-                totalExp += DataManager.instance.GdUnitLevelExpInfo[expInfo.destLevel].needExp;
 
                 // Past level 60, the level is capped at 60, the experience is set to that level's
                 // total, and holding stops.
@@ -391,6 +390,7 @@ public class Inventory_Consumable : EvriViaUI {
                     expInfo.destExp = totalExp;
                     break;
                 }
+                totalExp += DataManager.instance.GdUnitLevelExpInfo[expInfo.destLevel].needExp;
             } else {
                 break;
             }
