@@ -164,6 +164,16 @@ public class UnitsTests : IDisposable
         Assert.Equal((2L, 200L, 8L), ((long)Unit(3)["unitLevel"], (long)Unit(3)["unitExp"], Items(100101)));
     }
 
+    // EvriViaConsume's request (no screen opens it yet) for two 100 EXP potions on the mage: the reply's unit replaces the mage's row, under its seq.
+    [Fact]
+    public void Potions_ConsumeReply_IsStoredUnderTheUnitSeq()
+    {
+        var consume = new GameObject("Consume").AddComponent<EvriViaConsume>();
+        typeof(EvriViaConsume).GetMethod("UseUnitPotionItem", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(consume, new object[] { 100101, "3", "2" });
+        Called("Item/UseUnitPotionItem");
+        Assert.Equal((2, 6), (DataManager.instance.UdUnitInfo[3].unitLevel, DataManager.instance.UdUnitInfo.Count));
+    }
+
     // The archer's leader button compares the two leader skills; its OK makes the archer the leader and closes the info.
     [Fact]
     public void Leader_IsSetFromTheUnitInfo()

@@ -407,7 +407,7 @@ public class EvriViaConsume : EvriViaUI
 				{
 					UdUnit temp = obj.UdUnit[i];
 					temp.check = true;
-					DataManager.instance.UdUnitInfo[obj.UdUnit[i].unitId] = temp;
+					DataManager.instance.UdUnitInfo[obj.UdUnit[i].unitSeq] = temp;
 				}
 
                 EvriViaUI score = EvriViaUIManager.Inst.GetUI(EvriViaUIManager.Kind.Inventory);
