@@ -188,13 +188,19 @@ public class UnitsTests : IDisposable
         Assert.Equal((2L, 2L), ((long)user.Info["userLeaderUnit"], DataManager.instance.UdUserInfo.userLeaderUnit));
     }
 
-    // A +5 knight picked, the other +5 knight as its material, the rune button: gold and runes paid, grade 2, the material gone.
-    [Fact]
-    public void GradeUp_TakesGoldRunesAndTheMaterial()
+    // The unit hub's grade-up screen with a +5 knight picked.
+    void PickAKnightToGradeUp()
     {
         Hub(EvriViaUIManager.Kind.HeroSide);
         Tap("HeroSide/Btn_Breakthrough");
         Tap("Obj_List/Grid/0_1_1_254_101001_254_0");
+    }
+
+    // A +5 knight picked, the other +5 knight as its material, the rune button: gold and runes paid, grade 2, the material gone.
+    [Fact]
+    public void GradeUp_TakesGoldRunesAndTheMaterial()
+    {
+        PickAKnightToGradeUp();
         Tap("Obj_List/Grid/0_1_1_254_101001_254_0");
         Tap("Obj_Info/Obj_ButtonUpgradeTop");
         // (its handler refreshes the town's top bar, which this test does not show)
@@ -203,6 +209,17 @@ public class UnitsTests : IDisposable
         Assert.Equal(2, (int)Assert.Single(knights)["unitGrade"]);
         Assert.Equal(4000L, (long)user.Info["userGold"]);
         Assert.Equal(8L, (long)user.List("UdItem").OfType<JObject>().First(i => (int)i["itemId"] == 100201)["itemCount"]);
+    }
+
+    // Grades with no universal-rune route (rune count 0) while the user holds universal runes: the knight's universal-rune button stays disabled.
+    [Fact]
+    public void GradeUp_WithNoRuneRoute_TheUniversalRuneButtonIsDisabled()
+    {
+        var costs = DataManager.instance.GdUnitGradeCostInfo.list;
+        for (int i = 0; i < costs.Length; i++) costs[i].allRuneCount = 0;
+        DataManager.instance.UdItemInfo[Global.UniversalRune] = new UdItem { itemId = Global.UniversalRune, itemCount = 30 };
+        PickAKnightToGradeUp();
+        Assert.Equal("Btn_start_disable", UnityEngine.Object.FindObjectsOfType<UISprite>().Last(s => s.gameObject.activeInHierarchy && PathOf(s.transform).EndsWith("Obj_Info/Obj_ButtonUpgradeBot")).spriteName);
     }
 
     // The archer enchanted with the mage and the other archer: 40 + 40 gauge for 2 x 100 gold, both materials spent.

@@ -160,9 +160,9 @@ public class EvriViaUnitUpGrade_Info : EvriViaUI {
         _spriteTopBtn.spriteName = isActiveBtn ? "Btn_start" : "Btn_start_disable";
         _btnUpgradeTop.normalSprite = _spriteTopBtn.spriteName;
 
-        // The bottom button is judged again from scratch, by universal rune stock only. The gold
-        // check does not gate it.
-        isActiveBtn = true;
+        // The bottom button is judged again from scratch: it needs a rune route and enough
+        // universal runes. The gold check does not gate it.
+        isActiveBtn = costdata.allRuneCount != 0;
         // A zero rune count means there is no rune route. The rune icon is not refreshed and the
         // bottom gold label is blanked.
         if (costdata.allRuneCount != 0) {
