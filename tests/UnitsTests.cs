@@ -131,6 +131,23 @@ public class UnitsTests : IDisposable
         Assert.Equal("Lv.4 ch_Ar_Archer01", Label("HeroInfo/Obj_HeroInfo/Label_Name"));
     }
 
+    // A level-60 unit 100 EXP short of its cap given the 500 EXP potion, in a table that runs on to level 61: the preview stops at level 60's total.
+    [Fact]
+    public void Potions_PastLevel60_ThePreviewStopsAtLevel60sTotal()
+    {
+        var levels = DataManager.instance.GdUnitLevelExpInfo;
+        levels.Set(levels.list.Concat(new[] { new GdUnitLevelExp { id = 61, nextLevel = 62, needExp = 6100, needExpSum = 189100 } }).ToArray());
+        var unit = DataManager.instance.UdUnitInfo[2];
+        unit.unitLevel = 60;
+        unit.unitExp = 182900;
+        DataManager.instance.UdUnitInfo[2] = unit;
+        ((EvriViaUnitInfo)EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.HeroInfo, false)).Set(2);
+        Tap("Obj_HeroInfo/Btn_ItemUse");
+        Tap("Grid_Item/100102/Obj_AllIcon/Obj_Icon");
+        for (int i = 0; i < 150; i++) EngineLoop.Step(1f / 30f);
+        Assert.Equal(("Lv60", "100%"), (Label("Grid_Unit/Obj_HeroSlot_L/Label_Level"), Label("Grid_Unit/Obj_HeroSlot_L/Obj_Gauge/Label_Percent")));
+    }
+
     // From the inventory: the 100 EXP potion's info, its use button, two taps on the mage and the popup closed: sent, level 2.
     [Fact]
     public void Potions_FromTheInventory_LevelTheTappedUnit()
@@ -147,6 +164,16 @@ public class UnitsTests : IDisposable
         Assert.Equal((2L, 200L, 8L), ((long)Unit(3)["unitLevel"], (long)Unit(3)["unitExp"], Items(100101)));
     }
 
+    // EvriViaConsume's request (no screen opens it yet) for two 100 EXP potions on the mage: the reply's unit replaces the mage's row, under its seq.
+    [Fact]
+    public void Potions_ConsumeReply_IsStoredUnderTheUnitSeq()
+    {
+        var consume = new GameObject("Consume").AddComponent<EvriViaConsume>();
+        typeof(EvriViaConsume).GetMethod("UseUnitPotionItem", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(consume, new object[] { 100101, "3", "2" });
+        Called("Item/UseUnitPotionItem");
+        Assert.Equal((2, 6), (DataManager.instance.UdUnitInfo[3].unitLevel, DataManager.instance.UdUnitInfo.Count));
+    }
+
     // The archer's leader button compares the two leader skills; its OK makes the archer the leader and closes the info.
     [Fact]
     public void Leader_IsSetFromTheUnitInfo()
@@ -161,13 +188,19 @@ public class UnitsTests : IDisposable
         Assert.Equal((2L, 2L), ((long)user.Info["userLeaderUnit"], DataManager.instance.UdUserInfo.userLeaderUnit));
     }
 
-    // A +5 knight picked, the other +5 knight as its material, the rune button: gold and runes paid, grade 2, the material gone.
-    [Fact]
-    public void GradeUp_TakesGoldRunesAndTheMaterial()
+    // The unit hub's grade-up screen with a +5 knight picked.
+    void PickAKnightToGradeUp()
     {
         Hub(EvriViaUIManager.Kind.HeroSide);
         Tap("HeroSide/Btn_Breakthrough");
         Tap("Obj_List/Grid/0_1_1_254_101001_254_0");
+    }
+
+    // A +5 knight picked, the other +5 knight as its material, the rune button: gold and runes paid, grade 2, the material gone.
+    [Fact]
+    public void GradeUp_TakesGoldRunesAndTheMaterial()
+    {
+        PickAKnightToGradeUp();
         Tap("Obj_List/Grid/0_1_1_254_101001_254_0");
         Tap("Obj_Info/Obj_ButtonUpgradeTop");
         // (its handler refreshes the town's top bar, which this test does not show)
@@ -176,6 +209,17 @@ public class UnitsTests : IDisposable
         Assert.Equal(2, (int)Assert.Single(knights)["unitGrade"]);
         Assert.Equal(4000L, (long)user.Info["userGold"]);
         Assert.Equal(8L, (long)user.List("UdItem").OfType<JObject>().First(i => (int)i["itemId"] == 100201)["itemCount"]);
+    }
+
+    // Grades with no universal-rune route (rune count 0) while the user holds universal runes: the knight's universal-rune button stays disabled.
+    [Fact]
+    public void GradeUp_WithNoRuneRoute_TheUniversalRuneButtonIsDisabled()
+    {
+        var costs = DataManager.instance.GdUnitGradeCostInfo.list;
+        for (int i = 0; i < costs.Length; i++) costs[i].allRuneCount = 0;
+        DataManager.instance.UdItemInfo[Global.UniversalRune] = new UdItem { itemId = Global.UniversalRune, itemCount = 30 };
+        PickAKnightToGradeUp();
+        Assert.Equal("Btn_start_disable", UnityEngine.Object.FindObjectsOfType<UISprite>().Last(s => s.gameObject.activeInHierarchy && PathOf(s.transform).EndsWith("Obj_Info/Obj_ButtonUpgradeBot")).spriteName);
     }
 
     // The archer enchanted with the mage and the other archer: 40 + 40 gauge for 2 x 100 gold, both materials spent.
