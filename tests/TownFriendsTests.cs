@@ -92,6 +92,25 @@ public class TownFriendsTests : OnServers
         Assert.Empty(user.List("FriendSend"));
     }
 
+    // the friends list sorted by last play puts the friend who played an hour ago before a higher-ranked one who played
+    // three days ago
+    [Fact]
+    public void Friends_SortedByLastPlay_PutTheLatestPlayerFirst()
+    {
+        EnterTown(u =>
+        {
+            foreach (var (sNo, nickname, rank, days) in new[] { ("f-old", "Old03", 30, 3), ("f-new", "New04", 10, 0) })
+                u.List("UdFriend").Add(new JObject { ["friendSNo"] = sNo, ["friendType"] = 2, ["nickname"] = nickname, ["userRank"] = rank,
+                    ["lastLoginDate"] = DateTime.Now.AddDays(-days).AddHours(-1).ToString("yyyy-MM-dd'T'HH:mm:ss") });
+        });
+        var friends = EvriViaUIManager.Inst.Show<EvriViaFriendsManagement>(EvriViaUIManager.Kind.FriendsManagement);
+        Until(() => Listed("FriendList").Length == 2 && !Busy(), "the friends listed");
+        friends.friendList.Sorting(EvriViaFriendCell.SortType.LastPlayTime);
+
+        Assert.Equal(new[] { "New04", "Old03" }, UnityEngine.Object.FindObjectsOfType<EvriViaFriendCell>().Where(c => c.gameObject.activeInHierarchy)
+            .OrderBy(c => c.name, StringComparer.Ordinal).Select(c => c.labelName.text));
+    }
+
     // T31: purchases in the item shop move the "buy 5 times" mission (2/5) and the daily "buy once" on; the third
     // purchase clears the first, whose notice shows as the shop closes and leads to it; its reward (bonus dia) and the
     // daily one's (an item) are claimed from their cells

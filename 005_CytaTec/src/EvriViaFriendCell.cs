@@ -69,6 +69,9 @@ public class EvriViaFriendCell : EvriViaUI {
 		_friendList = friendList;
 		_data = data;
         sNo = _data.friendSNo;
+		// Inverted like the other keys so the latest play gives the smallest string and sorts
+		// first; the width stays 19 digits for any real date.
+		_loginTime = DateTime.MaxValue.Ticks - data.lastLoginDate.Ticks;
 
 		if (labelName != null)
 			labelName.text = data.nickname;
