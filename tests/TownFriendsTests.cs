@@ -111,6 +111,25 @@ public class TownFriendsTests : OnServers
             .OrderBy(c => c.name, StringComparer.Ordinal).Select(c => c.labelName.text));
     }
 
+    // a user with no face unit chosen (0) opens the profile's face screen: it opens without an error, no unit chosen;
+    // picking the knight and OK makes it the face
+    [Fact]
+    public void Face_WithNoneChosenYet_OpensWithNoUnitChosen_AndTakesAPick()
+    {
+        EnterTown(u => u.Info["userDelegateUnit"] = 0);
+        EvriViaUIManager.Inst.Show(EvriViaUIManager.Kind.Option_UserOption);
+        var log = new System.IO.StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try { Tap("Obj_UserInfo/Btn_Face"); }
+        finally { Console.SetOut(console); }
+        Assert.DoesNotContain("Exception:", log.ToString());
+        Assert.False(Shown("Popup_ChangeUnit/Scroll/Grid/unit_00007").GetComponent<UIToggle>().value);
+        Tap("Popup_ChangeUnit/Scroll/Grid/unit_00007");
+        Tap("Popup_ChangeUnit/OK");
+        Until(() => (long)user.Info["userDelegateUnit"] == 7 && !Busy(), "the face saved");
+    }
+
     // T31: purchases in the item shop move the "buy 5 times" mission (2/5) and the daily "buy once" on; the third
     // purchase clears the first, whose notice shows as the shop closes and leads to it; its reward (bonus dia) and the
     // daily one's (an item) are claimed from their cells

@@ -88,9 +88,11 @@ public class EvriViaUserOptionUI_ChangeUnit : EvriViaUI
             }
         }
 
-        // Assumes the representative unit is in the list; if no slot matched, activeToggle is
-        // still null here.
-        activeToggle.Set(true, true);
+        // With the representative unit not among the slots (none chosen yet, or not owned) no slot
+        // is chosen and the view stays at the top.
+        if(activeToggle != null) {
+            activeToggle.Set(true, true);
+        }
 
         // The grid is laid out and the view reset first so the selected slot's local position is
         // final before scrolling to it.
@@ -99,7 +101,7 @@ public class EvriViaUserOptionUI_ChangeUnit : EvriViaUI
 
         Bounds bounds = scrollView.bounds;
         Vector4 clip = scrollView.panel.finalClipRegion;
-        Vector3 pos = activeToggle.transform.localPosition;
+        Vector3 pos = activeToggle != null ? activeToggle.transform.localPosition : Vector3.zero;
         // Scrolls only when content is taller than the clip area, and never past the scrollable
         // excess; e.g. content 900, clip 600, slot at y -1200 moves by 300.
         if(bounds.size.y - clip.w > 0f) {
