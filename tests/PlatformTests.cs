@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -94,6 +95,20 @@ public class PlatformTests : IDisposable
         for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
     }
 
+    /// <summary>A failed ticket renewal's report, as the renewal makes it (twice in one frame when its answer is an error).</summary>
+    static void ReportRenewalFailure(string transactionId)
+    {
+        Type report = typeof(OrangeImpl).Assembly.GetType("CaldaNix.Internal.InternalReport");
+        report.GetMethod("ReportIndex").Invoke(report.GetProperty("Instance").GetValue(null),
+            new object[] { "ERROR", "TICKET_RENEWAL_FAILED", new Dictionary<string, string> { { "TransactionId", transactionId } }, null });
+    }
+
+    /// <summary>The transaction ids of the stored reports the collector has received.</summary>
+    List<string> DelayedReports()
+    {
+        return server.Reports.FindAll(r => (string)r["IsDelayedReport"] == "Y").ConvertAll(r => (string)r["TransactionId"]);
+    }
+
     [Fact]
     public void GuestLogin_SignsInWithTheServersMemberAndTicket()
     {
@@ -184,6 +199,24 @@ public class PlatformTests : IDisposable
         Assert.True(first.IsSuccess());
         AwaitLoginReport(server);
         Assert.Equal(new[] { "LOGIN_START", "LOGIN_COMPLETE" }, server.Reports.ConvertAll(r => (string)r["body"]));
+    }
+
+    [Fact]
+    public void Reports_TheCollectorRefused_AreEachSentAfterTheNextLogin()
+    {
+        var sdk = Init();
+        server.RefuseReport = r => true;
+        ReportRenewalFailure("1");
+        ReportRenewalFailure("2");
+        for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
+        server.RefuseReport = null;
+
+        Assert.True(GuestLogin(sdk).IsSuccess());
+
+        Assert.True(RunUntil(() => DelayedReports().Count == 2));
+        List<string> sent = DelayedReports();
+        sent.Sort();
+        Assert.Equal(new[] { "1", "2" }, sent);
     }
 
     [Fact]

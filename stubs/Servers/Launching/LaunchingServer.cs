@@ -48,6 +48,12 @@ namespace Servers.Launching
         /// </summary>
         public bool AnswerEarlierTransaction { get; set; }
 
+        /// <summary>The level of the reports the SDK is told to send ("DEBUG": all, "ERROR": errors only).</summary>
+        public string ReportLevel { get; set; } = "DEBUG";
+
+        /// <summary>When set, the collector answers a report it matches with 400 and keeps it not.</summary>
+        public Predicate<JObject> RefuseReport { get; set; }
+
         public static LaunchingServer Start(int port)
         {
             LaunchingServer server = new LaunchingServer();
@@ -113,8 +119,10 @@ namespace Servers.Launching
                     {
                         if (context.Request.Url.AbsolutePath == "/lh/collector")
                         {
-                            reports.Add(JObject.Parse(Encoding.UTF8.GetString(body.ToArray())));
-                            answer = new byte[0];
+                            JObject report = JObject.Parse(Encoding.UTF8.GetString(body.ToArray()));
+                            answer = RefuseReport != null && RefuseReport(report) ? null : new byte[0];
+                            if (answer != null)
+                                reports.Add(report);
                         }
                         else if (context.Request.Url.AbsolutePath == "/lh/auth/tokenLogin.privilix")
                         {
@@ -167,7 +175,7 @@ namespace Servers.Launching
                         new JProperty("toastAuthUrl", Address + "/auth"),
                         new JProperty("stabiliryServerurl", Address + "/collector"),
                         new JProperty("appKey", "launching-stand-in"),
-                        new JProperty("logLevel", "DEBUG"),
+                        new JProperty("logLevel", ReportLevel),
                         new JProperty("useFlag", "Y")).ToString();
                     ans.reserved = "";
                     return Write(ans);

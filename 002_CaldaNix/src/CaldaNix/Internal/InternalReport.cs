@@ -156,12 +156,13 @@ namespace CaldaNix.Internal
         }
 
         /// <summary>
-        /// The JSON is serialized before the first yield. A later ReportIndex call replaces
-        /// sendDataDic, so the text to post must be captured first.
+        /// The report is captured before the first yield. A later ReportIndex call replaces
+        /// sendDataDic, so the report to post, and to dump if the post fails, must be captured first.
         /// </summary>
         private IEnumerator SendHTTPPost(string index)
         {
-            string jsonString = LitJson.JsonMapper.ToJson(sendDataDic);
+            Dictionary<string, string> reportDataDic = sendDataDic;
+            string jsonString = LitJson.JsonMapper.ToJson(reportDataDic);
 
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             Dictionary<string, string> postHeader = new Dictionary<string, string>();
@@ -185,7 +186,7 @@ namespace CaldaNix.Internal
                 }
                 else
                 {
-                    dumpFile.SetLogDump(sendDataDic);
+                    dumpFile.SetLogDump(reportDataDic);
                 }
 
                 // The login profiling data is cleared whether the post succeeded or failed.
