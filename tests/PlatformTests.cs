@@ -220,6 +220,23 @@ public class PlatformTests : IDisposable
     }
 
     [Fact]
+    public void StoredReports_TheCollectorRefusesWhenSent_AreSentAfterTheLoginAfter()
+    {
+        var sdk = Init();
+        server.RefuseReport = r => true;
+        ReportRenewalFailure("1");
+        for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
+        server.RefuseReport = r => (string)r["IsDelayedReport"] == "Y";
+        Assert.True(GuestLogin(sdk).IsSuccess());
+        server.RefuseReport = null;
+
+        Assert.True(GuestLogin(sdk).IsSuccess());
+
+        Assert.True(RunUntil(() => DelayedReports().Count == 1));
+        Assert.Equal("1", DelayedReports()[0]);
+    }
+
+    [Fact]
     public void Login_AnswerForAnotherTransaction_IsRefusedWithCode5()
     {
         var sdk = Init();

@@ -233,6 +233,13 @@ namespace CaldaNix.Internal
 
                 WWW www = new WWW(collectorUrl, encoding.GetBytes(jsonString), postHeader);
 
+                // The file is already gone, so an entry the collector did not take is stored again.
+                yield return www;
+                if (!string.IsNullOrEmpty(www.error))
+                {
+                    dumpFile.SetLogDump(dumpDataDic);
+                }
+
                 // Entries are paced at half a second apart.
                 yield return new WaitForSeconds(0.5f);
             }
@@ -476,9 +483,9 @@ namespace CaldaNix.Internal
                     return;
                 }
 
-                // Adds the flag to the caller's dictionary itself, so the dumped JSON is marked as
-                // a delayed report.
-                sendDataDic.Add(InternalReport.SEND_DATA_KEY_IS_DELAYED_REPORT, "Y");
+                // Sets the flag in the caller's dictionary itself, so the dumped JSON is marked as
+                // a delayed report. A stored entry stored again already has it.
+                sendDataDic[InternalReport.SEND_DATA_KEY_IS_DELAYED_REPORT] = "Y";
                 writer.WriteLine(LitJson.JsonMapper.ToJson(sendDataDic));
                 writer.Close();
             }
