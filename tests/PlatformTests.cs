@@ -83,10 +83,15 @@ public class PlatformTests : IDisposable
     /// </summary>
     OrangeResult GuestLogin(OrangeImpl sdk)
     {
-        sdk.BeginProfiling();
-        OrangeResult result = Call(cb => sdk.GetComponent<IAuth>().Login(LoginType.GUEST, null, r => { loggedInAt = Time.time; cb(r); }));
+        OrangeResult result = GuestLoginUnreported(sdk);
         AwaitLoginReport(server);
         return result;
+    }
+
+    OrangeResult GuestLoginUnreported(OrangeImpl sdk)
+    {
+        sdk.BeginProfiling();
+        return Call(cb => sdk.GetComponent<IAuth>().Login(LoginType.GUEST, null, r => { loggedInAt = Time.time; cb(r); }));
     }
 
     internal static void AwaitLoginReport(LaunchingServer server)
@@ -199,6 +204,17 @@ public class PlatformTests : IDisposable
         Assert.True(first.IsSuccess());
         AwaitLoginReport(server);
         Assert.Equal(new[] { "LOGIN_START", "LOGIN_COMPLETE" }, server.Reports.ConvertAll(r => (string)r["body"]));
+    }
+
+    [Fact]
+    public void Login_AfterOneWhoseReportTheCollectorsLevelLeavesOut_SignsInAgain()
+    {
+        server.ReportLevel = "ERROR";
+        var sdk = Init();
+
+        Assert.True(GuestLoginUnreported(sdk).IsSuccess());
+        Assert.True(GuestLoginUnreported(sdk).IsSuccess());
+        Assert.Empty(server.Reports);
     }
 
     [Fact]

@@ -100,6 +100,8 @@ namespace CaldaNix.Internal
 
             if (!CanReportable())
             {
+                // A final login report that is not sent still ends that login's profiling.
+                DisposeProfiling(index);
                 return;
             }
 
@@ -109,11 +111,11 @@ namespace CaldaNix.Internal
 
             if (!IsLNCData(level))
             {
+                DisposeProfiling(index);
                 // Of the unsent reports, only LNC_FAILED is kept for later. The others are
                 // dropped.
                 if (index.Equals(LNC_FAILED))
                 {
-                    DisposeProfiling(index);
                     dumpFile.SetLogDump(sendDataDic);
                 }
 
