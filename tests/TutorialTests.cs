@@ -178,7 +178,7 @@ public class TutorialTests : IDisposable
         EvriViaLoginManager.sharedInstance.OnApplicationPause(false);
         Assert.True(PlatformTests.RunUntil(() => !EvriViaLoginManager.isResuming, 0.05f));
         // the failed sign-in's report goes on to the unreachable collector (then kept in the dump file) before a retry
-        Assert.True(PlatformTests.RunUntil(() => File.Exists(Path.Combine(Application.dataPath, "Editor", "RENRELIALog.txt"))));
+        Assert.True(PlatformTests.RunUntil(() => File.Exists(Path.Combine(Application.persistentDataPath, "RENRELIALog.txt"))));
         EngineLoop.Run(10);
     }
 

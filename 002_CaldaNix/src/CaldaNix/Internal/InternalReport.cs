@@ -433,7 +433,7 @@ namespace CaldaNix.Internal
 
         public DumpFile()
         {
-            filePath = string.Format("{0}/Editor/RENRELIALog.txt", Application.dataPath);
+            filePath = string.Format("{0}/RENRELIALog.txt", Application.persistentDataPath);
         }
 
         public List<string> GetDumpFileListData()
