@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -82,16 +83,35 @@ public class PlatformTests : IDisposable
     /// </summary>
     OrangeResult GuestLogin(OrangeImpl sdk)
     {
-        sdk.BeginProfiling();
-        OrangeResult result = Call(cb => sdk.GetComponent<IAuth>().Login(LoginType.GUEST, null, r => { loggedInAt = Time.time; cb(r); }));
+        OrangeResult result = GuestLoginUnreported(sdk);
         AwaitLoginReport(server);
         return result;
+    }
+
+    OrangeResult GuestLoginUnreported(OrangeImpl sdk)
+    {
+        sdk.BeginProfiling();
+        return Call(cb => sdk.GetComponent<IAuth>().Login(LoginType.GUEST, null, r => { loggedInAt = Time.time; cb(r); }));
     }
 
     internal static void AwaitLoginReport(LaunchingServer server)
     {
         Assert.True(RunUntil(() => server.Reports.Exists(r => (string)r["body"] != "LOGIN_START")));
         for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
+    }
+
+    /// <summary>A failed ticket renewal's report, as the renewal makes it (twice in one frame when its answer is an error).</summary>
+    static void ReportRenewalFailure(string transactionId)
+    {
+        Type report = typeof(OrangeImpl).Assembly.GetType("CaldaNix.Internal.InternalReport");
+        report.GetMethod("ReportIndex").Invoke(report.GetProperty("Instance").GetValue(null),
+            new object[] { "ERROR", "TICKET_RENEWAL_FAILED", new Dictionary<string, string> { { "TransactionId", transactionId } }, null });
+    }
+
+    /// <summary>The transaction ids of the stored reports the collector has received.</summary>
+    List<string> DelayedReports()
+    {
+        return server.Reports.FindAll(r => (string)r["IsDelayedReport"] == "Y").ConvertAll(r => (string)r["TransactionId"]);
     }
 
     [Fact]
@@ -184,6 +204,52 @@ public class PlatformTests : IDisposable
         Assert.True(first.IsSuccess());
         AwaitLoginReport(server);
         Assert.Equal(new[] { "LOGIN_START", "LOGIN_COMPLETE" }, server.Reports.ConvertAll(r => (string)r["body"]));
+    }
+
+    [Fact]
+    public void Login_AfterOneWhoseReportTheCollectorsLevelLeavesOut_SignsInAgain()
+    {
+        server.ReportLevel = "ERROR";
+        var sdk = Init();
+
+        Assert.True(GuestLoginUnreported(sdk).IsSuccess());
+        Assert.True(GuestLoginUnreported(sdk).IsSuccess());
+        Assert.Empty(server.Reports);
+    }
+
+    [Fact]
+    public void Reports_TheCollectorRefused_AreEachSentAfterTheNextLogin()
+    {
+        var sdk = Init();
+        server.RefuseReport = r => true;
+        ReportRenewalFailure("1");
+        ReportRenewalFailure("2");
+        for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
+        server.RefuseReport = null;
+
+        Assert.True(GuestLogin(sdk).IsSuccess());
+
+        Assert.True(RunUntil(() => DelayedReports().Count == 2));
+        List<string> sent = DelayedReports();
+        sent.Sort();
+        Assert.Equal(new[] { "1", "2" }, sent);
+    }
+
+    [Fact]
+    public void StoredReports_TheCollectorRefusesWhenSent_AreSentAfterTheLoginAfter()
+    {
+        var sdk = Init();
+        server.RefuseReport = r => true;
+        ReportRenewalFailure("1");
+        for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
+        server.RefuseReport = r => (string)r["IsDelayedReport"] == "Y";
+        Assert.True(GuestLogin(sdk).IsSuccess());
+        server.RefuseReport = null;
+
+        Assert.True(GuestLogin(sdk).IsSuccess());
+
+        Assert.True(RunUntil(() => DelayedReports().Count == 1));
+        Assert.Equal("1", DelayedReports()[0]);
     }
 
     [Fact]

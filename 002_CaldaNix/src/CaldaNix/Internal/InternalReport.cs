@@ -100,6 +100,8 @@ namespace CaldaNix.Internal
 
             if (!CanReportable())
             {
+                // A final login report that is not sent still ends that login's profiling.
+                DisposeProfiling(index);
                 return;
             }
 
@@ -109,11 +111,11 @@ namespace CaldaNix.Internal
 
             if (!IsLNCData(level))
             {
+                DisposeProfiling(index);
                 // Of the unsent reports, only LNC_FAILED is kept for later. The others are
                 // dropped.
                 if (index.Equals(LNC_FAILED))
                 {
-                    DisposeProfiling(index);
                     dumpFile.SetLogDump(sendDataDic);
                 }
 
@@ -156,12 +158,13 @@ namespace CaldaNix.Internal
         }
 
         /// <summary>
-        /// The JSON is serialized before the first yield. A later ReportIndex call replaces
-        /// sendDataDic, so the text to post must be captured first.
+        /// The report is captured before the first yield. A later ReportIndex call replaces
+        /// sendDataDic, so the report to post, and to dump if the post fails, must be captured first.
         /// </summary>
         private IEnumerator SendHTTPPost(string index)
         {
-            string jsonString = LitJson.JsonMapper.ToJson(sendDataDic);
+            Dictionary<string, string> reportDataDic = sendDataDic;
+            string jsonString = LitJson.JsonMapper.ToJson(reportDataDic);
 
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             Dictionary<string, string> postHeader = new Dictionary<string, string>();
@@ -185,7 +188,7 @@ namespace CaldaNix.Internal
                 }
                 else
                 {
-                    dumpFile.SetLogDump(sendDataDic);
+                    dumpFile.SetLogDump(reportDataDic);
                 }
 
                 // The login profiling data is cleared whether the post succeeded or failed.
@@ -231,6 +234,13 @@ namespace CaldaNix.Internal
                 postHeader.Add("Content-Type", "application/json");
 
                 WWW www = new WWW(collectorUrl, encoding.GetBytes(jsonString), postHeader);
+
+                // The file is already gone, so an entry the collector did not take is stored again.
+                yield return www;
+                if (!string.IsNullOrEmpty(www.error))
+                {
+                    dumpFile.SetLogDump(dumpDataDic);
+                }
 
                 // Entries are paced at half a second apart.
                 yield return new WaitForSeconds(0.5f);
@@ -423,7 +433,7 @@ namespace CaldaNix.Internal
 
         public DumpFile()
         {
-            filePath = string.Format("{0}/Editor/RENRELIALog.txt", Application.dataPath);
+            filePath = string.Format("{0}/RENRELIALog.txt", Application.persistentDataPath);
         }
 
         public List<string> GetDumpFileListData()
@@ -475,9 +485,9 @@ namespace CaldaNix.Internal
                     return;
                 }
 
-                // Adds the flag to the caller's dictionary itself, so the dumped JSON is marked as
-                // a delayed report.
-                sendDataDic.Add(InternalReport.SEND_DATA_KEY_IS_DELAYED_REPORT, "Y");
+                // Sets the flag in the caller's dictionary itself, so the dumped JSON is marked as
+                // a delayed report. A stored entry stored again already has it.
+                sendDataDic[InternalReport.SEND_DATA_KEY_IS_DELAYED_REPORT] = "Y";
                 writer.WriteLine(LitJson.JsonMapper.ToJson(sendDataDic));
                 writer.Close();
             }
