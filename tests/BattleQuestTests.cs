@@ -97,6 +97,21 @@ public class BattleQuestTests
         }
     }
 
+    // A quest lost (no cleared result) still runs the result chain to its end: the loss is the first level's one
+    // humiliation point, so the lose screen's intrusion check finds the boss that now intrudes and shows its alert.
+    [Fact]
+    public void Quest_Lost_TheLoseScreenAlertsTheIntrudingBoss()
+    {
+        using (var game = SignedIn())
+        {
+            Start(GameMode.Quest, 100101);
+            End(false);
+            Until(() => game.Calls.Contains("Quest/FailedQuest") && Shown("BattleResult/Lose/Btn_Continue") != null, "the lose screen");
+            Until(() => Shown("BattleResult/IntrusionAlert") != null, "the intrusion alert");
+            Assert.NotEqual(0, DataManager.instance.UdIntrusionInfo.bossId);
+        }
+    }
+
     // B20: Normal 1-1 (difficultyType 2, a quest that may be replayed) won, the result offers retry; its wired button
     // opens the quest panel again and the party screen's start sends the second StartQuest.
     [Fact]

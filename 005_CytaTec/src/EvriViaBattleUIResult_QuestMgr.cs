@@ -61,9 +61,12 @@ public class EvriViaBattleUIResult_QuestMgr : UnityEngine.MonoBehaviour
             ui.onHide -= ResultStep_4;
         }
 
-        // With no cleared result the chain stops here; with no random box it goes on to step 5.
+        // With no cleared result (a loss) or no random box the chain goes straight on to step 5.
         if (Global.ResultCleared == null)
+        {
+            ResultStep_5();
             return;
+        }
 
         RandomBox randombox = Global.ResultCleared.RandomBox;
         int rewardHero = Global.ResultCleared.rewardHero;
