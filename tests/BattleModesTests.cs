@@ -224,6 +224,24 @@ public class BattleModesTests
         }
     }
 
+    // The raid boss's skill panel builds one phase table for each '|'-separated phase of the NPC's skillId.
+    [Fact]
+    public void RaidSkillInfo_BuildsAPhaseTableForEachOfTheBossesPhases()
+    {
+        DataManager.instance.GdNpcInfo.Set(new[] { new GdNpc { id = 990190, skillId = "0|0" } });
+        var temp = new GameObject("TableTemp");
+        new GameObject("Label").AddComponent<UILabel>().transform.SetParent(temp.transform, false);
+        var grid = new GameObject("Skill_Grid");
+        grid.transform.SetParent(temp.transform, false);
+        new GameObject("Temp").transform.SetParent(grid.transform, false);
+        var info = new GameObject("Obj_SkillInfo").AddComponent<EvriViaRaidNew_SkillInfo>();
+        info._goTable = new GameObject("Table");
+        info._tableTemp = temp;
+        info.NpcID = 990190;
+        info.InitData();
+        Assert.Equal(new[] { "Phase1", "Phase2" }, info._goTable.transform.Cast<Transform>().Select(t => t.name));
+    }
+
     // B7: an intrusion's end sends the damage dealt (the shared HP at the start less the boss's HP now), which comes off
     // the intrusion's HP on the server.
     [Fact]

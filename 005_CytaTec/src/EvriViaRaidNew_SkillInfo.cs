@@ -88,7 +88,10 @@ public class EvriViaRaidNew_SkillInfo : EvriViaUI
 
         AllDelete();
 
-        string[] skillGroup = null;          // 스킬 Phase의 문자열
+        // The NPC's skillId holds one comma-separated list of skill IDs per phase, the phases
+        // separated by '|'.
+        string skillIds = DataManager.instance.GdNpcInfo[_npcID].skillId;
+        string[] skillGroup = skillIds != null ? skillIds.Split('|') : new string[0];          // 스킬 Phase의 문자열
 
         string[] skillList;          // Phase의 스킬 리스트
              
