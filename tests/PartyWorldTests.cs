@@ -63,6 +63,23 @@ public class PartyWorldTests : OnServers
         Assert.Equal("50", Text("Obj_QuestInfo/Label_Exp"));
     }
 
+    // A stage info screen with a panel depth moves its nested panels' queues up to it, each keeping its place among them.
+    [Fact]
+    public void StageInfo_WithAPanelDepth_KeepsItsPanelsInTheirOrder()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Loading");
+        EngineLoop.Step();
+        var info = new GameObject("SubStageInfo").AddComponent<EvriViaSubStageInfo>();
+        var back = new GameObject("Back").AddComponent<UIPanel>();
+        var front = new GameObject("Front").AddComponent<UIPanel>();
+        back.transform.SetParent(info.transform, false);
+        front.transform.SetParent(back.transform, false);
+        front.startingRenderQueue = 3001;
+        info.panelDepth = 4000;
+        info.InitData();
+        Assert.Equal((4000, 4001), (back.startingRenderQueue, front.startingRenderQueue));
+    }
+
     [Fact]
     public void Stamina_CountedUpByTheServerAsTheClientCounts_AStartTakesTheCountedPoints()
     {

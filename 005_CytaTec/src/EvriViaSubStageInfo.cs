@@ -148,8 +148,8 @@ public class EvriViaSubStageInfo : EvriViaUI
     }
 
     /// <summary>
-    /// Walks the whole child tree and gives every UIPanel a fixed starting render queue equal to
-    /// panelDepth.
+    /// Walks the whole child tree and starts every UIPanel's render queue at panelDepth plus the
+    /// last two digits of its own starting queue, so the panels keep their order among themselves.
     /// </summary>
     private void Set(Transform tObj)
    {
@@ -169,7 +169,7 @@ public class EvriViaSubStageInfo : EvriViaUI
                renderQueue %= 100;
                renderQueue += panelDepth;
 
-               panel.startingRenderQueue = panelDepth;
+               panel.startingRenderQueue = renderQueue;
            }
 
            Set(tObj.GetChild(i));
