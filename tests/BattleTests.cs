@@ -305,6 +305,27 @@ public class BattleTests
     }
 
     // Under a culture whose decimal separator is a comma, a saved snapshot loads back at the same position.
+    // The editor's reverse preview runs the timeline from its last shot back to its first: the field of view
+    // starts at the last node's 60 and ends at the first node's 40.
+    [Fact]
+    public void CameraAnimEditor_PlayReverse_RunsTheTimelineBackwards()
+    {
+        var timeline = new CameraAnimTimeline(3, "zoom");
+        timeline.AddNode(new CameraAnimSnapshot(1, "a") { FOV = 40 });
+        timeline.AddNode(new CameraAnimSnapshot(2, "b") { FOV = 60 });
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        var holder = new GameObject("TimelineEditor");
+        holder.SetActive(false);                        // the editor's UI is not built here, so its Start stays off
+        var editor = holder.AddComponent<CameraAnimTimelineEditor>();
+        typeof(CameraAnimTimelineEditor).GetField("_selectedTimeline", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(editor, timeline);
+
+        editor.PlayReverse();
+        EngineLoop.Step(0.25f);
+        Assert.Equal(60f, camera.fieldOfView, 3);
+        for (int i = 0; i < 5; i++) EngineLoop.Step(0.25f);
+        Assert.Equal((40f, false), (camera.fieldOfView, CameraAnimTimelineAnimator.IsPlaying(camera)));
+    }
+
     [Fact]
     public void CameraAnim_SavedUnderACommaCulture_LoadsBackTheSamePosition()
     {

@@ -147,7 +147,28 @@ public class CameraAnimTimelineEditor : MonoBehaviour
 	
 	public void	PlayReverse()
 	{
-		CameraAnimTimelineAnimator.Play(Camera.main, this.selectedTimeline, this._properties);
+		this._properties.parent = Camera.main.transform.parent;
+		this._properties.offset = Vector3.zero;
+		
+		// Plays a copy with the nodes in reverse order. A node's duration and graph type belong to
+		// the move to the next node, so each move keeps its own after the order is turned round.
+		CameraAnimTimeline reversed = null;
+		if ( this.selectedTimeline != null )
+		{
+			reversed = new CameraAnimTimeline(this.selectedTimeline.id, this.selectedTimeline.name);
+			for ( int i = this.selectedTimeline.nodeCount - 1; i >= 0; --i )
+			{
+				var node = reversed.AddNode(this.selectedTimeline.GetNode(i).snapshot);
+				if ( i > 0 )
+				{
+					var move = this.selectedTimeline.GetNode(i - 1);
+					node.duration = move.duration;
+					node.graphType = move.graphType;
+					node.enabled = move.enabled;
+				}
+			}
+		}
+		CameraAnimTimelineAnimator.Play(Camera.main, reversed, this._properties);
 	}
 	
 	public void	ChangeGraphType()
