@@ -111,6 +111,25 @@ public class BattleTests
         Assert.True(target.HasBuff(9001));
     }
 
+    // An aura a warrior gives a mage reaches every ally, the warrior too; when the aura's 1 s runs out, the copies
+    // it gave go with it, the giver's included.
+    [Fact]
+    public void Aura_RunOut_TakesItsCopyFromTheGiverToo()
+    {
+        var mine = new EvriViaParty(EvriViaParty.Type.My);
+        var giver = Unit(mine, JobType.Warrior);
+        var holder = Unit(mine, JobType.Mage);
+        var aura = new EvriViaAura(39) { duration = 1f };
+        aura.AddComponent(new EvriViaBuffStat());
+        aura.targetArea = new EvriViaUnit.TargetAreaInfo { party = EvriViaUnit.TargetAreaInfo.Party.Ally, target = EvriViaUnit.TargetAreaInfo.Target.Ally, area = EvriViaUnit.TargetAreaInfo.Area.All };
+        holder.AddBuff(aura, giver, 1, false);
+
+        EngineLoop.Step(0.5f);
+        Assert.True(giver.HasBuff(39));
+        EngineLoop.Run(3, 0.5f);
+        Assert.Equal((false, false), (holder.HasBuff(39), giver.HasBuff(39)));
+    }
+
     // First hit enters at 200 on top of its aggro; a later attacker takes over only when one hit's aggro beats
     // 1.2x the top (warrior damage counts 20x); a taunt wins until its time runs out.
     [Fact]

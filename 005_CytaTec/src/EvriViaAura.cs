@@ -159,8 +159,13 @@ public class EvriViaAura : EvriViaBuff
 								buff.AddComponent(component);
 							}
 
-							commonTarget.AddBuff(buff, to, 1, true);
-							_appliedTargets.Add(commonTarget);
+							// Only a unit that took the copy is recorded. One that already holds a
+							// buff with this id refuses it, and that buff is not this aura's to
+							// disable or remove.
+							if (commonTarget.AddBuff(buff, to, 1, true) > 0)
+							{
+								_appliedTargets.Add(commonTarget);
+							}
 						}
 						else
 						{
@@ -204,11 +209,8 @@ public class EvriViaAura : EvriViaBuff
 		base.End();
 		foreach (var appliedTarget in _appliedTargets)
 		{
-			// Any applied target that is the giver keeps its buff; all others lose their copy.
-			if (appliedTarget != from)
-			{
-				appliedTarget.RemoveBuff(id);
-			}
+			// Every applied target loses its copy, the giver's included.
+			appliedTarget.RemoveBuff(id);
 		}
 		// Cleared so that a restarted aura rebuilds its target list from scratch.
 		_appliedTargets.Clear();
