@@ -19,12 +19,22 @@ public class BattleRulesTests
         OnScreen.NewEngine("battlerules");
     }
 
+    /// <summary>The skills as the CDN's file has them, or with edit applied to its text; a load keeps the ids it
+    /// already has, so these are cleared first.</summary>
+    static void LoadSkills(Func<string, string> edit = null)
+    {
+        string skills = File.ReadAllText(Path.Combine(OnScreen.Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay", "SkillTriggerData", "SkillTriggerData.txt"));
+        Global.skillTriggerData?.Clear();
+        Global.skillBuffData?.Clear();
+        DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(edit == null ? skills : edit(skills)));
+    }
+
     /// <summary>Quest 1-1 from the party screen, with the bundles the login downloads that a battle reads: the skills
-    /// and the effects.</summary>
-    static EvriViaPlayManager Battle()
+    /// (edited where edit is given) and the effects.</summary>
+    static EvriViaPlayManager Battle(Func<string, string> edit = null)
     {
         string cdn = Path.Combine(OnScreen.Root(), "stubs", "Servers", "Cdn", "Bundles", "Gameplay");
-        DataManager.instance.InitSkillTriggerData((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(cdn, "SkillTriggerData", "SkillTriggerData.txt"))));
+        LoadSkills(edit);
         var texts = new JObject();
         foreach (var file in Directory.GetFiles(Path.Combine(cdn, "Effect")))
             texts[Path.GetFileName(file)] = File.ReadAllText(file);
@@ -89,6 +99,28 @@ public class BattleRulesTests
             Assert.False(play.isControlling);
             OnScreen.Until(() => play.isPlayingCutIn, "the skill's cut-in");
             OnScreen.Until(() => OnScreen.Shown("Skill1/Cooltime") != null && OnScreen.Shown("Battle_Stage/ToolTip") == null, "the cooldown");
+        }
+    }
+
+    // Power Strike changed to make a damage area on each enemy in a wide circle (multiple mode): the auto skill casts
+    // it, and every enemy gets its own area.
+    [Fact]
+    public void Skill_DamageAreaOnEachEnemy_GivesEveryEnemyItsOwnArea()
+    {
+        using (BattleModesTests.SignedIn())
+        {
+            var play = Battle(skills => skills
+                .Replace("\"Enemy\",\"Enemy\",\"Single\",8,0]", "\"Enemy\",\"Enemy\",\"Circle\",50,0]")
+                .Replace("[[\"PlayCameraAnimation\",[\"PowerStrike\",\"0\",\"true\",\"1\"]],[\"DirectDamage\",[\"0\"]]]",
+                         "[[\"MakeDamageArea\",[\"0\",\"1\",\"0\",\"0\",\"0\",\"\",\"\",\"1\",[\"0\",\"0\",\"0\",\"0\"],\"true\"]]]"));
+            OnScreen.Until(() => OnScreen.Shown("Container/Auto") != null, "the auto button");
+            if (!Global.skillAuto) OnScreen.Tap("Container/Auto");     // the battle shows the last choice
+            OnScreen.Until(() => UnityEngine.Object.FindObjectsOfType<EvriViaDamageArea>().Length > 0, "Power Strike's damage areas");
+            var enemies = play.otherParty.members.Count(u => u.isAlive);
+            Assert.True(enemies > 1);
+            Assert.Equal(enemies, UnityEngine.Object.FindObjectsOfType<EvriViaDamageArea>().Length);
+            OnScreen.Tap("Container/Auto");             // auto off and the file's skills again: both outlast the case
+            LoadSkills();
         }
     }
 

@@ -3428,13 +3428,16 @@ public class TriggerAction : TriggerUtility {
 
 		EvriViaDamageArea damageArea = instance.GetComponent<EvriViaDamageArea>();
 
-		// Multiple mode reuses the single instance and moves it onto each found target in turn.
-		// Each pass reconfigures the same damage area, so the last target found is where it ends
-		// up.
+		// Multiple mode places a damage area on each found target: the first uses the instance
+		// made above, each later one a new instance of the same effect. The last one is returned.
 		if (multiple) {
 			EvriViaUnit[] targets = unit.FindTargets(skillBaseAttackInfo.targetArea, false);
 
 			foreach(EvriViaUnit u in targets) {
+				if (u != targets[0]) {
+					instance = prefab == null ? new GameObject(effectName) : GameObject.Instantiate(prefab) as GameObject;
+					damageArea = instance.GetComponent<EvriViaDamageArea>();
+				}
 				instance.transform.position = u.cachedTransform.position;
 				bool doShowIndicator = true;
 				// A named indicator prefab is scaled by sizeValue1 and lives for delay + life. The
