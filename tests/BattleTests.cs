@@ -111,6 +111,25 @@ public class BattleTests
         Assert.True(target.HasBuff(9001));
     }
 
+    // An aura a warrior gives a mage reaches every ally, the warrior too; when the aura's 1 s runs out, the copies
+    // it gave go with it, the giver's included.
+    [Fact]
+    public void Aura_RunOut_TakesItsCopyFromTheGiverToo()
+    {
+        var mine = new EvriViaParty(EvriViaParty.Type.My);
+        var giver = Unit(mine, JobType.Warrior);
+        var holder = Unit(mine, JobType.Mage);
+        var aura = new EvriViaAura(39) { duration = 1f };
+        aura.AddComponent(new EvriViaBuffStat());
+        aura.targetArea = new EvriViaUnit.TargetAreaInfo { party = EvriViaUnit.TargetAreaInfo.Party.Ally, target = EvriViaUnit.TargetAreaInfo.Target.Ally, area = EvriViaUnit.TargetAreaInfo.Area.All };
+        holder.AddBuff(aura, giver, 1, false);
+
+        EngineLoop.Step(0.5f);
+        Assert.True(giver.HasBuff(39));
+        EngineLoop.Run(3, 0.5f);
+        Assert.Equal((false, false), (holder.HasBuff(39), giver.HasBuff(39)));
+    }
+
     // First hit enters at 200 on top of its aggro; a later attacker takes over only when one hit's aggro beats
     // 1.2x the top (warrior damage counts 20x); a taunt wins until its time runs out.
     [Fact]
@@ -305,6 +324,27 @@ public class BattleTests
     }
 
     // Under a culture whose decimal separator is a comma, a saved snapshot loads back at the same position.
+    // The editor's reverse preview runs the timeline from its last shot back to its first: the field of view
+    // starts at the last node's 60 and ends at the first node's 40.
+    [Fact]
+    public void CameraAnimEditor_PlayReverse_RunsTheTimelineBackwards()
+    {
+        var timeline = new CameraAnimTimeline(3, "zoom");
+        timeline.AddNode(new CameraAnimSnapshot(1, "a") { FOV = 40 });
+        timeline.AddNode(new CameraAnimSnapshot(2, "b") { FOV = 60 });
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        var holder = new GameObject("TimelineEditor");
+        holder.SetActive(false);                        // the editor's UI is not built here, so its Start stays off
+        var editor = holder.AddComponent<CameraAnimTimelineEditor>();
+        typeof(CameraAnimTimelineEditor).GetField("_selectedTimeline", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(editor, timeline);
+
+        editor.PlayReverse();
+        EngineLoop.Step(0.25f);
+        Assert.Equal(60f, camera.fieldOfView, 3);
+        for (int i = 0; i < 5; i++) EngineLoop.Step(0.25f);
+        Assert.Equal((40f, false), (camera.fieldOfView, CameraAnimTimelineAnimator.IsPlaying(camera)));
+    }
+
     [Fact]
     public void CameraAnim_SavedUnderACommaCulture_LoadsBackTheSamePosition()
     {
