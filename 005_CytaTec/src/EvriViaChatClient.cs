@@ -180,7 +180,7 @@ public class EvriViaChatClient
 							new RemoteCertificateValidationCallback(ValidateServerCertificate), 
 							null);
 	
-						_sslStream.AuthenticateAsClient(domain, null, SslProtocols.Tls, false);
+						_sslStream.AuthenticateAsClient(domain, null, SslProtocols.None, false);
 	
 						_sslStream.ReadTimeout = 6*1000;
 		        		_sslStream.WriteTimeout = 6*1000;
