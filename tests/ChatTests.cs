@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -209,5 +210,26 @@ public class ChatTests : IDisposable
         Assert.True(connector.Join(4000));            // its catch still sleeps 2.5 s before the abort ends it
         EngineLoop.Run(10);
         Assert.Null(reported);
+    }
+
+    // A connection the server resets is closed by the worker that finds it broken.
+    [Fact]
+    public void AConnectionResetByTheServer_IsClosedByTheWorkerThatFindsItBroken()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var client = new EvriViaChatClient();
+        bool? connected = null;
+        client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "", ok => connected = ok);
+        Until(() => connected != null);
+        var far = listener.AcceptSocket();
+        var socket = (Socket)Field(client, "_socket");
+        var worker = (Thread)Field(client, "_workerThread");
+        far.LingerState = new LingerOption(true, 0);
+        far.Close();
+        Assert.True(worker.Join(2000));
+        Assert.True(client.broken);
+        Assert.Throws<ObjectDisposedException>(() => socket.Available);
+        listener.Stop();
     }
 }

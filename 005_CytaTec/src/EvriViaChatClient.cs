@@ -259,7 +259,10 @@ public class EvriViaChatClient
 		{
 			if (_workerThread != null)
 			{
-				_workerThread.Abort();
+				if (_workerThread != Thread.CurrentThread)
+				{
+					_workerThread.Abort();
+				}
 				_workerThread = null;
 			}
 
@@ -284,10 +287,10 @@ public class EvriViaChatClient
 			try {
 				_socket.Shutdown(SocketShutdown.Both);
 				_socket.Disconnect(false);
-				_socket.Close();
 			}
 			catch {}
 
+			_socket.Close();
 			_socket = null;
 		}
 	}
