@@ -554,7 +554,8 @@ public class EvriViaChatClient
 						size = _sslStream.Read(_byteRecvBuffer, 0, 256);
 					}
 					else {
-						size = _socket.Receive(_byteRecvBuffer, 256, SocketFlags.None);
+						// a look only, for a closed or broken connection: the bytes are TLS records, read through _sslStream
+						_socket.Receive(_byteRecvBuffer, 1, SocketFlags.Peek);
 					}
 				}
 				else {
