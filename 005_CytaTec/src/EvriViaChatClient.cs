@@ -477,17 +477,24 @@ public class EvriViaChatClient
 
 			try
 			{
+				int sent = bytes.Length;
 				if (_sslStream != null)
 				{
 					_sslStream.Write(_byteSendBuffer, 0, bytes.Length);
 				}
 				else
 				{
-					_socket.Send(_byteSendBuffer, 0, bytes.Length, SocketFlags.None);
+					sent = _socket.Send(_byteSendBuffer, 0, bytes.Length, SocketFlags.None);
 				}
 
-				Debug.Log("socket<-buffer("+bytes.Length+")");
-				if (_waitingSends.Count > 0)
+				Debug.Log("socket<-buffer("+sent+")");
+				if (sent < bytes.Length)
+				{
+					// the rest is sent before the next packet
+					packetInfo.bytes = new byte[bytes.Length - sent];
+					Array.Copy(bytes, sent, packetInfo.bytes, 0, packetInfo.bytes.Length);
+				}
+				else if (_waitingSends.Count > 0)
 				{
 					_waitingSends.Dequeue();
 				}
