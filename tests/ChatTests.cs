@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Threading;
 using BravelyChronicle;
 using ProtoBuf;
@@ -230,6 +231,43 @@ public class ChatTests : IDisposable
         Assert.True(worker.Join(2000));
         Assert.True(client.broken);
         Assert.Throws<ObjectDisposedException>(() => socket.Available);
+        listener.Stop();
+    }
+
+    [DllImport("libc")]
+    static extern int setsockopt(int fd, int level, int name, ref int value, int length);
+
+    // The UDT client with a small send buffer, its server slow to read: a packet the socket takes only in part is sent
+    // whole, the rest before the next packet.
+    [Fact]
+    public void UdtClient_APacketTheSocketTakesInPart_IsSentWhole()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Server.ReceiveBufferSize = 4096;
+        listener.Start();
+        var client = new EvriViaChatClientUDT();
+        bool? connected = null;
+        client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, ok => connected = ok);
+        Until(() => connected != null);
+        var far = listener.AcceptSocket();
+        int sendBuffer = 16384;
+        setsockopt((int)Field(client, "_socket"), 1, 7, ref sendBuffer, 4);     // SOL_SOCKET, SO_SNDBUF (its id is its fd)
+        var sent = new MemoryStream();
+        for (int i = 0; i < 24; i++)
+        {
+            var packet = new byte[16384];
+            for (int j = 0; j < packet.Length; j++) packet[j] = (byte)(i + j);
+            client.Send(packet);
+            sent.Write(packet, 0, packet.Length);
+        }
+        Thread.Sleep(1500);
+        far.ReceiveTimeout = 3000;
+        var got = new MemoryStream();
+        var buffer = new byte[65536];
+        try { for (int n; got.Length < sent.Length && (n = far.Receive(buffer)) > 0; ) got.Write(buffer, 0, n); }
+        catch (SocketException) { }
+        Assert.Equal(sent.ToArray(), got.ToArray());
+        client.Disconnect();
         listener.Stop();
     }
 }

@@ -402,6 +402,12 @@ public class EvriViaChatClientUDT
 					}
 				}
 			}
+			else if (result < bytes.Length)
+			{
+				// the rest is sent before the next packet
+				packetInfo.bytes = new byte[bytes.Length - result];
+				Array.Copy(bytes, result, packetInfo.bytes, 0, packetInfo.bytes.Length);
+			}
 			else
 			{
 				lock(_lock)
