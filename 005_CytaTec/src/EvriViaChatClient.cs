@@ -180,7 +180,7 @@ public class EvriViaChatClient
 							new RemoteCertificateValidationCallback(ValidateServerCertificate), 
 							null);
 	
-						_sslStream.AuthenticateAsClient(domain, null, SslProtocols.Tls, false);
+						_sslStream.AuthenticateAsClient(domain, null, SslProtocols.None, false);
 	
 						_sslStream.ReadTimeout = 6*1000;
 		        		_sslStream.WriteTimeout = 6*1000;
@@ -259,7 +259,10 @@ public class EvriViaChatClient
 		{
 			if (_workerThread != null)
 			{
-				_workerThread.Abort();
+				if (_workerThread != Thread.CurrentThread)
+				{
+					_workerThread.Abort();
+				}
 				_workerThread = null;
 			}
 
@@ -284,10 +287,10 @@ public class EvriViaChatClient
 			try {
 				_socket.Shutdown(SocketShutdown.Both);
 				_socket.Disconnect(false);
-				_socket.Close();
 			}
 			catch {}
 
+			_socket.Close();
 			_socket = null;
 		}
 	}
@@ -474,17 +477,24 @@ public class EvriViaChatClient
 
 			try
 			{
+				int sent = bytes.Length;
 				if (_sslStream != null)
 				{
 					_sslStream.Write(_byteSendBuffer, 0, bytes.Length);
 				}
 				else
 				{
-					_socket.Send(_byteSendBuffer, 0, bytes.Length, SocketFlags.None);
+					sent = _socket.Send(_byteSendBuffer, 0, bytes.Length, SocketFlags.None);
 				}
 
-				Debug.Log("socket<-buffer("+bytes.Length+")");
-				if (_waitingSends.Count > 0)
+				Debug.Log("socket<-buffer("+sent+")");
+				if (sent < bytes.Length)
+				{
+					// the rest is sent before the next packet
+					packetInfo.bytes = new byte[bytes.Length - sent];
+					Array.Copy(bytes, sent, packetInfo.bytes, 0, packetInfo.bytes.Length);
+				}
+				else if (_waitingSends.Count > 0)
 				{
 					_waitingSends.Dequeue();
 				}
@@ -551,7 +561,8 @@ public class EvriViaChatClient
 						size = _sslStream.Read(_byteRecvBuffer, 0, 256);
 					}
 					else {
-						size = _socket.Receive(_byteRecvBuffer, 256, SocketFlags.None);
+						// a look only, for a closed or broken connection: the bytes are TLS records, read through _sslStream
+						_socket.Receive(_byteRecvBuffer, 1, SocketFlags.Peek);
 					}
 				}
 				else {
