@@ -323,7 +323,6 @@ public class BattleTests
         }
     }
 
-    // Under a culture whose decimal separator is a comma, a saved snapshot loads back at the same position.
     // The editor's reverse preview runs the timeline from its last shot back to its first: the field of view
     // starts at the last node's 60 and ends at the first node's 40.
     [Fact]
@@ -345,6 +344,7 @@ public class BattleTests
         Assert.Equal((40f, false), (camera.fieldOfView, CameraAnimTimelineAnimator.IsPlaying(camera)));
     }
 
+    // Under a culture whose decimal separator is a comma, a saved snapshot loads back at the same position.
     [Fact]
     public void CameraAnim_SavedUnderACommaCulture_LoadsBackTheSamePosition()
     {

@@ -97,6 +97,12 @@ public class PlatformTests : IDisposable
     internal static void AwaitLoginReport(LaunchingServer server)
     {
         Assert.True(RunUntil(() => server.Reports.Exists(r => (string)r["body"] != "LOGIN_START")));
+        Settle();
+    }
+
+    /// <summary>A second of frames, for the posts under way to be answered.</summary>
+    static void Settle()
+    {
         for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
     }
 
@@ -224,7 +230,7 @@ public class PlatformTests : IDisposable
         server.RefuseReport = r => true;
         ReportRenewalFailure("1");
         ReportRenewalFailure("2");
-        for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
+        Settle();
         server.RefuseReport = null;
 
         Assert.True(GuestLogin(sdk).IsSuccess());
@@ -241,7 +247,7 @@ public class PlatformTests : IDisposable
         var sdk = Init();
         server.RefuseReport = r => true;
         ReportRenewalFailure("1");
-        for (int i = 0; i < 100; i++) { EngineLoop.Step(0.01f); Thread.Sleep(1); }
+        Settle();
         server.RefuseReport = r => (string)r["IsDelayedReport"] == "Y";
         Assert.True(GuestLogin(sdk).IsSuccess());
         server.RefuseReport = null;
